@@ -1,0 +1,15 @@
+using Telsatra.AgiliProve.Core.API.Interfaces;
+
+namespace Telsatra.AgiliProve.ALM.API.Interfaces
+{
+    /// <summary>
+    /// A resource folder node. ParentId refers to the enclosing folder's Id.
+    /// </summary>
+    public interface IResourceFolderItem : IDataModel
+    {
+        int Id { get; set; }
+        int ParentId { get; set; }
+        string Name { get; set; }
+        string Path { get; set; }
+    }
+}

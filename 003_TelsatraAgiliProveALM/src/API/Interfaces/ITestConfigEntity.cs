@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Telsatra.AgiliProve.Core.API.Interfaces;
+namespace Telsatra.AgiliProve.ALM.API.Interfaces
+{
+    /// <summary>
+    /// A test configuration belonging to a test, identified by its ALM id.
+    /// </summary>
+    public interface ITestConfigEntity : IDataModel
+    {
+        string Name { get; set; }
+        int AlmId { get; set; }
+        List<IEntityField> Fields { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
+{
+    partial class RunReport2Helper
+    {
+    }
+}

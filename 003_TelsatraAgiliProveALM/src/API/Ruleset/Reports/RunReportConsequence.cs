@@ -1,0 +1,334 @@
+using log4net;
+using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
+using Telsatra.AgiliProve.ALM.Data.Enums;
+using Telsatra.AgiliProve.Core.API.DTO;
+using Telsatra.AgiliProve.Core.API.Enums;
+using Telsatra.AgiliProve.Core.API.Extensions;
+using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.UIControl;
+using Telsatra.AgiliProve.Core.Ruleset;
+using Telsatra.AgiliProve.Core.Ruleset.Consequences;
+using Telsatra.Logging.Support;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Linq;
+
+namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
+{
+    /// <summary>
+    /// Prepare a Run Report Consequence using Telsatra Reporting
+    /// </summary>
+    class RunReportConsequence : AbstractConsequence
+    {
+        static ILog _logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName);
+
+        // ITM_ for code - no defaults initialized here
+        // Parameter Names
+        public const string SHORT_DESC  = "Run Report";
+        /// <summary>
+        /// Shares its description with the test-set variant; SHORT_DESC is what tells them apart in
+        /// the UI.
+        /// </summary>
+        public const string LONG_DESC   = "Create a Run Report\r\n";
+        /// <summary>
+        /// Marks this step obsolete.
+        /// </summary>
+        public const bool OBSOLETE      = true;
+
+
+        // Strings used in OTA Definition   + ITM_<xx> elsewhere
+        public const string PARAM_Watermark = "watermark";
+        /// <summary>
+        /// Parameter names are also the keys used in the definition, so renaming one breaks saved
+        /// rulesets.
+        /// </summary>
+        public const string PARAM_PDF       = "pdf";
+
+        private const string ITM_HeaderLines    = "headerLines";
+        /// <summary>
+        /// These lists are public so the extension named in Commit can read them from this
+        /// instance.
+        /// </summary>
+        public List<CHeaderFooterLine> _lstHeaderLines;
+
+        private const string ITM_FooterLines    = "footerLines";
+        public List<CHeaderFooterLine> _lstFooterLines;
+
+        private const string ITM_AddlRunFields    = "AddlRunFields";
+        public List<string> _lstAddlRunFields;
+
+        private const string ITM_AddlStepFields    = "AddlStepFields";
+        public List<string> _lstAddlStepFields;
+
+        /// <summary>
+        /// Enabled only for the ALM system on a Run entity; the test-set variant covers TestSet.
+        /// </summary>
+        public static bool IsModuleEnabled(String system, String rulesetEntityType)
+        {
+            return (system.Equals("ALM") && rulesetEntityType.Equals("Run"));
+        }
+
+        public RunReportConsequence() : base()
+        {
+            // Created here so the UI and save paths never meet a null list before a load happens.
+            _lstHeaderLines = new List<CHeaderFooterLine>();
+            _lstFooterLines = new List<CHeaderFooterLine>();
+            _lstAddlRunFields = new List<String>();
+            _lstAddlStepFields = new List<String>();
+
+            // IParametrizable and IConfigurable basic data elements - customers can edit the RS Definition for these Param/Config items
+            RegisterParam(PARAM_Watermark,  false.ToString(),                   "Do Watermark", ParamEditorType.BOOLEAN, ParamBlankAction.DoNotReplace);
+            RegisterParam(PARAM_PDF,        false.ToString(),                   "As PDF File", ParamEditorType.BOOLEAN, ParamBlankAction.DoNotReplace);
+
+            // Edited through delegateFunction and persisted by DoSaveAddlXML, not as plain
+            // parameter values.
+            RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.CUSTOM_DELEGATE, ParamBlankAction.DoNotReplace);
+            RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.CUSTOM_DELEGATE, ParamBlankAction.DoNotReplace);
+            RegisterParam(ITM_AddlRunFields, "", "Additional Run Fields", ParamEditorType.CUSTOM_DELEGATE, ParamBlankAction.DoNotReplace);
+            RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.CUSTOM_DELEGATE, ParamBlankAction.DoNotReplace);
+        }
+
+        public override string ToString()
+        {
+            return SHORT_DESC;
+        }
+        
+        public override void PreCommit()
+        {
+        }
+
+        /// <summary>
+        /// Only the HPINTEGRATION client produces a report; other client types do nothing.
+        /// </summary>
+        public override void Commit()
+        {
+            switch (((IALMSystemSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
+            {
+                case ALMClientType.HPINTEGRATION:
+                    {
+                        // The extension is found by its full type name string, so renaming or
+                        // moving that class breaks this call without a compile error.
+                        string filename = (string)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RunReportOtaExtension", this);
+
+                        try
+                        {
+                            // Opens the returned file with its associated application.
+                            System.Diagnostics.Process.Start(filename);
+                        }
+                        catch (System.Exception ex)
+                        {
+                            // Wraps any start failure with the file name; the original exception
+                            // type and stack are not kept.
+                            throw new Exception("Couldn't start file '" + filename + "'. \r\n\r\n" + ex.Message);
+                        }
+                    }
+
+                    break;
+
+                case ALMClientType.AGILIPROVE:
+                    break;
+
+                default:
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Returns the text shown beside the editor button after editing; unrecognised tags give
+        /// "Unknown".
+        /// </summary>
+        public override string delegateFunction(ICtlDelegateEditor ed)
+        {
+            if (ed.Tag.Equals(ITM_AddlRunFields))
+            {
+                // RulesetDefinition tree
+                AbstractRulesetEntity re = (AbstractRulesetEntity)this.RulesetEntity;
+
+                // The dialog gets the list itself with prefix "RN_", and the count is read back
+                // with no check on the dialog result.
+                DlgAddlFields dlg = new DlgAddlFields(re.FieldMapping, _lstAddlRunFields, "RN_");
+                dlg.Text = "Additional Run Fields";
+                DialogResult dr = dlg.ShowDialog();
+                return (_lstAddlRunFields.Count.ToString() + " Fields Defined.");
+            }
+
+            else if (ed.Tag.Equals(ITM_AddlStepFields))
+            {
+                // RulesetDefinition tree
+                AbstractRulesetEntity re = (AbstractRulesetEntity)this.RulesetEntity;
+
+                DlgAddlFields dlg = new DlgAddlFields(re.FieldMapping, _lstAddlStepFields, "ST_");
+                dlg.Text = "Additional Step Fields";
+                DialogResult dr = dlg.ShowDialog();
+                return (_lstAddlStepFields.Count.ToString() + " Fields Defined.");
+            }
+
+            else if (ed.Tag.Equals(ITM_HeaderLines))
+            {
+                // Header lines are replaced only when the dialog returns OK; cancelling keeps the
+                // earlier list.
+                DlgHeaderFooterLine dlg = new DlgHeaderFooterLine("Header Lines", _lstHeaderLines);
+                DialogResult dr = dlg.ShowDialog();
+                if (dr == DialogResult.OK)
+                    _lstHeaderLines = dlg.getList();
+
+                return (_lstHeaderLines.Count.ToString() + " Items Defined.");
+            }
+
+            else if (ed.Tag.Equals(ITM_FooterLines))
+            {
+                DlgHeaderFooterLine dlg = new DlgHeaderFooterLine("Footer Lines", _lstFooterLines);
+                DialogResult dr = dlg.ShowDialog();
+                if (dr == DialogResult.OK)
+                    _lstFooterLines = dlg.getList();
+
+                return (_lstFooterLines.Count.ToString() + " Items Defined.");
+            }
+
+            return "Unknown";
+        }
+
+        /// <summary>
+        /// Return data for CUSTOM_DELEGATE UI elements.  
+        /// Printed next to the button on initial UI - white space present if nothing special with 'sName'
+        /// </summary>
+        public override string populateControlValueDelegate(string sName, System.Windows.Forms.Control ctrl)
+        {
+            // Strings must match the ones from delegateFunction so the label looks the same before
+            // and after editing.
+            if (sName.Equals(ITM_AddlRunFields))
+                return _lstAddlRunFields.Count.ToString() + " Fields Defined.";
+            else if (sName.Equals(ITM_AddlStepFields))
+                return _lstAddlStepFields.Count.ToString() + " Fields Defined.";
+
+
+            else if (sName.Equals(ITM_HeaderLines))
+                return _lstHeaderLines.Count.ToString() + " Items Defined.";
+
+            else if (sName.Equals(ITM_FooterLines))
+                return _lstFooterLines.Count.ToString() + " Items Defined.";
+
+            return "Unknown";
+        }
+
+        /// <summary>
+        /// Element order here must agree with DoLoadAddlXML's names; the base data is written after
+        /// these elements.
+        /// </summary>
+        protected override void DoSaveAddlXML(XmlWriter writer)
+        {
+            // An empty list still writes an empty element, so the load reads it back as an empty
+            // list.
+            writer.WriteStartElement(ITM_AddlRunFields);
+            foreach (string sStepField in _lstAddlRunFields)
+            {
+                writer.WriteStartElement("FldInfo");
+                writer.WriteAttributeString("FieldName", sStepField);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+
+            writer.WriteStartElement(ITM_AddlStepFields);
+            foreach (string sStepField in _lstAddlStepFields)
+            {
+                writer.WriteStartElement("FldInfo");
+                writer.WriteAttributeString("FieldName", sStepField);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+
+            // Header and footer entries share the HeaderFooterLine element name and are told apart
+            // only by their parent.
+            writer.WriteStartElement("HeaderLines");
+            foreach (CHeaderFooterLine cLine in _lstHeaderLines)
+            {
+                writer.WriteStartElement("HeaderFooterLine");
+                writer.WriteAttributeString("Left", cLine._sLeft);
+                writer.WriteAttributeString("Center", cLine._sCenter);
+                writer.WriteAttributeString("Right", cLine._sRight);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+
+            writer.WriteStartElement("FooterLines");
+            foreach (CHeaderFooterLine cLine in _lstFooterLines)
+            {
+                writer.WriteStartElement("HeaderFooterLine");
+                writer.WriteAttributeString("Left", cLine._sLeft);
+                writer.WriteAttributeString("Center", cLine._sCenter);
+                writer.WriteAttributeString("Right", cLine._sRight);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+
+            base.DoSaveAddlXML(writer);
+        }
+
+        /// <summary>
+        /// Lists are reset first so loading into an existing instance replaces its entries instead
+        /// of adding to them.
+        /// </summary>
+        protected override void DoLoadAddlXML(XElement passEl)
+        {
+            _lstHeaderLines = new List<CHeaderFooterLine>();
+            _lstFooterLines = new List<CHeaderFooterLine>();
+            _lstAddlRunFields = new List<String>();
+            _lstAddlStepFields = new List<String>();
+
+            // A missing section leaves its list empty, so definitions saved without these elements
+            // still load.
+            if (passEl.Elements(ITM_AddlRunFields).Count() > 0)
+            {
+                // Only the first element of the given name is read; any duplicates are ignored.
+                XElement xEl = passEl.Element(ITM_AddlRunFields);
+                foreach (XElement el in xEl.Elements("FldInfo"))
+                {
+                    string sTemp = el.GetAttributeString("FieldName");
+                    _lstAddlRunFields.Add(sTemp);
+                }
+            }
+
+            if (passEl.Elements(ITM_AddlStepFields).Count() > 0)
+            {
+                XElement xEl = passEl.Element(ITM_AddlStepFields);
+                foreach (XElement el in xEl.Elements("FldInfo"))
+                {
+                    string sTemp = el.GetAttributeString("FieldName");
+                    _lstAddlStepFields.Add(sTemp);
+                }
+            }
+
+            // Each line keeps its left, center and right text in the same order they were saved.
+            if (passEl.Elements("HeaderLines").Count() > 0)
+            {
+                XElement xEl = passEl.Element("HeaderLines");
+                foreach (XElement el in xEl.Elements("HeaderFooterLine"))
+                {
+                    CHeaderFooterLine c = new CHeaderFooterLine();
+                    c._sLeft = el.GetAttributeString("Left");
+                    c._sCenter = el.GetAttributeString("Center");
+                    c._sRight = el.GetAttributeString("Right");
+                    _lstHeaderLines.Add(c);
+                }
+            }
+
+            if (passEl.Elements("FooterLines").Count() > 0)
+            {
+                XElement xEl = passEl.Element("FooterLines");
+                foreach (XElement el in xEl.Elements("HeaderFooterLine"))
+                {
+                    CHeaderFooterLine c = new CHeaderFooterLine();
+                    c._sLeft = el.GetAttributeString("Left");
+                    c._sCenter = el.GetAttributeString("Center");
+                    c._sRight = el.GetAttributeString("Right");
+                    _lstFooterLines.Add(c);
+                }
+            }
+
+            base.DoLoadAddlXML(passEl);
+        }
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+
+using Telsatra.IxvoTra.ALM.API.Exceptions;
+using Telsatra.IxvoTra.ALM.API.Interfaces;
+using Telsatra.IxvoTra.ALM.API.Models;
+using Telsatra.IxvoTra.ALM.API.Extensions;
+using Telsatra.IxvoTra.ALM.API.Interfaces.Ruleset;
+using Telsatra.IxvoTra.ALM.API.Models.ALMSchemaFields;
+using Telsatra.IxvoTra.ALM.Data;
+using Telsatra.IxvoTra.ALM.Data.COM;
+using Telsatra.IxvoTra.Core.API.Extensions;
+using Telsatra.IxvoTra.Core.API.Interfaces.Ruleset;
+using Telsatra.IxvoTra.Core.API.Models.Ruleset.ConsequenceParams;
+using Telsatra.IxvoTra.Core.Ruleset;
+
+using Telsatra.CoreReporting;
+using Telsatra.CoreReporting.Interfaces;
+using Telsatra.OpenXmlReporting;
+
+using Mercury.TD.Client.Ota.QC9;
+
+using Newtonsoft.Json;
+
+namespace Telsatra.IxvoTra.ALM.API.Ruleset.Reports
+{
+	/*----- class TestPlanReportOtaExtension -----*/
+
+	class TestPlanReportOtaExtension : IDataExtension   // TestPlanReportConsequence
+	{
+		public const string SHORT_DESC = "!PlugIn: OtaFunc1";
+		public const string LONG_DESC = "Sample Plug In Ota functionality";
+
+		private TDConnection otaTDConn = null;
+		private IALMSystemEntitySupport almSystemEntitySupport = null;	// e.g. ITestSystemEntitySupport, IRequirementSysEntitySupport
+		private TestPlanReportConsequence _ReportConsequence = null;
+		private TestPlanReportHelper _trh = null;
+
+		public TestPlanReportOtaExtension(TDConnection otaTDConn, IALMSystemEntitySupport almSystemEntitySupport)
+		{
+			this.otaTDConn = otaTDConn;
+			this.almSystemEntitySupport = almSystemEntitySupport;
+		}
+
+		/*----- method RunMethod ----------*/
+
+		public object RunMethod(object[] parameters)
+		{
+			if (parameters.Length != 1)
+			{
+				throw new ArgumentException("Incorrect number of parameters");
+			}
+
+			// Only the Integration client is supported; any other client type fails before a file
+			// is touched.
+			if (almSystemEntitySupport.ALMSystemSupport.ClientType != ALMClientType.Integration)
+			{
+				throw new InvalidOperationException("TestPlanReport is current not supported for non Integration Client");
+			}
+
+			// parameters must hold exactly one TestPlanReportConsequence; a different type throws
+			// InvalidCastException here.
+			_ReportConsequence = (TestPlanReportConsequence)parameters[0];
+
+			ITestSystemEntitySupport testSystemEntitySupport = (ITestSystemEntitySupport)almSystemEntitySupport;
+			Test otaTest = ((AlmTestData)testSystemEntitySupport.AlmTestData).GetOtaTest();
+			AbstractRulesetEntity test = (AbstractRulesetEntity)testSystemEntitySupport.RulesetContext.GetRulesetEntity("Test");
+			// Only the first state machine of the Test entity is used.
+			Core.API.Interfaces.Ruleset.IStateMachine sm = test.GetStateMachine(test.GetStateMachineNames()[0]);
+
+			// Report path is built as Personal folder + "Test_" + domain + "-" + project + "__" +
+			// id + "_" + name, with each name part passed through CleanFileName('-').
+			string baseName = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Test_" + otaTDConn.DomainName.CleanFileName('-') + "-" + otaTDConn.ProjectName.CleanFileName('-') + "__" + testSystemEntitySupport.Id + "_" + testSystemEntitySupport.Name.CleanFileName('-');
+			string reportName = baseName + ".docx";
+			int ctr = 0;
+			// File.Delete does not throw when the file is absent, so the loop ends once a name is
+			// free or removed; a name whose file is locked raises IOException and the next suffix
+			// is tried, e.g. Test_..._5_Login.docx, then _1, then _2. There is no upper bound on
+			// ctr.
+			while (true)
+			{
+				try
+				{
+					System.IO.File.Delete(reportName);
+				}
+				catch (System.IO.IOException)
+				{
+					ctr++;
+					reportName = baseName + "_" + ctr.ToString() + ".docx";
+					continue;
+				}
+
+				break;
+			}
+			
+			IReport report = WordReportFactory.CreateWordReport();
+			report.InitNewFile(reportName, true);
+
+			TestReportOptions trptOptions = new TestReportOptions
+			{
+				otaTDConn = otaTDConn,
+				almTestSystemEntitySupport = testSystemEntitySupport,
+				rulesetEntity = test,
+				lstHeaderLines = _ReportConsequence._lstHeaderLines,
+				lstFooterLines = _ReportConsequence._lstHeaderLines,
+				lstAddlTestFields = _ReportConsequence._lstAddlTestFields,
+				lstAddlStepFields = _ReportConsequence._lstAddlStepFields,
+				watermark = _ReportConsequence.GetParamValueBool("watermark"),
+			};
+
+			_trh = new TestPlanReportHelper(trptOptions, report);
+
+			// Header and footer go in first, then test info, then steps, so the steps follow the
+			// test fields in the document.
+			_trh.DoHeaderFooter(report);
+			_trh.DoTestInfo(report, otaTest, 1);
+			_trh.AddSteps(report, otaTest);
+
+			report.Close(false, "Password");
+			
+			// The caller gets the path actually written, which may carry a numeric suffix.
+			return reportName;
+		}
+	}
+}

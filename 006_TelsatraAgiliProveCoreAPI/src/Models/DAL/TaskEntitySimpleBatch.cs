@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
+using Newtonsoft.Json;
+using Telsatra.AgiliProve.Core.API.Interfaces.ServerTask;
+
+namespace Telsatra.AgiliProve.Core.API.Models.DAL
+{
+    public class TaskEntitySimpleBatch : ITaskEntitySimpleBatch
+    {
+        public long TotalRecords { get; set; }
+
+        public List<ITaskEntitySimple> TaskEntities { get; set; }
+
+        public TaskEntitySimpleBatch()
+        {
+            TaskEntities = new List<ITaskEntitySimple>();
+            TotalRecords = 0;
+        }
+
+        [JsonConstructor]
+        public TaskEntitySimpleBatch(int totalRecords, List<ITaskEntitySimple> auditRecords)
+        {
+            // The count is taken as int here even though the property is long.
+            TotalRecords = totalRecords;
+            // Json fills this from "auditRecords", so the property name in serialized data must
+            // match that parameter name, not TaskEntities.
+            TaskEntities = auditRecords.ConvertAll(o => o);
+
+        }
+    }
+}

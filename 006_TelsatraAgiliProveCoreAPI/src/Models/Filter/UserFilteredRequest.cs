@@ -1,0 +1,17 @@
+using Telsatra.AgiliProve.Core.API.Enums;
+using System.Collections.Generic;
+
+namespace Telsatra.AgiliProve.Core.API.Models.Filter
+{
+    public class UserFilteredRequest
+    {
+        /// <summary>
+        /// Null means no paging was requested.
+        /// </summary>
+        public PagedSearchDefinition PagedSearchDefinition { get; set; } = null;
+        /// <summary>
+        /// Filter values are untyped; each field's handler must cast them.
+        /// </summary>
+        public Dictionary<UserFilterField, object> FilterFields { get; set; } = new Dictionary<UserFilterField, object>();
+    }
+}

@@ -1,0 +1,11 @@
+using Telsatra.AgiliProve.Core.API.Interfaces;
+
+namespace Telsatra.AgiliProve.ALM.Data.Interfaces.SApiHelper
+{
+	public interface IDomainProject : IDataModel
+	{
+		string Domain { get; set; }
+        string Project { get; set; }
+        string Type { get; set; }
+	}
+}
