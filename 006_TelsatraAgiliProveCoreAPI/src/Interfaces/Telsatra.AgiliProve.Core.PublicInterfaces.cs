@@ -14,10 +14,8 @@ using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.ServerTask;
 using Telsatra.AgiliProve.Core.API.Interfaces.Sessions;
 using Telsatra.AgiliProve.Core.API.Models;
-using Telsatra.AgiliProve.Core.API.Models.MasterRuleset;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.AgiliProve.Core.API.Models.SystemWeb;
-using Telsatra.License;
 
 namespace Telsatra.AgiliProve.Core.API.Interfaces
 {
@@ -415,7 +413,7 @@ namespace Telsatra.AgiliProve.Core.API.Interfaces.DAL.Services
         /// Returns false when the file could not be opened; the out values then carry no stream or
         /// name.
         /// </summary>
-        Boolean GetFileStream(String refId, out System.IO.Stream outputStream, out string fileName);
+        Boolean GetFileStream(String refId, out global::System.IO.Stream outputStream, out string fileName);
         /// <summary>
         /// Stores a local file and returns the reference id used by the other calls.
         /// </summary>
