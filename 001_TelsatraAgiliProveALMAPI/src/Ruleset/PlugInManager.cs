@@ -8,7 +8,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.IO;
-using Telerik.WinControls.UI;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using log4net;
 using Telsatra.Analyzer.Log;

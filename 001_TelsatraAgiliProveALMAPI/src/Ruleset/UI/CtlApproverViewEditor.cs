@@ -8,7 +8,6 @@ using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.Core.API;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.Ruleset.Editor;
-using Telerik.WinControls;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
 {
