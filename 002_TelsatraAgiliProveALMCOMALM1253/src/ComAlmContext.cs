@@ -10,7 +10,7 @@ using Mercury.TD.Client.Ota.QC9;
 using log4net;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
-using Telsatra.AgiliProve.ALM.COM.AnalyzeLoggingSuport;
+using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.COM.Properties;
 
 
@@ -54,11 +54,11 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             // launch the log4net configure and watcher.
             //
 
-            string logDir = ((Assembly.GetExecutingAssembly().Location).getTextBeforeLast("\\"));
-            // The folder is the text before the last backslash of this assembly's location, so the
+            string logDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            // The folder is that of this assembly's location, so the
             // config must sit next to the DLL, for example C:\Tools\ALM.COM.dll gives
             // C:\Tools\log4net.config.
-            loggingConfigFile = logDir + "\\log4net.config";
+            loggingConfigFile = Path.Combine(logDir, "log4net.config");
             // The config file is watched, so edits to log4net.config beside the component take
             // effect without reloading it. Every construction reconfigures logging and overwrites
             // the static path shared by all instances.

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 
 using log4net;
-using Telsatra.AgiliProve.ALM.COM.AnalyzeLoggingSuport;
+using Telsatra.Analyzer.Log;
 
 
 
@@ -26,7 +26,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         /// <summary>
         /// Invokes the named public method on the wrapped engine instance.
         /// </summary>
-        public object ExecuteMethod(string methodName, object[] parameters)
+        public object ExecuteMethod(string methodName, params object[] parameters)
         {
             _logger.Trace("ExecuteMethod::methodName(" + methodName.LogParam() + ")  parameters(" + parameters.LogParam() + ")");
             // GetMethod finds a public method by name alone; when the engine type has overloads of

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 using Telsatra.AgiliProve.ALM.COM;
-using Telsatra.AgiliProve.ALM.COM.AnalyzeLoggingSuport;
+using Telsatra.Analyzer.Log;
 
 ///
 ///    Agili Prove(First) COM module for ALM 12.53

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Runtime.InteropServices;
 using Telsatra.AgiliProve.ALM.COM;
-using Telsatra.AgiliProve.ALM.COM.AnalyzeLoggingSuport;
+using Telsatra.Analyzer.Log;
 
 ///
 ///    Agili Prove(First) COM module for ALM 12.53

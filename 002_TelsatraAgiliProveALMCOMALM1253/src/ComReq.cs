@@ -1,4 +1,4 @@
-using Telsatra.AgiliProve.ALM.COM.AnalyzeLoggingSuport;
+using Telsatra.Analyzer.Log;
 
 namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
 {

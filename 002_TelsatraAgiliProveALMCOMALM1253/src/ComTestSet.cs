@@ -1,4 +1,4 @@
-using Telsatra.AgiliProve.ALM.COM.AnalyzeLoggingSuport;
+using Telsatra.Analyzer.Log;
 using System;
 
 namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
@@ -6,7 +6,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
     [AnalyzeLogging]
     [System.Runtime.InteropServices.ComVisible(true)]
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual)]
-    public class ComTestSet : Telsatra.AgiliProve.ALM.COM.ComBaseEntity
+    public class ComTestSet : ComBaseEntity
     {
         /// <summary>
         /// The logger is named after the declaring type, found by reflection, so it keeps matching

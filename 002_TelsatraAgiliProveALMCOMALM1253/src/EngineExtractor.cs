@@ -4,12 +4,11 @@ using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.IO.Compression;
-using Magic;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Diagnostics;
 using log4net;
-using Telsatra.AgiliProve.ALM.COM.AnalyzeLoggingSuport;
+using Telsatra.Analyzer.Log;
 
 //Change Namespace to Analyze & Specific Project Versions
 namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53

@@ -5,7 +5,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
     using System.Windows.Forms;
     using AgiliProve;
     using log4net;
-    using Telsatra.AgiliProve.ALM.COM.AnalyzeLoggingSuport;
+    using Telsatra.Analyzer.Log;
 
     [AnalyzeLogging()]
     [ComVisible(true)]
