@@ -15,6 +15,18 @@ namespace Telsatra.Analyzer.Log
             log.Logger.Log(typeof(Log4NetExtensions), Level.Trace, message, null);
         }
 
+        /// <summary>Logs at trace level; the message is built only when trace is enabled.</summary>
+        public static void Trace(this ILog log, Func<string> message)
+        {
+            if (log.Logger.IsEnabledFor(Level.Trace)) Trace(log, message());
+        }
+
+        /// <summary>The value as it stands in a log line, asked of a logger.</summary>
+        public static string LogParam(this ILog log, object param)
+        {
+            return LogParam(param);
+        }
+
         /// <summary>The value as it stands in a log line: "null" for none, else its text.</summary>
         public static string LogParam(this object param)
         {

@@ -94,17 +94,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 initAssemblyResolve();
 
 
-                //Save the incoming variables to local variables
-                otaTDConn = (TDConnection) objTDConn;
-                AlmHelper = AlmHelperFactory.Get(otaTDConn);
-                this.workflowScriptsVersion = workflowScriptsVersion;
-
-                CurrentProjectPUID = AlmHelper.GetProjectPUID();
-
-                TransactionLocks = new TransactionLocks(AlmHelper);
-
-                //If needed start up the connection
-                VerifyAgiliProveConnection(false);
+                Connect(objTDConn, workflowScriptsVersion);
 
                 //Build out the license info object
                 licInfo = new AgiliProveLogonLicense();
@@ -135,6 +125,55 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     return false;
                 }
 
+                return InitializeLicensed(plugInPath, isTool);
+            }
+            catch (UIActionResponseException uiActionResponseEx)
+            {
+                _logger.Warn("UIActionResponseExeption", uiActionResponseEx);
+                var handleResult = HandleUIActionResponse(uiActionResponseEx, "Req");
+                switch (handleResult)
+                {
+                    case HandleUIActionResult.FALSE:
+                    case HandleUIActionResult.TRUE:
+                    case HandleUIActionResult.CONTINUE:
+                        return false;
+                    default:
+                        throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uiActionResponseEx.UIActionResponse.Status.ToString()})", uiActionResponseEx);
+                }
+            }
+            catch (Exception exc)
+            {
+                _logger.Error("General Exception", exc);
+                throw;
+            }
+        }
+
+        /// <summary>Sets up the data layer over the host's connection and the AgiliProve server connection.</summary>
+        public void Connect(Object objTDConn, string workflowScriptsVersion)
+        {
+            //Save the incoming variables to local variables
+            otaTDConn = (TDConnection) objTDConn;
+            AlmHelper = AlmHelperFactory.Get(otaTDConn);
+            this.workflowScriptsVersion = workflowScriptsVersion;
+
+            CurrentProjectPUID = AlmHelper.GetProjectPUID();
+
+            TransactionLocks = new TransactionLocks(AlmHelper);
+
+            //If needed start up the connection
+            VerifyAgiliProveConnection(false);
+        }
+
+        /// <summary>
+        /// What follows a granted login licence: plug-ins, the ruleset, the engine version gate, the
+        /// entity supports and engines, and the ContextCanLogin rules.
+        /// </summary>
+        public bool InitializeLicensed(String plugInPath, bool isTool = false)
+        {
+            _logger.Trace($"InitializeLicensed::plugInPath({plugInPath.LogParam()})  isTool({isTool.LogParam()})");
+
+            try
+            {
                 var filepath = System.Reflection.Assembly.GetExecutingAssembly().Location.GetTextBeforeLast("\\");
                 log4net.Config.XmlConfigurator.Configure(new FileInfo(filepath + "\\log4net.config"));
                 _logger.Fatal($"Not Fatal: Current Engine files are located here: {filepath}");
@@ -338,9 +377,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 var handleResult = HandleUIActionResponse(uiActionResponseEx, "Req");
                 switch (handleResult)
                 {
-                    case HandleUIActionResult.StopProcessing:
-                    case HandleUIActionResult.Completed:
-                    case HandleUIActionResult.ReRun:
+                    case HandleUIActionResult.FALSE:
+                    case HandleUIActionResult.TRUE:
+                    case HandleUIActionResult.CONTINUE:
                         return false;
                     default:
                         throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uiActionResponseEx.UIActionResponse.Status.ToString()})", uiActionResponseEx);
@@ -379,7 +418,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         }
 
 
-        private bool CanLogin()
+        public bool CanLogin()
         {
             _logger.Trace($"CanLogin::");
 
@@ -401,11 +440,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     var handleResult = HandleUIActionResponse(uiActionResponseEx, "Req");
                     switch (handleResult)
                     {
-                        case HandleUIActionResult.Completed:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.StopProcessing:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.ReRun:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uiActionResponseEx.UIActionResponse.Status.ToString()})", uiActionResponseEx);
@@ -452,11 +491,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     var handleResult = HandleUIActionResponse(uiActionResponseEx, "Req");
                     switch (handleResult)
                     {
-                        case HandleUIActionResult.Completed:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.StopProcessing:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.ReRun:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uiActionResponseEx.UIActionResponse.Status.ToString()})", uiActionResponseEx);
@@ -628,7 +667,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             return null;
         }
 
-        public ALMClientType ClientType => ALMClientType.ALMIntegration;
+        public ALMClientType ClientType => ALMClientType.HPINTEGRATION;
 
         public void VerifyAgiliProveConnection(bool force = false)
         {
@@ -822,19 +861,19 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             switch (uiActionResponseException.UIActionResponse.Status)
             {
-                case UIActionResponseType.UIResponse:
-                    if (!ShowUI(uiActionResponseException.UIActionResponse)) return HandleUIActionResult.StopProcessing;
-                    return HandleUIActionResult.ReRun;
-                case UIActionResponseType.ShowMessage:
+                case UIActionResponseType.NeedsInfoUI:
+                    if (!ShowUI(uiActionResponseException.UIActionResponse)) return HandleUIActionResult.FALSE;
+                    return HandleUIActionResult.CONTINUE;
+                case UIActionResponseType.FailedShowMessage:
                     DetailsMessageBox.Show(uiActionResponseException.UIActionResponse);
-                    return HandleUIActionResult.StopProcessing;
-                case UIActionResponseType.Success:
-                    if (((IALMSystemEntitySupport)(object)rulesetContext.GetRulesetEntity(almModule)).DontRunALMDefaultBehavior) return HandleUIActionResult.StopProcessing;
-                    return HandleUIActionResult.Completed;
+                    return HandleUIActionResult.FALSE;
+                case UIActionResponseType.Complete:
+                    if (((IALMSystemEntitySupport)(object)rulesetContext.GetRulesetEntity(almModule)).DontRunALMDefaultBehavior) return HandleUIActionResult.FALSE;
+                    return HandleUIActionResult.TRUE;
                 case UIActionResponseType.CustomUI:
                     return ShowCustomUI(uiActionResponseException.UIActionResponse, almModule);
-                case UIActionResponseType.Failed:
-                    return HandleUIActionResult.StopProcessing;
+                case UIActionResponseType.FailedSilent:
+                    return HandleUIActionResult.FALSE;
                 default:
                     throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uiActionResponseException.UIActionResponse.Status.ToString()})", uiActionResponseException);
             }
@@ -865,12 +904,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             var customUI = (ICustomUI)Activator.CreateInstance(customUIType);
             customUI.Setup(otaTDConn, rulesetContext, almModule, parameters);
 
-            if (customUI.ShowDialog() == CustomDialogResult.OK)
+            if (customUI.ShowDialog() == CustomDialogResult.Success)
             {
-                return HandleUIActionResult.ReRun;
+                return HandleUIActionResult.CONTINUE;
             }
 
-            return HandleUIActionResult.StopProcessing;
+            return HandleUIActionResult.FALSE;
         }
 
         private bool ShowUI(IUIActionResponse uiActionResponse)

@@ -30,7 +30,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         {
             _logger.Trace($"HandleUIActionResponseException::ex({ex.LogParam()})");
             // Successful responses are dropped without a dialog; only other statuses are shown.
-            if (ex.UIActionResponse.Status != UIActionResponseType.Success)
+            if (ex.UIActionResponse.Status != UIActionResponseType.Complete)
             {
                 DetailsMessageBox.Show(ex.UIActionResponse);
             }

@@ -89,7 +89,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 {
                     // Set the variable that rules will use to determine how many items are selected when running the action
                     ComponentRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount",
-                        ActiveTreeSelection.Count.ToString(), RulesetVarType.Library);
+                        ActiveTreeSelection.Count.ToString(), RulesetVarType.Local);
 
                     // Determine how something was selected in the UI - user could have selected one or several items (step, is folder) 
                     var paramList = new StringBuilder();
@@ -132,7 +132,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     // The IDs keep the order in which the selection enumerates them.
                     ComponentRulesetEntity.RulesetContext.SetVariable(
                         "ActiveSelectionIds", paramList.ToString(),
-                        RulesetVarType.Library
+                        RulesetVarType.Local
                     );
                 }
 
@@ -140,7 +140,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     .ExecuteALMAction("Component", actionName);
 
                 // Clean up library variables
-                ComponentRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Library);
+                ComponentRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
 
                 // Update collections that we want to track changes to - do this after all rule execution
                 // Since lengthy rule's might only update changes at "ALM Action Succeeded" time - even if they are transaction-ized

@@ -78,7 +78,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 string OTA_Output_ComponentFolder_Fields = null;
                 // The folder's field collection is turned into the string form that the entity
                 // support setup expects. This must happen before setup.
-                SetupComponentFolderFields(this, ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
+                SetupComponentFolderFields(ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
 
                 // The entity support must point at this folder before the rules run, otherwise the
                 // check would use the context left by the previous event.
@@ -124,7 +124,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 string OTA_Output_ComponentFolder_Fields = null;
                 // Same ordering as the check: build the folder fields, set up the context, then
                 // reset the rules before firing FieldChange.
-                SetupComponentFolderFields(this, ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
+                SetupComponentFolderFields(ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
 
                 almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(OTA_Output_ComponentFolder_Fields, false);
 
@@ -158,7 +158,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             try
             {
                 string OTA_Output_ComponentFolder_Fields = null;
-                SetupComponentFolderFields(this, ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
+                SetupComponentFolderFields(ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
 
                 // Setup Component System Context for ComponentFolder
                 almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(OTA_Output_ComponentFolder_Fields, false);

@@ -43,7 +43,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // The order matters: the component is set up from the incoming fields and local
                 // rule variables are cleared before the rules are asked, so no state from an
                 // earlier call leaks in.
-                SetupComponentFields(this, Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string folder_name, out string comp_description, out string status);
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string folder_name, out string comp_description, out string status);
                 almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(folder_name, comp_description, status, false);
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 var canChange = almContext.ComponentSystemEntitySupport.FieldCanChange(fieldName, newValue);
@@ -77,7 +77,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                SetupComponentFields(this, Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string folder_name, out string comp_description, out string status);
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string folder_name, out string comp_description, out string status);
                 almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(folder_name, comp_description, status, false);
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 almContext.ComponentSystemEntitySupport.FieldChange(fieldName);

@@ -247,7 +247,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 if (almContext.ComponentSystemEntitySupport.IsVersionControl() && !fieldName.Equals("CO_FOLDER_ID"))
                 {
                     bool isComponentReserved = false;
-                    almContext.ComponentSystemEntitySupport.CheckOut("", true, ref isComponentReserved);
+                    almContext.ComponentSystemEntitySupport.CheckOut("", true, out isComponentReserved);
                 }
 
                 // Local ruleset variables are cleared after the component is set up and before

@@ -359,7 +359,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 if (ActiveTreeSelection != null)
                 {
-                    DefectRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount", ActiveTreeSelection.Count.ToString(), RulesetVarType.EulerVar);
+                    DefectRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount", ActiveTreeSelection.Count.ToString(), RulesetVarType.Local);
 
                     StringBuilder strbuild = new StringBuilder();
                     String strDelim = "";
@@ -370,14 +370,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                         strbuild.Append(strDelim + iBug.ID.ToString());
                         strDelim = ",";
                     }
-                    DefectRulesetEntity.RulesetContext.SetVariable("ActiveSelectionIds", strbuild.ToString(), RulesetVarType.EulerVar);
+                    DefectRulesetEntity.RulesetContext.SetVariable("ActiveSelectionIds", strbuild.ToString(), RulesetVarType.Local);
                 }
 
                 bool retVal = ((DefectRulesetEntity)almContext.RulesetContext.GetRulesetEntity("Defect")).ExecuteALMAction("Defect", actionName);
 
                 // Only the count variable is removed after the action; ActiveSelectionIds stays
                 // set until it is overwritten or cleared by other code.
-                DefectRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.EulerVar);
+                DefectRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
                 UpdateDefectFieldsCollections("Defect");
 
                 IntegrationHelper.DoPostProcessing(almContext);

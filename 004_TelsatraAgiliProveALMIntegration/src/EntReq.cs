@@ -178,7 +178,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 if (((ISystemEntitySupportLockable)almContext.RequirementSystemEntitySupport).IsVersionControl() && !fieldName.Equals("RQ_FATHER_ID"))
                 {
                     bool suspectFlagMsgShow = false;
-                    ((ISystemEntitySupportLockable)almContext.RequirementSystemEntitySupport).CheckOut("", true, ref suspectFlagMsgShow);
+                    ((ISystemEntitySupportLockable)almContext.RequirementSystemEntitySupport).CheckOut("", true, out suspectFlagMsgShow);
                 }
 
                 ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
@@ -443,7 +443,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // action run. When nothing is selected in the tree, neither variable is set.
                 if (ActiveTreeSelection != null)
                 {
-                    ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.SetVariable("ActiveSelectionCount", ActiveTreeSelection.Count.ToString(), RulesetVarType.Temporary);
+                    ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.SetVariable("ActiveSelectionCount", ActiveTreeSelection.Count.ToString(), RulesetVarType.Local);
 
                     var sbReqId = new System.Text.StringBuilder();
                     String reqIdComma = "";
@@ -456,14 +456,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                         sbReqId.Append(idItem.ID);
                         reqIdComma = ",";
                     }
-                    ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.SetVariable("ActiveSelectionIds", sbReqId.ToString(), RulesetVarType.Temporary);
+                    ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.SetVariable("ActiveSelectionIds", sbReqId.ToString(), RulesetVarType.Local);
                 }
 
                 // The ruleset entity is looked up by name here rather than taken from this
                 // instance's own field.
                 bool actionCanExecute = ((RequirementRulesetEntity)almContext.RulesetContext.GetRulesetEntity("Req")).ExecuteALMAction("Req", actionName);
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Temporary);
+                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
 
 
                 AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);

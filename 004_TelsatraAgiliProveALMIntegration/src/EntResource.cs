@@ -139,7 +139,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 if (((ISystemEntitySupportLockable)almContext.ResourceSystemEntitySupport).IsVersionControl() && !fieldName.Equals("RSC_PARENT_ID"))
                 {
                     bool isChkOut = false;
-                    ((ISystemEntitySupportLockable)almContext.ResourceSystemEntitySupport).CheckOut("",true, ref isChkOut);
+                    ((ISystemEntitySupportLockable)almContext.ResourceSystemEntitySupport).CheckOut("",true, out isChkOut);
                 }
                 (ResourceRulesetEntity).RulesetContext.ResetLocalVariables();
                 // The rules' verdict is returned only after the screen fields and post-processing

@@ -709,14 +709,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             }
           }
 
-          ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.SetVariable("ActiveSelectionIds", activeIds.ToString(), RulesetVarType.RulesetSpecified);
-          ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.SetVariable("ActiveSelectionCount", count.ToString(), RulesetVarType.RulesetSpecified);
+          ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.SetVariable("ActiveSelectionIds", activeIds.ToString(), RulesetVarType.Local);
+          ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.SetVariable("ActiveSelectionCount", count.ToString(), RulesetVarType.Local);
         }
 
         // Processes
         bool result = ((Telsatra.AgiliProve.ALM.API.Ruleset.RunRulesetEntity)almContext.RulesetContext.GetRulesetEntity("Run")).ExecuteALMAction("Run", actionName);
 
-        ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.RulesetSpecified);
+        ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
 
         this.UpdateRunFieldsCollections("Run");
         IntegrationHelper.DoPostProcessing(almContext);

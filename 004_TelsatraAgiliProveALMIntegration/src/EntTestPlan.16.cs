@@ -37,7 +37,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         [FieldsParameter("TestFolder_Fields,Test_Fields,DesignStep_Fields,TestConfig_Fields,TestParam_Fields")]
         public void TestParams_MoveTo(dynamic TestFolder_Fields, dynamic Test_Fields, dynamic DesignStep_Fields, dynamic TestConfig_Fields, dynamic TestParam_Fields)
         {
-            _logger.Trace(string.Format("TestParams_MoveTo::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})", TestFolder_Fields.LogFields(), Test_Fields.LogFields(), DesignStep_Fields.LogFields(), TestConfig_Fields.LogFields(), TestParam_Fields.LogFields()));
+            _logger.Trace(string.Format("TestParams_MoveTo::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})", ObjectExtensions.LogFields(TestFolder_Fields), ObjectExtensions.LogFields(Test_Fields), ObjectExtensions.LogFields(DesignStep_Fields), ObjectExtensions.LogFields(TestConfig_Fields), ObjectExtensions.LogFields(TestParam_Fields)));
             try
             {
                 // Marks this event as not a folder event before the context is set up.
@@ -76,11 +76,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         public bool TestParams_FieldCanChange(dynamic TestFolder_Fields, dynamic Test_Fields, dynamic DesignStep_Fields, dynamic TestConfig_Fields, dynamic TestParam_Fields, string fieldName, dynamic newDynamicValue)
         {
             _logger.Trace(string.Format("TestParams_FieldCanChange::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})  fieldName({5})  newDynamicValue(newDynamicValue-dynamic)", 
-                TestFolder_Fields.LogFields()
-                , Test_Fields.LogFields()
-                , DesignStep_Fields.LogFields()
-                , TestConfig_Fields.LogFields()
-                , TestParam_Fields.LogFields()
+                ObjectExtensions.LogFields(TestFolder_Fields)
+                , ObjectExtensions.LogFields(Test_Fields)
+                , ObjectExtensions.LogFields(DesignStep_Fields)
+                , ObjectExtensions.LogFields(TestConfig_Fields)
+                , ObjectExtensions.LogFields(TestParam_Fields)
                 , fieldName.LogParam()
                 ));
             string newValue = "";

@@ -26,7 +26,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string AgiliProveFolderPath, out string AgiliProveTestId, out string testStep, out string AgiliProveTestTestParam);
                 // Setup must run first, with dialogAlreadyStarted false, because the rules below
                 // read the test context it loads from these field sets.
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(AgiliProveFolderPath, AgiliProveTestId, testStep, AgiliProveTestTestParam, dialogAlreadyStarted: false);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(AgiliProveFolderPath, AgiliProveTestId, testStep, AgiliProveTestTestParam, false);
 
                 // Clear the ruleset's local variables before running rules, so values left by an
                 // earlier event are not carried into this one.
@@ -38,7 +38,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 UpdateTestFieldsCollections("Test");
 
                 //Handle server communication and display of results
-                almContext.DoPostProcessing();
+                IntegrationHelper.DoPostProcessing(almContext);
             }
             catch (UIActionResponseException exception)
             {
@@ -63,7 +63,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             try
             {
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string AgiliProveFolderPath, out string AgiliProveTestId, out string testStep, out string AgiliProveTestTestParam);
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(AgiliProveFolderPath, AgiliProveTestId, testStep, AgiliProveTestTestParam, dialogAlreadyStarted: false);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(AgiliProveFolderPath, AgiliProveTestId, testStep, AgiliProveTestTestParam, false);
 
                 // Reset before the rules run, as in Test_FieldChange.
                 this.TestRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -74,7 +74,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 UpdateTestFieldsCollections("Test");
 
                 //Handle server communication and display of results
-                almContext.DoPostProcessing();
+                IntegrationHelper.DoPostProcessing(almContext);
             }
             catch (UIActionResponseException exception)
             {

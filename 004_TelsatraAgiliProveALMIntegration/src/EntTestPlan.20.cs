@@ -60,7 +60,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
         if (ActiveTreeSelection != null)
         {
-          TestRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount", ActiveTreeSelection.Count.ToString(), RulesetVarType.System);
+          TestRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount", ActiveTreeSelection.Count.ToString(), RulesetVarType.Local);
 
           var active = new StringBuilder();
           var sep = "";
@@ -86,7 +86,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             }
           }
 
-          TestRulesetEntity.RulesetContext.SetVariable("ActiveSelectionIds", active.ToString(), RulesetVarType.System);
+          TestRulesetEntity.RulesetContext.SetVariable("ActiveSelectionIds", active.ToString(), RulesetVarType.Local);
         }
 
         // The result of the rules is the return value, but only after fields are refreshed and
@@ -94,7 +94,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         bool exitcode = ((TestRulesetEntity) almContext.RulesetContext.GetRulesetEntity("Test")).ExecuteALMAction("Test", actionName);
 
         // Only the count is removed here, so ActiveSelectionIds stays set until the next reset.
-        TestRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.System);
+        TestRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
 
         if (isFolder && ! isNewTestDialog)
         {

@@ -175,7 +175,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 if (((ISystemEntitySupportLockable)almContext.TestSystemEntitySupport).IsVersionControl() && !fieldName.Equals("TS_SUBJECT"))
                 {
                     bool alreadyCheckedOut = false;
-                    ((ISystemEntitySupportLockable)almContext.TestSystemEntitySupport).CheckOut("", true, ref alreadyCheckedOut);
+                    ((ISystemEntitySupportLockable)almContext.TestSystemEntitySupport).CheckOut("", true, out alreadyCheckedOut);
                 }
                 // Local rule variables are cleared before FieldCanChange runs, so values set by an
                 // earlier event do not leak into this evaluation.

@@ -117,14 +117,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 almContext.RulesetContext.ResetLocalVariables();
                 // This is set after the reset, so the rules read the ids passed to this call
                 // rather than an earlier value.
-                almContext.RulesetContext.SetVariable("TestIds", TestIds, RulesetVarType.Input);
+                almContext.RulesetContext.SetVariable("TestIds", TestIds, RulesetVarType.Local);
                 bool result = almContext.TestSetSystemEntitySupport.CanAddTests();
                 UpdateTestLabFieldsCollections("TestSet");
                 IntegrationHelper.DoPostProcessing(almContext);
                 // The input variable is removed only after post-processing, so both the rule set
                 // and post-processing still see it. On an exception this line is skipped, and the
                 // variable stays until a later reset or removal.
-                almContext.RulesetContext.RemoveVariable("TestIds", RulesetVarType.Input);
+                almContext.RulesetContext.RemoveVariable("TestIds", RulesetVarType.Local);
                 return result;
             }
             catch (UIActionResponseException exc)
@@ -157,11 +157,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 almContext.RulesetContext.ResetLocalVariables();
                 // The variable name differs from the add case, so rules for removal read
                 // TSTestIds, not TestIds.
-                almContext.RulesetContext.SetVariable("TSTestIds", TSTestIds, RulesetVarType.Input);
+                almContext.RulesetContext.SetVariable("TSTestIds", TSTestIds, RulesetVarType.Local);
                 bool result = almContext.TestSetSystemEntitySupport.CanRemoveTests();
                 UpdateTestLabFieldsCollections("TestSet");
                 IntegrationHelper.DoPostProcessing(almContext);
-                almContext.RulesetContext.RemoveVariable("TSTestIds", RulesetVarType.Input);
+                almContext.RulesetContext.RemoveVariable("TSTestIds", RulesetVarType.Local);
                 return result;
             }
             catch (UIActionResponseException exc)

@@ -21,7 +21,7 @@ using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.EntityAttributes;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Inferfaces.Data;
+using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.Logging.Support;
 using Mercury.TD.Client.Ota.QC9;
@@ -71,7 +71,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // them.
                 if (ActiveTreeSelection != null)
                 {
-                    TestSetRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount", (ActiveTreeSelection.Count).ToString());
+                    TestSetRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount", (ActiveTreeSelection.Count).ToString(), RulesetVarType.Local);
 
                     StringBuilder ActiveSelectionIds = new StringBuilder();
                     string seperator = "";
@@ -101,7 +101,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                             seperator = ",";
                         }
 
-                    TestSetRulesetEntity.RulesetContext.SetVariable("ActiveSelectionIds", ActiveSelectionIds.ToString());
+                    TestSetRulesetEntity.RulesetContext.SetVariable("ActiveSelectionIds", ActiveSelectionIds.ToString(), RulesetVarType.Local);
                 }
 
                 // Only this call's outcome decides whether the action may run; every failure path
@@ -109,7 +109,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 result = ((TestSetRulesetEntity)almContext.RulesetContext.GetRulesetEntity("TestSet")).ExecuteALMAction("TestSet", actionName);
 
                 // Only the count is removed after the run; the IDs stay set until the next reset.
-                TestSetRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount");
+                TestSetRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
 
                 if (isFolder)
                 {

@@ -17,7 +17,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.ClientDialog
         public static void Show(IUIActionResponse uiActionResponse)
         {
             var style = DetailsMessageBoxStyle.Error;
-            if (uiActionResponse.Status != UIActionResponseType.ERROR)
+            if (uiActionResponse.Status != UIActionResponseType.UnhandledException)
                 style = DetailsMessageBoxStyle.Info;
 
             Show(title: uiActionResponse.Name,

@@ -609,29 +609,29 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         {
             _logger.Trace("GetDiffType::");
             // The entity itself is reported first: a direct difference, or having no compare
-            // object at all, counts as diffed. Only after that is a difference in any child
-            // reported as decendent.
+            // object at all, counts as DIFFERENT. Only after that is a difference in any child
+            // reported as CHILD_DIFF.
             if ((IsDiff) || (HasCompareObject() == false))
-                return DiffType.diffed;
+                return DiffType.DIFFERENT;
             foreach (IExecutableSupport o in this.executableSupports.Values)
             {
-                if (((IDiff)o).GetDiffType() != DiffType.none)
-                    return DiffType.decendent;
+                if (((IDiff)o).GetDiffType() != DiffType.SAME)
+                    return DiffType.CHILD_DIFF;
             }
-            if (((IDiff)this.FieldMapping).GetDiffType() != DiffType.none)
-                return DiffType.decendent;
+            if (((IDiff)this.FieldMapping).GetDiffType() != DiffType.SAME)
+                return DiffType.CHILD_DIFF;
             foreach (IStateMachine sm in this.stateMachines)
             {
-                if (((IDiff)sm).GetDiffType() != DiffType.none)
-                    return DiffType.decendent;
+                if (((IDiff)sm).GetDiffType() != DiffType.SAME)
+                    return DiffType.CHILD_DIFF;
             }
             foreach (IAction action in this.ActionList)
             {
-                if (((IDiff)action).GetDiffType() != DiffType.none)
-                    return DiffType.decendent;
+                if (((IDiff)action).GetDiffType() != DiffType.SAME)
+                    return DiffType.CHILD_DIFF;
             }
-            // none is reached only when the entity and every child report none.
-            return DiffType.none;
+            // SAME is reached only when the entity and every child report SAME.
+            return DiffType.SAME;
         }
 
         public virtual void ClearCompareObject()

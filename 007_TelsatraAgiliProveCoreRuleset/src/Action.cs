@@ -188,12 +188,12 @@ namespace Telsatra.AgiliProve.Core.Ruleset {
             // An action counts as new if it was marked different or was never paired. It counts as
             // changed only when its own hash matches but its support differs.
             if (IsDiff || !HasCompareObject()) {
-                return DiffType.NewItem;
+                return DiffType.DIFFERENT;
             }
-            if (this.ExecutableSupport.GetDiffType() != DiffType.None) {
-                return DiffType.Changed;
+            if (this.ExecutableSupport.GetDiffType() != DiffType.SAME) {
+                return DiffType.CHILD_DIFF;
             }
-            return DiffType.None;
+            return DiffType.SAME;
         }
         public virtual IDiff CompareObject {
             get { return compareObject; }
@@ -212,7 +212,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset {
             _logger.Trace("search::oSearchType(" + oSearchType.LogParam() + ")  sSearch(" + sSearch.LogParam() + ")");
             bool bRet = false;
             // Only Basic search is handled. Any other SearchType returns false.
-            if (oSearchType == SearchType.Basic) {
+            if (oSearchType == SearchType.TEXT) {
                 // The three fields are matched case-insensitively, and the first hit returns true
                 // at once.
                 if (Name.Contains(sSearch, System.StringComparison.OrdinalIgnoreCase)) {

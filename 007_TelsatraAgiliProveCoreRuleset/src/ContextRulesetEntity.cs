@@ -140,17 +140,17 @@ namespace Telsatra.AgiliProve.Core.Ruleset {
         public override DiffType GetDiffType() {
             _logger.Trace("GetDiffType::");
             if (IsDiff || !HasCompareObject()) {
-                return DiffType.NewItem;
+                return DiffType.DIFFERENT;
             }
 
             // The first support that reports any difference makes the whole entity Changed.
             foreach (IExecutableSupport x in executableSupports.Values) {
-                if (x.GetDiffType() != DiffType.None) {
-                    return DiffType.Changed;
+                if (x.GetDiffType() != DiffType.SAME) {
+                    return DiffType.CHILD_DIFF;
                 }
             }
 
-            return DiffType.None;
+            return DiffType.SAME;
         }
         public override IDiff CompareObject {
             get { return compareObject; }

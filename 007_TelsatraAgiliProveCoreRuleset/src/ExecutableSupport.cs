@@ -365,7 +365,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
       // No compare object counts as Different, so calling this before DoCompare never returns
       // None.
       if (IsDiff || !HasCompareObject())
-        return DiffType.Different;
+        return DiffType.DIFFERENT;
 
       foreach (IRule rule in Rules)
       {
@@ -374,13 +374,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         // ends the search.
         if (compareObject.Rules.FirstOrDefault(m => m.UID.Equals(rule.UID)) != null)
         {
-          if (rule.GetDiffType() == DiffType.None)
+          if (rule.GetDiffType() == DiffType.SAME)
             continue;
-          return DiffType.Child;
+          return DiffType.CHILD_DIFF;
         }
         else
         {
-          return DiffType.Child;
+          return DiffType.CHILD_DIFF;
         }
       }
 
@@ -388,13 +388,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset
       {
         if (compareObject.Verifications.FirstOrDefault(m => m.UID.Equals(verification.UID)) != null)
         {
-          if (verification.GetDiffType() == DiffType.None)
+          if (verification.GetDiffType() == DiffType.SAME)
             continue;
-          return DiffType.Child;
+          return DiffType.CHILD_DIFF;
         }
         else
         {
-          return DiffType.Child;
+          return DiffType.CHILD_DIFF;
         }
       }
 
@@ -402,17 +402,17 @@ namespace Telsatra.AgiliProve.Core.Ruleset
       {
         if (compareObject.Consequences.FirstOrDefault(m => m.UID.Equals(consequence.UID)) != null)
         {
-          if (consequence.GetDiffType() == DiffType.None)
+          if (consequence.GetDiffType() == DiffType.SAME)
             continue;
-          return DiffType.Child;
+          return DiffType.CHILD_DIFF;
         }
         else
         {
-          return DiffType.Child;
+          return DiffType.CHILD_DIFF;
         }
       }
 
-      return DiffType.None;
+      return DiffType.SAME;
     }
 
     /// <summary>

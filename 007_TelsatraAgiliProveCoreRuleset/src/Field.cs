@@ -291,14 +291,14 @@ namespace Telsatra.AgiliProve.Core.Ruleset {
             // A field that differs or was never compared counts as New, and its children are not
             // checked. Otherwise any child that is not Same makes the whole field Modified.
             if (IsDiff || !HasCompareObject()) {
-                return DiffType.New;
+                return DiffType.DIFFERENT;
             }
 
-            if (Visible.GetDiffType() != DiffType.Same) return DiffType.Modified;
-            if (Editable.GetDiffType() != DiffType.Same) return DiffType.Modified;
-            if (FieldCanChange.GetDiffType() != DiffType.Same) return DiffType.Modified;
-            if (FieldChange.GetDiffType() != DiffType.Same) return DiffType.Modified;
-            return DiffType.Same;
+            if (Visible.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            if (Editable.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            if (FieldCanChange.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            if (FieldChange.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            return DiffType.SAME;
         }
 
         public virtual IDiff CompareObject {

@@ -404,20 +404,20 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 			// changed.
 			if (IsDiff || !HasCompareObject())
 			{
-				return API.Enums.DiffType.New;
+				return API.Enums.DiffType.DIFFERENT;
 			}
-			if (DefaultEditable.GetDiffType() != API.Enums.DiffType.None)
+			if (DefaultEditable.GetDiffType() != API.Enums.DiffType.SAME)
 			{
-				return API.Enums.DiffType.Modified;
+				return API.Enums.DiffType.CHILD_DIFF;
 			}
 			foreach (IField fld in Fields.Values.OrderBy(m => m.MapName)) 
 			{
-				if (fld.GetDiffType() != API.Enums.DiffType.None)
+				if (fld.GetDiffType() != API.Enums.DiffType.SAME)
 				{
-					return API.Enums.DiffType.Modified;
+					return API.Enums.DiffType.CHILD_DIFF;
 				}
 			}
-			return API.Enums.DiffType.None;
+			return API.Enums.DiffType.SAME;
 		}
 
 		public virtual IDiff CompareObject

@@ -1,6 +1,5 @@
 namespace Telsatra.AgiliProve.Core.Ruleset
 {
-    using Telsatra.AgiliProve.Core.API.Dates;
     using System;
     using System.Xml;
     using System.Text;
@@ -69,7 +68,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             _logger.Trace($"{nameof(InitializeEnvironemnt)}::");
             foreach (IProjectParam param in projectParams)
             {
-                rulesetContext.SetVariable(param.VarName, param.DefaultValue, RulesetVarType.Generic);
+                rulesetContext.SetVariable(param.VarName, param.DefaultValue, RulesetVarType.Global);
             }
 
             return true;
@@ -96,13 +95,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             dialog.CancelAction = "";
             // The submit action is the name currently stored in the Execution variable
             // "uiActionName".
-            dialog.SubmitAction = rulesetContext.GetVariable("uiActionName", RulesetVarType.Execution);
+            dialog.SubmitAction = rulesetContext.GetVariable("uiActionName", RulesetVarType.Transaction);
 
             foreach (IProjectParam param in projectParams)
             {
                 switch (param.ParamType)
                 {
-                    case ParamType.ptBool:
+                    case ParamType.Checkbox:
                         API.Models.Ruleset.UIControl.CheckBoxInput checkInput = new API.Models.Ruleset.UIControl.CheckBoxInput();
                         checkInput.Label = param.Label;
                         // For a bool parameter AddlInfo holds "checked,unchecked", e.g. "Y,N"
@@ -112,14 +111,14 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         checkInput.SubmitVariable = param.VarName;
                         dialog.Controls.Add(checkInput);
                         break;
-                    case ParamType.ptString:
+                    case ParamType.Text:
                         API.Models.Ruleset.UIControl.TextInput textInput = new API.Models.Ruleset.UIControl.TextInput();
                         textInput.Label = param.Label;
                         // A value already in the context takes precedence over the default, so the
                         // dialog shows what was last entered.
-                        if (rulesetContext.VariableExists(param.VarName, RulesetVarType.Generic))
+                        if (rulesetContext.VariableExists(param.VarName, RulesetVarType.Global))
                         {
-                            textInput.Text = rulesetContext.GetVariable(param.VarName, RulesetVarType.Generic);
+                            textInput.Text = rulesetContext.GetVariable(param.VarName, RulesetVarType.Global);
                         }
                         else
                         {
@@ -128,13 +127,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         textInput.SubmitVariable = param.VarName;
                         dialog.Controls.Add(textInput);
                         break;
-                    case ParamType.ptDropDown:
+                    case ParamType.DropDown:
                         API.Models.Ruleset.UIControl.DropDownInput dropDownInput = new API.Models.Ruleset.UIControl.DropDownInput();
                         dropDownInput.Label = param.Label;
                         dropDownInput.DropDownItems = param.AddlInfo;
-                        if (rulesetContext.VariableExists(param.VarName, RulesetVarType.Generic))
+                        if (rulesetContext.VariableExists(param.VarName, RulesetVarType.Global))
                         {
-                            dropDownInput.SelectedItem = rulesetContext.GetVariable(param.VarName, RulesetVarType.Generic);
+                            dropDownInput.SelectedItem = rulesetContext.GetVariable(param.VarName, RulesetVarType.Global);
                         }
                         else
                         {
@@ -352,17 +351,17 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         public virtual DiffType GetDiffType()
         {
             _logger.Trace($"{nameof(GetDiffType)}::");
-            if (this.IsDiff || !this.HasCompareObject()) { return DiffType.New; }
+            if (this.IsDiff || !this.HasCompareObject()) { return DiffType.DIFFERENT; }
 
             foreach (IProjectParamRuleset projectParam in this.projectParams)
             {
-                if (projectParam.GetDiffType() != DiffType.None)
+                if (projectParam.GetDiffType() != DiffType.SAME)
                 {
-                    return DiffType.Changed;
+                    return DiffType.CHILD_DIFF;
                 }
 
             }
-            return DiffType.None;
+            return DiffType.SAME;
         }
 
 

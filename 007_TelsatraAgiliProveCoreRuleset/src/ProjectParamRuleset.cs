@@ -1,6 +1,5 @@
 namespace Telsatra.AgiliProve.Core.Ruleset
 {
-    using Telsatra.AgiliProve.Core.API.Dates;
     using System;
     using System.Xml;
     using System.Text;
@@ -167,9 +166,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
         public virtual DiffType GetDiffType()
         {
-            if (this.IsDiff || !this.HasCompareObject()) { return DiffType.New; }
+            if (this.IsDiff || !this.HasCompareObject()) { return DiffType.DIFFERENT; }
 
-            return DiffType.None;
+            return DiffType.SAME;
         }
 
 

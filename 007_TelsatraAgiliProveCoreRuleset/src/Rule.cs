@@ -3,7 +3,6 @@ using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Helpers;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.Logging.Support;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -345,19 +344,19 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             // A rule that was never compared, or whose own details differ, reports Missing rather
             // than Diff.
             if (this.IsDiff || this.compareObject == null)
-                return DiffType.Missing;
+                return DiffType.DIFFERENT;
             
 
             //Now check inside the conditions for a diff
 
             foreach (IDiff diff in this.Conditions)
             {
-                if (diff.GetDiffType() != DiffType.Same)
-                    return DiffType.Diff;
+                if (diff.GetDiffType() != DiffType.SAME)
+                    return DiffType.CHILD_DIFF;
             }
 
             //if we get here the rule and all child tags match
-            return DiffType.Same;
+            return DiffType.SAME;
 
 
         }
@@ -400,9 +399,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             _logger.Trace($"search::oSearchType({oSearchType.LogParam()})  sSearch({sSearch.LogParam()})");
             //Search root attribute values
 
-            if (oSearchType == SearchType.EntireItem)
+            if (oSearchType == SearchType.TEXT)
             {
-                // Only EntireItem searches look at this rule; every other search type returns
+                // Only TEXT searches look at this rule; every other search type returns
                 // false. Comments or Name being null throws here.
                 if (Comments.Contains(sSearch, StringComparison.OrdinalIgnoreCase))
                     return true;

@@ -634,6 +634,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
         public IPlugInManager PlugInManager { get; set; }
 
+        public Stream GetPlugInContentStream(string fileName) => PlugInManager?.GetEmbeddedFileContentStream(fileName);
+
         /// <summary>
         /// The document's systemName must equal this context's SystemName, otherwise an
         /// ArgumentException is thrown before anything is loaded.
@@ -915,28 +917,28 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             _logger.Trace($@"GetDiffType::");
             if (this.IsDiff || !this.HasCompareObject())
             {
-                return API.Enums.DiffType.New;
+                return API.Enums.DiffType.DIFFERENT;
             }
 
-            if (this.TagLists.GetDiffType() != API.Enums.DiffType.Unchanged)
+            if (this.TagLists.GetDiffType() != API.Enums.DiffType.SAME)
             {
-                return API.Enums.DiffType.Modified;
+                return API.Enums.DiffType.CHILD_DIFF;
             }
 
-            if (this.projectParamList.GetDiffType() != API.Enums.DiffType.Unchanged)
+            if (this.projectParamList.GetDiffType() != API.Enums.DiffType.SAME)
             {
-                return API.Enums.DiffType.Modified;
+                return API.Enums.DiffType.CHILD_DIFF;
             }
 
             foreach (IRulesetEntity rulesetEntity in this.rulesetEntities.Values)
             {
-                if (rulesetEntity.GetDiffType() != API.Enums.DiffType.Unchanged)
+                if (rulesetEntity.GetDiffType() != API.Enums.DiffType.SAME)
                 {
-                    return API.Enums.DiffType.Modified;
+                    return API.Enums.DiffType.CHILD_DIFF;
                 }
             }
 
-            return API.Enums.DiffType.Unchanged;
+            return API.Enums.DiffType.SAME;
         }
 
         public virtual IDiff CompareObject

@@ -113,7 +113,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             //
             //  Setup the statemachine name in the context so it can be used in Messages
             //
-            RulesetEntity.RulesetContext.SetVariable(STATE_MACHINE_NAME, this.Name, RulesetVarType.String);
+            RulesetEntity.RulesetContext.SetVariable(STATE_MACHINE_NAME, this.Name, RulesetVarType.Global);
 
             foreach (ITransition transition in transitions)
             {
@@ -188,7 +188,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             //
             //  Setup the statemachine name in the context so it can be used in Messages
             //
-            RulesetEntity.RulesetContext.SetVariable(STATE_MACHINE_NAME, this.Name, RulesetVarType.String);
+            RulesetEntity.RulesetContext.SetVariable(STATE_MACHINE_NAME, this.Name, RulesetVarType.Global);
 
             _logger.DebugFormat("RunStateMachine : {0} Id({1}) Current Status({2}) selectedStatus({3}) PreTransitionCount ({4})",
                     new object[] {
@@ -451,8 +451,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         }
 
         /// <summary>
-        /// Returns ADDED if there is no CompareObject
-        /// Returns UPDATED if this hash and the CompareObject hash differ
+        /// Returns DIFFERENT if there is no CompareObject
+        /// Returns CHILD_DIFF if this hash and the CompareObject hash differ
         /// Returns NONE if the hashes are the same
         /// </summary>
         /// <returns></returns>
@@ -460,24 +460,24 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         {
             _logger.Trace("GetDiffType::");
 
-            // IsDiff already covers a changed own hash, so that case is reported as ADDED as well;
-            // UPDATED comes only from a changed child.
+            // IsDiff already covers a changed own hash, so that case is reported as DIFFERENT as well;
+            // CHILD_DIFF comes only from a changed child.
             if (IsDiff || !this.HasCompareObject())
-                return DiffType.ADDED;
+                return DiffType.DIFFERENT;
 
             foreach (Transition transition in transitions)
             {
-                if (transition.GetDiffType() != DiffType.NONE)
-                    return DiffType.UPDATED;
+                if (transition.GetDiffType() != DiffType.SAME)
+                    return DiffType.CHILD_DIFF;
             }
 
-            if (preTransition_ExecutableSupport.GetDiffType() != DiffType.NONE)
-                return DiffType.UPDATED;
+            if (preTransition_ExecutableSupport.GetDiffType() != DiffType.SAME)
+                return DiffType.CHILD_DIFF;
 
-            if (postTransition_ExecutableSupport.GetDiffType() != DiffType.NONE)
-                return DiffType.UPDATED;
+            if (postTransition_ExecutableSupport.GetDiffType() != DiffType.SAME)
+                return DiffType.CHILD_DIFF;
 
-            return DiffType.NONE;
+            return DiffType.SAME;
         }
 
         /// <summary>

@@ -274,7 +274,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         public bool IsDiff { get; private set; }
 
         /// <summary>
-        /// Returns ADDED if there is no CompareObject
+        /// Returns DIFFERENT if there is no CompareObject
         /// Returns UPDATED if this hash and the CompareObject hash differ
         /// Returns NONE if the hashes are the same
         /// </summary>
@@ -283,12 +283,12 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         {
             _logger.Trace("GetDiffType::");
 
-            // There are no child objects, so this returns only ADDED or NONE, never UPDATED.
+            // There are no child objects, so this returns only DIFFERENT or SAME, never CHILD_DIFF.
             if (IsDiff || !this.HasCompareObject())
-                return DiffType.ADDED;
+                return DiffType.DIFFERENT;
 
 
-            return DiffType.NONE;
+            return DiffType.SAME;
         }
 
         TagList compareObject;

@@ -320,23 +320,23 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
 		public bool IsDiff { get; private set; }
 
-		public virtual Enums.DiffType GetDiffType()
+		public virtual API.Enums.DiffType GetDiffType()
 		{
 			_logger.Trace("GetDiffType::");
-			// Without a compare object the collection reports MODIFIED, the same as a detected
+			// Without a compare object the collection reports DIFFERENT, the same as a detected
 			// difference.
 			if (IsDiff || !HasCompareObject())
-				return Enums.DiffType.MODIFIED;
+				return API.Enums.DiffType.DIFFERENT;
 
 			foreach (ITagList tagList in tagLists.Values)
 			{
-				if (tagList.GetDiffType() != Enums.DiffType.NOT_MODIFIED)
+				if (tagList.GetDiffType() != API.Enums.DiffType.SAME)
 				{
-					return Enums.DiffType.CHILD_MODIFIED;
+					return API.Enums.DiffType.CHILD_DIFF;
 				}
 			}
 
-			return Enums.DiffType.NOT_MODIFIED;
+			return API.Enums.DiffType.SAME;
 		}
 
 		public virtual IDiff CompareObject => compareObject;

@@ -288,7 +288,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
 				// The executable support is always compared, even when the hashes match. A
 				// difference there overrides the earlier IsDiff = false.
-				ToStateExecutableSupport.DoCompare(compare.ToStateExecutableSupport);
+				ToStateExecutableSupport.DoCompare(compare.ToStateExecutableSupport, recursive);
 				if(((IDiff)ToStateExecutableSupport).IsDiff)
 				{
 					IsDiff = true;
@@ -343,17 +343,17 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
 		public bool IsDiff { get; protected set; }
 
-		public virtual Enums.DiffType GetDiffType()
+		public virtual API.Enums.DiffType GetDiffType()
 		{
 			_logger.Trace("GetDiffType::");
 			if (IsDiff || !HasCompareObject())
-				return Enums.DiffType.MODIFIED;
+				return API.Enums.DiffType.DIFFERENT;
 
-			if (toStateExecutableSupport.GetDiffType() != Enums.DiffType.NOT_MODIFIED)
-				return Enums.DiffType.CHILD_MODIFIED;
+			if (toStateExecutableSupport.GetDiffType() != API.Enums.DiffType.SAME)
+				return API.Enums.DiffType.CHILD_DIFF;
 
 
-			return Enums.DiffType.NOT_MODIFIED;
+			return API.Enums.DiffType.SAME;
 		}
 
 		public virtual IDiff CompareObject => compareObject;

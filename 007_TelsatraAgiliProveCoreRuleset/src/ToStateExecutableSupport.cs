@@ -1,5 +1,4 @@
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.Core.API.Constants;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Helpers;
@@ -420,47 +419,47 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         public virtual DiffType GetDiffType()
         {
             _logger.Trace($"GetDiffType::");
-            DiffType workingType = DiffType.Same;
+            DiffType workingType = DiffType.SAME;
 
             // Without a compare object, or when the direct child set differs, this reports Deleted
             // rather than Modified.
             if (IsDiff || !HasCompareObject())
             {
-                workingType = DiffType.Deleted;
+                workingType = DiffType.DIFFERENT;
                 return workingType;
             }
             // Returns Modified as soon as any child is not Same, so the later lists are not
             // checked.
             foreach (var rule in Rules)
             {
-                if (rule.GetDiffType() != DiffType.Same)
+                if (rule.GetDiffType() != DiffType.SAME)
                 {
-                    workingType = DiffType.Modified;
+                    workingType = DiffType.CHILD_DIFF;
                     return workingType;
                 }
             }
             foreach (var ver in Verifications)
             {
-                if (ver.GetDiffType() != DiffType.Same)
+                if (ver.GetDiffType() != DiffType.SAME)
                 {
-                    workingType = DiffType.Modified;
+                    workingType = DiffType.CHILD_DIFF;
                     return workingType;
                 }
             }
 
             foreach (var cons in Consequences)
             {
-                if (cons.GetDiffType() != DiffType.Same)
+                if (cons.GetDiffType() != DiffType.SAME)
                 {
-                    workingType = DiffType.Modified;
+                    workingType = DiffType.CHILD_DIFF;
                     return workingType;
                 }
             }
             foreach (var cons in PostConsequences)
             {
-                if (cons.GetDiffType() != DiffType.Same)
+                if (cons.GetDiffType() != DiffType.SAME)
                 {
-                    workingType = DiffType.Modified;
+                    workingType = DiffType.CHILD_DIFF;
                     return workingType;
                 }
             }

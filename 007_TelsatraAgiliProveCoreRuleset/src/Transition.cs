@@ -318,16 +318,16 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             // exists in only one version is reported as such.
             if (this.IsDiff == true || HasCompareObject() == false)
             {
-                return DiffType.ContainsDifference;
+                return DiffType.DIFFERENT;
             }
             foreach (IToState state in ToStates)
             {
-                if (state.GetDiffType() != DiffType.Normal)
+                if (state.GetDiffType() != DiffType.SAME)
                 {
-                    return DiffType.ChildContainsDifference;
+                    return DiffType.CHILD_DIFF;
                 }
             }
-            return DiffType.Normal;
+            return DiffType.SAME;
         }
 
         public virtual IDiff CompareObject

@@ -88,8 +88,11 @@ namespace Telsatra.OpenXmlReporting
         public Interfaces.IRun AddSimpleField(string instruction)
         {
             // Word computes the field's result when fields are updated, e.g. "PAGE" shows the
-            // current page number.
-            _Run.Append(new SimpleField { Instruction = instruction });
+            // current page number. Inside a run the field is written as begin, instruction and end
+            // characters; a simple field (fldSimple) may only stand beside runs.
+            _Run.Append(new FieldChar { FieldCharType = FieldCharValues.Begin },
+                new FieldCode { Space = SpaceProcessingModeValues.Preserve, Text = " " + instruction + " " },
+                new FieldChar { FieldCharType = FieldCharValues.End });
 
             return this;
         }

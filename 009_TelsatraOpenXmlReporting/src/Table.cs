@@ -173,7 +173,7 @@ namespace Telsatra.OpenXmlReporting
             p1.ParagraphProperties.SpacingBetweenLines = 
               new SpacingBetweenLines(){ After = "0", Line = "240", LineRule = LineSpacingRuleValues.Auto };
 
-            var run = new Run();
+            var run = new DocumentFormat.OpenXml.Wordprocessing.Run();
             var text = new Text() {Text = ""};
             run.Append(text);
             p1.Append(run);
@@ -181,14 +181,14 @@ namespace Telsatra.OpenXmlReporting
           }
 
           // Borders for row.
-          if(tableRow.BorderTop != CoreReporting.Interfaces.BorderType.none)
+          if(tableRow.BorderTop != CoreReporting.Interfaces.BorderType.None)
           {
             if(wpCell.TableCellProperties.TableCellBorders == null)
               wpCell.TableCellProperties.TableCellBorders = new TableCellBorders();
               wpCell.TableCellProperties.TableCellBorders.TopBorder = new TopBorder() 
                 { Val = GetBorderValue(tableRow.BorderTop) };
           }
-          if(tableRow.BorderBottom != CoreReporting.Interfaces.BorderType.none)
+          if(tableRow.BorderBottom != CoreReporting.Interfaces.BorderType.None)
           {
             if(wpCell.TableCellProperties.TableCellBorders == null)
               wpCell.TableCellProperties.TableCellBorders = new TableCellBorders();
@@ -197,7 +197,7 @@ namespace Telsatra.OpenXmlReporting
           }      
 
           // Borders for row cells.
-          if(ii==0 && tableRow.BorderLeft != CoreReporting.Interfaces.BorderType.none)
+          if(ii==0 && tableRow.BorderLeft != CoreReporting.Interfaces.BorderType.None)
           {
             if(wpCell.TableCellProperties.TableCellBorders == null)
               wpCell.TableCellProperties.TableCellBorders = new TableCellBorders();
@@ -209,7 +209,7 @@ namespace Telsatra.OpenXmlReporting
               { Val = GetBorderValue(tableRow.BorderLeft) };
           }
 
-          if(ii==tableRow.Cells.Count-1 && tableRow.BorderRight != CoreReporting.Interfaces.BorderType.none)
+          if(ii==tableRow.Cells.Count-1 && tableRow.BorderRight != CoreReporting.Interfaces.BorderType.None)
           {
             if(wpCell.TableCellProperties.TableCellBorders == null)
               wpCell.TableCellProperties.TableCellBorders = new TableCellBorders();
@@ -219,7 +219,7 @@ namespace Telsatra.OpenXmlReporting
           }
           // Inner vertical borders set the shared edges of neighbouring cells, overriding any left
           // border set above on the first cell only where ii is not zero.
-          if(tableRow.BorderInVertical != CoreReporting.Interfaces.BorderType.none)
+          if(tableRow.BorderInVertical != CoreReporting.Interfaces.BorderType.None)
           {
             if(wpCell.TableCellProperties.TableCellBorders == null)
               wpCell.TableCellProperties.TableCellBorders = new TableCellBorders();

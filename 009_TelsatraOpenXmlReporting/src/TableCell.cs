@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using Telsatra.CoreReporting.Interfaces;
 using DocumentFormat.OpenXml.Wordprocessing;
+using Color = System.Drawing.Color;
 
 namespace Telsatra.OpenXmlReporting
 {

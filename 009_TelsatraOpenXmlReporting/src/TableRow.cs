@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
+using BorderType = Telsatra.CoreReporting.Interfaces.BorderType;
 
 using Telsatra;
 using Telsatra.CoreReporting;
@@ -20,11 +21,11 @@ namespace Telsatra.OpenXmlReporting
         private List<TableCell> _Cells;
         internal List<TableCell> Cells{ get{ return _Cells; } }
 
-        internal BorderType BorderTop { get; private set; } = BorderType.none;
-        internal BorderType BorderBottom { get; private set; } = BorderType.none;
-        internal BorderType BorderLeft { get; private set; } = BorderType.none;
-        internal BorderType BorderRight { get; private set; } = BorderType.none;
-        internal BorderType BorderInVertical { get; private set; } = BorderType.none;
+        internal BorderType BorderTop { get; private set; } = BorderType.None;
+        internal BorderType BorderBottom { get; private set; } = BorderType.None;
+        internal BorderType BorderLeft { get; private set; } = BorderType.None;
+        internal BorderType BorderRight { get; private set; } = BorderType.None;
+        internal BorderType BorderInVertical { get; private set; } = BorderType.None;
 
         /// <summary>
         /// colWidth is written unchanged as the width of every cell, so it must already be in

@@ -113,6 +113,13 @@ namespace Telsatra.OpenXmlReporting
                 // Protection must happen before Close, while the package is still writable.
                 Security.ProtectWordDoc(this._WPDocument, password);
             }
+            // Content is appended after the body's section properties, which must come last.
+            SectionProperties bodySection = _Doc.Body.GetFirstChild<SectionProperties>();
+            if (bodySection != null)
+            {
+                bodySection.Remove();
+                _Doc.Body.Append(bodySection);
+            }
             // After closing, the field is nulled so IsActive reports false. Any further call on
             // this instance fails.
             this._WPDocument.Close();
@@ -273,7 +280,7 @@ namespace Telsatra.OpenXmlReporting
 
         private void doParaTOCEnd(DocumentFormat.OpenXml.Wordprocessing.Paragraph wpPara)
         {
-            Run endRun = new Run();
+            DocumentFormat.OpenXml.Wordprocessing.Run endRun = new DocumentFormat.OpenXml.Wordprocessing.Run();
             RunProperties endRunProps = new RunProperties();
             endRunProps.Append(new Bold());
             endRunProps.Append(new BoldComplexScript());
@@ -291,7 +298,7 @@ namespace Telsatra.OpenXmlReporting
             setupTOCBeginProperties(wpPara);
 
             // start of the field
-            Run beginRun = new Run();
+            DocumentFormat.OpenXml.Wordprocessing.Run beginRun = new DocumentFormat.OpenXml.Wordprocessing.Run();
             RunProperties beginRunProps = new RunProperties();
             beginRunProps.Append(new Bold());
             beginRunProps.Append(new BoldComplexScript());
@@ -300,7 +307,7 @@ namespace Telsatra.OpenXmlReporting
             beginRun.Append(new FieldChar() { FieldCharType = FieldCharValues.Begin });
 
             // field instruction
-            Run codeRun = new Run();
+            DocumentFormat.OpenXml.Wordprocessing.Run codeRun = new DocumentFormat.OpenXml.Wordprocessing.Run();
             RunProperties codeRunProps = new RunProperties();
             codeRunProps.Append(new Bold());
             codeRunProps.Append(new BoldComplexScript());
@@ -311,7 +318,7 @@ namespace Telsatra.OpenXmlReporting
             codeRun.Append(fieldCode);
 
             // separator between instruction and result
-            Run separateRun = new Run();
+            DocumentFormat.OpenXml.Wordprocessing.Run separateRun = new DocumentFormat.OpenXml.Wordprocessing.Run();
             RunProperties separateRunProps = new RunProperties();
             separateRunProps.Append(new Bold());
             separateRunProps.Append(new BoldComplexScript());
@@ -573,7 +580,7 @@ namespace Telsatra.OpenXmlReporting
 
             SdtContentBlock sdtContentBlock1 = new SdtContentBlock();
 
-            Run run1 = new Run();
+            DocumentFormat.OpenXml.Wordprocessing.Run run1 = new DocumentFormat.OpenXml.Wordprocessing.Run();
 
             RunProperties runProperties1 = new RunProperties();
             NoProof noProof1 = new NoProof();
@@ -861,7 +868,7 @@ namespace Telsatra.OpenXmlReporting
                         }
                     }
 
-                    ((Paragraph)para).WPPara.AppendChild<Run>(objectRun);
+                    ((Paragraph)para).WPPara.AppendChild<DocumentFormat.OpenXml.Wordprocessing.Run>(objectRun);
                 }
             }
         }
@@ -919,7 +926,7 @@ namespace Telsatra.OpenXmlReporting
                 }
             }
 
-            ((Paragraph)para).WPPara.AppendChild<Run>(objectRun);
+            ((Paragraph)para).WPPara.AppendChild<DocumentFormat.OpenXml.Wordprocessing.Run>(objectRun);
 
             // The zip exists only to feed GenerateOleObject and is removed after the part is
             // filled. If OLE creation failed, objectRun is null.
@@ -1089,7 +1096,7 @@ namespace Telsatra.OpenXmlReporting
             };
             embeddedObject.Append(oleObject);
 
-            Run embeddedObjectRun = new Run();
+            DocumentFormat.OpenXml.Wordprocessing.Run embeddedObjectRun = new DocumentFormat.OpenXml.Wordprocessing.Run();
             embeddedObjectRun.Append(embeddedObject);
 
             return embeddedObjectRun;
@@ -1373,10 +1380,11 @@ namespace Telsatra.OpenXmlReporting
             _HeaderPart.Header = header1;
 
             // Add Reference to Headerpart from SectionProps
-            HeaderReference headerReference = new HeaderReference() { Id = _WPDocument.MainDocumentPart.GetIdOfPart(_HeaderPart) };
-            // Attached to the first sectPr in the body. Section breaks cloned before this call do
+            HeaderReference headerReference = new HeaderReference() { Type = HeaderFooterValues.Default, Id = _WPDocument.MainDocumentPart.GetIdOfPart(_HeaderPart) };
+            // Attached to the first sectPr in the body, ahead of its page settings as the schema
+            // orders them. Section breaks cloned before this call do
             // not get this header.
-            _Doc.Body.GetFirstChild<SectionProperties>().Append(headerReference);
+            _Doc.Body.GetFirstChild<SectionProperties>().PrependChild(headerReference);
 
             //create a first paragraph to return
             IParagraph paragraph = AddHeaderParagraph();
@@ -1443,11 +1451,11 @@ namespace Telsatra.OpenXmlReporting
             _FooterPart.Footer = footer1;
 
             // Add Reference to Footerpart from SectionProps
-            FooterReference footerReference = new FooterReference() { Id = _WPDocument.MainDocumentPart.GetIdOfPart(_FooterPart) };
+            FooterReference footerReference = new FooterReference() { Type = HeaderFooterValues.Default, Id = _WPDocument.MainDocumentPart.GetIdOfPart(_FooterPart) };
             // Earlier footer references are dropped, so only the newest footer part is used. Older
             // footer parts stay in the package.
             _Doc.Body.GetFirstChild<SectionProperties>().RemoveAllChildren<FooterReference>();
-            _Doc.Body.GetFirstChild<SectionProperties>().Append(footerReference);
+            _Doc.Body.GetFirstChild<SectionProperties>().PrependChild(footerReference);
         }
 
         /// <summary>Returns a Footer Paragraph.  This should be available from the InitializeFooter Call</summary>

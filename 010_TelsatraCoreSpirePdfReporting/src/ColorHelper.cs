@@ -15,52 +15,52 @@ namespace Telsatra.CoreSpirePdfReporting
             switch (highlightColor)
             {
 
-                case  HighlightColorValues.black:
+                case  HighlightColorValues.Black:
                     return Color.Black;
 
-                case  HighlightColorValues.blue:
+                case  HighlightColorValues.Blue:
                     return Color.Blue;
 
-                case HighlightColorValues.cyan:
+                case HighlightColorValues.Cyan:
                     return Color.Cyan;
 
-                case  HighlightColorValues.darkBlue:
+                case  HighlightColorValues.DarkBlue:
                     return Color.Blue;
 
-                case   HighlightColorValues.darkCyan:
+                case   HighlightColorValues.DarkCyan:
                     return Color.DarkCyan;
 
-                case  HighlightColorValues.darkGray:
+                case  HighlightColorValues.DarkGray:
                     return Color.DarkGray;
 
-                case HighlightColorValues.darkGreen:
+                case HighlightColorValues.DarkGreen:
                     return Color.DarkGreen;
 
-                case  HighlightColorValues.darkMagenta:
+                case  HighlightColorValues.DarkMagenta:
                     return Color.Magenta;
 
-                case HighlightColorValues.darkRed:
+                case HighlightColorValues.DarkRed:
                     return Color.Red;
 
-                case  HighlightColorValues.darkYellow:
+                case  HighlightColorValues.DarkYellow:
                     return Color.Yellow;
 
-                case HighlightColorValues.green:
+                case HighlightColorValues.Green:
                     return Color.Green;
 
-                case  HighlightColorValues.lightGray:
+                case  HighlightColorValues.LightGray:
                     return Color.LightGray;
 
-                case  HighlightColorValues.magenta:
+                case  HighlightColorValues.Magenta:
                     return Color.Magenta;
 
-                case HighlightColorValues.red:
+                case HighlightColorValues.Red:
                     return Color.Red;
 
-                case  HighlightColorValues.white:
+                case  HighlightColorValues.White:
                     return Color.White;
 
-                case  HighlightColorValues.yellow:
+                case  HighlightColorValues.Yellow:
                     return Color.Yellow;
 
                 default:

@@ -11,7 +11,7 @@ namespace Telsatra.CoreSpirePdfReporting
     {
         public bool Bold { get; set; } = false;
         public Color Color { get; set; } = Color.Black;
-        public HighlightColorValues  HighlightColor { get; set; } = HighlightColorValues.none;
+        public HighlightColorValues  HighlightColor { get; set; } = HighlightColorValues.None;
         public string Name { get; set; } = "Arial";
         public float Size { get; set; } = 12f;
     }

@@ -18,52 +18,52 @@ namespace Telsatra.CoreSpirePdfReporting
         {
             switch (hcv)
             {
-                case HighlightColorValues.black:
+                case HighlightColorValues.Black:
                     return Color.Black;
 
-                case HighlightColorValues.blue:
+                case HighlightColorValues.Blue:
                     return Color.Blue;
 
-                case HighlightColorValues.cyan:
+                case HighlightColorValues.Cyan:
                     return Color.Cyan;
 
-                case HighlightColorValues.green:
+                case HighlightColorValues.Green:
                     return Color.Green;
 
-                case HighlightColorValues.magenta:
+                case HighlightColorValues.Magenta:
                     return Color.Magenta;
 
-                case HighlightColorValues.red:
+                case HighlightColorValues.Red:
                     return Color.Red;
 
-                case HighlightColorValues.yellow:
+                case HighlightColorValues.Yellow:
                     return Color.Yellow;
 
-                case HighlightColorValues.white:
+                case HighlightColorValues.White:
                     return Color.White;
 
-                case HighlightColorValues.darkBlue:
+                case HighlightColorValues.DarkBlue:
                     return Color.DarkBlue;
 
-                case HighlightColorValues.darkCyan:
+                case HighlightColorValues.DarkCyan:
                     return Color.DarkCyan;
 
-                case HighlightColorValues.darkGreen:
+                case HighlightColorValues.DarkGreen:
                     return Color.DarkGreen;
 
-                case HighlightColorValues.darkMagenta:
+                case HighlightColorValues.DarkMagenta:
                     return Color.DarkMagenta;
 
-                case HighlightColorValues.darkRed:
+                case HighlightColorValues.DarkRed:
                     return Color.DarkRed;
 
-                case HighlightColorValues.darkYellow:
+                case HighlightColorValues.DarkYellow:
                     return Color.Yellow;
 
-                case HighlightColorValues.darkGray:
+                case HighlightColorValues.DarkGray:
                     return Color.DarkGray;
 
-                case HighlightColorValues.lightGray:
+                case HighlightColorValues.LightGray:
                     return Color.LightGray;
             }
             throw new ArgumentException("Invalid Highligh Color");
@@ -74,7 +74,7 @@ namespace Telsatra.CoreSpirePdfReporting
             spireTextRange.CharacterFormat.TextColor = formatInfo.Color;
             // Skipping none leaves the run's existing highlight untouched rather than throwing
             // from ConvertHighlightColor.
-            if (formatInfo.HighlightColor != HighlightColorValues.none)
+            if (formatInfo.HighlightColor != HighlightColorValues.None)
                 spireTextRange.CharacterFormat.HighlightColor = ConvertHighlightColor(formatInfo.HighlightColor);
             spireTextRange.CharacterFormat.FontName = formatInfo.Name;
             spireTextRange.CharacterFormat.FontSize = formatInfo.Size;
@@ -89,9 +89,6 @@ namespace Telsatra.CoreSpirePdfReporting
         {
             switch (typ)
             {
-                // NoBorder and None both end up with no border.
-                case Telsatra.CoreReporting.Interfaces.BorderType.NoBorder:
-                    return BorderStyle.None;
                 case Telsatra.CoreReporting.Interfaces.BorderType.None:
                     return BorderStyle.None;
                 case Telsatra.CoreReporting.Interfaces.BorderType.Single:
@@ -149,13 +146,13 @@ namespace Telsatra.CoreSpirePdfReporting
         {
             switch (location)
             {
-                case enumTabStopValues.left:
+                case enumTabStopValues.Left:
                     return TabJustification.Left;
-                case enumTabStopValues.right:
+                case enumTabStopValues.Right:
                     return TabJustification.Right;
-                case enumTabStopValues.centered:
+                case enumTabStopValues.Center:
                     return TabJustification.Centered;
-                case enumTabStopValues.decimal_:
+                case enumTabStopValues.Decimal:
                     return TabJustification.Decimal;
                 // Unlisted stop kinds fall back to a left tab.
                 default:

@@ -136,16 +136,16 @@ namespace Telsatra.CoreSpirePdfReporting
         {
             switch (value)
             {
-                case enumJustificationValues.centered:
+                case enumJustificationValues.Center:
                     _spParagraph.Format.HorizontalAlignment = Spire.Doc.Documents.HorizontalAlignment.Center;
                     break;
-                case enumJustificationValues.left:
+                case enumJustificationValues.Left:
                     _spParagraph.Format.HorizontalAlignment = Spire.Doc.Documents.HorizontalAlignment.Left;
                     break;
-                case enumJustificationValues.right:
+                case enumJustificationValues.Right:
                     _spParagraph.Format.HorizontalAlignment = Spire.Doc.Documents.HorizontalAlignment.Right;
                     break;
-                case enumJustificationValues.justified:
+                case enumJustificationValues.Both:
                     _spParagraph.Format.HorizontalAlignment = Spire.Doc.Documents.HorizontalAlignment.Justify;
                     break; 
             }

@@ -420,7 +420,7 @@ namespace Telsatra.CoreSpirePdfReporting
                 // The draft text is added as a run in the first header paragraph created here, and
                 // that paragraph is returned.
                 pHeader.AddRun("-- Draft --                    -- Draft --                    -- Draft --");
-                pHeader.ParaJustification(enumJustificationValues.enumCenter);
+                pHeader.ParaJustification(enumJustificationValues.Center);
 
             }
 

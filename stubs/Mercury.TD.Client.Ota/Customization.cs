@@ -31,6 +31,12 @@ namespace Mercury.TD.Client.Ota.QC9
     public enum eAttachmentType { atFILE = 1, atURL = 2 }
     public enum eAttachmentInfo { FILE_NAME = 0, FILE_SIZE = 1, FILE_DATE = 2 }
 
+    /// <summary>Attachment fields by name: the name less its first three letters is the field key.</summary>
+    public enum AttachmentFieldEnum { AttFileName }
+
+    /// <summary>What TemplateManager[domain, project] gives for a project linked to the template.</summary>
+    public enum OLETemplateType { olsTemplateEnabled = 0, olsTemplateDisabled = 1 }
+
     public class Customization
     {
         readonly TDConnection _c;

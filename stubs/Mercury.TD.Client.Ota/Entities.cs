@@ -467,9 +467,9 @@ namespace Mercury.TD.Client.Ota.QC9
     public class Attachment : Entity, IAttachment3
     {
         string _local;
-        /// <summary>[eAttachmentInfo.FILE_NAME] (or any non-text key) gives the stored name; text keys are fields.</summary>
+        /// <summary>A number key is a name format (0: stored name, 1: file name alone, as Name[]); "FileName" is the stored name; other text keys are fields.</summary>
         [IndexerName("Field")]
-        public dynamic this[object key] { get => key is string s ? GetField(s) : Name[Convert.ToInt32(key)]; set => SetField(key.ToString(), value); }
+        public dynamic this[object key] { get => key is string s ? (s == "FileName" ? Stored : GetField(s)) : Name[Convert.ToInt32(key)]; set => SetField(key.ToString(), value); }
         string IAttachment3.this[object Property] => Property is string s ? GetField(s)?.ToString() : Name[Convert.ToInt32(Property)];
         /// <summary>Local path of the file: set before Post to upload; after it, the stored file.</summary>
         public string FileName

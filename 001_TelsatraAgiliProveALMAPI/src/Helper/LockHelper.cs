@@ -19,11 +19,11 @@ namespace Telsatra.AgiliProve.ALM.API.Helper
             Log4NetExtensions.Trace(_logger, "GetLockKey::lockType(" + lockType.LogParam() +")  entityKey(" + entityKey.LogParam() + ")");
             switch (lockType)
             {
-                case LockType.ProjectParams:
+                case LockType.ALM_ProjParams:
                     return "ALM_PROJPARAMS:" + entityKey;
-                case LockType.Permissions:
+                case LockType.ALM_UserGroup:
                     return "ALM_USERGROUPS:" + entityKey;
-                case LockType.Folders:
+                case LockType.ALM_FolderStructure:
                     return "ALM_FOLDSTRUCT:" + entityKey;
                 default:
                     // A lock type with no case here always throws, so each new LockType needs its

@@ -247,17 +247,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // before the views are checked.
             if (this.IsDiff || !this.HasCompareObject())
             {
-                return DiffType.Deleted;
+                return DiffType.DIFFERENT;
             }
 
             foreach (IApproverView av in this.approverViews)
             {
                 // Any view that differs makes the whole entity Diff.
-                if (av.GetDiffType() != DiffType.Same)
-                    return DiffType.Diff;
+                if (av.GetDiffType() != DiffType.SAME)
+                    return DiffType.CHILD_DIFF;
             }
 
-            return DiffType.Same;
+            return DiffType.SAME;
         }
 
         public override void ClearCompareObject()

@@ -81,6 +81,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 		public abstract string GetAttachmentList(string entityType);
 		public abstract int GetDefectCount(string entityType);
 		public abstract bool AlmEntityExists(string id);
+		/// <summary>
+		/// Hook run after an entity is loaded; nothing to do by default.
+		/// </summary>
+		public virtual void AfterLoad() { }
 		#endregion
 
 		#region Signature Methods
@@ -257,11 +261,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 		
 		protected void HandleDialogBox(string name, bool isOpen, IExecutableSupport exSupp)
 		{
-			// The DLG: variable is AP_LOCAL so the open state stays readable after this call,
-			// while the two Current* variables are TEMP and removed below once the rules have run.
-			RulesetContext.SetVariable("DLG:" + name, isOpen.ToString(), RulesetVarType.AP_LOCAL);
-			RulesetContext.SetVariable("CurrentDialogName", name, RulesetVarType.TEMP);
-			RulesetContext.SetVariable("CurrentDialogIsOpen", isOpen.ToString(), RulesetVarType.TEMP);
+			// The DLG: variable is Global so the open state stays readable after this call,
+			// while the two Current* variables are Local and removed below once the rules have run.
+			RulesetContext.SetVariable("DLG:" + name, isOpen.ToString(), RulesetVarType.Global);
+			RulesetContext.SetVariable("CurrentDialogName", name, RulesetVarType.Local);
+			RulesetContext.SetVariable("CurrentDialogIsOpen", isOpen.ToString(), RulesetVarType.Local);
 			// With no verifications and no consequences of its own, the dialog falls back to the
 			// context entity's "ContextDialog" rules instead.
 			if (exSupp.Verifications.Count == 0 && exSupp.Consequences.Count == 0)
@@ -275,8 +279,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 			
 			// These removals are not in a finally block, so an exception from Execute leaves
 			// CurrentDialogName and CurrentDialogIsOpen set.
-			RulesetContext.RemoveVariable("CurrentDialogName", RulesetVarType.TEMP);
-			RulesetContext.RemoveVariable("CurrentDialogIsOpen", RulesetVarType.TEMP);
+			RulesetContext.RemoveVariable("CurrentDialogName", RulesetVarType.Local);
+			RulesetContext.RemoveVariable("CurrentDialogIsOpen", RulesetVarType.Local);
 			
 		}
 	}

@@ -79,7 +79,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace("search::oSearchType(" + Log4NetExtensions.LogParam(oSearchType) + ")  sSearch(" + Log4NetExtensions.LogParam(sSearch) + ")");
 
-            if (oSearchType == SearchType.AllContains)
+            if (oSearchType == SearchType.TEXT)
             {
                 if (ActionName.Contains(sSearch, StringComparison.OrdinalIgnoreCase)) return (true);
                 if (OverrideDisplay.Contains(sSearch, StringComparison.OrdinalIgnoreCase)) return (true);
@@ -510,9 +510,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         public DiffType GetDiffType()
         {
             _logger.Trace("GetDiffType::");
-            if (IsDiff || !HasCompareObject()) return (DiffType.MajorDifferences);
-            if (VisibleSupport.GetDiffType() != DiffType.NoDifference) return (DiffType.MinorDifferences);
-            return (DiffType.NoDifference);
+            if (IsDiff || !HasCompareObject()) return (DiffType.DIFFERENT);
+            if (VisibleSupport.GetDiffType() != DiffType.SAME) return (DiffType.CHILD_DIFF);
+            return (DiffType.SAME);
         }
 
         public virtual IDiff CompareObject

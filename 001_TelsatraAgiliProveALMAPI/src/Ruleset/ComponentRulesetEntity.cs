@@ -158,16 +158,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // refresh a record that this call itself left locked. A lock held by the caller
             // beforehand is never touched here.
             bool wasLocked = SystemEntitySupport.IsLocked();
-            // The loop ends only through a return or a throw. A TO_RETRY response runs the whole
+            // The loop ends only through a return or a throw. A CONTINUE response runs the whole
             // action again from the top.
             while (true)
                 {
                     ((IComponentSystemEntitySupport)systemEntitySupport).DontRunALMDefaultBehavior = false;
                     try
                     {
-                        RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.LOCAL);
+                        RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
                         QcActions.ExecuteAction(qcActionName);
-                        RulesetContext.SetVariable("", qcActionName, RulesetVarType.LOCAL);
+                        RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
 
                         // True tells the caller to run the ALM default behavior. Any action that
                         // set DontRunALMDefaultBehavior during execution turns this into false.
@@ -177,7 +177,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         switch (((IComponentSystemEntitySupport)systemEntitySupport).ALMSystemSupport.HandleUIActionResponse(uiare, Name))
                         {
-                            case HandleUIActionResult.TO_ABORT:
+                            case HandleUIActionResult.TRUE:
                                 // On abort, changes made during this call are saved rather than
                                 // discarded, and the caller still gets true.
                                 if (!wasLocked && SystemEntitySupport.IsLocked())
@@ -185,7 +185,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                                     SystemEntitySupport.Post(entityType, false);
                                 }
                                 return true;
-                            case HandleUIActionResult.TO_CANCEL:
+                            case HandleUIActionResult.FALSE:
                                 // On cancel, changes are discarded by refreshing the record, and
                                 // false is returned.
                                 if (!wasLocked && SystemEntitySupport.IsLocked())
@@ -195,7 +195,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                                     SystemEntitySupport.Refresh();
                                 }
                                 return false;
-                            case HandleUIActionResult.TO_RETRY:
+                            case HandleUIActionResult.CONTINUE:
                                 // This break leaves only the switch, not the while loop, which
                                 // gives the retry.
                                 break;
@@ -326,13 +326,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             // An entity that was never compared counts as Different, not Same.
             if (IsDiff || !HasCompareObject())
-                return DiffType.Different;
-            // Child_Different is reported only after this entity's own hash has matched.
-            if (base.GetDiffType() != DiffType.Same)
-                return DiffType.Child_Different;
-            if (QcActions.GetDiffType() != DiffType.Same)
-                return DiffType.Child_Different;
-            return DiffType.Same;
+                return DiffType.DIFFERENT;
+            // CHILD_DIFF is reported only after this entity's own hash has matched.
+            if (base.GetDiffType() != DiffType.SAME)
+                return DiffType.CHILD_DIFF;
+            if (QcActions.GetDiffType() != DiffType.SAME)
+                return DiffType.CHILD_DIFF;
+            return DiffType.SAME;
         }
         public override IDiff CompareObject
         {

@@ -8,8 +8,10 @@ using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
+using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.Data;
 
@@ -30,6 +32,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         /// instance using that helper works on the same selection.
         /// </summary>
         public IAlmComponentData AlmComponentData => ALMSystemSupport.AlmHelper.AlmComponentData;
+
+        public ComponentSystemEntitySupport(IALMSystemSupport almSystemSupport)
+        {
+            _logger.Trace($"<constructor>ComponentSystemEntitySupport::almSystemSupport({almSystemSupport.LogParam()})");
+            this.almSystemSupport = almSystemSupport;
+            this.componentRulesetEntity = almSystemSupport.RulesetContext.GetRulesetEntity("Component");
+            componentFolderItemFactory = new ModelFactory<ComponentFolderItem>();
+            schemaFieldFactory = new ModelFactory<ALMSchemaField>();
+            componentEntityFactory = new ModelFactory<ComponentEntity>();
+            entityFieldFactory = new ModelFactory<EntityField>();
+        }
 
         /// <summary>
         /// Loads the rules for "Component" from the current ruleset context. Field and action
@@ -154,7 +167,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // NewValue is set before the rules run so verifications and consequences can read the
             // proposed value; a null value is stored as an empty string, so rules never see null.
-            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue ?? "", RulesetVarType.String);
+            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue ?? "", RulesetVarType.Local);
             IField field = null;
             this.componentRulesetEntity.FieldMapping.Fields.TryGetValue(fieldName, out field);
 
@@ -189,11 +202,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     // inner one.
                     switch (this.almSystemSupport.HandleUIActionResponse(uie, "Component"))
                     {
-                        case HandleUIActionResult.RequestSucceeded:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);
@@ -230,10 +243,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         // Here a handled request and a cancel both just return, because there is
                         // no result to report back.
-                        case HandleUIActionResult.RequestSucceeded:
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);
@@ -283,10 +296,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(uie, "Component"))
                     {
-                        case HandleUIActionResult.RequestSucceeded:
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);
@@ -332,10 +345,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(uie, "Component"))
                     {
-                        case HandleUIActionResult.RequestSucceeded:
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);
@@ -384,11 +397,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(uie, "Component"))
                     {
-                        case HandleUIActionResult.RequestSucceeded:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);
@@ -447,10 +460,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(uie, "Component"))
                     {
-                        case HandleUIActionResult.RequestSucceeded:
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);
@@ -497,11 +510,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(uie, "Component"))
                     {
-                        case HandleUIActionResult.RequestSucceeded:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);
@@ -572,11 +585,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(uie, "Component"))
                     {
-                        case HandleUIActionResult.RequestSucceeded:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);
@@ -603,11 +616,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(uie, "Component"))
                     {
-                        case HandleUIActionResult.RequestSucceeded:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.CancelledAction:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.TryRequestAgain:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException($"Bad UIActionResponseExceptionType ({uie.UIActionResponse.Status})", uie);

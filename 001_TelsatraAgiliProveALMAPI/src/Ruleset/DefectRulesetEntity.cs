@@ -136,7 +136,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             bool returnValue;
 
             // Loops until the action finishes normally or the UI response is Finish or Abort;
-            // ExecuteActionAgain re-runs the whole action from a clean DontRunALMDefaultBehavior
+            // CONTINUE re-runs the whole action from a clean DontRunALMDefaultBehavior
             // flag.
             while (true)
             {
@@ -144,12 +144,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 try
                 {
                     // Set context variables related to ALM Action
-                    RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.StringVar);
+                    RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
 
                     this.QcActions.ExecuteAction(qcActionName);
 
                     // Remove ALM Action context variables
-                    RulesetContext.SetVariable("", qcActionName, RulesetVarType.StringVar);
+                    RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
 
                     // The action's consequences may set DontRunALMDefaultBehavior; returning false
                     // then tells the caller to skip its own default handling.
@@ -162,7 +162,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         // Finish and Abort return straight out of the loop, so the ActionName
                         // context variable set above is not reset on these paths.
-                        case HandleUIActionResult.FinishAction:
+                        case HandleUIActionResult.TRUE:
                             //Check to see if locked. If it wasn't locked when the user
                             //started doing their thing that means we don't want to lock it
                             //after their action
@@ -171,7 +171,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                                 SystemEntitySupport.Post(entityType, false);
                             }
                             return true;
-                        case HandleUIActionResult.AbortAction:
+                        case HandleUIActionResult.FALSE:
                             // If we are canceling and we weren't locked, 
                             // unlock.
                             if (!wasLocked && SystemEntitySupport.IsLocked())
@@ -179,7 +179,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                                 SystemEntitySupport.Refresh();
                             }
                             return false;
-                        case HandleUIActionResult.ExecuteActionAgain:
+                        case HandleUIActionResult.CONTINUE:
                             // Don't revert. We want to start the rule again.
                             continue;
 
@@ -313,13 +313,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // With no compare object the entity always counts as Diff; children are only checked
             // once this level matches, base children first and then QC actions.
             if (IsDiff || !HasCompareObject())
-                return DiffType.Diff;
-            else if (base.GetDiffType() != DiffType.Identical)
-                return DiffType.ChildrenDiff;
-            else if (((IDiff)QcActions).GetDiffType() != DiffType.Identical)
-                return DiffType.ChildrenDiff;
+                return DiffType.DIFFERENT;
+            else if (base.GetDiffType() != DiffType.SAME)
+                return DiffType.CHILD_DIFF;
+            else if (((IDiff)QcActions).GetDiffType() != DiffType.SAME)
+                return DiffType.CHILD_DIFF;
             else
-                return DiffType.Identical;
+                return DiffType.SAME;
         }
 
         public override IDiff CompareObject

@@ -137,7 +137,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // The candidate value is published as the system ruleset variable NewValue before any
             // verification runs, so the rules can read it. A null value is stored as an empty
             // string, so rules never see null.
-            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue == null ? "" : newValue, RulesetVarType.System);
+            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue == null ? "" : newValue, RulesetVarType.Local);
             IField fld = null;
             // A field name with no mapping in the Defect ruleset falls back to the editability of
             // the whole field mapping, not of the single field.
@@ -171,11 +171,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                                 // Continue accepts the change even though a rule raised a
                                 // response, while Cancel rejects it. This mirrors the CanPost and
                                 // CanDelete handling.
-                                case HandleUIActionResult.Continue:
+                                case HandleUIActionResult.TRUE:
                                     return true;
-                                case HandleUIActionResult.Cancel:
+                                case HandleUIActionResult.FALSE:
                                     return false;
-                                case HandleUIActionResult.Retry:
+                                case HandleUIActionResult.CONTINUE:
                                     continue;
                                 default:
                                     // Any handler result other than Continue, Cancel or Retry is
@@ -218,11 +218,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         // For change notifications, Continue and Cancel both just end the
                         // handling. Nothing is rolled back here, because only consequences run.
-                        case HandleUIActionResult.Continue:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status.ToString() + ")", e);
@@ -256,11 +256,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(e, EntityType))
                     {
-                        case HandleUIActionResult.Continue:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status.ToString() + ")", e);
@@ -292,11 +292,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(e, EntityType))
                     {
-                        case HandleUIActionResult.Continue:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status.ToString() + ")", e);
@@ -329,13 +329,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(e, EntityType))
                     {
-                        case HandleUIActionResult.Continue:
+                        case HandleUIActionResult.TRUE:
                             // Continue lets the save go ahead despite the rule response, and
                             // Cancel blocks it.
                             return true;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status.ToString() + ")", e);
@@ -377,11 +377,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(e, EntityType))
                     {
-                        case HandleUIActionResult.Continue:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status.ToString() + ")", e);
@@ -414,11 +414,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(e, EntityType))
                     {
-                        case HandleUIActionResult.Continue:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status.ToString() + ")", e);
@@ -471,11 +471,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(e, EntityType))
                     {
-                        case HandleUIActionResult.Continue:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status.ToString() + ")", e);
@@ -500,11 +500,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(e, EntityType))
                     {
-                        case HandleUIActionResult.Continue:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status.ToString() + ")", e);

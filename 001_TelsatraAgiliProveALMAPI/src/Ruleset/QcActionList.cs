@@ -52,7 +52,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         public QcActionList(IRulesetEntity rulesetEntity)
         {
             // Default when the XML carries no valid preExecuteAction attribute.
-            PreExecuteAction = PreExecuteActionType.SaveEntity;
+            PreExecuteAction = PreExecuteActionType.Refresh;
             RulesetEntity = rulesetEntity;
             executableSupport = new Core.Ruleset.ExecutableSupport("ALM", rulesetEntity);
             UID = DiffHelper.NewUID();
@@ -184,9 +184,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
         public DiffType GetDiffType()
         {
-            if (IsDiff || !HasCompareObject()) return DiffType.NOTEQUAL;
-            if (executableSupport.GetDiffType() != DiffType.EQUAL) return DiffType.MINORDIFF;
-            return DiffType.EQUAL;
+            if (IsDiff || !HasCompareObject()) return DiffType.DIFFERENT;
+            if (executableSupport.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            return DiffType.SAME;
         }
 
         private QcActionList compareObject = null;
@@ -248,7 +248,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             {
                 case PreExecuteActionType.None:
                     break; ;
-                case PreExecuteActionType.SaveEntity:
+                case PreExecuteActionType.Refresh:
                     try
                     {
                         // A failed save is ignored on purpose so the action still runs; the
@@ -260,7 +260,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     }
                     rulesetEntity.SystemEntitySupport.Refresh();
                     break;
-                case PreExecuteActionType.LockEntity:
+                case PreExecuteActionType.Lock:
                     // Locking needs a lockable entity support; otherwise the user is shown a
                     // failure message and the action is stopped.
                     if (!(rulesetEntity.SystemEntitySupport is ISystemEntitySupportLockable))

@@ -228,17 +228,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         public bool IsDiff { get; private set; }
 
         /// <summary>
-        /// NOTEQUAL when the group set differs or no comparison has been made; MINORDIFF when only
+        /// DIFFERENT when the group set differs or no comparison has been made; CHILD_DIFF when only
         /// a group's content differs.
         /// </summary>
         public DiffType GetDiffType()
         {
-            if (IsDiff || !HasCompareObject()) return DiffType.NOTEQUAL;
+            if (IsDiff || !HasCompareObject()) return DiffType.DIFFERENT;
             foreach (IQcActionList qcActionList in ActionList)
             {
-                if (qcActionList.GetDiffType() != DiffType.EQUAL) return DiffType.MINORDIFF;
+                if (qcActionList.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
             }
-            return DiffType.EQUAL;
+            return DiffType.SAME;
         }
 
         private QcActions compareObject = null;

@@ -168,11 +168,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 try
                 {
                     // Exposes the action name to rules for the duration of the action.
-                    base.RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.STRING);
+                    base.RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
 
                     this.QcActions.ExecuteAction(qcActionName);
 
-                    base.RulesetContext.SetVariable("", qcActionName, RulesetVarType.STRING);
+                    base.RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
 
                     // Consequences can set DontRunALMDefaultBehavior; the result is its inverse.
                     ret = !((IRequirementSystemEntitySupport) systemEntitySupport).DontRunALMDefaultBehavior;
@@ -184,7 +184,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         // The response asks to skip the default behaviour: any lock taken here is
                         // kept by posting the changes, and true is returned.
-                        case HandleUIActionResult.DontRun:
+                        case HandleUIActionResult.TRUE:
                             if (!systemEntityLocked)
                             {
                                 if (SystemEntitySupport.IsLocked())
@@ -195,7 +195,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             return true;
                         // Hard failure: a lock taken here is dropped by refreshing, which discards
                         // the changes.
-                        case HandleUIActionResult.HardFail:
+                        case HandleUIActionResult.FALSE:
                             if (!systemEntityLocked)
                             {
                                 if (SystemEntitySupport.IsLocked())
@@ -204,7 +204,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                                 }
                             }
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             // having it go through the loop implements the 'Retry'
                             break;
                         default:
@@ -337,16 +337,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
         /// <summary>
         /// Without a compare object, or when this entity itself differs, the result is DIFFERENT. A
-        /// change only in the base data or the actions gives MODIFIED.
+        /// change only in the base data or the actions gives CHILD_DIFF.
         /// </summary>
         public override DiffType GetDiffType()
         {
             // Return DIFFERENT if no compareObject or if item is different
             if (IsDiff || !HasCompareObject()) return DiffType.DIFFERENT;
-            // Return MODIFIED if any differences in sub items 
-            else if (base.GetDiffType() != DiffType.NONE) return DiffType.MODIFIED;
-            else if (((IDiff)this.QcActions).GetDiffType() != DiffType.NONE) return DiffType.MODIFIED;
-            else return DiffType.NONE;
+            // Return CHILD_DIFF if any differences in sub items 
+            else if (base.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            else if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            else return DiffType.SAME;
         }
 
         public override IDiff CompareObject

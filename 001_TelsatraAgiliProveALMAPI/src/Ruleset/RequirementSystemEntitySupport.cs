@@ -34,6 +34,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         // ----------------------
         public IAlmReqData AlmReqData => ALMSystemSupport.AlmHelper.AlmReqData;
 
+        public RequirementSystemEntitySupport(IALMSystemSupport almSystemSupport)
+        {
+            _logger.Trace($"<constructor>RequirementSystemEntitySupport::almSystemSupport({almSystemSupport.LogParam()})");
+            this.almSystemSupport = almSystemSupport;
+            reqRulesetEntity = almSystemSupport.RulesetContext.GetRulesetEntity("Req");
+        }
+
         // ----------------------
         // Public methods
         // ----------------------
@@ -189,7 +196,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // NewValue is set before any rule runs so verifications can read the proposed value; a
             // null new value is passed to the rules as an empty string.
-            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue ?? "", RulesetVarType.rvtString);
+            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue ?? "", RulesetVarType.Local);
 
             IField field = null;
             // Only execute if FieldCanChange not NULL
@@ -225,11 +232,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     // and retry runs the checks again.
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         // Any handler result other than success, failure or retry is treated as an
                         // error rather than silently allowed or refused.
@@ -262,12 +269,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             // After a field change, success and failure both just end the hook;
                             // the change has already happened and there is nothing to refuse.
                             return;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -293,12 +300,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             // New runs consequences only and has no result, so success and failure
                             // both simply end it.
                             return;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -322,10 +329,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -352,11 +359,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -390,10 +397,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -422,11 +429,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -832,9 +839,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // The trace variables are set before the rules run so CanAddReqTraces can read which
             // requirement, which targets and which direction are involved.
-            almSystemSupport.RulesetContext.SetVariable("Trace_ReqId", reqId, RulesetVarType.rvtString);
-            almSystemSupport.RulesetContext.SetVariable("Trace_TraceReqIds", traceReqIds, RulesetVarType.rvtString);
-            almSystemSupport.RulesetContext.SetVariable("Trace_Direction", direction, RulesetVarType.rvtString);
+            almSystemSupport.RulesetContext.SetVariable("Trace_ReqId", reqId, RulesetVarType.Local);
+            almSystemSupport.RulesetContext.SetVariable("Trace_TraceReqIds", traceReqIds, RulesetVarType.Local);
+            almSystemSupport.RulesetContext.SetVariable("Trace_Direction", direction, RulesetVarType.Local);
 
             // Same verify-then-consequence retry loop as CanPost, using the CanAddReqTraces rules.
             while (true)
@@ -849,11 +856,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -868,9 +875,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // Sets the same Trace_ variables as CanAddReqTraces, so each call overwrites what the
             // previous trace check left behind.
-            almSystemSupport.RulesetContext.SetVariable("Trace_ReqId", reqId, RulesetVarType.rvtString);
-            almSystemSupport.RulesetContext.SetVariable("Trace_TraceReqIds", traceReqIds, RulesetVarType.rvtString);
-            almSystemSupport.RulesetContext.SetVariable("Trace_Direction", direction, RulesetVarType.rvtString);
+            almSystemSupport.RulesetContext.SetVariable("Trace_ReqId", reqId, RulesetVarType.Local);
+            almSystemSupport.RulesetContext.SetVariable("Trace_TraceReqIds", traceReqIds, RulesetVarType.Local);
+            almSystemSupport.RulesetContext.SetVariable("Trace_Direction", direction, RulesetVarType.Local);
 
             // Same verify-then-consequence retry loop as CanPost, using the CanDeleteReqTraces
             // rules.
@@ -886,11 +893,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -916,10 +923,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -944,10 +951,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(ex, "Req"))
                     {
-                        case HandleUIActionResult.success:
-                        case HandleUIActionResult.failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.retry:
+                        case HandleUIActionResult.CONTINUE:
                             break;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);

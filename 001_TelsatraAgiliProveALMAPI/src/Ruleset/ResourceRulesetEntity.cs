@@ -190,7 +190,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // or refreshed here.
             bool isLocked = this.SystemEntitySupport.IsLocked();
             bool result;
-            // Loops only when the UI response handler asks for TRY_XML_AGAIN; every other outcome
+            // Loops only when the UI response handler asks for CONTINUE; every other outcome
             // returns, breaks or rethrows.
             do
             {
@@ -203,11 +203,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 ALMSystemEntitySupport.DontRunALMDefaultBehavior = false;
                 try
                 {
-                    RulesetContext.SetVariable("ActionName", qcActionName, Core.API.Enums.RulesetVarType.LOCAL);
+                    RulesetContext.SetVariable("ActionName", qcActionName, Core.API.Enums.RulesetVarType.Local);
                     this.QcActions.ExecuteAction(qcActionName);
                     // This second call passes an empty name with the action name as value, which
                     // is not the reverse of the call above it.
-                    RulesetContext.SetVariable("", qcActionName, Core.API.Enums.RulesetVarType.LOCAL);
+                    RulesetContext.SetVariable("", qcActionName, Core.API.Enums.RulesetVarType.Local);
                     result = !ALMSystemEntitySupport.DontRunALMDefaultBehavior;
                     break;
                 }
@@ -215,7 +215,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch(ALMSystemEntitySupport.ALMSystemSupport.HandleUIActionResponse(e, Name))
                     {
-                        case   Core.API.Enums.HandleUIActionResult.DO_NOTHING:
+                        case   Core.API.Enums.HandleUIActionResult.TRUE:
                             // The action took the lock itself, so it is posted before returning
                             // true, which keeps the record from staying locked.
                             if(!isLocked && this.SystemEntitySupport.IsLocked())
@@ -223,7 +223,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                                 this.SystemEntitySupport.Post(entityType, false);
                             }
                             return true;
-                        case  Core.API.Enums.HandleUIActionResult.REFRESH_ENTITY:
+                        case  Core.API.Enums.HandleUIActionResult.FALSE:
                             // The lock taken by the action is released by refreshing, which drops
                             // unposted changes, and false is returned.
                             if (!isLocked && this.SystemEntitySupport.IsLocked())
@@ -231,7 +231,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                                 this.SystemEntitySupport.Refresh();
                             }
                             return false;
-                        case Core.API.Enums.HandleUIActionResult.TRY_XML_AGAIN:
+                        case Core.API.Enums.HandleUIActionResult.CONTINUE:
                             // This only leaves the switch, so the do-while runs the whole action
                             // again with DontRunALMDefaultBehavior reset.
                             break;  
@@ -354,20 +354,20 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // An entity that was never compared is reported as modified, not as unchanged.
             if (this.IsDiff || !this.HasCompareObject())
             {
-                return Core.API.Enums.DiffType.THIS_MODIFIED_FROM_COMPARE;
+                return Core.API.Enums.DiffType.DIFFERENT;
             }
 
-            if (base.GetDiffType() != Core.API.Enums.DiffType.NO_DIFF)
+            if (base.GetDiffType() != Core.API.Enums.DiffType.SAME)
             {
-                return Core.API.Enums.DiffType.CHILD_MODIFIED_FROM_COMPARE;
+                return Core.API.Enums.DiffType.CHILD_DIFF;
             }
 
-            if (((IDiff)this.QcActions).GetDiffType() != Core.API.Enums.DiffType.NO_DIFF)
+            if (((IDiff)this.QcActions).GetDiffType() != Core.API.Enums.DiffType.SAME)
             {
-                return Core.API.Enums.DiffType.CHILD_MODIFIED_FROM_COMPARE;
+                return Core.API.Enums.DiffType.CHILD_DIFF;
             }
            
-            return Core.API.Enums.DiffType.NO_DIFF;
+            return Core.API.Enums.DiffType.SAME;
         }
 
         public override IDiff CompareObject

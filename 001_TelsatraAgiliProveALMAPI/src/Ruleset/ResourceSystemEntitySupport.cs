@@ -1,8 +1,8 @@
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.ALM.App;
-using Telsatra.AgiliProve.ALM.API.Factories;
+using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
+using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.API.Models.Ruleset;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.Core.API.Enums;
@@ -43,6 +43,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             {
                 return ALMSystemSupport.AlmHelper.AlmResourceData;
             }
+        }
+
+        public ResourceSystemEntitySupport(IALMSystemSupport almSystemSupport)
+        {
+            _logger.Trace("<constructor>ResourceSystemEntitySupport::almSystemSupport(" + Log4NetExtensions.LogParam(almSystemSupport) + ")");
+            this.almSystemSupport = almSystemSupport;
+            resourceRulesetEntity = almSystemSupport.RulesetContext.GetRulesetEntity("Resource");
+            resourceTreeItemFactory = new ModelFactory<ResourceTreeItems>();
+            schemaFieldFactory = new ModelFactory<ALMSchemaField>();
+            resourceEntityFactory = new ModelFactory<ResourceEntity>();
+            entityFieldFactory = new ModelFactory<EntityField>();
+            resourceFolderItemFactory = new ModelFactory<ResourceFolderItem>();
         }
 
         /// <summary>
@@ -204,7 +216,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // The proposed value is published as the NewValue variable before the field rules run
             // so they can test it; a null value is stored as the text *NULLVALUE* in its place.
-            this.almSystemSupport.RulesetContext.SetVariable("NewValue", newValue ?? "*NULLVALUE*", RulesetVarType.APVar);
+            this.almSystemSupport.RulesetContext.SetVariable("NewValue", newValue ?? "*NULLVALUE*", RulesetVarType.Local);
             IField field = null;
             resourceRulesetEntity.FieldMapping.Fields.TryGetValue(fieldName, out field);
             if (field == null && resourceRulesetEntity.FieldMapping.isEditable())
@@ -226,11 +238,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                         {
-                            case HandleUIActionResult.Success:
+                            case HandleUIActionResult.TRUE:
                                 return true;
-                            case HandleUIActionResult.Failure:
+                            case HandleUIActionResult.FALSE:
                                 return false;
-                            case HandleUIActionResult.Retry:
+                            case HandleUIActionResult.CONTINUE:
                                 continue;
                             default:
                                 // A handler result outside Success, Failure and Retry is treated
@@ -269,10 +281,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                     {
-                        case HandleUIActionResult.Success:
-                        case HandleUIActionResult.Failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status + ")", ex);
@@ -309,10 +321,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                     {
-                        case HandleUIActionResult.Success:
-                        case HandleUIActionResult.Failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status + ")", ex);
@@ -354,10 +366,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                     {
-                        case HandleUIActionResult.Success:
-                        case HandleUIActionResult.Failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status + ")", ex);
@@ -396,11 +408,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.Failure:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status + ")", ex);
@@ -444,10 +456,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                     {
-                        case HandleUIActionResult.Success:
-                        case HandleUIActionResult.Failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status + ")", ex);
@@ -486,11 +498,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.Failure:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status + ")", ex);
@@ -547,18 +559,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     // it is plain Success.
                     if (RulesetContext.GetPostProcessingMessageCount() > 0)
                     {
-                        uiActionResponse.Status = UIActionResponseType.Verify;
+                        uiActionResponse.Status = UIActionResponseType.CompletePostProcessing;
                         uiActionResponse.AddlInfo = Newtonsoft.Json.JsonConvert.SerializeObject(RulesetContext.GetPostProcessingMessages());
                     }
                     else
                     {
-                        uiActionResponse.Status = UIActionResponseType.Success;
+                        uiActionResponse.Status = UIActionResponseType.Complete;
                     }
                     uiActionResponse.Name = UIActionName;
                 }
                 else
                 {
-                    uiActionResponse.Status = UIActionResponseType.LogicFailed;
+                    uiActionResponse.Status = UIActionResponseType.FailedSilent;
                     uiActionResponse.Name = UIActionName;
                     uiActionResponse.Message = "ExecuteAgiliProveAction failed without proper exception";
                 }
@@ -570,7 +582,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             }
             catch (Exception ex)
             {
-                uiActionResponse.Status = UIActionResponseType.SystemError;
+                uiActionResponse.Status = UIActionResponseType.UnhandledException;
                 uiActionResponse.Name = UIActionName;
                 uiActionResponse.ErrorMessage = "Problem running action <" + UIActionName + ">";
                 uiActionResponse.ErrorDetails = ex.GetType().Name + " :: " + ex.Message;
@@ -645,10 +657,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                     {
-                        case HandleUIActionResult.Success:
-                        case HandleUIActionResult.Failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status + ")", ex);
@@ -673,10 +685,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (this.almSystemSupport.HandleUIActionResponse(ex, "Resource"))
                     {
-                        case HandleUIActionResult.Success:
-                        case HandleUIActionResult.Failure:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status + ")", ex);

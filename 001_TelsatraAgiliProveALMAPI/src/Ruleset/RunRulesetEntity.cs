@@ -157,13 +157,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
                 try
                 {
-                    RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.CurrentUIActionName);
+                    RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
 
                     QcActions.ExecuteAction(qcActionName);
 
                     // The action-name variable is set again with an empty name once the action
                     // finishes; on an exception this step is skipped.
-                    RulesetContext.SetVariable("", qcActionName, RulesetVarType.CurrentUIActionName);
+                    RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
 
                     // The return value is true unless a rule asked to suppress the default
                     // behaviour of the host tool.
@@ -175,7 +175,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (((IRunSystemEntitySupport)systemEntitySupport).ALMSystemSupport.HandleUIActionResponse(e, Name))
                     {
-                        case HandleUIActionResult.StopALMDefaultBehavior:
+                        case HandleUIActionResult.TRUE:
                             // Changes made by the rules are saved here, and the result is true
                             // even though the rules stopped.
                             if (!entitySaved && SystemEntitySupport.IsLocked())
@@ -186,7 +186,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             rval = true;
 
                             break;
-                        case HandleUIActionResult.StopRules:
+                        case HandleUIActionResult.FALSE:
                             // Edits the rules made to an entity that was unlocked on entry are
                             // discarded by reloading it, and the result is false.
                             if (!entitySaved && SystemEntitySupport.IsLocked())
@@ -197,7 +197,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             rval = false;
 
                             break;
-                        case HandleUIActionResult.ContinueRuleExecution:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + e.UIActionResponse.Status + ")", e);
@@ -320,7 +320,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         }
 
         /// <summary>
-        /// The result is NEW when the hashes differed or no compare was done. SAME is returned only
+        /// The result is DIFFERENT when the hashes differed or no compare was done. SAME is returned only
         /// when the hashes match and both the base data and QcActions are also SAME; otherwise it
         /// is DIFF.
         /// </summary>
@@ -329,15 +329,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             if (!this.IsDiff && this.HasCompareObject())
             {
                 if (base.GetDiffType() != DiffType.SAME)
-                    return DiffType.DIFF;
+                    return DiffType.CHILD_DIFF;
 
                 if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME)
-                    return DiffType.DIFF;
+                    return DiffType.CHILD_DIFF;
 
                 return DiffType.SAME;
             }
             else
-                return DiffType.NEW;
+                return DiffType.DIFFERENT;
         }
 
         public override IDiff CompareObject

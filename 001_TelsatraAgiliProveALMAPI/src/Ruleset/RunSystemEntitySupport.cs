@@ -139,7 +139,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
     _logger.Trace("FieldCanChange::fieldName(" + _logger.LogParam(fieldName) + ")  newValue(" + _logger.LogParam(newValue) + ")");
     // NewValue is published before any rule runs so that verifications can read the proposed
     // value; null becomes an empty string so rules never see a missing variable.
-    almSystemSupport.RulesetContext.SetVariable("NewValue", newValue ?? "", RulesetVarType.RuntimeOnly);
+    almSystemSupport.RulesetContext.SetVariable("NewValue", newValue ?? "", RulesetVarType.Local);
     IField field = null;
     runRulesetEntity.FieldMapping.Fields.TryGetValue(fieldName, out field);
     // A field with no rule mapping falls back to the editability of the whole mapping, and no
@@ -166,11 +166,11 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
           {
             // Complete counts as allowed, Stop as refused; any other result is treated as an
             // error.
-            case HandleUIActionResult.Complete:
+            case HandleUIActionResult.TRUE:
               return true;
-            case HandleUIActionResult.Stop:
+            case HandleUIActionResult.FALSE:
               return false;
-            case HandleUIActionResult.Retry:
+            case HandleUIActionResult.CONTINUE:
               // This break leaves the switch, not the loop, so both the verifications and the
               // consequences are run again in full.
               break;
@@ -201,10 +201,10 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
       {
         switch (almSystemSupport.HandleUIActionResponse(ex, EntityType))
         {
-          case HandleUIActionResult.Complete:
-          case HandleUIActionResult.Stop:
+          case HandleUIActionResult.TRUE:
+          case HandleUIActionResult.FALSE:
             return;
-          case HandleUIActionResult.Retry:
+          case HandleUIActionResult.CONTINUE:
             // Retry reruns the whole consequence list, so actions that ran before the exception
             // run a second time.
             continue;
@@ -245,10 +245,10 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
       {
         switch (almSystemSupport.HandleUIActionResponse(ex, EntityType))
         {
-          case HandleUIActionResult.Complete:
-          case HandleUIActionResult.Stop:
+          case HandleUIActionResult.TRUE:
+          case HandleUIActionResult.FALSE:
             return;
-          case HandleUIActionResult.Retry:
+          case HandleUIActionResult.CONTINUE:
             continue;
           default:
             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -281,10 +281,10 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
       {
         switch (almSystemSupport.HandleUIActionResponse(ex, EntityType))
         {
-          case HandleUIActionResult.Complete:
-          case HandleUIActionResult.Stop:
+          case HandleUIActionResult.TRUE:
+          case HandleUIActionResult.FALSE:
             return;
-          case HandleUIActionResult.Retry:
+          case HandleUIActionResult.CONTINUE:
             continue;
           default:
             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -325,11 +325,11 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
       {
         switch (almSystemSupport.HandleUIActionResponse(ex, EntityType))
         {
-          case HandleUIActionResult.Complete:
+          case HandleUIActionResult.TRUE:
             return true;
-          case HandleUIActionResult.Stop:
+          case HandleUIActionResult.FALSE:
             return false;
-          case HandleUIActionResult.Retry:
+          case HandleUIActionResult.CONTINUE:
             // This break only leaves the switch, so the while loop runs the verifications and
             // consequences again from the start.
             break;
@@ -373,10 +373,10 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
       {
         switch (almSystemSupport.HandleUIActionResponse(ex, EntityType))
         {
-          case HandleUIActionResult.Complete:
-          case HandleUIActionResult.Stop:
+          case HandleUIActionResult.TRUE:
+          case HandleUIActionResult.FALSE:
             return;
-          case HandleUIActionResult.Retry:
+          case HandleUIActionResult.CONTINUE:
             continue;
           default:
             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);
@@ -415,11 +415,11 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
       {
         switch (almSystemSupport.HandleUIActionResponse(ex, EntityType))
         {
-          case HandleUIActionResult.Complete:
+          case HandleUIActionResult.TRUE:
             return true;
-          case HandleUIActionResult.Stop:
+          case HandleUIActionResult.FALSE:
             return false;
-          case HandleUIActionResult.Retry:
+          case HandleUIActionResult.CONTINUE:
             // This break exits only the switch, so the loop runs the delete verifications and
             // consequences again.
             break;
@@ -478,11 +478,11 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
       {
         switch (almSystemSupport.HandleUIActionResponse(ex, EntityType))
         {
-          case HandleUIActionResult.Complete:
+          case HandleUIActionResult.TRUE:
             return;
-          case HandleUIActionResult.Stop:
+          case HandleUIActionResult.FALSE:
             return;
-          case HandleUIActionResult.Retry:
+          case HandleUIActionResult.CONTINUE:
             // This break exits only the switch, so the loop fetches the RunEnterModule executable
             // again and reruns its consequences.
             break;
@@ -508,11 +508,11 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
       {
         switch (almSystemSupport.HandleUIActionResponse(ex, EntityType))
         {
-          case HandleUIActionResult.Complete:
+          case HandleUIActionResult.TRUE:
             return;
-          case HandleUIActionResult.Stop:
+          case HandleUIActionResult.FALSE:
             return;
-          case HandleUIActionResult.Retry:
+          case HandleUIActionResult.CONTINUE:
             // This break exits only the switch, so the loop fetches the RunExitModule executable
             // again and reruns it.
             break;
@@ -744,7 +744,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
     List<IConfigurableRowDefinition> rowDefinitions = new List<IConfigurableRowDefinition>();
     // Only a Constant-scoped RUN_UI_COLUMNS is read; when it is absent the list comes back empty
     // rather than null.
-    if (almSystemSupport.RulesetContext.VariableExists("RUN_UI_COLUMNS", RulesetVarType.Constant))
+    if (almSystemSupport.RulesetContext.VariableExists("RUN_UI_COLUMNS", RulesetVarType.Global))
     {
       string runColumnDef = almSystemSupport.RulesetContext.GetVariable("RUN_UI_COLUMNS");
       string[] colDefs = runColumnDef.Split(',');

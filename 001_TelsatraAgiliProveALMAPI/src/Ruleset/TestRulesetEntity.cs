@@ -285,18 +285,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // only a lock that this call took, never one that was already held.
             bool locked = SystemEntitySupport.IsLocked();
 
-            // Loops only for the ReExecute response; every other path returns or throws.
+            // Loops only for the CONTINUE response; every other path returns or throws.
             while (true)
             {
                 ((ITestSystemEntitySupport)systemEntitySupport).DontRunALMDefaultBehavior = false;
 
                 try
                 {
-                    // Publishes the running action name to the rule set for the whole session
+                    // Publishes the running action name to the rule set as a local variable
                     // while the action runs.
-                    this.RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.SESSION);
+                    this.RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
                     QcActions.ExecuteAction(qcActionName);
-                    this.RulesetContext.SetVariable("", qcActionName, RulesetVarType.SESSION);
+                    this.RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
                     // True lets the ALM default behaviour go ahead; an action that set
                     // DontRunALMDefaultBehavior makes this false.
                     return !((ITestSystemEntitySupport)systemEntitySupport).DontRunALMDefaultBehavior;
@@ -307,7 +307,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     // abandoned or treated as done.
                     switch (((ITestSystemEntitySupport)systemEntitySupport).ALMSystemSupport.HandleUIActionResponse(uiExc, Name))
                     {
-                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.ReExecuteNoPost:
+                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.TRUE:
                             // If we are doing the re execute, let's try to Post first as an attempt to make the
                             // re execute successfull.
                             if (!locked && SystemEntitySupport.IsLocked())
@@ -318,7 +318,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             // behaviour still proceeds.
                             return true;
 
-                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.NoReExecute:
+                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.FALSE:
                             if (!locked && SystemEntitySupport.IsLocked())
                             {
                                 // Refresh, rather than Post, discards the edits made under a lock
@@ -327,7 +327,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             }
                             return false;
 
-                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.ReExecute:
+                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.CONTINUE:
                             continue;
 
                         default:
@@ -466,16 +466,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         }
 
         /// <summary>
-        /// Reports NEW when the hashes differ or nothing was compared; otherwise MODIFY if the base
+        /// Reports DIFFERENT when the hashes differ or nothing was compared; otherwise CHILD_DIFF if the base
         /// or the action list changed, else SAME.
         /// </summary>
         public override DiffType GetDiffType()
         {
             if (IsDiff || !HasCompareObject())
-                return DiffType.NEW;
+                return DiffType.DIFFERENT;
 
-            if (base.GetDiffType() != DiffType.SAME) return DiffType.MODIFY;
-            if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME) return DiffType.MODIFY;
+            if (base.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
 
             return DiffType.SAME;
         }

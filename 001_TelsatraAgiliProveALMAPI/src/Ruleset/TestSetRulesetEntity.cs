@@ -231,18 +231,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
                 try
                 {
-                    this.RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.SESSION);
+                    this.RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
                     QcActions.ExecuteAction(qcActionName);
-                    this.RulesetContext.SetVariable("", qcActionName, RulesetVarType.SESSION);
+                    this.RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
                     return !((ITestSetSystemEntitySupport)systemEntitySupport).DontRunALMDefaultBehavior;
                 }
                 catch (UIActionResponseException uiExc)
                 {
-                    // ReExecute loops again; ReExecuteNoPost returns true after posting a lock it
-                    // took; NoReExecute refreshes that lock and returns false.
+                    // CONTINUE loops again; TRUE returns true after posting a lock it
+                    // took; FALSE refreshes that lock and returns false.
                     switch (((ITestSetSystemEntitySupport)systemEntitySupport).ALMSystemSupport.HandleUIActionResponse(uiExc, Name))
                     {
-                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.ReExecuteNoPost:
+                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.TRUE:
                             // If we are doing the re execute, let's try to Post first as an attempt to make the
                             // re execute successfull.
                             if (!locked && SystemEntitySupport.IsLocked())
@@ -251,14 +251,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             }
                             return true;
 
-                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.NoReExecute:
+                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.FALSE:
                             if (!locked && SystemEntitySupport.IsLocked())
                             {
                                 SystemEntitySupport.Refresh();
                             }
                             return false;
 
-                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.ReExecute:
+                        case Telsatra.AgiliProve.Core.API.Enums.HandleUIActionResult.CONTINUE:
                             continue;
 
                         default:
@@ -383,16 +383,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         }
 
         /// <summary>
-        /// NEW when the hashes differ or nothing was compared; MODIFY when the base or the action
+        /// DIFFERENT when the hashes differ or nothing was compared; CHILD_DIFF when the base or the action
         /// list differs; otherwise SAME.
         /// </summary>
         public override DiffType GetDiffType()
         {
             if (IsDiff || !HasCompareObject())
-                return DiffType.NEW;
+                return DiffType.DIFFERENT;
 
-            if (base.GetDiffType() != DiffType.SAME) return DiffType.MODIFY;
-            if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME) return DiffType.MODIFY;
+            if (base.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
 
             return DiffType.SAME;
         }

@@ -35,6 +35,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // One logger per class, named after the full type name, is shared by all instances.
             _logger = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
         }
+
+        public TestSetSystemEntitySupport(IALMSystemSupport almSystemSupport)
+        {
+            _logger.Trace("<constructor>TestSetSystemEntitySupport::almSystemSupport(" + Log4NetExtensions.LogParam(almSystemSupport) + ")");
+            this.almSystemSupport = almSystemSupport;
+            testSetRulesetEntity = almSystemSupport.RulesetContext.GetRulesetEntity("TestSet");
+        }
         #endregion Constructors
 
         public IAlmTestSetData AlmTestSetData
@@ -179,7 +186,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // The candidate value is published as the "NewValue" ruleset variable before any rule
             // runs, so verifications and consequences can test it. A null value is stored as an
             // empty string, so rules never see null.
-            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue??"", RulesetVarType.ALL);
+            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue??"", RulesetVarType.Local);
             IField field = null;
             // A field that has no entry in the ruleset field mapping leaves field null after
             // TryGetValue. That case falls through to the mapping-wide editable flag below.
@@ -213,11 +220,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                         // reports the change as refused.
                         switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                         {
-                            case HandleUIActionResult.Success:
+                            case HandleUIActionResult.TRUE:
                                 return true;
-                            case HandleUIActionResult.Cancel:
+                            case HandleUIActionResult.FALSE:
                                 return false;
-                            case HandleUIActionResult.Retry:
+                            case HandleUIActionResult.CONTINUE:
                                 continue;
                             default:
                                 // Any other result is treated as a programming error and surfaces
@@ -257,11 +264,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     // report to the caller. Only Retry runs the consequences again.
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -310,11 +317,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -362,11 +369,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -416,11 +423,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -475,11 +482,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -527,11 +534,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -593,11 +600,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -626,11 +633,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -885,11 +892,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);
@@ -916,11 +923,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(exception, "TestSet"))
                     {
-                        case HandleUIActionResult.Success:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.Cancel:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.Retry:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + exception.UIActionResponse.Status.ToString() + ")", exception);

@@ -38,6 +38,13 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
             }
         }
 
+        public TestSystemEntitySupport(IALMSystemSupport almSystemSupport)
+        {
+            _logger.Trace($"<constructor>TestSystemEntitySupport::almSystemSupport({almSystemSupport.LogParam()})");
+            this.almSystemSupport = almSystemSupport;
+            testRulesetEntity = almSystemSupport.RulesetContext.GetRulesetEntity("Test");
+        }
+
         #region IALMSystemEntitySupport
 
 
@@ -176,7 +183,7 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
             _logger.Trace($"FieldCanChange::fieldName({fieldName.LogParam()})  newValue({newValue.LogParam()})");
             // Set before the rules run so verifications can read the proposed value. A null value
             // is stored as an empty string, so rules never see a null variable.
-            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue != null ? newValue : "", RulesetVarType.isString);
+            almSystemSupport.RulesetContext.SetVariable("NewValue", newValue != null ? newValue : "", RulesetVarType.Local);
 
             IField f = null;
             testRulesetEntity.FieldMapping.Fields.TryGetValue(fieldName, out f);
@@ -186,7 +193,7 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
 
             if (f.isEditable())
             {
-                // The loop exists only for ApplyPressed. Apply reruns verifications and
+                // The loop exists only for CONTINUE. Apply reruns verifications and
                 // consequences from the start. OK accepts the change even though a rule raised a
                 // response. Cancel rejects it. Any other result is a programming error and is
                 // rethrown with the original exception attached.
@@ -202,11 +209,11 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                         {
-                            case HandleUIActionResult.OKPressed:
+                            case HandleUIActionResult.TRUE:
                                 return true;
-                            case HandleUIActionResult.CancelPressed:
+                            case HandleUIActionResult.FALSE:
                                 return false;
-                            case HandleUIActionResult.ApplyPressed:
+                            case HandleUIActionResult.CONTINUE:
                                 continue;
                             default:
                                 throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -245,10 +252,10 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -303,10 +310,10 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -362,10 +369,10 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -422,11 +429,11 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -489,10 +496,10 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -547,11 +554,11 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -619,10 +626,10 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -649,10 +656,10 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.TRUE:
+                        case HandleUIActionResult.FALSE:
                             return;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -922,11 +929,11 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -956,11 +963,11 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -990,11 +997,11 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);
@@ -1024,11 +1031,11 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (almSystemSupport.HandleUIActionResponse(uiException, "Test"))
                     {
-                        case HandleUIActionResult.OKPressed:
+                        case HandleUIActionResult.TRUE:
                             return true;
-                        case HandleUIActionResult.CancelPressed:
+                        case HandleUIActionResult.FALSE:
                             return false;
-                        case HandleUIActionResult.ApplyPressed:
+                        case HandleUIActionResult.CONTINUE:
                             continue;
                         default:
                             throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + uiException.UIActionResponse.Status.ToString() + ")", uiException);

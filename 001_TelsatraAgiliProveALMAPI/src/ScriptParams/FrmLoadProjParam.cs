@@ -47,7 +47,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             foreach (var o in list)
             {
                 // Only text-like parameter types are listed, because a script is stored as text.
-                if (o.ParamType == ParamType.Text || o.ParamType == ParamType.LargeText || o.ParamType == ParamType.Custom)
+                if (o.ParamType == ParamType.Text || o.ParamType == ParamType.ScriptableText || o.ParamType == ParamType.Script)
                 {
                     // The shown string is the later lookup key, so label or variable name must
                     // match the lookup mode used in LoadScript.

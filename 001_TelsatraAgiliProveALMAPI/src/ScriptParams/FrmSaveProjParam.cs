@@ -54,7 +54,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             lstProjParams.Items.Clear();
             foreach (var o in list)
             {
-                if (o.ParamType == ParamType.Text || o.ParamType == ParamType.LargeText || o.ParamType == ParamType.Custom)
+                if (o.ParamType == ParamType.Text || o.ParamType == ParamType.ScriptableText || o.ParamType == ParamType.Script)
                 {
                     if (ByVarName)
                         lstProjParams.Items.Add(o.VarName);
@@ -106,7 +106,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             ((IALMSystemSupport)_rulesetContext.SystemSupport).AlmHelper.SaveScript(projParam.VarName, this._script);
             // Persisting, updating the in-memory variable, recompiling and auditing are done in
             // that order, so the cache and audit reflect what was just stored.
-            _rulesetContext.SetVariable(projParam.VarName, this._script, RulesetVarType.Text);
+            _rulesetContext.SetVariable(projParam.VarName, this._script, RulesetVarType.Global);
 
             ScriptOptions _scriptOptions = ScriptOptions.Default;
             // These references let scripts use dynamic objects and the string extensions.

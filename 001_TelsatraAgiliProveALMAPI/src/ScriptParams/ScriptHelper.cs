@@ -8,8 +8,6 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
     using Interfaces.Ruleset;
     using Interfaces.ScriptParams;
     using Interfaces.System;
-    using ModelMaster;
-    using ModelMaster.Manager;
     using Models;
     using Newtonsoft.Json;
 
@@ -275,24 +273,24 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
         }
 
         /// <summary>
-        /// LOCAL_ANY scope. SetLocalVariable uses LOCAL_LEVEL and SetGlobalVariable uses GLOBAL.
+        /// Local scope, like SetLocalVariable; SetGlobalVariable uses Global.
         /// </summary>
         public void SetVariable(string varName, string varValue)
         {
-            this._AP_Global._ALMSystemSupport.RulesetContext.SetVariable(varName, varValue, Core.API.Enums.RulesetVarType.LOCAL_ANY);
+            this._AP_Global._ALMSystemSupport.RulesetContext.SetVariable(varName, varValue, Core.API.Enums.RulesetVarType.Local);
 
             if (this._AP_Global._autoLog) this._AP_Global.AP_Helper.LogData("AL:  Helper.SetVariable(\"" + varName + "\", \"" + varValue + "\")");
         }
 
         public void SetLocalVariable(string varName, string varValue)
         {
-            this._AP_Global._ALMSystemSupport.RulesetContext.SetVariable(varName, varValue, Core.API.Enums.RulesetVarType.LOCAL_LEVEL);
+            this._AP_Global._ALMSystemSupport.RulesetContext.SetVariable(varName, varValue, Core.API.Enums.RulesetVarType.Local);
             if (this._AP_Global._autoLog) this._AP_Global.AP_Helper.LogData("AL:  Helper.SetLocalVariable(\"" + varName + "\", \"" + varValue + "\")");
         }
 
         public void SetGlobalVariable(string varName, string varValue)
         {
-            this._AP_Global._ALMSystemSupport.RulesetContext.SetVariable(varName, varValue, Core.API.Enums.RulesetVarType.GLOBAL);
+            this._AP_Global._ALMSystemSupport.RulesetContext.SetVariable(varName, varValue, Core.API.Enums.RulesetVarType.Global);
             if (this._AP_Global._autoLog) this._AP_Global.AP_Helper.LogData("AL:  Helper.SetGlobalVariable(\"" + varName + "\", \"" + varValue + "\")");
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Models;
 using log4net;
 using System.Reflection;
@@ -15,8 +14,6 @@ using System.IO;
 using Path = System.IO.Path;
 using static System.String;
 using static Telsatra.AgiliProve.ALM.Data.COM.AlmTestData;
-using static Telsatra.AgiliProve.ALM.Data.COM.AlmTestFolderData;
-using static Telsatra.AgiliProve.ALM.Data.COM.AlmCommonData;
 using Telsatra.Analyzer.Log;
 
 namespace Telsatra.AgiliProve.ALM.Data

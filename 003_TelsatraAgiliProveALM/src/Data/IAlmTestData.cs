@@ -86,7 +86,7 @@ namespace Telsatra.AgiliProve.ALM.Data
         /// <summary>
         /// Each tuple holds a pair of string ids for a component step.
         /// </summary>
-        List<(string, string)> GetComponentStepIds();
+        List<(string type, string id)> GetComponentStepIds();
 
         Dictionary<string, Dictionary<string, string>> GetConfigFields(List<string> fieldNames);
 

@@ -19,7 +19,7 @@ namespace Telsatra.AgiliProve.ALM.Data
 
       void Connect();
       void Disconnect();
-      (string almUrl, string uid, string pwd) GetSiteAdminCreds();
+      (string almUser, string almPassword, string almUserId) GetSiteAdminCreds();
 
       // Sites
       List<ALMConnInfo> GetConnectionInfos();

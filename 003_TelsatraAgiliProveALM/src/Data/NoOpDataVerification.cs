@@ -2,10 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 using Telsatra.AgiliProve.Core.API.Enums;
-using Telsatra.AgiliProve.Core.API.Values;
-using Telsatra.AgiliProve.Core.API.Time;
-using Telsatra.AgiliProve.Core.Ruleset.Values;
-using Telsatra.Logging.Support.FixedWidth;
 
 namespace Telsatra.AgiliProve.ALM.Data
 {

@@ -95,21 +95,21 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                         // children and are skipped.
                         switch (param.ObjType)
                         {
-                            case ParamEditorType.ConditionList:
+                            case ParamEditorType.CONDITIONLIST:
                                 List<ICondition> conds = (List<ICondition>)param.ExtData;
                                 foreach (ICondition item in conds)
                                 {
                                     item.RulesetEntity = value;
                                 }
                                 break;
-                            case ParamEditorType.ConsequenceList:
+                            case ParamEditorType.CONSEQUENCELIST:
                                 List<IConsequence> csqs = (List<IConsequence>)param.ExtData;
                                 foreach (IConsequence item in csqs)
                                 {
                                     item.RulesetEntity = value;
                                 }
                                 break;
-                            case ParamEditorType.RuleList:
+                            case ParamEditorType.RULELIST:
                                 List<IRule> rules = (List<IRule>)param.ExtData;
                                 foreach (IRule item in rules)
                                 {
@@ -169,7 +169,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         /// <param name="editorType">Data type</param>
         /// <param name="paramBlank">Determines behavior of a blank parameter value during checking</param>
         /// <exception cref="System.ArgumentException"/>
-        public void RegisterParam(String paramName, String initialValue, String label, ParamEditorType editorType, ParamBlankAction paramBlank)
+        public void RegisterParam(String paramName, String initialValue, String label, ParamEditorType editorType = ParamEditorType.TEXTBOX, ParamBlankAction paramBlank = ParamBlankAction.WarnOnBlank)
         {
             _logger.Trace("RegisterParam::paramName(" + LogParam(paramName) + ")"+
                           "  initialValue(" + LogParam(initialValue) + ")"+
@@ -179,7 +179,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             // Conditions may hold nested conditions, but consequence and rule lists are refused
             // here. The paths that handle those types only run for parameters registered some
             // other way.
-            if (editorType == ParamEditorType.ConsequenceList || editorType == ParamEditorType.RuleList)
+            if (editorType == ParamEditorType.CONSEQUENCELIST || editorType == ParamEditorType.RULELIST)
             {
                 ArgumentException exp = new ArgumentException(String.Format("Parameter type <{0}> is not supported for conditions", editorType.ToString()), "editorType");
                 _logger.Error(exp.Message, exp);
@@ -351,7 +351,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             }
 
             // Null is returned both for an unknown name and for a parameter whose ExtData was
-            // never set, such as a TextBox parameter.
+            // never set, such as a TEXTBOX parameter.
             return null;
         }
 
@@ -387,7 +387,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                 Param param = this.parameters[paramIndex - 1];
                 // The combo list is refreshed every time the type is queried, so an override of
                 // GetComboList can supply values that change between editor openings.
-                if (param.ObjType == ParamEditorType.ComboBox)
+                if (param.ObjType == ParamEditorType.COMBOBOX)
                 {
                     // The stored list is passed in and the result is written back, so whatever an
                     // override returns replaces the stored list for later PopulateControlValue
@@ -503,12 +503,12 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                 // or the cast throws InvalidCastException.
                 switch (param.ObjType)
                 {
-                    case ParamEditorType.TextBox:
+                    case ParamEditorType.TEXTBOX:
                         ((System.Windows.Forms.TextBox)ctrl).Text = param.Value;
                         break;
                     // A value that bool.Parse cannot read leaves the box unchecked rather than
                     // failing.
-                    case ParamEditorType.CheckBox:
+                    case ParamEditorType.CHECKBOX:
                         bool checkBoxVal = false;
                         try
                         {
@@ -519,7 +519,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                         }
                         ((System.Windows.Forms.CheckBox)ctrl).Checked = checkBoxVal;
                         break;
-                    case ParamEditorType.ComboBox:
+                    case ParamEditorType.COMBOBOX:
                         System.Windows.Forms.ComboBox combobox = (System.Windows.Forms.ComboBox)ctrl;
                         // Items are cleared before being added, so repeated population does not
                         // duplicate entries. Text is set after the items and style, so the current
@@ -529,14 +529,14 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                         combobox.DropDownStyle = param.ComboBoxStyle;
                         combobox.Text = param.Value;
                         break;
-                    case ParamEditorType.FieldComboBox:
-                    case ParamEditorType.FieldSetComboBox:
+                    case ParamEditorType.FIELDLIST:
+                    case ParamEditorType.GROUPLIST:
                         ((System.Windows.Forms.ComboBox)ctrl).Text = param.Value;
                         break;
-                    case ParamEditorType.CtlDialog:
+                    case ParamEditorType.DIALOG:
                         ((ICtlDialogParamControl)ctrl).SetDialogJSON(param.Value);
                         break;
-                    case ParamEditorType.ConditionList:
+                    case ParamEditorType.CONDITIONLIST:
                         ((ICtlConditionListParamEditor)ctrl).SetConditionList(((List<ICondition>)param.ExtData), this.rulesetEntity, diffEnabled);
                         break;
                     // Types with no editor here, including consequence and rule lists, throw. The
@@ -572,25 +572,25 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                 // given for this index.
                 switch (param.ObjType)
                 {
-                    case ParamEditorType.TextBox:
+                    case ParamEditorType.TEXTBOX:
                         param.Value = ((System.Windows.Forms.TextBox)ctrl).Text;
                         break;
                     // Checked.ToString() stores "True" or "False", which bool.Parse reads back
                     // when the control is populated again.
-                    case ParamEditorType.CheckBox:
+                    case ParamEditorType.CHECKBOX:
                         param.Value = ((System.Windows.Forms.CheckBox)ctrl).Checked.ToString();
                         break;
-                    case ParamEditorType.ComboBox:
-                    case ParamEditorType.FieldComboBox:
-                    case ParamEditorType.FieldSetComboBox:
+                    case ParamEditorType.COMBOBOX:
+                    case ParamEditorType.FIELDLIST:
+                    case ParamEditorType.GROUPLIST:
                         param.Value = ((System.Windows.Forms.ComboBox)ctrl).Text;
                         break;
                     // These types are not copied back from the control. Any edits they make must
                     // already be written into Value or ExtData by other means.
-                    case ParamEditorType.CtlDialog:
-                    case ParamEditorType.ConditionList:
-                    case ParamEditorType.ConsequenceList:
-                    case ParamEditorType.RuleList:
+                    case ParamEditorType.DIALOG:
+                    case ParamEditorType.CONDITIONLIST:
+                    case ParamEditorType.CONSEQUENCELIST:
+                    case ParamEditorType.RULELIST:
                         break;
                     default:
                         ArgumentOutOfRangeException exp = new ArgumentOutOfRangeException(String.Format("Parameter index[{0}] out of range.", paramIndex), "paramIndex");
@@ -629,7 +629,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             {
                 switch (param.ObjType)
                 {
-                    case ParamEditorType.RuleList:
+                    case ParamEditorType.RULELIST:
                         // Unlike the condition list case below, a missing child element is not
                         // checked here, so ruleListElement would be null and the loop would throw.
                         System.Xml.Linq.XElement ruleListElement = passEl.Element(param.Name);
@@ -652,7 +652,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
 
                         param.ExtData = rules;
                         break;
-                    case ParamEditorType.ConditionList:
+                    case ParamEditorType.CONDITIONLIST:
                         System.Xml.Linq.XElement cndListElement = passEl.Element(param.Name);
                         // A missing element leaves the nested list as it was, empty for a newly
                         // registered parameter.
@@ -665,7 +665,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                         // before loading.
                         this.rulesetEntity.RulesetContext.ConditionUtil.LoadList((List<ICondition>)param.ExtData, cndListElement, this.rulesetEntity);
                         break;
-                    case ParamEditorType.ConsequenceList:
+                    case ParamEditorType.CONSEQUENCELIST:
                         // Consequence lists are not loaded, although DoSaveXML writes them.
                         break;
                     default:
@@ -737,17 +737,17 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             // add attributes once content has started. That is why there are two passes.
             foreach (Param param in this.parameters)
             {
-                if ((param.ObjType == ParamEditorType.ConsequenceList) == false &&
-                    (param.ObjType == ParamEditorType.RuleList) == false &&
-                    (param.ObjType == ParamEditorType.CtlDialog) == false &&
-                    (param.ObjType == ParamEditorType.ConditionList) == false) {
+                if ((param.ObjType == ParamEditorType.CONSEQUENCELIST) == false &&
+                    (param.ObjType == ParamEditorType.RULELIST) == false &&
+                    (param.ObjType == ParamEditorType.DIALOG) == false &&
+                    (param.ObjType == ParamEditorType.CONDITIONLIST) == false) {
                     writer.WriteAttributeString(param.Name, param.Value);
                 }
             }
 
             foreach (Param param in this.parameters)
             {
-                if (param.ObjType == ParamEditorType.ConsequenceList)
+                if (param.ObjType == ParamEditorType.CONSEQUENCELIST)
                 {
                     writer.WriteStartElement(param.Name);
                     foreach (IConsequence csq in ((List<IConsequence>)param.ExtData))
@@ -757,7 +757,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                     writer.WriteEndElement();
                 }
 
-                if (param.ObjType == ParamEditorType.RuleList)
+                if (param.ObjType == ParamEditorType.RULELIST)
                 {
                     writer.WriteStartElement(param.Name);
                     foreach (IRule rule in ((List<IRule>)param.ExtData))
@@ -767,7 +767,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                     writer.WriteEndElement();
                 }
 
-                if (param.ObjType == ParamEditorType.ConditionList)
+                if (param.ObjType == ParamEditorType.CONDITIONLIST)
                 {
                     writer.WriteStartElement(param.Name);
                     foreach (ICondition cond in ((List<ICondition>)param.ExtData))
@@ -857,7 +857,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                     {
                         switch (parameter.ObjType)
                         {
-                            case ParamEditorType.ConsequenceList:
+                            case ParamEditorType.CONSEQUENCELIST:
                                 List<IConsequence> csqs = (List<IConsequence>)parameter.ExtData;
                                 List<IConsequence> otherCsqs = (List<IConsequence>)cond.GetParamExtData(parameter.Name);
                                 foreach (IConsequence csq in csqs)
@@ -870,7 +870,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                                     }
                                 }
                                 break;
-                            case ParamEditorType.RuleList:
+                            case ParamEditorType.RULELIST:
                                 List<IRule> rules = (List<IRule>)parameter.ExtData;
                                 List<IRule> otherRules = (List<IRule>)cond.GetParamExtData(parameter.Name);
                                 foreach (IRule rule in rules)
@@ -882,7 +882,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                                     }
                                 }
                                 break;
-                            case ParamEditorType.ConditionList:
+                            case ParamEditorType.CONDITIONLIST:
                                 List<ICondition> conditions = (List<ICondition>)parameter.ExtData;
                                 List<ICondition> otherConditions = (List<ICondition>)cond.GetParamExtData(parameter.Name);
                                 foreach (ICondition condition in conditions)
@@ -943,7 +943,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
 
                 switch (param.ObjType)
                 {
-                    case ParamEditorType.ConsequenceList:
+                    case ParamEditorType.CONSEQUENCELIST:
                         List<IConsequence> csqs = (List<IConsequence>)param.ExtData;
                         foreach (IConsequence csq in csqs)
                         {
@@ -956,7 +956,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                             }
                         }
                         break;
-                    case ParamEditorType.RuleList:
+                    case ParamEditorType.RULELIST:
                         List<IRule> rules = (List<IRule>)param.ExtData;
                         foreach (IRule rule in rules)
                         {
@@ -967,7 +967,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                             }
                         }
                         break;
-                    case ParamEditorType.ConditionList:
+                    case ParamEditorType.CONDITIONLIST:
                         List<ICondition> conditions = (List<ICondition>)param.ExtData;
                         foreach (ICondition condition in conditions)
                         {
@@ -999,7 +999,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             // even if only its parameter values changed.
             if (this.IsDiff || !this.HasCompareObject())
             {
-                return DiffType.ADDED;
+                return DiffType.DIFFERENT;
             }
 
             // Once its own settings match, the condition counts as modified if any nested child is
@@ -1008,45 +1008,45 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             {
                 switch (parameter.ObjType)
                 {
-                    case ParamEditorType.ConsequenceList:
+                    case ParamEditorType.CONSEQUENCELIST:
                         List<IConsequence> csqs = (List<IConsequence>)parameter.ExtData;
                         // This lookup is unused and only requires compareObject to be set, which
                         // the check above guarantees.
                         List<IConsequence> otherCsqs = (List<IConsequence>)compareObject.GetParamExtData(parameter.Name);
                         foreach (IConsequence csq in csqs)
                         {
-                            if (csq.GetDiffType() != DiffType.UNCHANGED)
+                            if (csq.GetDiffType() != DiffType.SAME)
                             {
-                                return DiffType.MODIFIED;
+                                return DiffType.CHILD_DIFF;
                             }
                         }
                         break;
-                    case ParamEditorType.RuleList:
+                    case ParamEditorType.RULELIST:
                         List<IRule> rules = (List<IRule>)parameter.ExtData;
                         List<IRule> otherRules = (List<IRule>)compareObject.GetParamExtData(parameter.Name);
                         foreach (IRule rule in rules)
                         {
-                            if (rule.GetDiffType() != DiffType.UNCHANGED)
+                            if (rule.GetDiffType() != DiffType.SAME)
                             {
-                                return DiffType.MODIFIED;
+                                return DiffType.CHILD_DIFF;
                             }
                         }
                         break;
-                    case ParamEditorType.ConditionList:
+                    case ParamEditorType.CONDITIONLIST:
                         List<ICondition> conditions = (List<ICondition>)parameter.ExtData;
                         List<ICondition> otherConditions = (List<ICondition>)compareObject.GetParamExtData(parameter.Name);
                         foreach (ICondition condition in conditions)
                         {
-                            if (condition.GetDiffType() != DiffType.UNCHANGED)
+                            if (condition.GetDiffType() != DiffType.SAME)
                             {
-                                return DiffType.MODIFIED;
+                                return DiffType.CHILD_DIFF;
                             }
                         }
                         break;
                 }
             }
 
-            return DiffType.UNCHANGED;
+            return DiffType.SAME;
         }
 
         /// <summary>
@@ -1079,21 +1079,21 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             {
                 switch (parameter.ObjType)
                 {
-                    case ParamEditorType.ConsequenceList:
+                    case ParamEditorType.CONSEQUENCELIST:
                         List<IConsequence> csqs = (List<IConsequence>)parameter.ExtData;
                         foreach (IConsequence csq in csqs)
                         {
                             csq.ClearCompareObject();
                         }
                         break;
-                    case ParamEditorType.RuleList:
+                    case ParamEditorType.RULELIST:
                         List<IRule> rules = (List<IRule>)parameter.ExtData;
                         foreach (IRule rule in rules)
                         {
                             rule.ClearCompareObject();
                         }
                         break;
-                    case ParamEditorType.ConditionList:
+                    case ParamEditorType.CONDITIONLIST:
                         List<ICondition> conditions = (List<ICondition>)parameter.ExtData;
                         foreach (ICondition condition in conditions)
                         {
@@ -1124,7 +1124,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                 // A string search matches a parameter's value or label, ignoring case. The
                 // Contains overload that takes a StringComparison comes from an imported
                 // extension. A null Value or Label would throw.
-                if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.STRING)
+                if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.TEXT)
                 {
                     if (param.Value.Contains(sSearch, StringComparison.OrdinalIgnoreCase)) 
                         return true;
@@ -1132,7 +1132,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                         return true;
                 }
 
-                if (param.ObjType == ParamEditorType.ConsequenceList)
+                if (param.ObjType == ParamEditorType.CONSEQUENCELIST)
                 {
                     List<IConsequence> csqs = (List<IConsequence>)param.ExtData;
 
@@ -1140,7 +1140,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                     {
     	                // A consequence or condition search compares the full type name exactly,
     	                // including the namespace and case.
-    	                if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.CSQ && csq.GetType().FullName.Equals(sSearch))
+    	                if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.CONSEQUENCE && csq.GetType().FullName.Equals(sSearch))
                         {
                             return true;
                         }
@@ -1156,13 +1156,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                     }
                 }
                 
-                if (param.ObjType == ParamEditorType.ConditionList)
+                if (param.ObjType == ParamEditorType.CONDITIONLIST)
                 {
                     List<ICondition> conds = (List<ICondition>)param.ExtData;
 
                     foreach (ICondition cond in conds)
                     {
-                        if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.COND && cond.GetType().FullName.Equals(sSearch))
+                        if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.CONDITION && cond.GetType().FullName.Equals(sSearch))
                         {
                             return true;
                         }
@@ -1175,7 +1175,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                 }
 
                 // search the values within this type of parameter
-                if (param.ObjType == ParamEditorType.RuleList)
+                if (param.ObjType == ParamEditorType.RULELIST)
                 {
                     List<IRule> rules = (List<IRule>)param.ExtData;
 
@@ -1184,7 +1184,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                         // For rules, a condition search checks only the type names of the rule's
                         // direct conditions, and a string search checks only the rule name.
                         // Neither looks inside conditions nested deeper within a rule.
-                        if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.COND)
+                        if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.CONDITION)
                         {
                             foreach (ICondition cond in rule.Conditions)   
                             {
@@ -1195,7 +1195,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
                             }
                         }
 
-                        if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.STRING &&
+                        if (oSearchType == Telsatra.AgiliProve.Core.API.Enums.SearchType.TEXT &&
                             rule.Name.Contains(sSearch, StringComparison.OrdinalIgnoreCase))
                         {
                             return true;
@@ -1290,11 +1290,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
 
                 // Only list types get an empty list, so the list code can cast ExtData without a
                 // null check. For other types ExtData stays null until it is set.
-                if (objType == ParamEditorType.ConditionList)
+                if (objType == ParamEditorType.CONDITIONLIST)
                     this.ExtData = new List<ICondition>();
-                if (objType == ParamEditorType.ConsequenceList)
+                if (objType == ParamEditorType.CONSEQUENCELIST)
                     this.ExtData = new List<IConsequence>();
-                if (objType == ParamEditorType.RuleList)
+                if (objType == ParamEditorType.RULELIST)
                     this.ExtData = new List<IRule>();
             }
         }

@@ -30,8 +30,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         public AndCondition()
         {
             // register parameters
-            RegisterParam(PARAM_Display, "", "Condition List Display", ParamEditorType.STRING, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_ConditionList, "", "Conditions Value", ParamEditorType.ARRAY, ParamBlankAction.CLEAR);
+            RegisterParam(PARAM_Display, "", "Condition List Display", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ConditionList, "", "Conditions Value", ParamEditorType.CONDITIONLIST, ParamBlankAction.IgnoreBlank);
         }
 
         #endregion

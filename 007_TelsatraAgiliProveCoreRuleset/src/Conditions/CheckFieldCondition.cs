@@ -49,12 +49,12 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         public CheckFieldCondition()
         {
             // register parameters
-            RegisterParam(PARAM_FieldName, "", "Field Name:", ParamEditorType.FIELD_NAME, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_Delim, ",", "Check Delimiter:", ParamEditorType.STRING, ParamBlankAction.CLEAR);
-            RegisterParam(PARAM_Value, "", "Check Value:", ParamEditorType.STRING, ParamBlankAction.IGNORE);
-            RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", ParamEditorType.TRUE_FALSE, ParamBlankAction.CLEAR);
-            RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", ParamEditorType.TRUE_FALSE, ParamBlankAction.CLEAR);
-            RegisterParam(PARAM_FieldDelim, "", "Field Delimiter:", ParamEditorType.STRING, ParamBlankAction.CLEAR);
+            RegisterParam(PARAM_FieldName, "", "Field Name:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_Delim, ",", "Check Delimiter:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Value, "", "Check Value:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_FieldDelim, "", "Field Delimiter:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         #endregion
@@ -151,7 +151,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
 
         /// <summary>
         /// Clearing the field name on remove leaves a blank name. That name is registered with
-        /// ParamBlankAction.ERROR.
+        /// ParamBlankAction.ErrorOnBlank.
         /// </summary>
         public void FieldRemove(string name)
         {

@@ -37,11 +37,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         public CheckFieldRegexCondition()
         {
             // register parameters
-            RegisterParam(PARAM_FieldName, "", "Field Name:", ParamEditorType.FIELD_NAME, ParamBlankAction.ERROR);
+            RegisterParam(PARAM_FieldName, "", "Field Name:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
             // The default pattern is a comma, so a new condition matches any field value that
             // contains a comma.
-            RegisterParam(PARAM_RegEx, ",", "Reg Ex:", ParamEditorType.STRING, ParamBlankAction.CLEAR);
-            RegisterParam(PARAM_Not, false.ToString(), "True if doesn't contain:", ParamEditorType.TRUE_FALSE, ParamBlankAction.CLEAR);
+            RegisterParam(PARAM_RegEx, ",", "Reg Ex:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Not, false.ToString(), "True if doesn't contain:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
         }
 
         #endregion

@@ -30,11 +30,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         public CheckListVariableCondition()
         {
             // register parameters so they appear in the "Params" map
-            RegisterParam(PARAM_VariableName, "", "Variable Name:", ParamEditorType.STRING, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_VariableType, "", "Variable Type:", ParamEditorType.SELECT, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_Delim, ",", "Delim:", ParamEditorType.STRING, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_TargetValue, "", "Target Value:", ParamEditorType.STRING, ParamBlankAction.IGNORE);
-            RegisterParam(PARAM_CaseSensitive, false.ToString(), "Case Sensitive:", ParamEditorType.TRUE_FALSE, ParamBlankAction.IGNORE);                                                                            
+            RegisterParam(PARAM_VariableName, "", "Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_VariableType, "", "Variable Type:", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_Delim, ",", "Delim:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_TargetValue, "", "Target Value:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_CaseSensitive, false.ToString(), "Case Sensitive:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);                                                                            
         }
 
         #endregion
@@ -73,13 +73,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             switch (paramVariableType)
             {
                 case "Local":
-                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.LOCAL);
+                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.Local);
                     break;
                 case "Transaction":
-                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.TRANSACTION);
+                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.Transaction);
                     break;
                 case "Global":
-                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.GLOBAL);
+                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.Global);
                     break;
                 case "*Any*":
                     variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName);

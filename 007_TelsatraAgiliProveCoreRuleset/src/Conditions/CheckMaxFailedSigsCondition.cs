@@ -27,7 +27,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         public CheckMaxFailedSigsCondition()
         {
             // register parameters
-            RegisterParam(PARAM_FailedSigVariable, "FailedSigAttempts", "Failed Sig Variable", ParamEditorType.STRING, ParamBlankAction.ERROR);
+            RegisterParam(PARAM_FailedSigVariable, "FailedSigAttempts", "Failed Sig Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         #endregion
@@ -55,7 +55,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             string paramFailedSigVariable = GetParamValue(PARAM_FailedSigVariable);
 
             string varVal = RulesetEntity.RulesetContext.GetVariable(paramFailedSigVariable,
-                                                                  RulesetVarType.GLOBAL, "0");
+                                                                  RulesetVarType.Global, "0");
             int failedSigAttempt = 0;
             Int32.TryParse(varVal, out failedSigAttempt);
             // The test is inclusive. For example, with a maximum of 3, the condition passes on the

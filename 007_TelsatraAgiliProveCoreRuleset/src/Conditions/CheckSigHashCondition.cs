@@ -32,9 +32,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         {
             // Last Sig Only defaults to true, so by default only the most recent signature is
             // checked.
-            RegisterParam(PARAM_LastSigOnly, true.ToString(), "Last Sig Only", ParamEditorType.TRUE_FALSE, ParamBlankAction.ERROR);
+            RegisterParam(PARAM_LastSigOnly, true.ToString(), "Last Sig Only", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
             // Exclude Meanings is registered with a blank default but marked ERROR when blank.
-            RegisterParam(PARAM_ExcludeMeanings, "", "Exclude Meanings", ParamEditorType.STRING, ParamBlankAction.ERROR);
+            RegisterParam(PARAM_ExcludeMeanings, "", "Exclude Meanings", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         #endregion

@@ -31,10 +31,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         public CheckVariableCondition()
         {
             // register parameters
-            RegisterParam(PARAM_VariableName, "", "Variable Name:", ParamEditorType.STRING, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_VariableType, "", "Variable Type:", ParamEditorType.SELECT, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_TargetValue, "", "Target Value:", ParamEditorType.STRING, ParamBlankAction.IGNORE);
-            RegisterParam(PARAM_CheckContains, false.ToString(), "Check Contains:", ParamEditorType.TRUE_FALSE, ParamBlankAction.IGNORE);                                                                            
+            RegisterParam(PARAM_VariableName, "", "Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_VariableType, "", "Variable Type:", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_TargetValue, "", "Target Value:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_CheckContains, false.ToString(), "Check Contains:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);                                                                            
         }
 
         #endregion
@@ -75,13 +75,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             switch (paramVariableType)
             {
                 case "Local":
-                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.LOCAL);
+                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.Local);
                     break;
                 case "Transaction":
-                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.TRANSACTION);
+                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.Transaction);
                     break;
                 case "Global":
-                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.GLOBAL);
+                    variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName, RulesetVarType.Global);
                     break;
                 case "*Any*":
                     variableValue = RulesetEntity.RulesetContext.GetVariable(paramVariableName);

@@ -38,7 +38,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         {
             // All parameters MUST be registered in the constructor.
 
-            RegisterParam(PARAM_PermissionName, "", "Permission Name:", ParamEditorType.COMBOBOX_VARIABLE_SCOPE_ANY, ParamBlankAction.ALLOWED);
+            RegisterParam(PARAM_PermissionName, "", "Permission Name:", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
         }
 
         /**********************************************************/

@@ -33,9 +33,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         {
             // All parameters MUST be registered in the constructor.
 
-            this.RegisterParam(PARAM_ActiveSigsOnly, true.ToString(), "Active Sigs Only", ParamEditorType.BOOLEAN, ParamBlankAction.WARN_ON_BLANK);
-            this.RegisterParam(PARAM_SigningUser, "#UserName#", "Signing User:", ParamEditorType.STRING, ParamBlankAction.BLANK_IF_EMPTY);
-            this.RegisterParam(PARAM_IgnoreMeaning, "", "Ignore Meaning:", ParamEditorType.STRING, ParamBlankAction.BLANK_IF_EMPTY);
+            this.RegisterParam(PARAM_ActiveSigsOnly, true.ToString(), "Active Sigs Only", ParamEditorType.CHECKBOX, ParamBlankAction.WarnOnBlank);
+            this.RegisterParam(PARAM_SigningUser, "#UserName#", "Signing User:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_IgnoreMeaning, "", "Ignore Meaning:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
         #endregion
 

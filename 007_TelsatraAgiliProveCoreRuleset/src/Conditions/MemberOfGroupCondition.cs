@@ -31,7 +31,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         {
             // All parameters MUST be registered in the constructor.
 
-            RegisterParam(PARAM_GroupName, "", "Group Name:", ParamEditorType.TAG_EDITOR_GROUPS, ParamBlankAction.WARN_ON_BLANK);
+            RegisterParam(PARAM_GroupName, "", "Group Name:", ParamEditorType.GROUPLIST, ParamBlankAction.WarnOnBlank);
         }
         #endregion
         /**********************************************************/

@@ -37,9 +37,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         {
             // All parameters MUST be registered in the constructor.
 
-            RegisterParam(PARAM_VarName, "", "Variable Name:", ParamEditorType.STRING, ParamBlankAction.WARN_ON_BLANK);
-            RegisterParam(PARAM_VariableType, "*Any*", "Variable Type:", ParamEditorType.COMBOBOX_VARIABLE_SCOPE_ANY, ParamBlankAction.WARN_ON_BLANK);
-            RegisterParam(PARAM_AnyGroupValue, "<Any>", "Group List (match any)", ParamEditorType.STRING, ParamBlankAction.ALLOWED);
+            RegisterParam(PARAM_VarName, "", "Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_VariableType, "*Any*", "Variable Type:", ParamEditorType.COMBOBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_AnyGroupValue, "<Any>", "Group List (match any)", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
         #endregion
         /**********************************************************/
@@ -79,13 +79,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             switch (varType)
             {
                 case "Local":
-                    varValue = RulesetEntity.RulesetContext.GetVariable(varName, RulesetVarType.LOCAL_VAR);
+                    varValue = RulesetEntity.RulesetContext.GetVariable(varName, RulesetVarType.Local);
                     break;
                 case "Transaction":
-                    varValue = RulesetEntity.RulesetContext.GetVariable(varName, RulesetVarType.TRANSACTION_VAR);
+                    varValue = RulesetEntity.RulesetContext.GetVariable(varName, RulesetVarType.Transaction);
                     break;
                 case "Global":
-                    varValue = RulesetEntity.RulesetContext.GetVariable(varName, RulesetVarType.GLOBAL_VAR);
+                    varValue = RulesetEntity.RulesetContext.GetVariable(varName, RulesetVarType.Global);
                     break;
                 // "*Any*" and any other unlisted value fall through to the lookup with no scope.
                 default:

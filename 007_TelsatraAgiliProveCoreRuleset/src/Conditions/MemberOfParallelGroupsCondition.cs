@@ -33,7 +33,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         {
             // All parameters MUST be registered in the constructor.
 
-            RegisterParam(PARAM_LimitGroup, "", "Limit Group", ParamEditorType.TAG_EDITOR_GROUPS, ParamBlankAction.BLANK_IF_EMPTY);
+            RegisterParam(PARAM_LimitGroup, "", "Limit Group", ParamEditorType.GROUPLIST, ParamBlankAction.IgnoreBlank);
         }
         #endregion
         /**********************************************************/

@@ -32,7 +32,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         {
 			// All parameters MUST be registered in the constructor.
 
-			RegisterParam(PARAM_Conditions, "", "Conditions", ParamEditorType.CONDITIONS_LIST, ParamBlankAction.ALLOWED);
+			RegisterParam(PARAM_Conditions, "", "Conditions", ParamEditorType.CONDITIONLIST, ParamBlankAction.IgnoreBlank);
         }
         #endregion
         /**********************************************************/

@@ -35,8 +35,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
         {
 			// All parameters MUST be registered in the constructor.
 
-            RegisterParam(PARAM_Display, "", "", ParamEditorType.STRING, ParamBlankAction.WARN_ON_BLANK);
-            RegisterParam(PARAM_ConditionList, "", "Conditions", ParamEditorType.CONDITIONS_LIST, ParamBlankAction.ALLOWED);
+            RegisterParam(PARAM_Display, "", "", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_ConditionList, "", "Conditions", ParamEditorType.CONDITIONLIST, ParamBlankAction.IgnoreBlank);
         }
         #endregion
         /**********************************************************/

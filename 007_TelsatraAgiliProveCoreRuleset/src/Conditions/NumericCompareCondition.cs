@@ -31,9 +31,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions {
         }
 
         public NumericCompareCondition() {
-            RegisterParam(PARAM_value1, "", "Value 1", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_value2, "", "Value 2", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_operator, OPERATOR_Equal, "Operator", ParamEditorType.ComboBox, ParamBlankAction.NotAllowed);
+            RegisterParam(PARAM_value1, "", "Value 1", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_value2, "", "Value 2", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_operator, OPERATOR_Equal, "Operator", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name {

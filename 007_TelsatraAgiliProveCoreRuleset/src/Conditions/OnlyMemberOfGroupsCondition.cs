@@ -24,9 +24,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions {
         }
 
         public OnlyMemberOfGroupsCondition() {
-            RegisterParam(PARAM_UserName, "#UserName#", "User Name to Check:", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_GroupList, "", "Group List:", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_InvalidGroupVariable, "", "Invalid Group Variable:", ParamEditorType.String, ParamBlankAction.NotAllowed);
+            RegisterParam(PARAM_UserName, "#UserName#", "User Name to Check:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_GroupList, "", "Group List:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_InvalidGroupVariable, "", "Invalid Group Variable:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name {
@@ -67,7 +67,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions {
                 }
                 // The variable is written only on failure; a pass leaves any earlier value in
                 // place.
-                RulesetEntity.RulesetContext.SetVariable(var, String.Join(", ", invalidGroupList), RulesetVarType.Missing);
+                RulesetEntity.RulesetContext.SetVariable(var, String.Join(", ", invalidGroupList), RulesetVarType.Local);
                 return false;
             }
             return true;

@@ -22,8 +22,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions {
         }
 
         public OrCondition() {
-            RegisterParam(PARAM_Display, "", "Condition List Display", ParamEditorType.String, ParamBlankAction.NotAllowed);            
-            RegisterParam(PARAM_ConditionList, "", "Conditions Value", ParamEditorType.ConditionsEditor, ParamBlankAction.UsesObject);
+            RegisterParam(PARAM_Display, "", "Condition List Display", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);            
+            RegisterParam(PARAM_ConditionList, "", "Conditions Value", ParamEditorType.CONDITIONLIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string Name {

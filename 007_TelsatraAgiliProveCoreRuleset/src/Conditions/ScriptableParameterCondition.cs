@@ -25,9 +25,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions {
         }
 
         public ScriptableParameterCondition() {
-            RegisterParam(PARAM_ParameterName, "", "Parameter Name", ParamEditorType.ComboBox, ParamBlankAction.NotAllowed);            
-            RegisterParam(PARAM_TextConditionList, "", "Text Conditions", ParamEditorType.ConditionsEditor, ParamBlankAction.UsesObject);
-            RegisterParam(PARAM_ScriptConditionList, "", "Script Conditions", ParamEditorType.ConditionsEditor, ParamBlankAction.UsesObject);
+            RegisterParam(PARAM_ParameterName, "", "Parameter Name", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);            
+            RegisterParam(PARAM_TextConditionList, "", "Text Conditions", ParamEditorType.CONDITIONLIST, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_ScriptConditionList, "", "Script Conditions", ParamEditorType.CONDITIONLIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string Name {
@@ -80,8 +80,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions {
                     cb.Items.Clear();
                     // Names are sorted without regard to case so the list reads alphabetically.
                     foreach (IProjectParamRuleset projParam in RulesetEntity.RulesetContext.projectParamList.ParamList.OrderBy(o => o.VarName.ToUpper())) {
-                        // Only Variable and ReportName parameters are offered for selection.
-                        if(projParam.ParamType == ParamType.Variable || projParam.ParamType == ParamType.ReportName) {
+                        // Only ScriptableText and ScriptableDropDown parameters are offered for selection.
+                        if(projParam.ParamType == ParamType.ScriptableText || projParam.ParamType == ParamType.ScriptableDropDown) {
                             cb.Items.Add(projParam.VarName);
                         }
                     }

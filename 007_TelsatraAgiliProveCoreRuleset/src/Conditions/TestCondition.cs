@@ -29,13 +29,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions {
         }
 
         public TestCondition() {
-            RegisterParam(PARAM_RequiredValues, "", "Required Values", ParamEditorType.String, ParamBlankAction.Required);
-            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.UIInfo, ParamBlankAction.Required);
-            RegisterParam(PARAM_ComboBox, "", "ComboBox", ParamEditorType.ComboBox, ParamBlankAction.Required);
-            RegisterParam(PARAM_CheckBox, "", "CheckBox", ParamEditorType.CheckBox, ParamBlankAction.Required);
-            RegisterParam(PARAM_FieldList, "", "FieldList", ParamEditorType.FieldList, ParamBlankAction.Required);
-            RegisterParam(PARAM_GroupList, "", "GroupList", ParamEditorType.GroupsList, ParamBlankAction.Required);
-            RegisterParam(PARAM_ConditionList, "", "ConditionList", ParamEditorType.ConditionsEditor, ParamBlankAction.Required);
+            RegisterParam(PARAM_RequiredValues, "", "Required Values", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.DIALOG, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ComboBox, "", "ComboBox", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_CheckBox, "", "CheckBox", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_FieldList, "", "FieldList", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_GroupList, "", "GroupList", ParamEditorType.GROUPLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ConditionList, "", "ConditionList", ParamEditorType.CONDITIONLIST, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name {

@@ -15,7 +15,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Diagnostics.CodeAnalysis;
 using Telsatra.Analyzer.Log;
-using Telsatra.Analyzer.Log.ExceptionConverter;
 
 namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 {
@@ -87,15 +86,15 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                             // extData holds a typed list created by Param for these three editor
                             // types. The casts rely on that, and on nobody replacing the list with
                             // another type.
-                            case ParamEditorType.CONDITION_EDITOR:
+                            case ParamEditorType.CONDITIONLIST:
                                 foreach( ICondition cond in (List<ICondition>)p.extData )
                                     cond.RulesetEntity = value;
                                 break;
-                            case ParamEditorType.CONSEQUENCE_EDITOR:
+                            case ParamEditorType.CONSEQUENCELIST:
                                 foreach (IConsequence csq in (List<IConsequence>)p.extData)
                                     csq.RulesetEntity = value;
                                 break;
-                            case ParamEditorType.RULE_EDITOR:
+                            case ParamEditorType.RULELIST:
                                 foreach (IRule rule in (List<IRule>)p.extData)
                                 {
                                     rule.RulesetEntity = value;
@@ -134,11 +133,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         /// DoLoadXML only fills parameters that already exist. Duplicate names are not rejected;
         /// lookups by name always hit the first match.
         /// </summary>
-        public void RegisterParam(string paramName, string initialValue, string label, ParamEditorType editorType, ParamBlankAction paramBlank)
+        public void RegisterParam(string paramName, string initialValue, string label, ParamEditorType editorType = ParamEditorType.TEXTBOX, ParamBlankAction paramBlank = ParamBlankAction.WarnOnBlank)
         {
             // Condition and dialog editors are refused here. Their branches in the other methods
             // are reached only if a Param of that type is added some other way.
-            if( editorType == ParamEditorType.CONDITION_EDITOR || editorType == ParamEditorType.WUC_DIALOG_EDITOR )
+            if( editorType == ParamEditorType.CONDITIONLIST || editorType == ParamEditorType.DIALOG )
             {
                 ArgumentException and = new ArgumentException("Parameter type <" + editorType.ToString() + "> is not supported for consequences", "editorType");
                 _logger.Error(and.Message, and);
@@ -280,7 +279,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
             if( paramIndex >= 1 && paramIndex <= parameters.Count && parameters.Count > 0 )
             {
                 Param param = parameters[paramIndex - 1];
-                if( param.EditorType == ParamEditorType.COMBO_BOX )
+                if( param.EditorType == ParamEditorType.COMBOBOX )
                 {
                     param.ComboList = GetComboList(param.Name, param.ComboList);
                 }
@@ -351,17 +350,17 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 
                 switch (param.EditorType)
                 {
-                    case ParamEditorType.TEXT_BOX:
+                    case ParamEditorType.TEXTBOX:
                         ((TextBox)ctrl).Text = param.Value;
                         return;
-                    case ParamEditorType.CHECK_BOX:
+                    case ParamEditorType.CHECKBOX:
                         // An unparsable stored value shows as unchecked instead of failing.
                         bool bVal = false;
                         try { bVal = bool.Parse(param.Value); }
                         catch { }
                         ((CheckBox)ctrl).Checked = bVal;
                         return;
-                    case ParamEditorType.COMBO_BOX:
+                    case ParamEditorType.COMBOBOX:
                         // Items are rebuilt on every populate, so list changes appear. The text is
                         // set last so the value survives the clear. A ComboList that is still null
                         // fails at AddRange.
@@ -371,20 +370,20 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                         cb.DropDownStyle = param.ComboBoxStyle;
                         cb.Text = param.Value;
                         return;
-                    case ParamEditorType.PARAM_SELECTOR:
-                    case ParamEditorType.FIELD_SELECTOR:
+                    case ParamEditorType.GROUPLIST:
+                    case ParamEditorType.FIELDLIST:
                         ((ComboBox)ctrl).Text = param.Value;
                         return;
-                    case ParamEditorType.WUC_DIALOG_EDITOR:
+                    case ParamEditorType.DIALOG:
                         ((ICtlDialogParamControl)ctrl).SetDialogJSON(param.Value);
                         return;
-                    case ParamEditorType.RULE_EDITOR:
+                    case ParamEditorType.RULELIST:
                         ((ICtlRuleListEditor)ctrl).SetRuleList((List<IRule>)param.extData, rulesetEntity);
                         return;
-                    case ParamEditorType.CONSEQUENCE_EDITOR:
+                    case ParamEditorType.CONSEQUENCELIST:
                         ((ICtlConsequenceListEditor)ctrl).setConsequenceList((List<IConsequence>)param.extData, rulesetEntity);
                         return;
-                    case ParamEditorType.DELEGATE_EDITOR:
+                    case ParamEditorType.DELEGATE:
                         ((ICtlDelegateEditor)ctrl).setDelegate(delegateFunction, populateControlValueDelegate(param.Name, ctrl), param.Name);
                         return;
                 }
@@ -407,26 +406,26 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 
                 switch (param.EditorType)
                 {
-                    case ParamEditorType.TEXT_BOX:
+                    case ParamEditorType.TEXTBOX:
                         param.Value = ((TextBox)ctrl).Text;
                         return;
-                    case ParamEditorType.CHECK_BOX:
+                    case ParamEditorType.CHECKBOX:
                         // Stored as bool.ToString(), that is "True"/"False", which round-trips
                         // through bool.Parse.
                         param.Value = ((CheckBox)ctrl).Checked.ToString();
                         return;
-                    case ParamEditorType.COMBO_BOX:
-                    case ParamEditorType.PARAM_SELECTOR:
-                    case ParamEditorType.FIELD_SELECTOR:
+                    case ParamEditorType.COMBOBOX:
+                    case ParamEditorType.GROUPLIST:
+                    case ParamEditorType.FIELDLIST:
                         param.Value = ((ComboBox)ctrl).Text;
                         return;
-                    case ParamEditorType.WUC_DIALOG_EDITOR:
+                    case ParamEditorType.DIALOG:
                         param.Value = ((ICtlDialogParamControl)ctrl).GetDialogJSON();
                         return;
-                    case ParamEditorType.CONSEQUENCE_EDITOR:
-                    case ParamEditorType.CONDITION_EDITOR:
-                    case ParamEditorType.RULE_EDITOR:
-                    case ParamEditorType.DELEGATE_EDITOR:
+                    case ParamEditorType.CONSEQUENCELIST:
+                    case ParamEditorType.CONDITIONLIST:
+                    case ParamEditorType.RULELIST:
+                    case ParamEditorType.DELEGATE:
                         return;
                 }
             }
@@ -459,12 +458,12 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
             {
                 switch( p.EditorType )
                 {
-                    case ParamEditorType.CONSEQUENCE_EDITOR:
+                    case ParamEditorType.CONSEQUENCELIST:
                         XElement csqListEl = passEl.Element(p.Name);
                         if (csqListEl != null)
                             this.RulesetEntity.RulesetContext.ConsequenceUtil.LoadList((List<IConsequence>)p.extData, csqListEl, RulesetEntity);
                         break;
-                    case ParamEditorType.RULE_EDITOR:
+                    case ParamEditorType.RULELIST:
                         // Unlike consequence lists, a missing element here throws a
                         // NullReferenceException on Elements(). Child elements other than <rule>
                         // are skipped.
@@ -536,7 +535,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
             {
                 // Dialog editor values are not written as attributes, although DoLoadXML reads
                 // them from one.
-                if (p.EditorType != ParamEditorType.CONSEQUENCE_EDITOR && p.EditorType != ParamEditorType.RULE_EDITOR && p.EditorType != ParamEditorType.WUC_DIALOG_EDITOR)
+                if (p.EditorType != ParamEditorType.CONSEQUENCELIST && p.EditorType != ParamEditorType.RULELIST && p.EditorType != ParamEditorType.DIALOG)
                     writer.WriteAttributeString(p.Name, p.Value);
             }
 
@@ -544,7 +543,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
             // second pass.
             foreach (Param p in parameters)
             {
-                if (p.EditorType == ParamEditorType.CONSEQUENCE_EDITOR)
+                if (p.EditorType == ParamEditorType.CONSEQUENCELIST)
                 {
                     writer.WriteStartElement(p.Name);
                     foreach (IConsequence csq in (List<IConsequence>)p.extData)
@@ -553,7 +552,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                     }
                     writer.WriteEndElement();
                 }
-                if (p.EditorType == ParamEditorType.RULE_EDITOR)
+                if (p.EditorType == ParamEditorType.RULELIST)
                 {
                     writer.WriteStartElement(p.Name);
                     foreach( IRule rule in (List<IRule>)p.extData )
@@ -613,7 +612,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                     {
                         switch (param.EditorType)
                         {
-                            case ParamEditorType.CONSEQUENCE_EDITOR:
+                            case ParamEditorType.CONSEQUENCELIST:
                                 List<IConsequence> mycsq = (List<IConsequence>)param.extData;
                                 List<IConsequence> othercsq = (List<IConsequence>)rsu.GetParamExtData(param.Name);
                                 // Children are matched by UID. Children found on one side only are
@@ -626,7 +625,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                                 }
 
                                 break;
-                            case ParamEditorType.RULE_EDITOR:
+                            case ParamEditorType.RULELIST:
                                 List<IRule> mymd = (List<IRule>)param.extData;
                                 List<IRule> othermd = (List<IRule>)rsu.GetParamExtData(param.Name);
                                 foreach (IRule md in mymd)
@@ -636,7 +635,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                                         md.DoCompare(theiroth, recursive);
                                 }
                                 break;
-                            case ParamEditorType.CONDITION_EDITOR:
+                            case ParamEditorType.CONDITIONLIST:
                                 List<ICondition> mycond = (List<ICondition>)param.extData;
                                 List<ICondition> othercond = (List<ICondition>)rsu.GetParamExtData(param.Name);
 
@@ -681,21 +680,21 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                 appendString.Append(p.EditorType);
                 switch (p.EditorType)
                 {
-                    case ParamEditorType.CONSEQUENCE_EDITOR:
+                    case ParamEditorType.CONSEQUENCELIST:
                         foreach (IConsequence csq in (List<IConsequence>)p.extData)
                         {
                             appendString.Append(csq.UID);
                             if (recursive) csq.GenerateDiffHash(recursive);
                         }
                         break;
-                    case ParamEditorType.RULE_EDITOR:
+                    case ParamEditorType.RULELIST:
                         foreach (IRule md in (List<IRule>)p.extData)
                         {
                             appendString.Append(md.UID);
                             if (recursive) md.GenerateDiffHash(recursive);
                         }
                         break;
-                    case ParamEditorType.CONDITION_EDITOR:
+                    case ParamEditorType.CONDITIONLIST:
                         foreach (ICondition cond in (List<ICondition>)p.extData)
                         {
                             appendString.Append(cond.UID);
@@ -715,47 +714,47 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 
         public virtual DiffType GetDiffType()
         {
-            // Without a compare object everything counts as CHANGED. Otherwise a changed child
-            // anywhere in a nested list makes this PARENT_CHANGED.
+            // Without a compare object everything counts as DIFFERENT. Otherwise a changed child
+            // anywhere in a nested list makes this CHILD_DIFF.
             if (IsDiff || !HasCompareObject())
-                return DiffType.CHANGED;
+                return DiffType.DIFFERENT;
 
             foreach (Param p in parameters)
             {
                 switch (p.EditorType)
                 {
-                    case ParamEditorType.CONSEQUENCE_EDITOR:
+                    case ParamEditorType.CONSEQUENCELIST:
                         List<IConsequence> mycsq = (List<IConsequence>)p.extData;
                         List<IConsequence> othercsq = (List<IConsequence>)compareObject.GetParamExtData(p.Name);
                         foreach (IConsequence csq in mycsq)
                         {
-                            if (csq.GetDiffType() != DiffType.NO_CHANGE)
-                                return DiffType.PARENT_CHANGED;
+                            if (csq.GetDiffType() != DiffType.SAME)
+                                return DiffType.CHILD_DIFF;
                         }
 
                         break;
-                    case ParamEditorType.RULE_EDITOR:
+                    case ParamEditorType.RULELIST:
                         List<IRule> mymd = (List<IRule>)p.extData;
                         List<IRule> othermd = (List<IRule>)compareObject.GetParamExtData(p.Name);
                         foreach (IRule md in mymd)
                         {
-                            if (md.GetDiffType() != DiffType.NO_CHANGE)
-                                return DiffType.PARENT_CHANGED;
+                            if (md.GetDiffType() != DiffType.SAME)
+                                return DiffType.CHILD_DIFF;
                         }
                         break;
-                    case ParamEditorType.CONDITION_EDITOR:
+                    case ParamEditorType.CONDITIONLIST:
                         List<ICondition> mycond = (List<ICondition>)p.extData;
                         List<ICondition> othercond = (List<ICondition>)compareObject.GetParamExtData(p.Name);
 
                         foreach (ICondition cond in mycond)
                         {
-                            if (cond.GetDiffType() != DiffType.NO_CHANGE)
-                                return DiffType.PARENT_CHANGED;
+                            if (cond.GetDiffType() != DiffType.SAME)
+                                return DiffType.CHILD_DIFF;
                         }
                         break;
                 }
             }
-            return DiffType.NO_CHANGE;
+            return DiffType.SAME;
         }
 
         public virtual IDiff CompareObject
@@ -780,7 +779,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
             {
                 switch (param.EditorType)
                 {
-                    case ParamEditorType.CONSEQUENCE_EDITOR:
+                    case ParamEditorType.CONSEQUENCELIST:
                         List<IConsequence> mycsq = (List<IConsequence>)param.extData;
                         foreach (IConsequence csq in mycsq)
                         {
@@ -788,14 +787,14 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                         }
 
                         break;
-                    case ParamEditorType.RULE_EDITOR:
+                    case ParamEditorType.RULELIST:
                         List<IRule> mymd = (List<IRule>)param.extData;
                         foreach (IRule md in mymd)
                         {
                             md.ClearCompareObject();
                         }
                         break;
-                    case ParamEditorType.CONDITION_EDITOR:
+                    case ParamEditorType.CONDITIONLIST:
                         List<ICondition> mycond = (List<ICondition>)param.extData;
                         foreach (ICondition cond in mycond)
                         {
@@ -807,8 +806,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         }
 
         /// <summary>
-        /// TEXT matches parameter values, labels and rule names case-insensitively. CLASS_NAME
-        /// matches the full type names of nested consequences. TAG matches the full type names of
+        /// TEXT matches parameter values, labels and rule names case-insensitively. CONSEQUENCE
+        /// matches the full type names of nested consequences. CONDITION matches the full type names of
         /// conditions inside rules, and every search type recurses into searchable children.
         /// </summary>
         public bool search(SearchType oSearchType, string sSearch)
@@ -823,11 +822,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                         return true;
                 }
 
-                if (_oParam.EditorType == ParamEditorType.CONSEQUENCE_EDITOR)
+                if (_oParam.EditorType == ParamEditorType.CONSEQUENCELIST)
                 {
                     foreach (IConsequence csq in (List<IConsequence>)_oParam.extData)
                     {
-                        if (oSearchType == SearchType.CLASS_NAME && csq.GetType().FullName.Equals(sSearch))
+                        if (oSearchType == SearchType.CONSEQUENCE && csq.GetType().FullName.Equals(sSearch))
                             return true;
                         else
                             if (!(csq.GetType().GetInterface(typeof(ISearchable).FullName) == null))
@@ -837,11 +836,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                         }
                     }
                 }
-                if (_oParam.EditorType == ParamEditorType.RULE_EDITOR)
+                if (_oParam.EditorType == ParamEditorType.RULELIST)
                 {
                     foreach( IRule _oRule in (List<IRule>)_oParam.extData )
                     {
-                        if( oSearchType == SearchType.TAG )
+                        if( oSearchType == SearchType.CONDITION )
                         {
                             foreach (ICondition cond in _oRule.Conditions)
                             {
@@ -963,11 +962,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                 ParamBlank = paramBlank;
 
                 // Only these three types get a list. All other types keep extData null.
-                if( editorType == ParamEditorType.CONDITION_EDITOR )
+                if( editorType == ParamEditorType.CONDITIONLIST )
                     extData = new List<ICondition>();
-                if (editorType == ParamEditorType.CONSEQUENCE_EDITOR)
+                if (editorType == ParamEditorType.CONSEQUENCELIST)
                     extData = new List<IConsequence>();
-                if( editorType == ParamEditorType.RULE_EDITOR )
+                if( editorType == ParamEditorType.RULELIST )
                     extData = new List<IRule>();
             }
 

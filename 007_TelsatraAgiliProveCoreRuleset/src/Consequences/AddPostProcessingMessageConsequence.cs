@@ -1,7 +1,6 @@
 using Telsatra.AgiliProve.Core.API.Interfaces.Models;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.Listeners;
 using Telsatra.AgiliProve.Core.API.Models;
-using Telsatra.AgiliProve.Core.API.Support;
 using System;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.Core.API.Extensions;
@@ -40,9 +39,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         {
             // All three params default to blank, and a blank value is accepted as "no value"
             // rather than failing validation.
-            RegisterParam(PARAM_Name, "", "Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXT, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.NO_VALUE);
-            RegisterParam(PARAM_Description, "", "Description", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXT, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.NO_VALUE);
-            RegisterParam(PARAM_Category, "", "Category", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXT, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.NO_VALUE);
+            RegisterParam(PARAM_Name, "", "Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Description, "", "Description", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Category, "", "Category", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         /*

@@ -33,13 +33,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 
         public AddToFieldConsequence()
         {
-            RegisterParam(PARAM_FieldName, "", "Field Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.FIELD, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.INVALID);
-            RegisterParam(PARAM_Delim, ",", "Delimiter:", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXT, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.INVALID);
+            RegisterParam(PARAM_FieldName, "", "Field Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.FIELDLIST, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_Delim, ",", "Delimiter:", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
             // The default text is a special-value token that is resolved when the action commits.
-            RegisterParam(PARAM_Text, "#UserName#", "Text:", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXT, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.INVALID);
+            RegisterParam(PARAM_Text, "#UserName#", "Text:", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
             // Stored as the string form of false, which is why the flag is read back with
             // GetParamValueBool.
-            RegisterParam(PARAM_AllowDuplicates, false.ToString(), "Allow Duplicates:", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.BOOLEAN, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.VALID_EMPTY);
+            RegisterParam(PARAM_AllowDuplicates, false.ToString(), "Allow Duplicates:", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CHECKBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         public const string SHORT_DESC = "Append Text to delimited field";//Short Description used to save the consequence to the XML file in the CommitTime Things

@@ -33,9 +33,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 
         public ClearSignatures()
         {
-            RegisterParam(PARAM_SignatureField, "", "Signature Field", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.FIELD, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.INVALID);
-            RegisterParam(PARAM_IgnoreMeaning, "", "Ignore Meaning", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXT, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.INVALID);
-            RegisterParam(PARAM_IncludeMeaning, "", "Include Meaning", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXT, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.INVALID);
+            RegisterParam(PARAM_SignatureField, "", "Signature Field", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.FIELDLIST, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_IgnoreMeaning, "", "Ignore Meaning", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_IncludeMeaning, "", "Include Meaning", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
         }
 
         public const string SHORT_DESC = "Clear Signatures";//Short Description used to save the consequence to the XML file in the CommitTime Things

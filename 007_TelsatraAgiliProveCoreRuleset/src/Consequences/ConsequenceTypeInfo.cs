@@ -2,7 +2,6 @@ using Telsatra.AgiliProve.Core.API.Interfaces.Models;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using System;
 using System.Reflection;
-using Telsatra.AgiliProve.Core.API.Constants;
 
 namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 {

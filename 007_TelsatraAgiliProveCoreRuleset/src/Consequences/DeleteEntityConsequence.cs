@@ -1,6 +1,5 @@
 using Telsatra.AgiliProve.Core.API.Interfaces.Models;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Support;
 using System;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 

@@ -48,15 +48,15 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 
         public DelimitedVariableManagementConsequence()
         {
-            RegisterParam(PARAM_VariableName, "", "Variable Name", ParamEditorType.STRING, ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_ModifyValue, "", "Modify Value", ParamEditorType.STRING, ParamBlankAction.IGNORE);
+            RegisterParam(PARAM_VariableName, "", "Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ModifyValue, "", "Modify Value", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
             // The delimiter string is split into its individual characters, so a value of ";,"
             // splits on either character but joins with the whole ";," string.
-            RegisterParam(PARAM_Delim, ",", "Delimiter", ParamEditorType.STRING, ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_AddRemoveValues, ARV_Add, "Add/Remove Values", ParamEditorType.COMBOLIST, ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_AllowDuplicates, false.ToString(), "Allow Duplicates", ParamEditorType.BOOLEAN, ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_Scope, SCOPE_Local, "Scope", ParamEditorType.COMBOLIST, ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_Execute, EXECUTE_PreCommit, "Execute Location", ParamEditorType.COMBOLIST, ParamBlankAction.FAIL_PRECOMMIT);
+            RegisterParam(PARAM_Delim, ",", "Delimiter", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_AddRemoveValues, ARV_Add, "Add/Remove Values", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_AllowDuplicates, false.ToString(), "Allow Duplicates", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_Scope, SCOPE_Local, "Scope", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_Execute, EXECUTE_PreCommit, "Execute Location", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString()
@@ -78,17 +78,17 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         /// </summary>
         private void UpdateVariable()
         {
-            RulesetVarType vt = RulesetVarType.LOCAL;
+            RulesetVarType vt = RulesetVarType.Local;
             String sScope = GetParamValue(PARAM_Scope);
             // Any scope other than Global or Transaction, including a blank or unknown value,
             // falls back to LOCAL.
             switch (sScope)
             {
                 case SCOPE_Global:
-                    vt = RulesetVarType.GLOBAL;
+                    vt = RulesetVarType.Global;
                     break;
                 case SCOPE_Transaction:
-                    vt = RulesetVarType.TRANSACTION;
+                    vt = RulesetVarType.Transaction;
                     break;
                 default:
                     break;

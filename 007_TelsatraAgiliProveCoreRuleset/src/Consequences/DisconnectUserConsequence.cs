@@ -27,11 +27,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
             : base()
         {
             RegisterParam(PARAM_ThrowException, true.ToString(), "Throw Exception",
-                Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.BOOLEAN, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
+                Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CHECKBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
             RegisterParam(PARAM_ExceptionName, "User Disconnected", "Exception Name",
-                Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.STRING, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ALLOW);
+                Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.IgnoreBlank);
             RegisterParam(PARAM_ExceptionMessage, "User has been disconnected.", "Exception Message",
-                Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.STRING, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ALLOW);
+                Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

@@ -37,11 +37,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         public IfConsequence()
             : base()
         {
-            RegisterParam(PARAM_Name, "", "Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.STRING, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_Rules, "", "Rules", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.RULES, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_TrueConsequences, "", "True Consequences", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CONSEQUENCES, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_FalseConsequences, "", "False Consequences", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CONSEQUENCES, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_AbortOnFalse, false.ToString(), "Stop Rule proccessing on False", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.BOOLEAN, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
+            RegisterParam(PARAM_Name, "", "Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_Rules, "", "Rules", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.RULELIST, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_TrueConsequences, "", "True Consequences", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CONSEQUENCELIST, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_FalseConsequences, "", "False Consequences", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CONSEQUENCELIST, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_AbortOnFalse, false.ToString(), "Stop Rule proccessing on False", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CHECKBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString()

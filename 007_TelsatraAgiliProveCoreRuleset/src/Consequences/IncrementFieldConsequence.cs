@@ -31,9 +31,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         public IncrementFieldConsequence()
             : base()
         {
-            RegisterParam(PARAM_FieldName, "", "Field Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.FIELD, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_IncrementMajor, true.ToString(), "Increment Major", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.BOOLEAN, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(PARAM_ForceDecimalView, false.ToString(), "Force Decimal View", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.BOOLEAN, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
+            RegisterParam(PARAM_FieldName, "", "Field Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.FIELDLIST, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_IncrementMajor, true.ToString(), "Increment Major", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CHECKBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ForceDecimalView, false.ToString(), "Force Decimal View", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CHECKBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString()

@@ -24,7 +24,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
             : base()
         {
             RegisterParam(PARAM_Unlock, false.ToString(), "Unlock",
-                Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.BOOLEAN, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
+                Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.CHECKBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString()

@@ -28,7 +28,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         public NoOpConsequence()
             : base()
         {
-            RegisterParam(PARAM_Consequences, "", "Consequences", API.Enums.ParamEditorType.CONSEQUENCES, API.Enums.ParamBlankAction.ALLOW);
+            RegisterParam(PARAM_Consequences, "", "Consequences", API.Enums.ParamEditorType.CONSEQUENCELIST, API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

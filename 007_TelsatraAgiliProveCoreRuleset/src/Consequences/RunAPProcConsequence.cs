@@ -42,8 +42,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         public RunAPProcConsequence()
             : base()
         {
-            RegisterParam(PARAM_APProcName, "", "AP Proc Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.STRING, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
-            RegisterParam(ITM_Parameters, "", "Parameters", API.Enums.ParamEditorType.DELEGATE, API.Enums.ParamBlankAction.ALLOW);
+            RegisterParam(PARAM_APProcName, "", "AP Proc Name", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(ITM_Parameters, "", "Parameters", API.Enums.ParamEditorType.DELEGATE, API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

@@ -44,10 +44,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         {
             _logger.Trace("<constructor>RunStateMachineConsequence::");
 
-            RegisterParam(PARAM_StateMachine, "", "State Machine", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.STRING, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
+            RegisterParam(PARAM_StateMachine, "", "State Machine", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
             // The parameter names the transaction variable that holds the target state, not the
             // state itself.
-            RegisterParam(PARAM_NewState, "NewState", "New State Parameter", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.STRING, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.FAIL_PRECOMMIT);
+            RegisterParam(PARAM_NewState, "NewState", "New State Parameter", Telsatra.AgiliProve.Core.API.Enums.ParamEditorType.TEXTBOX, Telsatra.AgiliProve.Core.API.Enums.ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString()
@@ -64,7 +64,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
             IStateMachine sm = RulesetEntity.GetStateMachine(stateMachineName);
 
             // The target state is always read from transaction scope.
-            String newState = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_NewState), Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.TRANSACTION);
+            String newState = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_NewState), Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Transaction);
             String currentState = RulesetEntity.GetFieldValue(sm.StatusField);
 
             // A disallowed transition fails silently in PreCommit, so Commit never runs the state
@@ -84,7 +84,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 
             // Commit reads the variable and current status again instead of reusing PreCommit's
             // values; a change between the phases is not checked again.
-            String newState = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_NewState), Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.TRANSACTION);
+            String newState = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_NewState), Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Transaction);
             String currentState = RulesetEntity.GetFieldValue(sm.StatusField);
 
             sm.RunStateMachine(currentState, newState);

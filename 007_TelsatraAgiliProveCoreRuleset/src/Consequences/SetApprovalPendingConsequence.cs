@@ -33,8 +33,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         {
             // The default lists two groups separated by a comma; tokens in the value are expanded
             // before it is written.
-            RegisterParam(PARAM_Value, "Business,Technical", "Pending Groups", API.Enums.ParamEditorType.STRING, API.Enums.ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_ClearApplied, true.ToString(), "Clear Applied", API.Enums.ParamEditorType.BOOLEAN, API.Enums.ParamBlankAction.ALLOW);
+            RegisterParam(PARAM_Value, "Business,Technical", "Pending Groups", API.Enums.ParamEditorType.TEXTBOX, API.Enums.ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_ClearApplied, true.ToString(), "Clear Applied", API.Enums.ParamEditorType.CHECKBOX, API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

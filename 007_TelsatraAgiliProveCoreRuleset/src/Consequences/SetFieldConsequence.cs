@@ -23,8 +23,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
         }
 
         public SetFieldConsequence() {
-            RegisterParam(PARAM_FieldName, @"", @"Field Name", ParamEditorType.BS_RULEENTITY_FIELD, ParamBlankAction.CAUSE_ERROR);
-            RegisterParam(PARAM_FieldValue, @"", @"Field Value", ParamEditorType.STRING, ParamBlankAction.ALLOW);
+            RegisterParam(PARAM_FieldName, @"", @"Field Name", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_FieldValue, @"", @"Field Value", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString() {

@@ -30,11 +30,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
         }
 
         public SetVariableConsequence() {
-            RegisterParam(PARAM_VariableName, @"", @"Variable Name", ParamEditorType.STRING, ParamBlankAction.CAUSE_ERROR);
-            RegisterParam(PARAM_VariableValue, @"", @"Variable Value", ParamEditorType.STRING, ParamBlankAction.GENERATE_WARNING);
+            RegisterParam(PARAM_VariableName, @"", @"Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_VariableValue, @"", @"Variable Value", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
             // Scope defaults to Local, and the stage defaults to PreCommit.
-            RegisterParam(PARAM_Scope, SCOPE_Local, @"Scope", ParamEditorType.LIST, ParamBlankAction.CAUSE_ERROR);
-            RegisterParam(PARAM_Execute, EXECUTE_PreCommit, @"Execute Location", ParamEditorType.LIST, ParamBlankAction.CAUSE_ERROR);
+            RegisterParam(PARAM_Scope, SCOPE_Local, @"Scope", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_Execute, EXECUTE_PreCommit, @"Execute Location", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString() {
@@ -58,16 +58,16 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
 
             var scope = GetParamValue(PARAM_Scope);
             // Scope text that matches none of the three constants leaves this default of LOCAL.
-            var varScope = RulesetVarType.LOCAL;
+            var varScope = RulesetVarType.Local;
             switch (scope) {
                 case SCOPE_Global:
-                    varScope = RulesetVarType.GLOBAL;
+                    varScope = RulesetVarType.Global;
                     break;
                 case SCOPE_Local:
-                    varScope = RulesetVarType.LOCAL;
+                    varScope = RulesetVarType.Local;
                     break;
                 case SCOPE_Transaction:
-                    varScope = RulesetVarType.TRANSACTION;
+                    varScope = RulesetVarType.Transaction;
                     break;
             }
 

@@ -43,11 +43,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
 
         public SignEntityConsequence() {
             _logger.Trace("<constructor>SignEntityConsequence::");
-            RegisterParam(PARAM_UsernameParameter, @"SignatureUsername", @"Username Parameter", ParamEditorType.STRING, ParamBlankAction.CAUSE_ERROR);
-            RegisterParam(PARAM_PasswordParameter, @"SignaturePassword", @"Password Parameter", ParamEditorType.STRING, ParamBlankAction.CAUSE_ERROR);
-            RegisterParam(PARAM_MeaningParameter, @"SignatureMeaning", @"Meaning Parameter", ParamEditorType.STRING, ParamBlankAction.CAUSE_ERROR);
-            RegisterParam(PARAM_HashParameter, @"SigAuthHash", @"Hash Parameter", ParamEditorType.STRING, ParamBlankAction.CAUSE_ERROR);
-            RegisterParam(PARAM_SignatureField, @"", @"Signature Field", ParamEditorType.BS_RULEENTITY_FIELD, ParamBlankAction.CAUSE_ERROR);
+            RegisterParam(PARAM_UsernameParameter, @"SignatureUsername", @"Username Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_PasswordParameter, @"SignaturePassword", @"Password Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_MeaningParameter, @"SignatureMeaning", @"Meaning Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_HashParameter, @"SigAuthHash", @"Hash Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_SignatureField, @"", @"Signature Field", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString() {
@@ -63,7 +63,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
             string verificationHash = "";
             // The expected hash is read from local scope, while the values it is compared against
             // are built from transaction scope.
-            verificationHash = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_HashParameter), RulesetVarType.LOCAL);
+            verificationHash = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_HashParameter), RulesetVarType.Local);
             string signatureHash = ComputeAuthHash();
             // On a mismatch, an audit record is written and the action fails before DoSignature
             // runs, so no signature is created.
@@ -76,7 +76,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
                 data["ExpectedHash"] = verificationHash;
                 data["ActualHash"] = signatureHash;
                 var userId = RulesetEntity.SystemEntitySupport.UserId;
-                RulesetEntity.SystemEntitySupport.AddCustomAuditRecord(false, userId, CustomAuditAction.CUSTOM_CONSEQUENCE_ERROR, data);
+                RulesetEntity.SystemEntitySupport.AddCustomAuditRecord(false, userId, CustomAuditAction.Warning, data);
                 throw UIActionResponseException.CreateFailedShowMessage("Sign Entity Failed", messageNoHashMatch, "", "");
             }
 
@@ -101,7 +101,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
         private void DoSignature() {
             _logger.Trace("DoSignature::");
             // If the meaning variable is missing, the meaning is an empty string here.
-            var meaning = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_MeaningParameter), RulesetVarType.TRANSACTION, "");
+            var meaning = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_MeaningParameter), RulesetVarType.Transaction, "");
             var sigs = RulesetEntity.SystemEntitySupport.DoSignature(meaning);
             try {
                 // The id is stored right after signing so the catch below can undo the signature
@@ -131,9 +131,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
             var loginId = "";
 
             // Get variables
-            username = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_UsernameParameter), RulesetVarType.TRANSACTION);
-            password = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_PasswordParameter), RulesetVarType.TRANSACTION);
-            meaning = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_MeaningParameter), RulesetVarType.TRANSACTION);
+            username = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_UsernameParameter), RulesetVarType.Transaction);
+            password = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_PasswordParameter), RulesetVarType.Transaction);
+            meaning = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_MeaningParameter), RulesetVarType.Transaction);
 
             // The id from SystemEntitySupport ties the hash to that login.
             loginId = RulesetEntity.SystemEntitySupport.Id;

@@ -43,25 +43,25 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences {
 
         public TestConsequence() {
             // All failure switches default to false, so an unchanged instance does nothing.
-            RegisterParam(PARAM_FailPreCommit, false.ToString(), @"Fail PreCommit", ParamEditorType.BOOLEAN, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_ExceptionPreCommit, false.ToString(), @"Exception PreCommit", ParamEditorType.BOOLEAN, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_ExceptionCommit, false.ToString(), @"Exception Commit", ParamEditorType.BOOLEAN, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_RequiredValues, @"", @"Required Values", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_CheckBox, true.ToString(), @"CheckBox", ParamEditorType.BOOLEAN, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_FieldList, @"", @"FieldList", ParamEditorType.BS_RULEENTITY_FIELD, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_GroupList, @"", @"GroupList", ParamEditorType.BS_RULEENTITY_GROUP, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_RuleList, @"", @"RuleList", ParamEditorType.BS_COMPATIBLE_RULE_LIST, ParamBlankAction.ALLOW);
+            RegisterParam(PARAM_FailPreCommit, false.ToString(), @"Fail PreCommit", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_ExceptionPreCommit, false.ToString(), @"Exception PreCommit", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_ExceptionCommit, false.ToString(), @"Exception Commit", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_RequiredValues, @"", @"Required Values", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_CheckBox, true.ToString(), @"CheckBox", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_FieldList, @"", @"FieldList", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_GroupList, @"", @"GroupList", ParamEditorType.GROUPLIST, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_RuleList, @"", @"RuleList", ParamEditorType.RULELIST, ParamBlankAction.IgnoreBlank);
             // Var1 to Var9 are registered but never read, so they only appear in the parameter
             // editor.
-            RegisterParam(PARAM_Var1, @"", @"Var 1", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_Var2, @"", @"Var 2", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_Var3, @"", @"Var 3", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_Var4, @"", @"Var 4", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_Var5, @"", @"Var 5", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_Var6, @"", @"Var 6", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_Var7, @"", @"Var 7", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_Var8, @"", @"Var 8", ParamEditorType.STRING, ParamBlankAction.ALLOW);
-            RegisterParam(PARAM_Var9, @"", @"Var 9", ParamEditorType.STRING, ParamBlankAction.ALLOW);
+            RegisterParam(PARAM_Var1, @"", @"Var 1", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Var2, @"", @"Var 2", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Var3, @"", @"Var 3", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Var4, @"", @"Var 4", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Var5, @"", @"Var 5", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Var6, @"", @"Var 6", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Var7, @"", @"Var 7", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Var8, @"", @"Var 8", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Var9, @"", @"Var 9", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString() {

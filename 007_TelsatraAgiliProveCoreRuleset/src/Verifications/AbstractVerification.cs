@@ -77,19 +77,19 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                     {
                         switch (p.EditorType)
                         {
-                            case ParamEditorType.LOGIC_BUILDER:
+                            case ParamEditorType.CONDITIONLIST:
                                 foreach (ICondition c in (List<ICondition>)p.extData)
                                     c.RulesetEntity = value;
                                 break;
-                            case ParamEditorType.CONSEQUENCE_EDITOR_LIST:
+                            case ParamEditorType.CONSEQUENCELIST:
                                 foreach (IConsequence o in (List<IConsequence>)p.extData)
                                     o.RulesetEntity = value;
                                 break;
-                            case ParamEditorType.RULE_EDITOR_LIST:
+                            case ParamEditorType.RULELIST:
                                 foreach (IRule r in (List<IRule>)p.extData)
                                     r.RulesetEntity = value;
                                 break;
-                            case ParamEditorType.VERIFICATION_EDITOR_LIST:
+                            case ParamEditorType.VERIFICATIONLIST:
                                 foreach (IVerification v in (List<IVerification>)p.extData)
                                     v.RulesetEntity = value;
                                 break;
@@ -143,13 +143,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                 ParamBlank = paramBlank;
                 // Each list editor type gets an empty list of its own element type. Code elsewhere
                 // casts extData to exactly that type without checking.
-                if (editorType == ParamEditorType.LOGIC_BUILDER)
+                if (editorType == ParamEditorType.CONDITIONLIST)
                     extData = new List<ICondition>();
-                if (editorType == ParamEditorType.CONSEQUENCE_EDITOR_LIST)
+                if (editorType == ParamEditorType.CONSEQUENCELIST)
                     extData = new List<IConsequence>();
-                if (editorType == ParamEditorType.RULE_EDITOR_LIST)
+                if (editorType == ParamEditorType.RULELIST)
                     extData = new List<IRule>();
-                if (editorType == ParamEditorType.VERIFICATION_EDITOR_LIST)
+                if (editorType == ParamEditorType.VERIFICATIONLIST)
                     extData = new List<IVerification>();
             }
         }
@@ -160,7 +160,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
         /// indexes in that order, while GetParameterIndex returns a 0-based position. Duplicate
         /// names are not rejected, and lookups by name use the first match.
         /// </summary>
-        public void RegisterParam(String paramName, String initialValue, String label, ParamEditorType editorType, ParamBlankAction paramBlank)
+        public void RegisterParam(String paramName, String initialValue, String label, ParamEditorType editorType = ParamEditorType.TEXTBOX, ParamBlankAction paramBlank = ParamBlankAction.WarnOnBlank)
         {
             parameters.Add(new Param(paramName, initialValue, label, editorType, paramBlank));
         }
@@ -229,7 +229,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                 if (p.Name.Equals(paramName))
                 {
                     String result = p.Value;
-                    if (p.EditorType == ParamEditorType.USER_INPUT_DIALOG)
+                    if (p.EditorType == ParamEditorType.DIALOG)
                     {
                         // This check must run before DeserializeObject below, because
                         // TypeNameHandling.Objects creates whatever type each "$type" entry names.
@@ -433,7 +433,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 
         /// <summary>
         /// The control passed in must be of the type the parameter's editor expects, or the cast
-        /// throws InvalidCastException. Editor types without a case, such as LOGIC_BUILDER, fall
+        /// throws InvalidCastException. Editor types without a case, such as CONDITIONLIST, fall
         /// through to the out-of-range exception even when the index is valid.
         /// </summary>
         public virtual void PopulateControlValue(int paramIndex, Control ctrl)
@@ -443,7 +443,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                 Param p = parameters[paramIndex - 1];
                 switch (p.EditorType)
                 {
-                    case ParamEditorType.TEXT:
+                    case ParamEditorType.TEXTBOX:
                         ((TextBox)ctrl).Text = p.Value;
                         return;
                     case ParamEditorType.CHECKBOX:
@@ -464,22 +464,22 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         cbo.DropDownStyle = p.ComboBoxStyle;
                         cbo.Text = p.Value;
                         return;
-                    case ParamEditorType.CONDITION_EDITOR:
+                    case ParamEditorType.FIELDLIST:
                         ((ComboBox)ctrl).Text = p.Value;
                         return;
-                    case ParamEditorType.CONSEQUENCE_EDITOR:
+                    case ParamEditorType.GROUPLIST:
                         ((ComboBox)ctrl).Text = p.Value;
                         return;
-                    case ParamEditorType.USER_INPUT_DIALOG:
+                    case ParamEditorType.DIALOG:
                         ((ICtlDialogParamControl)ctrl).SetDialogJSON(p.Value);
                         return;
-                    case ParamEditorType.RULE_EDITOR_LIST:
+                    case ParamEditorType.RULELIST:
                         ((ICtlRuleListEditor)ctrl).SetRuleList((List<IRule>)p.extData, rulesetEntity);
                         return;
-                    case ParamEditorType.VERIFICATION_EDITOR_LIST:
+                    case ParamEditorType.VERIFICATIONLIST:
                         ((ICtlVerificaitonListParamEditor)ctrl).SetVerificationList((List<IVerification>)p.extData, rulesetEntity);
                         return;
-                    case ParamEditorType.CONSEQUENCE_EDITOR_LIST:
+                    case ParamEditorType.CONSEQUENCELIST:
                         ((ICtlConsequenceListEditor)ctrl).setConsequenceList((List<IConsequence>)p.extData, rulesetEntity);
                         return;
                     case ParamEditorType.DELEGATE:
@@ -504,7 +504,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                 Param p = parameters[paramIndex - 1];
                 switch (p.EditorType)
                 {
-                    case ParamEditorType.TEXT:
+                    case ParamEditorType.TEXTBOX:
                         p.Value = ((TextBox)ctrl).Text;
                         return;
                     case ParamEditorType.CHECKBOX:
@@ -515,22 +515,22 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                     case ParamEditorType.COMBOBOX:
                         p.Value = ((ComboBox)ctrl).Text;
                         return;
-                    case ParamEditorType.CONDITION_EDITOR:
+                    case ParamEditorType.FIELDLIST:
                         p.Value = ((ComboBox)ctrl).Text;
                         return;
-                    case ParamEditorType.CONSEQUENCE_EDITOR:
+                    case ParamEditorType.GROUPLIST:
                         p.Value = ((ComboBox)ctrl).Text;
                         return;
-                    case ParamEditorType.USER_INPUT_DIALOG:
+                    case ParamEditorType.DIALOG:
                         p.Value = ((ICtlDialogParamControl)ctrl).GetDialogJSON();
                         return;
-                    case ParamEditorType.CONSEQUENCE_EDITOR_LIST:
+                    case ParamEditorType.CONSEQUENCELIST:
                         return;
-                    case ParamEditorType.LOGIC_BUILDER:
+                    case ParamEditorType.CONDITIONLIST:
                         return;
-                    case ParamEditorType.RULE_EDITOR_LIST:
+                    case ParamEditorType.RULELIST:
                         return;
-                    case ParamEditorType.VERIFICATION_EDITOR_LIST:
+                    case ParamEditorType.VERIFICATIONLIST:
                         return;
                     case ParamEditorType.DELEGATE:
                         return;
@@ -559,13 +559,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
             {
                 switch (p.EditorType)
                 {
-                    case ParamEditorType.CONSEQUENCE_EDITOR_LIST:
+                    case ParamEditorType.CONSEQUENCELIST:
                         XElement passConsEl = passEl.Element(p.Name);
                         if (passConsEl != null)
                             RulesetEntity.RulesetContext.ConsequenceUtil.LoadList((List<IConsequence>)p.extData, passConsEl, RulesetEntity);
 
                         break;
-                    case ParamEditorType.RULE_EDITOR_LIST:
+                    case ParamEditorType.RULELIST:
                         XElement passRulesEl = passEl.Element(p.Name);
                         // The loaded rules replace the list object itself, so any earlier
                         // reference to the old list no longer sees changes.
@@ -585,7 +585,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         }
                         p.extData = rules;
                         break;
-                    case ParamEditorType.VERIFICATION_EDITOR_LIST:
+                    case ParamEditorType.VERIFICATIONLIST:
                         XElement passVerificationEl = passEl.Element(p.Name);
                         if (passVerificationEl != null)
                             RulesetEntity.RulesetContext.VerificationUtil.LoadList((List<IVerification>)p.extData, passVerificationEl, RulesetEntity);
@@ -594,7 +594,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                     default:
                         p.Value = passEl.GetAttributeString(p.Name);
 
-                        if (p.EditorType == ParamEditorType.USER_INPUT_DIALOG)
+                        if (p.EditorType == ParamEditorType.DIALOG)
                         {
                             var xml = p.Value;
                             // Dialogs saved under the legacy BravoTia namespace are renamed to
@@ -648,13 +648,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
             if (!excludeUID)
                 writer.WriteAttributeString("uid", UID);
 
-            // LOGIC_BUILDER conditions are not written here. Only their parameter Value is stored,
+            // CONDITIONLIST conditions are not written here. Only their parameter Value is stored,
             // as an attribute.
             foreach (Param p in parameters)
             {
-                if (p.EditorType != ParamEditorType.CONSEQUENCE_EDITOR_LIST && p.EditorType != ParamEditorType.RULE_EDITOR_LIST && p.EditorType != ParamEditorType.VERIFICATION_EDITOR_LIST)
+                if (p.EditorType != ParamEditorType.CONSEQUENCELIST && p.EditorType != ParamEditorType.RULELIST && p.EditorType != ParamEditorType.VERIFICATIONLIST)
                 {
-                    if (p.EditorType == ParamEditorType.USER_INPUT_DIALOG)
+                    if (p.EditorType == ParamEditorType.DIALOG)
                     {
                         var xml = p.Value;
                         // This is the reverse of the rename in DoLoadXML. It only applies when the
@@ -674,7 +674,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 
             foreach (Param p in parameters)
             {
-                if (p.EditorType == ParamEditorType.CONSEQUENCE_EDITOR_LIST)
+                if (p.EditorType == ParamEditorType.CONSEQUENCELIST)
                 {
                     writer.WriteStartElement(p.Name);
                     foreach (IConsequence c in (List<IConsequence>)p.extData)
@@ -682,7 +682,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 
                     writer.WriteEndElement();
                 }
-                if (p.EditorType == ParamEditorType.RULE_EDITOR_LIST)
+                if (p.EditorType == ParamEditorType.RULELIST)
                 {
                     writer.WriteStartElement(p.Name);
                     foreach (IRule r in (List<IRule>)p.extData)
@@ -690,7 +690,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 
                     writer.WriteEndElement();
                 }
-                if (p.EditorType == ParamEditorType.VERIFICATION_EDITOR_LIST)
+                if (p.EditorType == ParamEditorType.VERIFICATIONLIST)
                 {
                     writer.WriteStartElement(p.Name);
                     foreach (IVerification v in (List<IVerification>)p.extData)
@@ -755,7 +755,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                     {
                         switch (p.EditorType)
                         {
-                            case ParamEditorType.CONSEQUENCE_EDITOR_LIST:
+                            case ParamEditorType.CONSEQUENCELIST:
                                 List<IConsequence> myconsequences = (List<IConsequence>)p.extData;
                                 List<IConsequence> mycompareConsequences = (List<IConsequence>)otherVer.GetParamExtData(p.Name);
                                 // Nested items are matched by UID. Items found only on one side
@@ -767,7 +767,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                                         c.DoCompare(otherConsequence, recursive);                                    
                                 }
                                 break;
-                            case ParamEditorType.RULE_EDITOR_LIST:
+                            case ParamEditorType.RULELIST:
                                 List<IRule> myrules = (List<IRule>)p.extData;
                                 List<IRule> mycompareRules = (List<IRule>)otherVer.GetParamExtData(p.Name);
                                 foreach (IRule r in myrules)
@@ -777,7 +777,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                                         r.DoCompare(otherRule, recursive);
                                 }
                                 break;
-                            case ParamEditorType.LOGIC_BUILDER:
+                            case ParamEditorType.CONDITIONLIST:
                                 List<ICondition> mylogicbuilders = (List<ICondition>)p.extData;
                                 List<ICondition> mycomparelogicbuilders = (List<ICondition>)otherVer.GetParamExtData(p.Name);
                                 foreach (ICondition cond in mylogicbuilders)
@@ -787,7 +787,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                                         cond.DoCompare(othercond, recursive);
                                 }
                                 break;
-                            case ParamEditorType.VERIFICATION_EDITOR_LIST:
+                            case ParamEditorType.VERIFICATIONLIST:
                                 List<IVerification> myverifications = (List<IVerification>)p.extData;
                                 List<IVerification> mycompareVerifications = (List<IVerification>)otherVer.GetParamExtData(p.Name);
                                 foreach (IVerification ver in myverifications)
@@ -825,7 +825,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                 sb.Append(p.EditorType);
                 switch (p.EditorType)
                 {
-                    case ParamEditorType.CONSEQUENCE_EDITOR_LIST:
+                    case ParamEditorType.CONSEQUENCELIST:
                         foreach (IConsequence c in (List<IConsequence>)p.extData)
                         {
                             sb.Append(c.UID);
@@ -834,7 +834,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         }
 
                         break;
-                    case ParamEditorType.RULE_EDITOR_LIST:
+                    case ParamEditorType.RULELIST:
                         foreach (IRule r in (List<IRule>)p.extData)
                         {
                             sb.Append(r.UID);
@@ -843,7 +843,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         }
 
                         break;
-                    case ParamEditorType.LOGIC_BUILDER:
+                    case ParamEditorType.CONDITIONLIST:
                         foreach (ICondition c in (List<ICondition>)p.extData)
                         {
                             sb.Append(c.UID);
@@ -852,7 +852,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         }
 
                         break;
-                    case ParamEditorType.VERIFICATION_EDITOR_LIST:
+                    case ParamEditorType.VERIFICATIONLIST:
                         foreach (IVerification v in (List<IVerification>)p.extData)
                         {
                             sb.Append(v.UID);
@@ -870,7 +870,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
         public virtual bool IsDiff { get; private set; }
 
         /// <summary>
-        /// An item that was never compared counts as MODIFIED. DEEP_MODIFIED means this level
+        /// An item that was never compared counts as DIFFERENT. CHILD_DIFF means this level
         /// matches but some nested item differs.
         /// </summary>
         public virtual DiffType GetDiffType()
@@ -878,57 +878,57 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
             _logger.Trace("GetDiffType::");
             if (IsDiff || !HasCompareObject())
             {
-                return DiffType.MODIFIED;
+                return DiffType.DIFFERENT;
             }
 
             foreach (Param p in parameters)
             {
                 switch (p.EditorType)
                 {
-                    case ParamEditorType.CONSEQUENCE_EDITOR_LIST:
+                    case ParamEditorType.CONSEQUENCELIST:
                         List<IConsequence> myconsequences = (List<IConsequence>)p.extData;
                         compareObject.GetParamExtData(p.Name);
                         foreach (IConsequence c in myconsequences)
                         {
-                            if (c.GetDiffType() != DiffType.NONE)
-                                return DiffType.DEEP_MODIFIED;
+                            if (c.GetDiffType() != DiffType.SAME)
+                                return DiffType.CHILD_DIFF;
                         }
 
                         break;
-                    case ParamEditorType.RULE_EDITOR_LIST:
+                    case ParamEditorType.RULELIST:
                         List<IRule> myrules = (List<IRule>)p.extData;
                         compareObject.GetParamExtData(p.Name);
                         foreach (IRule r in myrules)
                         {
-                            if (r.GetDiffType() != DiffType.NONE)
-                                return DiffType.DEEP_MODIFIED;
+                            if (r.GetDiffType() != DiffType.SAME)
+                                return DiffType.CHILD_DIFF;
                         }
                         break;
-                    case ParamEditorType.LOGIC_BUILDER:
+                    case ParamEditorType.CONDITIONLIST:
                         List<ICondition> mycondition = (List<ICondition>)p.extData;
                         compareObject.GetParamExtData(p.Name);
                         foreach (ICondition c in mycondition)
                         {
-                            if (c.GetDiffType() != DiffType.NONE)
-                                return DiffType.DEEP_MODIFIED;
+                            if (c.GetDiffType() != DiffType.SAME)
+                                return DiffType.CHILD_DIFF;
                         }
 
 
                         break;
-                    case ParamEditorType.VERIFICATION_EDITOR_LIST:
+                    case ParamEditorType.VERIFICATIONLIST:
                         List<IVerification> mylogic = (List<IVerification>)p.extData;
                         compareObject.GetParamExtData(p.Name);
                         foreach (var l in mylogic)
                         {
-                            if (l.GetDiffType() != DiffType.NONE)
-                                return DiffType.DEEP_MODIFIED;
+                            if (l.GetDiffType() != DiffType.SAME)
+                                return DiffType.CHILD_DIFF;
                         }
 
                         break;
                 }
             }
 
-            return DiffType.NONE;
+            return DiffType.SAME;
         }
         protected AbstractVerification compareObject = null;
         public virtual IDiff CompareObject { get { return compareObject; } }
@@ -948,21 +948,21 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
             {
                 switch (p.EditorType)
                 {
-                    case ParamEditorType.CONSEQUENCE_EDITOR_LIST:
+                    case ParamEditorType.CONSEQUENCELIST:
                         foreach (IConsequence c in (List<IConsequence>)p.extData)
                         {
                             c.ClearCompareObject();
                         }
 
                         break;
-                    case ParamEditorType.RULE_EDITOR_LIST:
+                    case ParamEditorType.RULELIST:
                         foreach (IRule r in (List<IRule>)p.extData)
                         {
                             r.ClearCompareObject();
                         }
 
                         break;
-                    case ParamEditorType.LOGIC_BUILDER:
+                    case ParamEditorType.CONDITIONLIST:
                         foreach (ICondition c in (List<ICondition>)p.extData)
                         {
                             c.ClearCompareObject();
@@ -985,7 +985,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
         {
             foreach (Param p in parameters)
             {
-                if (oSearchType == SearchType.STRING)
+                if (oSearchType == SearchType.TEXT)
                 {
                     if (StringExtensions.Contains(p.Value, sSearch, StringComparison.OrdinalIgnoreCase))
                         return true;
@@ -993,7 +993,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         return true;
                 }
 
-                if (p.EditorType == ParamEditorType.CONSEQUENCE_EDITOR_LIST)
+                if (p.EditorType == ParamEditorType.CONSEQUENCELIST)
                 {
                     List<IConsequence> myconsequences = (List<IConsequence>)p.extData;
                     foreach (IConsequence c in myconsequences)
@@ -1009,7 +1009,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                     }
                 }
 
-                if (p.EditorType == ParamEditorType.RULE_EDITOR_LIST)
+                if (p.EditorType == ParamEditorType.RULELIST)
                 {
                     List<IRule> myrules = (List<IRule>)p.extData;
                     foreach (IRule r in myrules)
@@ -1025,7 +1025,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                                     return true;
                             }
                         }
-                        if (oSearchType == SearchType.STRING)
+                        if (oSearchType == SearchType.TEXT)
                         {
                             if (r.search(oSearchType, sSearch))
                                 return true;
@@ -1041,7 +1041,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                     }
                 }
 
-                if (p.EditorType == ParamEditorType.VERIFICATION_EDITOR_LIST)
+                if (p.EditorType == ParamEditorType.VERIFICATIONLIST)
                 {
                     List<IVerification> myverifications = (List<IVerification>)p.extData;
                     foreach (IVerification v in myverifications)

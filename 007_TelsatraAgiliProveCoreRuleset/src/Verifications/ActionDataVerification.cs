@@ -34,7 +34,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 		{
 			RegisterParam(PARAM_RequiredValues, "", "Required Values");
 			RegisterParam(PARAM_HtmlData, "", "HTML Data");
-			RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.ToolWindow);
+			RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.DIALOG);
 		}
 
 		public override string ToString()
@@ -53,13 +53,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 			string[] requiredValues = requiredValuesString.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
 			// Set Global Variable
-			RulesetEntity.RulesetContext.SetVariable("HTML_Data", RulesetEntity.ParseTokens(GetParamValue(PARAM_HtmlData)), API.Enums.RulesetVarType.RowData);
+			RulesetEntity.RulesetContext.SetVariable("HTML_Data", RulesetEntity.ParseTokens(GetParamValue(PARAM_HtmlData)), API.Enums.RulesetVarType.Transaction);
 
 			foreach (string value in requiredValues)
 			{
-				if (RulesetEntity.RulesetContext.VariableExists(value, API.Enums.RulesetVarType.RowData))
+				if (RulesetEntity.RulesetContext.VariableExists(value, API.Enums.RulesetVarType.Transaction))
 				{
-					string existingValue = RulesetEntity.RulesetContext.GetVariable(value, API.Enums.RulesetVarType.RowData);
+					string existingValue = RulesetEntity.RulesetContext.GetVariable(value, API.Enums.RulesetVarType.Transaction);
 
 					// A variable that exists but holds an empty string counts as missing, the same
 					// as one never set.

@@ -35,7 +35,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 		{
 			RegisterParam(PARAM_StateMachine, "", "State Machine");
 			RegisterParam(PARAM_NewStateParameter, "", "New State Parameter");
-			RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.ToolWindow);
+			RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.DIALOG);
 		}
 
 		public override string ToString()
@@ -62,9 +62,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 
 			// The parameter holds a variable name, not a state; the chosen state is read from that
 			// row-data variable.
-			if (RulesetEntity.RulesetContext.VariableExists(newState, API.Enums.RulesetVarType.RowData))
+			if (RulesetEntity.RulesetContext.VariableExists(newState, API.Enums.RulesetVarType.Transaction))
 			{
-				string newContextState = RulesetEntity.RulesetContext.GetVariable(newState, API.Enums.RulesetVarType.RowData);
+				string newContextState = RulesetEntity.RulesetContext.GetVariable(newState, API.Enums.RulesetVarType.Transaction);
 
 				if (transistions.Contains(newContextState))
 				{
@@ -74,7 +74,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 			}
 
 			// Set Global Variable
-			RulesetEntity.RulesetContext.SetVariable("NewStates", String.Join(",", transistions), API.Enums.RulesetVarType.RowData);
+			RulesetEntity.RulesetContext.SetVariable("NewStates", String.Join(",", transistions), API.Enums.RulesetVarType.Transaction);
 
 			// Request UI
 			throw UIActionResponseException.CreateNeedsInfoUI(GetParamValue(PARAM_UIInfo), "", "");

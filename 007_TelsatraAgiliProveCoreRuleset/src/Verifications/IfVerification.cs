@@ -27,9 +27,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 		public IfVerification() : base()
 		{
 			RegisterParam(PARAM_ToolDisplay, "", "Tool Display");
-			RegisterParam(PARAM_Rules, "", "Rules", ParamEditorType.RulesEditor, ParamBlankAction.AlwaysFailBlank);
-			RegisterParam(PARAM_TrueVerifications, "", "True Verifications", ParamEditorType.VerificationsEditor, ParamBlankAction.AlwaysFailBlank);
-			RegisterParam(PARAM_FalseVerifications, "", "False Verifications", ParamEditorType.VerificationsEditor, ParamBlankAction.AlwaysFailBlank);
+			RegisterParam(PARAM_Rules, "", "Rules", ParamEditorType.RULELIST, ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_TrueVerifications, "", "True Verifications", ParamEditorType.VERIFICATIONLIST, ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_FalseVerifications, "", "False Verifications", ParamEditorType.VERIFICATIONLIST, ParamBlankAction.ErrorOnBlank);
 		}
 
 		public override string ToString()

@@ -27,7 +27,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 
 		public NoOpVerification() : base()
 		{
-			RegisterParam(PARAM_Verifications, "", "Required Values", ParamEditorType.VerificationsEditor, ParamBlankAction.AlwaysFailBlank);
+			RegisterParam(PARAM_Verifications, "", "Required Values", ParamEditorType.VERIFICATIONLIST, ParamBlankAction.ErrorOnBlank);
 		}
 
 		public override string ToString()

@@ -29,8 +29,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 		{
 			RegisterParam(PARAM_ToolDisplay, "", "Tool Display");
 			RegisterParam(PARAM_ErrorMessage, "", "Error Message");
-			RegisterParam(PARAM_ErrorDetails, "", "Error Details", ParamEditorType.TextBox, ParamBlankAction.AlwaysFailBlank);
-			RegisterParam(PARAM_Rules, "", "Rules", ParamEditorType.RulesEditor, ParamBlankAction.AlwaysFailBlank);
+			RegisterParam(PARAM_ErrorDetails, "", "Error Details", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_Rules, "", "Rules", ParamEditorType.RULELIST, ParamBlankAction.ErrorOnBlank);
 		}
 
 		public override string ToString()

@@ -36,13 +36,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 		public ScriptableRuleBasedVerification() : base()
 		{
 			RegisterParam(PARAM_ToolDisplay, "", "Tool Display");
-			RegisterParam(PARAM_ScriptParam, "", "Scriptable Parameters", ParamEditorType.ComboBox);
+			RegisterParam(PARAM_ScriptParam, "", "Scriptable Parameters", ParamEditorType.COMBOBOX);
 			RegisterParam(PARAM_ErrorMessage, "", "Error Message");
-			RegisterParam(PARAM_ErrorDetails, "", "Error Details", ParamEditorType.TextBox, ParamBlankAction.AlwaysFailBlank);
-			RegisterParam(PARAM_Rules, "", "Rules", ParamEditorType.RulesEditor, ParamBlankAction.AlwaysFailBlank);
+			RegisterParam(PARAM_ErrorDetails, "", "Error Details", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_Rules, "", "Rules", ParamEditorType.RULELIST, ParamBlankAction.ErrorOnBlank);
 			RegisterParam(PARAM_ScriptErrorMessage, "", "Script Error Message");
-			RegisterParam(PARAM_ScriptErrorDetails, "", "Script Error Details", ParamEditorType.TextBox, ParamBlankAction.AlwaysFailBlank);
-			RegisterParam(PARAM_ScriptRules, "", "Script Rules", ParamEditorType.RulesEditor, ParamBlankAction.AlwaysFailBlank);
+			RegisterParam(PARAM_ScriptErrorDetails, "", "Script Error Details", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_ScriptRules, "", "Script Rules", ParamEditorType.RULELIST, ParamBlankAction.ErrorOnBlank);
 		}
 
 		public override string ToString()
@@ -115,7 +115,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 				{
 					// Only script-type project parameters are listed, since the verification is
 					// meaningful only when one of these is chosen.
-					if (projParam.ParamType == API.Enums.ParamType.ScriptRuleset || projParam.ParamType == API.Enums.ParamType.ScriptLibraryText)
+					if (projParam.ParamType == API.Enums.ParamType.Script || projParam.ParamType == API.Enums.ParamType.ScriptableText)
 					{
 						((ComboBox)ctrl).Items.Add(projParam.VarName);
 					}

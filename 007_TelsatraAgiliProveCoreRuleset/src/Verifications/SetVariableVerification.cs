@@ -31,8 +31,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 		{
 			RegisterParam(PARAM_VariableName, "", "Variable Name");
 			// Blank values are allowed so that a variable can be cleared deliberately.
-			RegisterParam(PARAM_VariableValue, "", "Variable Value", ParamEditorType.TextBox, ParamBlankAction.AlwaysAllowBlank);
-			RegisterParam(PARAM_Scope, SCOPE_Local, "Scope", ParamEditorType.ComboBox);
+			RegisterParam(PARAM_VariableValue, "", "Variable Value", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_Scope, SCOPE_Local, "Scope", ParamEditorType.COMBOBOX);
 		}
 
 		public override string ToString()
@@ -58,7 +58,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 				case SCOPE_Transaction:
 					// Transaction scope maps to row data, the same store that prompts and other
 					// verifications read.
-					variableType = API.Enums.RulesetVarType.RowData;
+					variableType = API.Enums.RulesetVarType.Transaction;
 					break;
 			}
 

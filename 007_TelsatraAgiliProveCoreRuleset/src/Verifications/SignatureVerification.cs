@@ -64,10 +64,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 			RegisterParam(PARAM_PasswordParameter, "SignaturePassword", "Password Parameter");
 			RegisterParam(PARAM_MeaningParameter, "SignatureMeaning", "Meaning Parameter");
 			RegisterParam(PARAM_HashParameter, "SigAuthHash", "Hash Parameter");
-			RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.ToolWindow);
-			RegisterParam(PARAM_TokenReplace, false.ToString(), "Token Replace UI Info", ParamEditorType.CheckBox, ParamBlankAction.AlwaysFailBlank);
+			RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.DIALOG);
+			RegisterParam(PARAM_TokenReplace, false.ToString(), "Token Replace UI Info", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
 			RegisterParam(PARAM_FailedSigVariable, "FailedSigAttempts", "Failed Sig Variable");
-			RegisterParam(PARAM_SigHashLastOnly, true.ToString(), "Sig Hash Last Only", ParamEditorType.CheckBox);
+			RegisterParam(PARAM_SigHashLastOnly, true.ToString(), "Sig Hash Last Only", ParamEditorType.CHECKBOX);
 			RegisterParam(PARAM_ExcludeMeanings, "", "Exclude Meanings");
 			RegisterParam(PARAM_SigHashFailedMessage, "Signature hash of previous signature does not match current entity.", "Sig Hash Failed Message");
 		}
@@ -91,7 +91,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 			bool isAuthenticated = VerifyAuthentication();
 
 			// Set Global Variable
-			RulesetEntity.RulesetContext.SetVariable("HTML_Data", RulesetEntity.ParseTokens(GetParamValue(PARAM_HtmlData)), RulesetVarType.RowData);
+			RulesetEntity.RulesetContext.SetVariable("HTML_Data", RulesetEntity.ParseTokens(GetParamValue(PARAM_HtmlData)), RulesetVarType.Transaction);
 
 			// If not valid authentication, require signature UI
 			if (!isAuthenticated)
@@ -113,7 +113,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 				}
 
 				// clear out any password from before
-				RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_PasswordParameter), "", RulesetVarType.RowData);
+				RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_PasswordParameter), "", RulesetVarType.Transaction);
 
 				// get whether to token replace
 				bool tokenReplace = GetParamValueBool(PARAM_TokenReplace);
@@ -136,9 +136,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 			string sMeaning = "";
 			string sId = "";
 
-			sUsername = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_UsernameParameter), RulesetVarType.RowData);
-			sPassword = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_PasswordParameter), RulesetVarType.RowData);
-			sMeaning = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_MeaningParameter), RulesetVarType.RowData);
+			sUsername = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_UsernameParameter), RulesetVarType.Transaction);
+			sPassword = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_PasswordParameter), RulesetVarType.Transaction);
+			sMeaning = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_MeaningParameter), RulesetVarType.Transaction);
 			sId = RulesetEntity.SystemEntitySupport.Id;
 						
 			// Plain concatenation without separators, so for example user "ab" with password "c"
@@ -149,10 +149,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 		private bool VerifyAuthentication()
 		{
 			// Get Username and Password
-			string sUsername = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_UsernameParameter), RulesetVarType.RowData);
+			string sUsername = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_UsernameParameter), RulesetVarType.Transaction);
 			// A leading character 1 or 2 marks an encoded password, and the matching decoder is
 			// applied to the rest.
-			string sPassword = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_PasswordParameter), RulesetVarType.RowData);
+			string sPassword = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_PasswordParameter), RulesetVarType.Transaction);
 
 			// If password has encoded value at the front, decode				
 			if (sPassword.Length > 0 && sPassword.Substring(0, 1).Equals(((char)1).ToString()))
@@ -165,7 +165,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 			}
 
 			// Get Selected Meaning
-			string sMeaning = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_MeaningParameter), RulesetVarType.RowData);
+			string sMeaning = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_MeaningParameter), RulesetVarType.Transaction);
 
 			authErrorMessage = "";
 

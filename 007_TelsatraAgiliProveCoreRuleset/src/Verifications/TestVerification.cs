@@ -40,13 +40,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
         {
             // Every parameter starts blank and is set to warn when left blank, so a new instance
             // shows a warning for each one until it is filled in.
-            RegisterParam(PARAM_RequiredValues, "", "Required Values", ParamEditorType.NoUI, ParamBlankAction.ShowWarning);
-            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.UI, ParamBlankAction.ShowWarning);
-            RegisterParam(PARAM_ComboBox, "", "ComboBox", ParamEditorType.ComboBox, ParamBlankAction.ShowWarning);
-            RegisterParam(PARAM_CheckBox, "", "CheckBox", ParamEditorType.CheckBox, ParamBlankAction.ShowWarning);
-            RegisterParam(PARAM_FieldList, "", "FieldList", ParamEditorType.FieldList, ParamBlankAction.ShowWarning);
-            RegisterParam(PARAM_GroupList, "", "GroupList", ParamEditorType.GroupList, ParamBlankAction.ShowWarning);
-            RegisterParam(PARAM_RuleList, "", "RuleList", ParamEditorType.RuleList, ParamBlankAction.ShowWarning);
+            RegisterParam(PARAM_RequiredValues, "", "Required Values", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.DIALOG, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_ComboBox, "", "ComboBox", ParamEditorType.COMBOBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_CheckBox, "", "CheckBox", ParamEditorType.CHECKBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_FieldList, "", "FieldList", ParamEditorType.FIELDLIST, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_GroupList, "", "GroupList", ParamEditorType.GROUPLIST, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_RuleList, "", "RuleList", ParamEditorType.RULELIST, ParamBlankAction.WarnOnBlank);
         }
        
 

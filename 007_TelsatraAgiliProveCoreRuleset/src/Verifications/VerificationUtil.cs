@@ -2,7 +2,6 @@ using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
-using Telsatra.Logging.Support;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -21,7 +21,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions {
 
         public AlmMemberOfGroupCondition()
             : base() {
-            RegisterParam(PARAM_GroupName, "", "Group Name:", Core.API.Enums.ParamEditorType.ALMTag, Core.API.Enums.ParamBlankAction.Warn);
+            RegisterParam(PARAM_GroupName, "", "Group Name:", Core.API.Enums.ParamEditorType.GROUPLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
         }
 
         public override string Name { get { return SHORT_DESC; } }

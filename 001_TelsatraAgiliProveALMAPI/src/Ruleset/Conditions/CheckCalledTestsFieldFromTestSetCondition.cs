@@ -32,10 +32,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions {
 
         public CheckCalledTestsFieldFromTestSetCondition()
             : base() {
-            RegisterParam(PARAM_FieldName, "", "Field Name:", Core.API.Enums.ParamEditorType.ALMField, Core.API.Enums.ParamBlankAction.Warn);
-            RegisterParam(PARAM_Value, "", "Field Value:", Core.API.Enums.ParamEditorType.Text);
-            RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", Core.API.Enums.ParamEditorType.CheckBox, Core.API.Enums.ParamBlankAction.Ignore);
-            RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", Core.API.Enums.ParamEditorType.CheckBox, Core.API.Enums.ParamBlankAction.Ignore);
+            RegisterParam(PARAM_FieldName, "", "Field Name:", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_Value, "", "Field Value:", Core.API.Enums.ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", Core.API.Enums.ParamEditorType.CHECKBOX, Core.API.Enums.ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", Core.API.Enums.ParamEditorType.CHECKBOX, Core.API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         public override string Name { get { return SHORT_DESC; } }

@@ -34,7 +34,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public CheckFieldHistoryFlagsCondition()
         {
             // The default lists three tables. The value must not be blank.
-            RegisterParam(PARAM_TableNames, "STEP,DESSTEPS,COMPONENT_STEP", "Table Names:", ParamEditorType.PlainText, ParamBlankAction.MustEnter);
+            RegisterParam(PARAM_TableNames, "STEP,DESSTEPS,COMPONENT_STEP", "Table Names:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name

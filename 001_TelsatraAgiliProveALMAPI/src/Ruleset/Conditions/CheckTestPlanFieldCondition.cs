@@ -37,16 +37,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         {
 
             RegisterParam(PARAM_FieldName, "",
-                "Test Field Name:", ParamEditorType.ComboBox, ParamBlankAction.MustEnter);
+                "Test Field Name:", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
 
             RegisterParam(PARAM_Value, "",
-                "Test Field Value:", ParamEditorType.PlainText);
+                "Test Field Value:", ParamEditorType.TEXTBOX);
 
             RegisterParam(PARAM_CaseInsensitive, false.ToString(),
-                "Case Insensitive", ParamEditorType.CheckBox);
+                "Case Insensitive", ParamEditorType.CHECKBOX);
 
             RegisterParam(PARAM_Not, false.ToString(),
-                "True if Not equal:", ParamEditorType.CheckBox);
+                "True if Not equal:", ParamEditorType.CHECKBOX);
 
         }
 
@@ -135,7 +135,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         }
 
         /// <summary>
-        /// Clearing the parameter leaves it blank even though it is marked MustEnter.
+        /// Clearing the parameter leaves it blank even though it is marked ErrorOnBlank.
         /// </summary>
         public void FieldRemove(String name)
         {

@@ -33,7 +33,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         {
 
             RegisterParam(PARAM_Not, false.ToString(),
-                "Not:", ParamEditorType.CheckBox, ParamBlankAction.MustEnter);
+                "Not:", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name

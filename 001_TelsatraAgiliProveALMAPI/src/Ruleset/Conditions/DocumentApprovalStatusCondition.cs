@@ -38,10 +38,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         {
 
             RegisterParam(PARAM_ApprStatusField, "APPROVAL_STATUS",
-                "Approval Status Field",ParamEditorType.ReqResExtFieldType, ParamBlankAction.MustEnter);
+                "Approval Status Field",ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
 
             RegisterParam(PARAM_StatusValues, "Draft,Rework",
-                "Approval Status Values", ParamEditorType.PlainText);
+                "Approval Status Values", ParamEditorType.TEXTBOX);
         }
 
         public override string Name

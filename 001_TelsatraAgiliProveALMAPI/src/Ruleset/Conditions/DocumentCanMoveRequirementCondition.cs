@@ -41,17 +41,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public DocumentCanMoveRequirementCondition()
         {
             RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG",
-                "Document Configuration Parameter", ParamEditorType.PlainText, ParamBlankAction.MustEnter);
+                "Document Configuration Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
             RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE",
-                "Document Type Field", ParamEditorType.ReqResExtFieldType, ParamBlankAction.MustEnter);
+                "Document Type Field", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
             RegisterParam(PARAM_ReqDocIdField, "DOC_ID",
-                "Document Id Field", ParamEditorType.ReqResExtFieldType, ParamBlankAction.MustEnter);
+                "Document Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
             // The default "#NewValue#" is a token that is expanded at check time.
             RegisterParam(PARAM_TargetId, "#NewValue#",
-                "Target ID", ParamEditorType.PlainText, ParamBlankAction.MustEnter);
+                "Target ID", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
 
             RegisterParam(PARAM_ErrMsgVariable, "ErrMsg",
-                "Error Message Variable",ParamEditorType.PlainText, ParamBlankAction.MustEnter);
+                "Error Message Variable",ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name
@@ -88,7 +88,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
             // wrappers are not stripped here, so "#ErrMsg#" would set a variable with the hashes
             // in its name.
             String errMsgVar = GetParamValue(PARAM_ErrMsgVariable);
-            RulesetEntity.RulesetContext.SetVariable(errMsgVar, ErrMsgValue, RulesetVarType.STRING);
+            RulesetEntity.RulesetContext.SetVariable(errMsgVar, ErrMsgValue, RulesetVarType.Local);
 
             return result;
         }

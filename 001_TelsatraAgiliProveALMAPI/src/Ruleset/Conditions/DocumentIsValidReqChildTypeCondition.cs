@@ -40,15 +40,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public DocumentIsValidReqChildTypeCondition()
         {
             RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG",
-                "Document Configuration Parameter", ParamEditorType.PlainText, ParamBlankAction.MustEnter);
+                "Document Configuration Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
             RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE",
-                "Document Type Field", ParamEditorType.ReqResExtFieldType, ParamBlankAction.MustEnter);
+                "Document Type Field", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
 
             RegisterParam(PARAM_NewTypeVariable, "#NewValue#",
-                "New Value Variable", ParamEditorType.PlainText, ParamBlankAction.MustEnter);
+                "New Value Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
 
             RegisterParam(PARAM_ErrMsgVariable, "#ErrMsg#",
-                "Error Message Variable", ParamEditorType.PlainText, ParamBlankAction.MustEnter);
+                "Error Message Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name
@@ -87,7 +87,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
             if (errMsgVar.StartsWith("#") && errMsgVar.EndsWith("#"))
                 errMsgVar = errMsgVar.GetTextAfter("#").GetTextBeforeLast("#");
 
-            RulesetEntity.RulesetContext.SetVariable(errMsgVar, ErrMsgValue, RulesetVarType.STRING);
+            RulesetEntity.RulesetContext.SetVariable(errMsgVar, ErrMsgValue, RulesetVarType.Local);
 
             return result;
         }

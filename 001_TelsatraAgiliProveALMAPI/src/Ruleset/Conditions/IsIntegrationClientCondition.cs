@@ -37,7 +37,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public override bool CheckCondition()
         {
 			// The cast throws if the system support is not ALM support.
-			if (((IALMSystemSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType == ALMClientType.INTEGRATION_CLIENT)
+			if (((IALMSystemSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType == ALMClientType.HPINTEGRATION)
             {
                 return true;
             }

@@ -33,10 +33,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public IsParentReqTypeCondition()
         {
             RegisterParam(PARAM_ReqType, "Document",
-                "Requirement Type", ParamEditorType.PlainText, ParamBlankAction.MustEnter);
+                "Requirement Type", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
 
             RegisterParam(PARAM_SetVarId, "",
-                "Set Variable to ID", ParamEditorType.PlainText);
+                "Set Variable to ID", ParamEditorType.TEXTBOX);
         }
 
         public override string Name
@@ -60,9 +60,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
             var result = ss.IsParentReqType(reqType, ss.GetFieldValue("RQ_FATHER_ID"), out reqTypeId);
 
             // The variable is set only on success and only when a name is given. It is stored as
-            // NUMBER.
+            // Local.
             if (result && !string.IsNullOrEmpty(setVariableVal))
-                RulesetEntity.RulesetContext.SetVariable(setVariableVal, reqTypeId, RulesetVarType.NUMBER);
+                RulesetEntity.RulesetContext.SetVariable(setVariableVal, reqTypeId, RulesetVarType.Local);
 
             return result;
         }

@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public IsResourceFolderCondition()
         {
             RegisterParam(PARAM_Not, false.ToString(),
-                "Not:", ParamEditorType.CheckBox, ParamBlankAction.MustEnter);
+                "Not:", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name

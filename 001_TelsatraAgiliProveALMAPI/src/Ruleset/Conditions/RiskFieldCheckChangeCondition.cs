@@ -41,9 +41,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         {
             // WhichField selects the risk value list: "User1", "User2" or "User3". Blank falls to
             // the default branch.
-            RegisterParam(PARAM_WhichField, "", "Which Field:", ParamEditorType.COMBO_BOX);
-            RegisterParam(PARAM_Field, "", "Field:", ParamEditorType.FIE_INTERPRETED, ParamBlankAction.ERROR_AND_HALT);
-            RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.INTERPRETED);
+            RegisterParam(PARAM_WhichField, "", "Which Field:", ParamEditorType.COMBOBOX);
+            RegisterParam(PARAM_Field, "", "Field:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.TEXTBOX);
         }
 
         public override string Name

@@ -42,14 +42,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
         public RiskFieldChecksCondition()
         {
-            RegisterParam(PARAM_User1Field, "", "User1 Field:", ParamEditorType.FIE_INTERPRETED, ParamBlankAction.ERROR_AND_HALT);
-            RegisterParam(PARAM_User2Field, "", "User2 Field:", ParamEditorType.FIE_INTERPRETED, ParamBlankAction.ERROR_AND_HALT);
-            RegisterParam(PARAM_User3Field, "", "User3 Field:", ParamEditorType.FIE_INTERPRETED, ParamBlankAction.ERROR_AND_HALT);
+            RegisterParam(PARAM_User1Field, "", "User1 Field:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_User2Field, "", "User2 Field:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_User3Field, "", "User3 Field:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
             // Each check box defaults to "False", so no field is validated until it is enabled.
-            RegisterParam(PARAM_CheckUser1Field, false.ToString(), "Check User1 Field:", ParamEditorType.CHECK_BOX, ParamBlankAction.ERROR_AND_HALT);
-            RegisterParam(PARAM_CheckUser2Field, false.ToString(), "Check User2 Field:", ParamEditorType.CHECK_BOX, ParamBlankAction.ERROR_AND_HALT);
-            RegisterParam(PARAM_CheckUser3Field, false.ToString(), "Check User3 Field:", ParamEditorType.CHECK_BOX, ParamBlankAction.ERROR_AND_HALT);
-            RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.INTERPRETED);
+            RegisterParam(PARAM_CheckUser1Field, false.ToString(), "Check User1 Field:", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_CheckUser2Field, false.ToString(), "Check User2 Field:", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_CheckUser3Field, false.ToString(), "Check User3 Field:", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.TEXTBOX);
         }
 
         public override string Name

@@ -42,10 +42,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
         public RunReExecutionVerifyTestCondition()
         {
-            RegisterParam(PARAM_VariableName, "RunReExecutionInfo", "Variable Name:", ParamEditorType.INTERPRETED);
+            RegisterParam(PARAM_VariableName, "RunReExecutionInfo", "Variable Name:", ParamEditorType.TEXTBOX);
             // Scope defaults to Transaction. Any value other than Global or Transaction becomes a
             // local entity variable.
-            RegisterParam(PARAM_VariableScope, SCOPE_Transaction, "Scope:", ParamEditorType.COMBO_BOX);
+            RegisterParam(PARAM_VariableScope, SCOPE_Transaction, "Scope:", ParamEditorType.COMBOBOX);
         }
 
         public override string Name
@@ -84,12 +84,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
                 var linkTest = dict["DS_LINK_TEST"];
                 if (string.IsNullOrWhiteSpace(linkTest))
                 {
-                    desStepInfo.StepType = EnumStepVerificationType.STEP;
+                    desStepInfo.StepType = EnumStepVerificationType.Step;
                     desStepInfo.Id = int.Parse(dict["DS_ID"]);
                 }
                 else
                 {
-                    desStepInfo.StepType = EnumStepVerificationType.CALLED_TEST;
+                    desStepInfo.StepType = EnumStepVerificationType.CallTest;
                     desStepInfo.Id = int.Parse(linkTest.ToString());
                     desStepInfo.RunStepCount = testSupport.GetCalledTestStepCount(desStepInfo.Id);
                 }
@@ -155,14 +155,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
             testSupport.RecoverStash();
 
             string output = JsonConvert.SerializeObject(desStepInfos);
-            RulesetVarType varType = RulesetVarType.LOCAL_ENTITY;
+            RulesetVarType varType = RulesetVarType.Local;
             switch (GetParamValue(PARAM_VariableScope))
             {
                 case SCOPE_Transaction:
-                    varType = RulesetVarType.TRANSACTION;
+                    varType = RulesetVarType.Transaction;
                     break;
                 case SCOPE_Global:
-                    varType = RulesetVarType.GLOBAL;
+                    varType = RulesetVarType.Global;
                     break;
             }
             RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_VariableName), output, varType);
@@ -180,7 +180,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         {
             int idxRunStop = idxRunStart + desStepInfo.RunStepCount;
             RunStepInfo runStepEnd = runSteps[idxRunStop];
-            if (desStepNext.StepType == EnumStepVerificationType.STEP)
+            if (desStepNext.StepType == EnumStepVerificationType.Step)
             {
                 // check if the test id and desStepId match
                 if ((baseTestId == runStepEnd.TestId) && (runStepEnd.DesStepId == desStepNext.Id))
@@ -232,7 +232,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
                     desStepInfo.AllowSkip = false;
                 }
                 int testId = runStepInfo.TestId;
-                if (desStepInfo.StepType == EnumStepVerificationType.CALLED_TEST)
+                if (desStepInfo.StepType == EnumStepVerificationType.CallTest)
                 {
                     // For a called test, reaching a base-test step first means the called test is
                     // missing.

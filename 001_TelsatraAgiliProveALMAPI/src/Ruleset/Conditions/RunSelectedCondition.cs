@@ -32,7 +32,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
         public RunSelectedCondition()
         {
-            RegisterParam(PARAM_Not, false.ToString(), "Not:", ParamEditorType.CHECK_BOX);
+            RegisterParam(PARAM_Not, false.ToString(), "Not:", ParamEditorType.CHECKBOX);
         }
 
         public override string Name

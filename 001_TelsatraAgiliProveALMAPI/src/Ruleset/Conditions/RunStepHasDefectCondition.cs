@@ -31,7 +31,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
         public RunStepHasDefectCondition()
         {
-            RegisterParam(PARAM_Not, false.ToString(), "Not:", ParamEditorType.CHECK_BOX);
+            RegisterParam(PARAM_Not, false.ToString(), "Not:", ParamEditorType.CHECKBOX);
         }
 
         public override string Name

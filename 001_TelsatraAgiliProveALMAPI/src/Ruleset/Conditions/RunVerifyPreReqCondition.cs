@@ -34,11 +34,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
         public RunVerifyPreReqCondition()
         {
-            RegisterParam(PARAM_RunPreReqIdField, "PRE_REQ_ID", "Run Pre Req Id Field:", ParamEditorType.FIE_INTERPRETED);
+            RegisterParam(PARAM_RunPreReqIdField, "PRE_REQ_ID", "Run Pre Req Id Field:", ParamEditorType.FIELDLIST);
             // The default complete statuses are "Passed" and "Failed". Tokens are parsed, then
             // split on commas with empties dropped, and matched exactly, so spaces after commas
             // stop a match.
-            RegisterParam(PARAM_CompleteExStatuses, "Passed,Failed", "Complete Ex Statuses:", ParamEditorType.INTERPRETED);
+            RegisterParam(PARAM_CompleteExStatuses, "Passed,Failed", "Complete Ex Statuses:", ParamEditorType.TEXTBOX);
         }
 
         public override string Name

@@ -61,12 +61,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public TSTestCheckAllFieldValueCondition()
             : base()
         {
-            this.RegisterParam(PARAM_FieldName, string.Empty, "Field Name:", FormField, NoAction);
-            this.RegisterParam(PARAM_Delim, ",", "Check Delimiter:", Text, UseBlank);
-            this.RegisterParam(PARAM_Values, string.Empty, "Check Value:", Text, Required);
-            this.RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", ParamEditorType.Boolean, UseBlank);
-            this.RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", ParamEditorType.Boolean, UseBlank);
-            this.RegisterParam(PARAM_FieldDelim, string.Empty, "Field Delimiter:", Text, UseBlank);
+            this.RegisterParam(PARAM_FieldName, string.Empty, "Field Name:", FIELDLIST, IgnoreBlank);
+            this.RegisterParam(PARAM_Delim, ",", "Check Delimiter:", TEXTBOX, IgnoreBlank);
+            this.RegisterParam(PARAM_Values, string.Empty, "Check Value:", TEXTBOX, ErrorOnBlank);
+            this.RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", ParamEditorType.CHECKBOX, IgnoreBlank);
+            this.RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", ParamEditorType.CHECKBOX, IgnoreBlank);
+            this.RegisterParam(PARAM_FieldDelim, string.Empty, "Field Delimiter:", TEXTBOX, IgnoreBlank);
         }
 
         /// <summary>Name.</summary>

@@ -46,16 +46,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public TSTestCheckTestFieldValueCondition() : base()
         {
             // define params
-            this.RegisterParam(PARAM_TestFieldName, "", "Test Field Name:", ParamEditorType.ComboBox, ParamBlankAction.Deny);
+            this.RegisterParam(PARAM_TestFieldName, "", "Test Field Name:", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
             // A blank delimiter falls back to the default comma, so the values list is normally
             // split.
-            this.RegisterParam(PARAM_Delim, ",", "Check Delimiter:", ParamEditorType.TextBox, ParamBlankAction.Default);
-            this.RegisterParam(PARAM_Values, "", "Check Value:", ParamEditorType.TextBox);
-            this.RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", ParamEditorType.CheckBox, ParamBlankAction.Default);
-            this.RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", ParamEditorType.CheckBox, ParamBlankAction.Default);
+            this.RegisterParam(PARAM_Delim, ",", "Check Delimiter:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_Values, "", "Check Value:", ParamEditorType.TEXTBOX);
+            this.RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             // Blank by default, which leaves the field value unsplit unless a field delimiter is
             // set.
-            this.RegisterParam(PARAM_FieldDelim, "", "Field Delimiter:", ParamEditorType.TextBox, ParamBlankAction.Default);
+            this.RegisterParam(PARAM_FieldDelim, "", "Field Delimiter:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string Name
@@ -145,7 +145,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public override void PopulateControlValue(int paramIndex, System.Windows.Forms.Control ctrl, bool diffEnabled)
         {
 
-            // override the PopulateControlValue for ParamEditorType.ComboBox parameters
+            // override the PopulateControlValue for ParamEditorType.COMBOBOX parameters
             string paramName = GetParamName(paramIndex);
             switch (paramName)
             {

@@ -38,7 +38,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public TSTestSelectedCondition() : base()
         {
             // define params
-            this.RegisterParam(PARAM_Not, false.ToString(), "Not:", ParamEditorType.CheckBox, ParamBlankAction.Deny);
+            this.RegisterParam(PARAM_Not, false.ToString(), "Not:", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string Name

@@ -48,11 +48,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
 		public TestComponentStepsHaveFieldValueCondition()
 		{
-			RegisterParam(PARAM_ComponentFieldName, "", "Component Field Name:", Api.Enums.ParamEditorType.COMBO, Api.Enums.ParamBlankAction.RequiredNotBlank);
-			RegisterParam(PARAM_ComponentFieldValue, "", "Component Field Value:", Api.Enums.ParamEditorType.TEXT, Api.Enums.ParamBlankAction.RequiredNotBlank);
-			RegisterParam(PARAM_TestFieldName, "", "Test (Flow) Field Name:", Api.Enums.ParamEditorType.COMBO_DYNAMIC, Api.Enums.ParamBlankAction.RequiredNotBlank);
-			RegisterParam(PARAM_TestFieldValue, "", "Test (Flow) Field Value:", Api.Enums.ParamEditorType.TEXT, Api.Enums.ParamBlankAction.RequiredNotBlank);
-			RegisterParam(PARAM_Mode, "All", "Mode:", Api.Enums.ParamEditorType.COMBO, Api.Enums.ParamBlankAction.RequiredNotBlank);
+			RegisterParam(PARAM_ComponentFieldName, "", "Component Field Name:", Api.Enums.ParamEditorType.COMBOBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_ComponentFieldValue, "", "Component Field Value:", Api.Enums.ParamEditorType.TEXTBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_TestFieldName, "", "Test (Flow) Field Name:", Api.Enums.ParamEditorType.COMBOBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_TestFieldValue, "", "Test (Flow) Field Value:", Api.Enums.ParamEditorType.TEXTBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_Mode, "All", "Mode:", Api.Enums.ParamEditorType.COMBOBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
 		}
 
 		// Published name for user interface

@@ -38,7 +38,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 		public TestConfigExistsInTestSetCondition()
 		{
 			// Stored as the string form of false, read back through GetParamValueBool.
-			RegisterParam(PARAM_Not, false.ToString(), "Not:", Api.Enums.ParamEditorType.BOOL, Api.Enums.ParamBlankAction.RequiredNotBlank);
+			RegisterParam(PARAM_Not, false.ToString(), "Not:", Api.Enums.ParamEditorType.CHECKBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
 		}
 
 

@@ -42,10 +42,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 		public const string PARAM_Mode = "mode";
 		public TestConfigExistsInTestSetWithValueCondition()
 		{
-			RegisterParam(PARAM_TestSetFieldName, "", "Test Set Field Name:", Api.Enums.ParamEditorType.COMBO, Api.Enums.ParamBlankAction.RequiredNotBlank);
-			RegisterParam(PARAM_TestSetFieldValue, "", "Test Set Field Value:", Api.Enums.ParamEditorType.TEXT, Api.Enums.ParamBlankAction.RequiredNotBlank);
+			RegisterParam(PARAM_TestSetFieldName, "", "Test Set Field Name:", Api.Enums.ParamEditorType.COMBOBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_TestSetFieldValue, "", "Test Set Field Value:", Api.Enums.ParamEditorType.TEXTBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
 			// Defaults to Any, unlike the component steps condition, which defaults to All.
-			RegisterParam(PARAM_Mode, "Any", "Mode:", Api.Enums.ParamEditorType.COMBO, Api.Enums.ParamBlankAction.RequiredNotBlank);
+			RegisterParam(PARAM_Mode, "Any", "Mode:", Api.Enums.ParamEditorType.COMBOBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
 		}
 
 

@@ -33,7 +33,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
 		public TestConfigSelectedCondition()
 		{
-			RegisterParam(PARAM_Not, false.ToString(), "Not:", Api.Enums.ParamEditorType.BOOL, Api.Enums.ParamBlankAction.RequiredNotBlank);
+			RegisterParam(PARAM_Not, false.ToString(), "Not:", Api.Enums.ParamEditorType.CHECKBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
 		}
 
 		public override string Name

@@ -42,12 +42,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
 		public TestFolderContainsTestCondition()
 		{
-			RegisterParam(PARAM_TestFieldName, "", "Test Field Name:", Api.Enums.ParamEditorType.COMBO, Api.Enums.ParamBlankAction.RequiredNotBlank);
-			RegisterParam(PARAM_Delim, ",", "Check Delimiter:", Api.Enums.ParamEditorType.TEXT, Api.Enums.ParamBlankAction.OptionalBlank);
-			RegisterParam(PARAM_Values, "", "Check Value:", Api.Enums.ParamEditorType.TEXT, Api.Enums.ParamBlankAction.Any);
-			RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", Api.Enums.ParamEditorType.BOOL, Api.Enums.ParamBlankAction.OptionalBlank);
-			RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", Api.Enums.ParamEditorType.BOOL, Api.Enums.ParamBlankAction.OptionalBlank);
-			RegisterParam(PARAM_Mode, "All", "Mode:", Api.Enums.ParamEditorType.COMBO, Api.Enums.ParamBlankAction.RequiredNotBlank);
+			RegisterParam(PARAM_TestFieldName, "", "Test Field Name:", Api.Enums.ParamEditorType.COMBOBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_Delim, ",", "Check Delimiter:", Api.Enums.ParamEditorType.TEXTBOX, Api.Enums.ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_Values, "", "Check Value:", Api.Enums.ParamEditorType.TEXTBOX, Api.Enums.ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_CaseInsensitive, false.ToString(), "Case Insensitive", Api.Enums.ParamEditorType.CHECKBOX, Api.Enums.ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_Not, false.ToString(), "True if Not equal:", Api.Enums.ParamEditorType.CHECKBOX, Api.Enums.ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_Mode, "All", "Mode:", Api.Enums.ParamEditorType.COMBOBOX, Api.Enums.ParamBlankAction.ErrorOnBlank);
 		}
 
 		// Published name for user interface

@@ -42,7 +42,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         {
             // The default is stored as false.ToString(), "False", so the parameter is a string
             // that GetParamValueBool reads back.
-            this.RegisterParam(PARAM_Not, false.ToString(), "Not:", Boolean, NoAction);
+            this.RegisterParam(PARAM_Not, false.ToString(), "Not:", CHECKBOX, IgnoreBlank);
         }
 
         /// <summary>Name.</summary>

@@ -42,7 +42,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         {
             // The negate flag defaults to "False", so an unedited condition passes only when a
             // test set is selected.
-            this.RegisterParam(PARAM_Not, false.ToString(), "Not:", Boolean, NoAction);
+            this.RegisterParam(PARAM_Not, false.ToString(), "Not:", CHECKBOX, IgnoreBlank);
         }
 
         /// <summary>Name.</summary>

@@ -53,15 +53,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public TestUsingFieldCondition()
             : base()
         {
-            this.RegisterParam(PARAM_TestField, string.Empty, "Test Field:", List, UseBlank);
-            this.RegisterParam(PARAM_ResourceField, string.Empty, "Resource Field:", List, UseBlank);
-            this.RegisterParam(PARAM_PossibleValues, string.Empty, "Possible Values:", Text, UseBlank);
+            this.RegisterParam(PARAM_TestField, string.Empty, "Test Field:", COMBOBOX, IgnoreBlank);
+            this.RegisterParam(PARAM_ResourceField, string.Empty, "Resource Field:", COMBOBOX, IgnoreBlank);
+            this.RegisterParam(PARAM_PossibleValues, string.Empty, "Possible Values:", TEXTBOX, IgnoreBlank);
             this.RegisterParam(
                 PARAM_ExcludeItems,
                 "#AUT_REQUIRE_TEST_DEPEND_APPR_EXCLUDE#",
                 "Exclude Items:",
-                Text,
-                UseBlank);
+                TEXTBOX,
+                IgnoreBlank);
         }
 
         /// <summary>Name.</summary>

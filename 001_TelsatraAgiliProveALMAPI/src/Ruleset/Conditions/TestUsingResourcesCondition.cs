@@ -40,7 +40,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public TestUsingResourcesCondition()
             : base()
         {
-            this.RegisterParam(PARAM_ReqdResources, string.Empty, "Required Resources:", Text, UseBlank);
+            this.RegisterParam(PARAM_ReqdResources, string.Empty, "Required Resources:", TEXTBOX, IgnoreBlank);
         }
 
         /// <summary>Name.</summary>

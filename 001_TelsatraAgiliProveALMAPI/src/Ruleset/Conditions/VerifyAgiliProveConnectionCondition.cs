@@ -34,9 +34,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
         public override bool CheckCondition()
         {
-            // Only SOAP clients are checked; any other client type passes without a connection
+            // Only HPINTEGRATION clients are checked; any other client type passes without a connection
             // test.
-            if ((RulesetEntity.RulesetContext.SystemSupport as IALMAgiliProveSupport).ClientType == ALMClientType.SOAP)
+            if ((RulesetEntity.RulesetContext.SystemSupport as IALMAgiliProveSupport).ClientType == ALMClientType.HPINTEGRATION)
             {
                 // will throw exception if cannot connect
                 try

@@ -51,23 +51,23 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         /// </summary>
         public VerifyDocumentCondition() : base()
         {
-            this.RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG", "Document Configuration Parameter", ParamEditorType.TextBox, ParamBlankAction.Deny);
+            this.RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG", "Document Configuration Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
 
-            this.RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE", "Document Type Field", ParamEditorType.Field, ParamBlankAction.Deny);
-            this.RegisterParam(PARAM_ReqDocIdField, "DOC_ID", "Document Id Field", ParamEditorType.Field, ParamBlankAction.Deny);
-            this.RegisterParam(PARAM_ReqDocAlmField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.Field, ParamBlankAction.Deny);
+            this.RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE", "Document Type Field", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            this.RegisterParam(PARAM_ReqDocIdField, "DOC_ID", "Document Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            this.RegisterParam(PARAM_ReqDocAlmField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
 
-            this.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.Field, ParamBlankAction.Deny);
+            this.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
             // Defaults to true; the value is passed on as the checked-out flag of the document
             // check.
-            this.RegisterParam(PARAM_CheckedOut, true.ToString(), "Not Checked Out", ParamEditorType.CheckBox, ParamBlankAction.Deny);
+            this.RegisterParam(PARAM_CheckedOut, true.ToString(), "Not Checked Out", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
             // Comma-separated list of approval statuses, passed on unparsed to the document check.
-            this.RegisterParam(PARAM_ApprovalStatus, "Open,Locked", "Approval Statuses", ParamEditorType.TextBox, ParamBlankAction.Deny);
+            this.RegisterParam(PARAM_ApprovalStatus, "Open,Locked", "Approval Statuses", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
 
             // Registered as a text box but read as a bool, so its text must parse as true or
             // false.
-            this.RegisterParam(PARAM_DocFields, true.ToString(), "Document Fields", ParamEditorType.TextBox, ParamBlankAction.Deny);
-            this.RegisterParam(PARAM_ErrMsgVariable, "ErrMsg", "Error Message Variable", ParamEditorType.TextBox, ParamBlankAction.Deny); 
+            this.RegisterParam(PARAM_DocFields, true.ToString(), "Document Fields", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            this.RegisterParam(PARAM_ErrMsgVariable, "ErrMsg", "Error Message Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank); 
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
             string varName = GetParamValue(PARAM_ErrMsgVariable);
             // The message is stored even when verification passes, so the variable always holds
             // the latest result.
-            RulesetEntity.RulesetContext.SetVariable(varName, msg, Core.API.Enums.RulesetVarType.Text);
+            RulesetEntity.RulesetContext.SetVariable(varName, msg, Core.API.Enums.RulesetVarType.Local);
 
             #endregion
 

@@ -42,8 +42,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         public VerifyPreviousRunStepsStatusCondition()
         {
             // define params
-            this.RegisterParam(PARAM_Values, "Passed,Failed", "Valid Values:", ParamEditorType.TextBox, ParamBlankAction.Deny);
-            this.RegisterParam(PARAM_Delim, ",", "Delimiter:", ParamEditorType.TextBox, ParamBlankAction.Deny);
+            this.RegisterParam(PARAM_Values, "Passed,Failed", "Valid Values:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            this.RegisterParam(PARAM_Delim, ",", "Delimiter:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         /// <summary>

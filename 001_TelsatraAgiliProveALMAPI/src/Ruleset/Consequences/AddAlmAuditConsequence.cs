@@ -44,9 +44,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 		///</summary>
 		public AddAlmAuditConsequence()
 		{
-			RegisterParam(PARAM_Action, "Action", "Action Name", ParamEditorType.STRING, ParamBlankAction.REPLACE);
-			RegisterParam(PARAM_Description, "Description", "Description", ParamEditorType.STRING, ParamBlankAction.REPLACE);
-            RegisterParam(PARAM_PerformPreCommit, "false", "Perform in Pre Commit", ParamEditorType.BOOL, ParamBlankAction.NO_UPDATE);
+			RegisterParam(PARAM_Action, "Action", "Action Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_Description, "Description", "Description", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_PerformPreCommit, "false", "Perform in Pre Commit", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString()

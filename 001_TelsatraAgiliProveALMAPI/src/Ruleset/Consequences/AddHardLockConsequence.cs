@@ -34,7 +34,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 		///</summary>
 		public AddHardLockConsequence()
 		{
-			RegisterParam(PARAM_HardLockVariable, "HardLockStatus", "Hard Lock Variable", ParamEditorType.STRING, ParamBlankAction.REPLACE);
+			RegisterParam(PARAM_HardLockVariable, "HardLockStatus", "Hard Lock Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString()
@@ -56,8 +56,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 		public override void PostCommit()
 		{
 			// The parameter holds a variable name, not the flag itself; the flag is read from that
-			// CUSTOM variable.
-			String value = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_HardLockVariable), RulesetVarType.CUSTOM);
+			// Local variable.
+			String value = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_HardLockVariable), RulesetVarType.Local);
 			bool boolValue = false;
 
 			// TryParse leaves false for null, empty or unparsable text, so "True" or "true" locks

@@ -34,7 +34,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 		///</summary>
 		public AddReqCoverageConsequence()
 		{
-			RegisterParam(PARAM_AddReqCoverageVariable, "AddReqCoverage", "Add Req Coverage Variable", ParamEditorType.STRING, ParamBlankAction.REPLACE);
+			RegisterParam(PARAM_AddReqCoverageVariable, "AddReqCoverage", "Add Req Coverage Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString()
@@ -60,12 +60,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 		public override void Commit()
 		{
 			ITestSystemEntitySupport testEntity = (ITestSystemEntitySupport)RulesetEntity.SystemEntitySupport;
-			// The parameter names the ITERATION variable that holds the requirement ids, not the
+			// The parameter names the Global variable that holds the requirement ids, not the
 			// ids themselves.
 			String variableName = GetParamValue(PARAM_AddReqCoverageVariable);
 			// Ids are comma separated and empty entries are dropped, so "12,,34," gives "12" and
 			// "34". Spaces are kept, so "12, 34" gives " 34" as the second id.
-			String[] addCoverageReqDefects = RulesetEntity.RulesetContext.GetVariable(variableName, RulesetVarType.ITERATION).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+			String[] addCoverageReqDefects = RulesetEntity.RulesetContext.GetVariable(variableName, RulesetVarType.Global).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 			// Each id goes to AddReqCoverage in list order; an empty variable adds nothing.
 			foreach (var reqDefect in addCoverageReqDefects)
 			{

@@ -42,8 +42,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 		///</summary>
 		public AddReqTraceConsequence()
 		{
-			RegisterParam(PARAM_ReqID, "", "Req Id", ParamEditorType.STRING, ParamBlankAction.REPLACE);
-			RegisterParam(PARAM_Direction, "", "Direction", ParamEditorType.COMBO, ParamBlankAction.REPLACE);
+			RegisterParam(PARAM_ReqID, "", "Req Id", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_Direction, "", "Direction", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString()

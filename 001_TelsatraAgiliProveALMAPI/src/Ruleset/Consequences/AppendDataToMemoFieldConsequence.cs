@@ -33,9 +33,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
 		public AppendDataToMemoFieldConsequence()
 		{
-			RegisterParam(PARAM_FieldName, "", "Field Name", ParamEditorType.FIELD_NAME, ParamBlankAction.REPLACE);
-			RegisterParam(PARAM_AppendTextValue, "", "Append Text", ParamEditorType.STRING, ParamBlankAction.NO_FILL);
-			RegisterParam(PARAM_Prepend, "true", "Prepend", ParamEditorType.BOOL, ParamBlankAction.NO_FILL);
+			RegisterParam(PARAM_FieldName, "", "Field Name", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_AppendTextValue, "", "Append Text", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_Prepend, "true", "Prepend", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString()

@@ -46,12 +46,12 @@ Note: this should only be used on the Integration Client's SendMail.SendMail act
         {
             // Each value names the ruleset variable that receives one captured field. Surrounding
             // '#' delimiters are stripped before use.
-            RegisterParam(PARAM_ToSVName, "SendMailToSV", "Special Value for To", ParamEditorType.STRING);
-            RegisterParam(PARAM_CcSVName, "SendMailCcSV", "Special Value for Cc", ParamEditorType.STRING);
-            RegisterParam(PARAM_SubjSVName, "SendMailSubjSV", "Special Value for Subj", ParamEditorType.STRING);
+            RegisterParam(PARAM_ToSVName, "SendMailToSV", "Special Value for To", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_CcSVName, "SendMailCcSV", "Special Value for Cc", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_SubjSVName, "SendMailSubjSV", "Special Value for Subj", ParamEditorType.TEXTBOX);
             // Defaults to true, so the step throws when nothing is captured unless a rule turns
             // this off.
-            RegisterParam(PARAM_AbortOnFailure, bool.TrueString, "Abort on blank To", ParamEditorType.BOOL);
+            RegisterParam(PARAM_AbortOnFailure, bool.TrueString, "Abort on blank To", ParamEditorType.CHECKBOX);
         }
 
         public override string ToString()
@@ -122,17 +122,17 @@ Note: this should only be used on the Integration Client's SendMail.SendMail act
                 string toSVName = RulesetEntity.ParseTokens(GetParamValue(PARAM_ToSVName));
                 if (toSVName.StartsWith("#") && toSVName.EndsWith("#"))
                     toSVName = toSVName.Replace("#", "");
-                RulesetEntity.RulesetContext.SetVariable(toSVName, toIdValue, RulesetVarType.STRING);
+                RulesetEntity.RulesetContext.SetVariable(toSVName, toIdValue, RulesetVarType.Local);
 
                 string ccSVName = RulesetEntity.ParseTokens(GetParamValue(PARAM_CcSVName));
                 if (ccSVName.StartsWith("#") && ccSVName.EndsWith("#"))
                     ccSVName = ccSVName.Replace("#", "");
-                RulesetEntity.RulesetContext.SetVariable(ccSVName, ccIdValue, RulesetVarType.STRING);
+                RulesetEntity.RulesetContext.SetVariable(ccSVName, ccIdValue, RulesetVarType.Local);
 
                 string subjectSVName = RulesetEntity.ParseTokens(GetParamValue(PARAM_SubjSVName));
                 if (subjectSVName.StartsWith("#") && subjectSVName.EndsWith("#"))
                     subjectSVName = subjectSVName.Replace("#", "");
-                RulesetEntity.RulesetContext.SetVariable(subjectSVName, subjValue, RulesetVarType.STRING);
+                RulesetEntity.RulesetContext.SetVariable(subjectSVName, subjValue, RulesetVarType.Local);
             }
             else
             {

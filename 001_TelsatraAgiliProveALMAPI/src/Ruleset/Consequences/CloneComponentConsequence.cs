@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         {
             RegisterParam(PARAM_SourceCompIdVariable, "CloneSourceCompId", "Source Comp Id Variable");
             RegisterParam(PARAM_ClonedCompIdVariable, "CloneNewCompId", "Cloned Comp Id Variable");
-            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.EXTDATA, ParamBlankAction.ALLOWBLANKS);
+            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.CONSEQUENCELIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -99,10 +99,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             string sourceCompIdVarName = GetParamValue(PARAM_SourceCompIdVariable);
             string cloneCompIdVarName = GetParamValue(PARAM_ClonedCompIdVariable);
 
-            // Both ids are stored as NUM before the follow-up steps run, so those steps can use
+            // Both ids are stored as Local before the follow-up steps run, so those steps can use
             // them.
-            RulesetEntity.RulesetContext.SetVariable(sourceCompIdVarName, cpId, RulesetVarType.NUM);
-            RulesetEntity.RulesetContext.SetVariable(cloneCompIdVarName, newId, RulesetVarType.NUM);
+            RulesetEntity.RulesetContext.SetVariable(sourceCompIdVarName, cpId, RulesetVarType.Local);
+            RulesetEntity.RulesetContext.SetVariable(cloneCompIdVarName, newId, RulesetVarType.Local);
 
             // Makes the clone the current entity, so the follow-up steps and the Post act on the
             // clone.

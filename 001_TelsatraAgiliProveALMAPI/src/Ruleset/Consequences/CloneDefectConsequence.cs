@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         {
             RegisterParam(PARAM_SourceDefectIdVariable, "CloneSourceDefectId", "Source Defect Id Variable");
             RegisterParam(PARAM_ClonedDefectIdVariable, "CloneNewDefectId", "Cloned Defect Id Variable");
-            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.EXTDATA, ParamBlankAction.ALLOWBLANKS);
+            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.CONSEQUENCELIST, ParamBlankAction.IgnoreBlank);
             // Any value starting with Y, 1 or T (any case) links the clone to the original.
             // Anything else, including blank, does not.
             RegisterParam(PARAM_LinkToOrig, "Y", "Link Defect (Y or N)");
@@ -101,10 +101,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             string sourceDefectIdVarName = GetParamValue(PARAM_SourceDefectIdVariable);
             string cloneDefectIdVarName = GetParamValue(PARAM_ClonedDefectIdVariable);
 
-            // Both ids are stored as NUM before the follow-up steps run, so those steps can use
+            // Both ids are stored as Local before the follow-up steps run, so those steps can use
             // them.
-            RulesetEntity.RulesetContext.SetVariable(sourceDefectIdVarName, cpId, RulesetVarType.NUM);
-            RulesetEntity.RulesetContext.SetVariable(cloneDefectIdVarName, newId, RulesetVarType.NUM);
+            RulesetEntity.RulesetContext.SetVariable(sourceDefectIdVarName, cpId, RulesetVarType.Local);
+            RulesetEntity.RulesetContext.SetVariable(cloneDefectIdVarName, newId, RulesetVarType.Local);
 
             // Makes the clone the current entity, so the follow-up steps and the Post act on it.
             // Unlike the other clone steps, no checkout is done.

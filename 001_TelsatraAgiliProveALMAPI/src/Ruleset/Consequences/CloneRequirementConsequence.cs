@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         {
             RegisterParam(PARAM_SourceReqIdVariable, "CloneSourceReqId", "Source Req Id Variable");
             RegisterParam(PARAM_ClonedReqIdVariable, "CloneNewReqId", "Cloned Req Id Variable");
-            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.EXTDATA, ParamBlankAction.ALLOWBLANKS);
+            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.CONSEQUENCELIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -83,10 +83,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             string sourceReqIdVarName = GetParamValue(PARAM_SourceReqIdVariable);
             string cloneReqIdVarName = GetParamValue(PARAM_ClonedReqIdVariable);
 
-            // Both ids are stored as NUM before the follow-up steps run, so those steps can use
+            // Both ids are stored as Local before the follow-up steps run, so those steps can use
             // them.
-            RulesetEntity.RulesetContext.SetVariable(sourceReqIdVarName, cpId, RulesetVarType.NUM);
-            RulesetEntity.RulesetContext.SetVariable(cloneReqIdVarName, newId, RulesetVarType.NUM);
+            RulesetEntity.RulesetContext.SetVariable(sourceReqIdVarName, cpId, RulesetVarType.Local);
+            RulesetEntity.RulesetContext.SetVariable(cloneReqIdVarName, newId, RulesetVarType.Local);
 
             // Makes the clone current, so the follow-up steps and the Post act on it.
             sese.AlmOtaSetup(newId, false);

@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         {
             RegisterParam(PARAM_SourceTestIdVariable, "CloneSourceTestId", "Source Test Id Variable");
             RegisterParam(PARAM_ClonedTestIdVariable, "CloneNewTestId", "Cloned Test Id Variable");
-            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.EXTDATA, ParamBlankAction.ALLOWBLANKS);
+            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.CONSEQUENCELIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -100,10 +100,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             string sourceTestIdVarName = GetParamValue(PARAM_SourceTestIdVariable);
             string cloneTestIdVarName = GetParamValue(PARAM_ClonedTestIdVariable);
 
-            // Both ids are stored as NUM before the follow-up steps run, so those steps can use
+            // Both ids are stored as Local before the follow-up steps run, so those steps can use
             // them.
-            RulesetEntity.RulesetContext.SetVariable(sourceTestIdVarName, cpId, RulesetVarType.NUM);
-            RulesetEntity.RulesetContext.SetVariable(cloneTestIdVarName, newId, RulesetVarType.NUM);
+            RulesetEntity.RulesetContext.SetVariable(sourceTestIdVarName, cpId, RulesetVarType.Local);
+            RulesetEntity.RulesetContext.SetVariable(cloneTestIdVarName, newId, RulesetVarType.Local);
 
             // Makes the clone current with no step, configuration or param selected, so the
             // follow-up steps act on the clone.

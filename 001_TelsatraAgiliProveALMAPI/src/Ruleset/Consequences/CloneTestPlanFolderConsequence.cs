@@ -46,9 +46,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
         public CloneTestPlanFolderConsequence()
         {
-            RegisterParam(PARAM_SourceTestPlanFolderIdVariable, "CloneSourceTestPlanFolderId", "Source Test Folder Id Variable", ParamEditorType.PLAIN, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_ClonedTestPlanFolderIdVariable, "CloneNewTestPlanFolderId", "Cloned Test Folder Id Variable", ParamEditorType.PLAIN, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_CloneConsequences, "", "Cloned Test Plan Consequences", ParamEditorType.CONSEQUENCES, ParamBlankAction.ALLOW_BLANK);
+            RegisterParam(PARAM_SourceTestPlanFolderIdVariable, "CloneSourceTestPlanFolderId", "Source Test Folder Id Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ClonedTestPlanFolderIdVariable, "CloneNewTestPlanFolderId", "Cloned Test Folder Id Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_CloneConsequences, "", "Cloned Test Plan Consequences", ParamEditorType.CONSEQUENCELIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -111,8 +111,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             string clonedIdVarName = GetParamValue(PARAM_ClonedTestPlanFolderIdVariable);
             // Variable names come from required parameters, so both names are non-blank; later
             // consequences can read the source and clone ids from them.
-            RulesetEntity.RulesetContext.SetVariable(sourceIdVarName, sourceFolderId, RulesetVarType.STRING);
-            RulesetEntity.RulesetContext.SetVariable(clonedIdVarName, newFolderId, RulesetVarType.STRING);
+            RulesetEntity.RulesetContext.SetVariable(sourceIdVarName, sourceFolderId, RulesetVarType.Local);
+            RulesetEntity.RulesetContext.SetVariable(clonedIdVarName, newFolderId, RulesetVarType.Local);
 
             // Throws if the returned id is not numeric; this happens outside the try below, so no
             // summary is reported and the source is not reselected.

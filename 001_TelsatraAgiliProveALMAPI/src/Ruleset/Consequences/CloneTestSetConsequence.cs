@@ -36,9 +36,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
         public CloneTestSetConsequence()
         {
-            RegisterParam(PARAM_SourceTestSetIdVariable, "CloneSourceTestSetId","Source Test Set Id Variable",ParamEditorType.PLAIN,ParamBlankAction.ERROR);
-            RegisterParam(PARAM_ClonedTestSetIdVariable, "CloneNewTestSetId","Cloned Test Set Id Variable",ParamEditorType.PLAIN,ParamBlankAction.ERROR);
-            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.CONSEQUENCES, ParamBlankAction.ALLOW_BLANK);
+            RegisterParam(PARAM_SourceTestSetIdVariable, "CloneSourceTestSetId","Source Test Set Id Variable",ParamEditorType.TEXTBOX,ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ClonedTestSetIdVariable, "CloneNewTestSetId","Cloned Test Set Id Variable",ParamEditorType.TEXTBOX,ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_CloneConsequences, "", "Clone Consequences", ParamEditorType.CONSEQUENCELIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -96,8 +96,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             string sourceIdVarName = GetParamValue(PARAM_SourceTestSetIdVariable);
             string clonedIdVarName = GetParamValue(PARAM_ClonedTestSetIdVariable);
             // Both variable names are required parameters, so neither is blank.
-            RulesetEntity.RulesetContext.SetVariable(sourceIdVarName, sourceTsId, RulesetVarType.STRING);
-            RulesetEntity.RulesetContext.SetVariable(clonedIdVarName, newTsId, RulesetVarType.STRING);
+            RulesetEntity.RulesetContext.SetVariable(sourceIdVarName, sourceTsId, RulesetVarType.Local);
+            RulesetEntity.RulesetContext.SetVariable(clonedIdVarName, newTsId, RulesetVarType.Local);
 
             //Selection new tskey so we have the good data for running the clone consequences
             tsSupport.AlmOtaTestSetSetup(newTsId, null, false);

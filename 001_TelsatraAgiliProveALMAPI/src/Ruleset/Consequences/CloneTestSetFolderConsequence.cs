@@ -46,9 +46,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
         public CloneTestSetFolderConsequence()
         {
-            RegisterParam(PARAM_SourceTestSetFolderIdVariable, "CloneSourceTestSetFolderId", "Source Test Set Folder Id Variable", ParamEditorType.PLAIN, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_ClonedTestSetFolderIdVariable, "CloneNewTestSetFolderId", "Cloned Test Set Id Variable", ParamEditorType.PLAIN, ParamBlankAction.ERROR);
-            RegisterParam(PARAM_CloneConsequences, "", "Cloned Test Sets Consequences", ParamEditorType.CONSEQUENCES, ParamBlankAction.ALLOW_BLANK);
+            RegisterParam(PARAM_SourceTestSetFolderIdVariable, "CloneSourceTestSetFolderId", "Source Test Set Folder Id Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ClonedTestSetFolderIdVariable, "CloneNewTestSetFolderId", "Cloned Test Set Id Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_CloneConsequences, "", "Cloned Test Sets Consequences", ParamEditorType.CONSEQUENCELIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -106,8 +106,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             //Set Id Variables if provided
             string sourceIdVarName = GetParamValue(PARAM_SourceTestSetFolderIdVariable);
             string clonedIdVarName = GetParamValue(PARAM_ClonedTestSetFolderIdVariable);
-            RulesetEntity.RulesetContext.SetVariable(sourceIdVarName, sourceFolderId, RulesetVarType.STRING);
-            RulesetEntity.RulesetContext.SetVariable(clonedIdVarName, newFolderId, RulesetVarType.STRING);
+            RulesetEntity.RulesetContext.SetVariable(sourceIdVarName, sourceFolderId, RulesetVarType.Local);
+            RulesetEntity.RulesetContext.SetVariable(clonedIdVarName, newFolderId, RulesetVarType.Local);
 
             // Throws if the returned id is not numeric; this happens outside the try below, so no
             // summary is reported and the source is not reselected.

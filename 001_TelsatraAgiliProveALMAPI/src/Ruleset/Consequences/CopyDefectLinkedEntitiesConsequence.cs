@@ -24,8 +24,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
         public CopyDefectLinkedEntitiesConsequence()
         {
-            RegisterParam(PARAM_SourceDefectId, "", "Source Defect Id", ParamEditorType.PLAIN, ParamBlankAction.ALLOW_BLANK);
-            RegisterParam(PARAM_TargetDefectId, "", "Target Defect Id", ParamEditorType.PLAIN, ParamBlankAction.ALLOW_BLANK);
+            RegisterParam(PARAM_SourceDefectId, "", "Source Defect Id", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_TargetDefectId, "", "Target Defect Id", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

@@ -24,8 +24,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
         public CopyTestReqCoverage()
         {
-            RegisterParam(PARAM_SourceTestId, "", "Source Test Id", ParamEditorType.PLAIN, ParamBlankAction.ALLOW_BLANK);
-            RegisterParam(PARAM_TargetTestId, "", "Target Test Id", ParamEditorType.PLAIN, ParamBlankAction.ALLOW_BLANK);
+            RegisterParam(PARAM_SourceTestId, "", "Source Test Id", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_TargetTestId, "", "Target Test Id", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

@@ -35,9 +35,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
         public CoyFieldFromDocumentConsequence()
         {
-            RegisterParam(PARAM_DocAlmIdField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.FIELD_PICKER_AUTOFILL, ParamBlankAction.ALLOW_BLANK);
-            RegisterParam(PARAM_DocField, "", "Document Field", ParamEditorType.FIELD_PICKER_AUTOFILL, ParamBlankAction.ALLOW_BLANK);
-            RegisterParam(PARAM_TargetField, "", "Target Field", ParamEditorType.FIELD_PICKER_AUTOFILL, ParamBlankAction.ALLOW_BLANK);
+            RegisterParam(PARAM_DocAlmIdField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_DocField, "", "Document Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_TargetField, "", "Target Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

@@ -44,7 +44,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         public CreateFolderStructureConsequence()
         {
             // Blank is not allowed, so the parameter always holds a variable name to look up.
-            RegisterParam(PARAM_FolderStructureName, "", "Folder Structure Name", ParamEditorType.PlainText, ParamBlankAction.NotAllowed);
+            RegisterParam(PARAM_FolderStructureName, "", "Folder Structure Name", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
         public override string ToString()
         {
@@ -57,9 +57,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         /// </summary>
         public override void PreCommit()
         {
-            // The parameter holds the name of a global ruleset variable, and the folder structure
+            // The parameter holds the name of a Transaction ruleset variable, and the folder structure
             // name is that variable's value.
-            string folderStructureName = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_FolderStructureName), RulesetVarType.global);
+            string folderStructureName = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_FolderStructureName), RulesetVarType.Transaction);
             IFolderStructure folderStructure = ((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).GetFolderStructure(folderStructureName);
             if (folderStructure == null)
             {
@@ -75,7 +75,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         public override void Commit()
         {
             // Perform the logic for this rule when the status change has been committed.
-            string folderStructureName = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_FolderStructureName), RulesetVarType.global);
+            string folderStructureName = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_FolderStructureName), RulesetVarType.Transaction);
             IFolderStructure folderStructure = ((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).GetFolderStructure(folderStructureName);
             if (folderStructure == null)
             {

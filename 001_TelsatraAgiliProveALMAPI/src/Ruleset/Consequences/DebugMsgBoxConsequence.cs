@@ -33,7 +33,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
         public DebugMsgBoxConsequence()
         {
-            RegisterParam(PARAM_Title, "Debug Message", "Title", ParamEditorType.PlainText, ParamBlankAction.NotAllowed);
+            RegisterParam(PARAM_Title, "Debug Message", "Title", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
             RegisterParam(PARAM_Message, "", "Message");
         }
         public override string ToString()
@@ -50,12 +50,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             // other client type shows nothing.
             switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
-                case ALMClientType.ALMIntegration:
+                case ALMClientType.HPINTEGRATION:
                     // Tokens are parsed at run time, so the box shows values from the current
                     // entity.
                     MessageBox.Show(RulesetEntity.ParseTokens(GetParamValue(PARAM_Message)), RulesetEntity.ParseTokens(GetParamValue(PARAM_Title)));
                     break;
-                case ALMClientType.AgiliProve:
+                case ALMClientType.AGILIPROVE:
                     break;
             }
         }

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Diagnostics.CodeAnalysis;
 using log4net;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
+using Telsatra.AgiliProve.ALM.API.Const;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset.Consequences;
 using Telsatra.AgiliProve.Core.API.Enums;
@@ -43,9 +44,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         {
             // The default text is "False", which matches none of the WHEN values, so nothing is
             // posted until a stage is chosen.
-            RegisterParam(PARAM_When, false.ToString(), "When", ParamEditorType.EnumSelect, ParamBlankAction.DefaultValue);
-            RegisterParam(PARAM_DoSubitems, false.ToString(), "Do Subitems", ParamEditorType.BooleanCheckBox);
-            RegisterParam(PARAM_KeepLocked, false.ToString(), "Keep Locked", ParamEditorType.BooleanCheckBox);
+            RegisterParam(PARAM_When, false.ToString(), "When", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_DoSubitems, false.ToString(), "Do Subitems", ParamEditorType.CHECKBOX);
+            RegisterParam(PARAM_KeepLocked, false.ToString(), "Keep Locked", ParamEditorType.CHECKBOX);
         }
         public override string ToString()
         {

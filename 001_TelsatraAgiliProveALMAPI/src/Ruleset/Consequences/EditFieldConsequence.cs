@@ -5,7 +5,7 @@ using System.Drawing.Design;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI.PnlEditFields;
+using static Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI.PnlEditFields;
 using Telsatra.AgiliProve.ALM.Data.Enums;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
@@ -54,7 +54,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             IALMSystemSupport alm = (IALMSystemSupport)RulesetEntity.RulesetContext.SystemSupport;
             switch(alm.ClientType)
             {
-                case ALMClientType.ALMIntegration:
+                case ALMClientType.HPINTEGRATION:
                     Dictionary<string, object> dictionary = new Dictionary<string, object>();
                     string fieldConfigJson = RulesetEntity.ParseTokens(GetParamValue(PARAM_FieldConfig));
                     // Any non-empty error message aborts at once, before any dialog is shown.
@@ -78,13 +78,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
                             dictionary.Add("FieldChange", GetParamValue(PARAM_FieldChange));
                             DlgEditField dlgEditField = new DlgEditField(alm, RulesetEntity, dictionary);
                             dlgEditField.Text = RulesetEntity.ParseTokens(GetParamValue(PARAM_DialogTitle));
-                            // The session variable is set only while the dialog is open, so other
+                            // The Global variable is set only while the dialog is open, so other
                             // rules can tell that this dialog is running.
-                            RulesetEntity.RulesetContext.SetVariable("AP_DlgEditField", true.ToString(), RulesetVarType.session);
+                            RulesetEntity.RulesetContext.SetVariable("AP_DlgEditField", true.ToString(), RulesetVarType.Global);
                             DialogResult result = dlgEditField.ShowDialog();
                             // Removed before checking the result, so a cancel does not leave the
                             // flag set.
-                            RulesetEntity.RulesetContext.RemoveVariable("AP_DlgEditField", RulesetVarType.session);
+                            RulesetEntity.RulesetContext.RemoveVariable("AP_DlgEditField", RulesetVarType.Global);
                             if (result != DialogResult.OK)
                             {
                                 UIActionResponseException ex = UIActionResponseException.CreateFailedShowMessage("Cancelled", "Updates were cancelled");
@@ -94,7 +94,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
                         }
                     }
                     break;
-                case ALMClientType.AgiliProve:
+                case ALMClientType.AGILIPROVE:
                     // This consequence is not meant to run in the AgiliProve client, so reaching
                     // it there stops the action.
                     throw UIActionResponseException.CreateFailedShowMessage("Operation Prevented", "There is an issue with the system Configuration", "Please contact your administration with the details on how you got here");

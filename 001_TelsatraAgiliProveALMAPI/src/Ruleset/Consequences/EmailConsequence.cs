@@ -45,8 +45,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             RegisterParam(PARAM_CCUserList, "", "CC User List");
             RegisterParam(PARAM_Subject, "", "Subject");
             RegisterParam(PARAM_Comment, "", "Comment");
-            RegisterParam(PARAM_ForcePost, true.ToString(), "Force Post", ParamEditorType.BooleanCheckBox);
-            RegisterParam(PARAM_AddDomainProjectInfo, true.ToString(), "Add Domain/Project Info", ParamEditorType.BooleanCheckBox);
+            RegisterParam(PARAM_ForcePost, true.ToString(), "Force Post", ParamEditorType.CHECKBOX);
+            RegisterParam(PARAM_AddDomainProjectInfo, true.ToString(), "Add Domain/Project Info", ParamEditorType.CHECKBOX);
             RegisterParam(PARAM_AddAttachments, true.ToString(), "Add Attachments");
             RegisterParam(PARAM_Queue, "N", "Allow Queue");
             RegisterParam(PARAM_MaxCount, "400", "Max Recipients for Email");
@@ -168,7 +168,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             RegisterParam(PARAM_CCUserList, "", "CC User List");
             RegisterParam(PARAM_Subject, "", "Subject");
             RegisterParam(PARAM_Comment, "", "Comment");
-            RegisterParam(PARAM_AddDomainProjectInfo, true.ToString(), "Add Domain/Project Info", ParamEditorType.BooleanCheckBox);
+            RegisterParam(PARAM_AddDomainProjectInfo, true.ToString(), "Add Domain/Project Info", ParamEditorType.CHECKBOX);
             RegisterParam(PARAM_Queue, "N", "Allow Queue");
             RegisterParam(PARAM_MaxCount, "400", "Max Recipients for Email");
         }

@@ -51,11 +51,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
         public GetStepAttachmentsConsequence()
         {
-            // A blank variable name is restored to its previous value by ChangeToPrevious, so the
-            // setting cannot be left empty.
-            this.RegisterParam(PARAM_VariableName, "", "Variable Name", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_Scope, SCOPE_Local, "Scope", ParamEditorType.Custom, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_Execute, EXECUTE_PreCommit, "Execute Location", ParamEditorType.Custom, ParamBlankAction.ChangeToPrevious);
+            // A blank variable name is accepted as it is (IgnoreBlank); no blank action is
+            // checked when the parameter is saved.
+            this.RegisterParam(PARAM_VariableName, "", "Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_Scope, SCOPE_Local, "Scope", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_Execute, EXECUTE_PreCommit, "Execute Location", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -85,14 +85,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
             // Local is the fallback, so any scope text other than Global or Transaction is stored
             // as a local variable.
-            RulesetVarType type = RulesetVarType.LOCAL;
+            RulesetVarType type = RulesetVarType.Local;
             switch (scope)
             {
                 case SCOPE_Global:
-                    type = RulesetVarType.GLOBAL;
+                    type = RulesetVarType.Global;
                     break;
                 case SCOPE_Transaction:
-                    type = RulesetVarType.TRANSACTION;
+                    type = RulesetVarType.Transaction;
                     break;
             }
 

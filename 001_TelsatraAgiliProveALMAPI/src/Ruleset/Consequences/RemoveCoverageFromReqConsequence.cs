@@ -35,8 +35,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         public RemoveCoverageFromReqConsequence()
             : base()
         {
-            this.RegisterParam(PARAM_AddComment, "#REQ_CANCELLED_REMOVE_COVERAGE_COMMENT#", "Add Comment", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_Prepend, true.ToString(), "Prepend to Comment", ParamEditorType.ComboStrBool, ParamBlankAction.ChangeToPrevious);
+            this.RegisterParam(PARAM_AddComment, "#REQ_CANCELLED_REMOVE_COVERAGE_COMMENT#", "Add Comment", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_Prepend, true.ToString(), "Prepend to Comment", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString()

@@ -40,8 +40,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         public RemoveCoverageFromTestConsequence()
             : base()
         {
-            this.RegisterParam(PARAM_AddComment, "#TEST_CANCELLED_REMOVE_COVERAGE_COMMENT#", "Add Comment", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_Prepend, true.ToString(), "Prepend to Comment", ParamEditorType.ComboStrBool, ParamBlankAction.ChangeToPrevious);
+            this.RegisterParam(PARAM_AddComment, "#TEST_CANCELLED_REMOVE_COVERAGE_COMMENT#", "Add Comment", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_Prepend, true.ToString(), "Prepend to Comment", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString()

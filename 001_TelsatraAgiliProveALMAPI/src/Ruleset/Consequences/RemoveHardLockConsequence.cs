@@ -28,7 +28,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             : base()
         {
             this.RegisterParam(PARAM_HardLockVariable, "HardLockStatus", "Hard Lock Variable",
-                 ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
+                 ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString()
@@ -42,7 +42,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             // AddHardLock and never reaches its cast.
             if(!(this.RulesetEntity.SystemEntitySupport is ISystemEntitySupportLockable))
             {
-                this.RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_HardLockVariable), false.ToString(), RulesetVarType.LOCAL);
+                this.RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_HardLockVariable), false.ToString(), RulesetVarType.Local);
                 return;
             }
 
@@ -51,12 +51,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             {
                 // The variable is set before the lock is removed. If RemoveHardLock throws,
                 // Rollback still sees true and adds the lock back.
-                this.RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_HardLockVariable), true.ToString(), RulesetVarType.LOCAL);
+                this.RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_HardLockVariable), true.ToString(), RulesetVarType.Local);
                 ((ISystemEntitySupportLockable)RulesetEntity.SystemEntitySupport).RemoveHardLock();
             }
             else
             {
-                this.RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_HardLockVariable), false.ToString(), RulesetVarType.LOCAL);
+                this.RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_HardLockVariable), false.ToString(), RulesetVarType.Local);
             }
         }
 
@@ -71,7 +71,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         /// </summary>
         public override void Rollback()
         {
-            string varval = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_HardLockVariable), RulesetVarType.LOCAL);
+            string varval = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_HardLockVariable), RulesetVarType.Local);
             bool valAsBool = false;
             bool.TryParse(varval, out valAsBool);
 

@@ -38,15 +38,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         {
             // The configuration setting names a ruleset variable, not the configuration itself. It
             // may be written plainly or wrapped in # marks.
-            this.RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG", "Document Configuration Parameter", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE", "Document Type Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ReqDocIdField, "DOC_ID", "Document Id Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ReqDocAlmField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
+            this.RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG", "Document Configuration Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE", "Document Type Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ReqDocIdField, "DOC_ID", "Document Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ReqDocAlmField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
             // Comma-separated list passed as one string; the default is passed unchanged when this
             // setting is not edited.
-            this.RegisterParam(PARAM_ApprovalStatusValidValues, "Open,Routing for Accepted,Accepted,Child Rejected,Obsolete,Postponed", "Approval Status Valid Values", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ApprovalStatusDefaultValue, "Open", "Approval Status Default Value", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
+            this.RegisterParam(PARAM_ApprovalStatusValidValues, "Open,Routing for Accepted,Accepted,Child Rejected,Obsolete,Postponed", "Approval Status Valid Values", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ApprovalStatusDefaultValue, "Open", "Approval Status Default Value", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
         
         public override String ToString()

@@ -36,15 +36,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         public RepairTopLevelConsequence()
             : base()
         {
-            this.RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG", "Document Configuration Parameter", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE", "Document Type Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ReqDocIdField, "DOC_ID", "Document Id Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ReqDocAlmField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
+            this.RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG", "Document Configuration Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE", "Document Type Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ReqDocIdField, "DOC_ID", "Document Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ReqDocAlmField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
             // This list names invalid statuses, the reverse meaning of the valid list in
             // RepairDocumentConsequence, although the default text is almost the same.
-            this.RegisterParam(PARAM_ApprovalStatusInvalidValues, "Open,Routing for Accepted,Child Rejected,Accepted,Obsolete,Postponed", "Approval Status Invalid Values", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ApprovalStatusDefaultValue, "Open", "Approval Status Default Value", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
+            this.RegisterParam(PARAM_ApprovalStatusInvalidValues, "Open,Routing for Accepted,Child Rejected,Accepted,Obsolete,Postponed", "Approval Status Invalid Values", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ApprovalStatusDefaultValue, "Open", "Approval Status Default Value", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString()

@@ -52,13 +52,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             setCalc1Calc = "";
             setCalc2Calc = "";
 
-            this.RegisterParam(PARAM_User1Field, "", "User1 Field:", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_User2Field, "", "User2 Field:", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_User3Field, "", "User3 Field:", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_Calc1Field, "", "Calc1 Field:", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_Calc2Field, "", "Calc2 Field:", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_UpdatePreCommit, true.ToString(), "Update In PreCommit:", ParamEditorType.ComboStrBool, ParamBlankAction.ChangeToPrevious);
+            this.RegisterParam(PARAM_User1Field, "", "User1 Field:", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_User2Field, "", "User2 Field:", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_User3Field, "", "User3 Field:", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_Calc1Field, "", "Calc1 Field:", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_Calc2Field, "", "Calc2 Field:", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_UpdatePreCommit, true.ToString(), "Update In PreCommit:", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString()

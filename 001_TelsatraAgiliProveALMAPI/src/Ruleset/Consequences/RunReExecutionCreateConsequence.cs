@@ -46,8 +46,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
         public RunReExecutionCreateConsequence()
             : base()
         {
-            this.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.ComboField, ParamBlankAction.ChangeToPrevious);
-            this.RegisterParam(PARAM_ApprovalStatusValue, "Open", "Approval Status Value", ParamEditorType.TextBox, ParamBlankAction.ChangeToPrevious);
+            this.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            this.RegisterParam(PARAM_ApprovalStatusValue, "Open", "Approval Status Value", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
         }
         

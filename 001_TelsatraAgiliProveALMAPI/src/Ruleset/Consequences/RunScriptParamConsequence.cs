@@ -33,7 +33,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
 
 		public RunScriptParamConsequence()
 			: base() {
-			RegisterParam(PARAM_ScriptParameter, "", "Script Parameter", ParamEditorType.DROPDOWN_LIST, ParamBlankAction.DEVELOPER_RESPONSE);
+			RegisterParam(PARAM_ScriptParameter, "", "Script Parameter", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString() {

@@ -38,12 +38,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
 
 		public SetVariableToSiteParamValueConsequence()
 			: base() {
-			RegisterParam(PARAM_SiteParamName, "", "Site Param Name", ParamEditorType.NONE, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_VariableName, "", "Variable Name", ParamEditorType.NONE, ParamBlankAction.DEVELOPER_RESPONSE);
+			RegisterParam(PARAM_SiteParamName, "", "Site Param Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_VariableName, "", "Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 			// Scope defaults to Local and Execute to PreCommit, matching the fallback and first
 			// dropdown entry.
-			RegisterParam(PARAM_Scope, SCOPE_Local, "Scope", ParamEditorType.DROPDOWN_LIST, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_Execute, EXECUTE_PreCommit, "Execute Location", ParamEditorType.DROPDOWN_LIST, ParamBlankAction.DEVELOPER_RESPONSE);
+			RegisterParam(PARAM_Scope, SCOPE_Local, "Scope", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_Execute, EXECUTE_PreCommit, "Execute Location", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString() {

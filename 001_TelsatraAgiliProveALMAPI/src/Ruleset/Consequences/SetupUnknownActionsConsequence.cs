@@ -36,17 +36,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
 			: base() {
 			// All nine names have defaults and no editor, so the rule works without setup; the
 			// target, project and site names only differ by prefix.
-			RegisterParam(PARAM_TargetAllowVarName, "ALLOW_UNKNOWN_ACTIONS", "Target Allow Variable Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
-			RegisterParam(PARAM_ProjectAllowVarName, "PROJECT_ALLOW_UNKNOWN_ACTIONS", "Project Allow Variable Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
-			RegisterParam(PARAM_SiteConfigAllowParamName, "ALM_ALLOW_UNKNOWN_ACTIONS", "Site Allow Config Param Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
+			RegisterParam(PARAM_TargetAllowVarName, "ALLOW_UNKNOWN_ACTIONS", "Target Allow Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_ProjectAllowVarName, "PROJECT_ALLOW_UNKNOWN_ACTIONS", "Project Allow Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_SiteConfigAllowParamName, "ALM_ALLOW_UNKNOWN_ACTIONS", "Site Allow Config Param Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
-			RegisterParam(PARAM_TargetActiveVarName, "ACTIVE_UNKNOWN_ACTIONS", "Target Active Variable Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
-			RegisterParam(PARAM_ProjectActiveVarName, "PROJECT_ACTIVE_UNKNOWN_ACTIONS", "Project Active Variable Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
-			RegisterParam(PARAM_SiteConfigActiveParamName, "ALM_ACTIVE_UNKNOWN_ACTIONS", "Site Active Config Param Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
+			RegisterParam(PARAM_TargetActiveVarName, "ACTIVE_UNKNOWN_ACTIONS", "Target Active Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_ProjectActiveVarName, "PROJECT_ACTIVE_UNKNOWN_ACTIONS", "Project Active Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_SiteConfigActiveParamName, "ALM_ACTIVE_UNKNOWN_ACTIONS", "Site Active Config Param Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
-			RegisterParam(PARAM_TargetDenyVarName, "DENY_UNKNOWN_ACTIONS", "Target Deny Variable Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
-			RegisterParam(PARAM_ProjectDenyVarName, "PROJECT_DENY_UNKNOWN_ACTIONS", "Project Deny Variable Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
-			RegisterParam(PARAM_SiteConfigDenyParamName, "ALM_DENY_UNKNOWN_ACTIONS", "Site Deny Config Param Name", ParamEditorType.NONE, ParamBlankAction.NO_ACTION);
+			RegisterParam(PARAM_TargetDenyVarName, "DENY_UNKNOWN_ACTIONS", "Target Deny Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_ProjectDenyVarName, "PROJECT_DENY_UNKNOWN_ACTIONS", "Project Deny Variable Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_SiteConfigDenyParamName, "ALM_DENY_UNKNOWN_ACTIONS", "Site Deny Config Param Name", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
 		}
 

@@ -44,12 +44,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
 		public SignEntityAddlConsequence()
 			: base() {
 			_logger.Trace("<constructor>SignEntityAddlConsequence::");
-			RegisterParam(PARAM_UsernameParameter, "SignatureUsername", "Username Parameter", ParamEditorType.NONE, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_PasswordParameter, "SignaturePassword", "Password Parameter", ParamEditorType.NONE, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_MeaningParameter, "SignatureMeaning", "Meaning Parameter", ParamEditorType.NONE, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_HashParameter, "SigAuthHash", "Hash Parameter", ParamEditorType.NONE, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_SignatureField, "", "Signature Field", ParamEditorType.RULESET_FIELD, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_SignatureMeaning, "", "Signature Meaning", ParamEditorType.NONE, ParamBlankAction.DEVELOPER_RESPONSE);
+			RegisterParam(PARAM_UsernameParameter, "SignatureUsername", "Username Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_PasswordParameter, "SignaturePassword", "Password Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_MeaningParameter, "SignatureMeaning", "Meaning Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_HashParameter, "SigAuthHash", "Hash Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_SignatureField, "", "Signature Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_SignatureMeaning, "", "Signature Meaning", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString() {
@@ -88,7 +88,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
 				// The failure audit record uses the current user's id, not the entity's id, and is
 				// written before the exception is thrown.
 				string entityId = RulesetEntity.SystemEntitySupport.UserId;
-				RulesetEntity.SystemEntitySupport.AddCustomAuditRecord(false, entityId, CustomAuditAction.SingleKeyValuePairs, kvList);
+				RulesetEntity.SystemEntitySupport.AddCustomAuditRecord(false, entityId, CustomAuditAction.Info, kvList);
 				// Throwing here aborts the action and shows the message, so DoSignature never runs
 				// when the hash does not match.
 				throw UIActionResponseException.CreateFailedShowMessage("Sign Entity Failed", msg);

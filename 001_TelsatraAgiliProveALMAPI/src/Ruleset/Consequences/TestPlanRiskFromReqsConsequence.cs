@@ -35,10 +35,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
 
 		public TestPlanRiskFromReqsConsequence() : base(){
 			_setValue = "";
-			RegisterParam(PARAM_RiskField, "", "Test Plan Risk Field", ParamEditorType.RULESET_FIELD, ParamBlankAction.NO_ACTION);
-			RegisterParam(PARAM_ReqTotalRiskField, "", "Requirement Total Risk Field:", ParamEditorType.DROPDOWN_LIST, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.NONE, ParamBlankAction.DEVELOPER_RESPONSE);
-			RegisterParam(PARAM_UpdatePreCommit, bool.TrueString, "Update In PreCommit:", ParamEditorType.BOOLEAN_DROPDOWN, ParamBlankAction.DEVELOPER_RESPONSE);
+			RegisterParam(PARAM_RiskField, "", "Test Plan Risk Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_ReqTotalRiskField, "", "Requirement Total Risk Field:", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_UpdatePreCommit, bool.TrueString, "Update In PreCommit:", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
 		}
 		
 		public override string ToString() {

@@ -33,10 +33,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
             : base() {
             // All four are project parameter pickers and blank values are prevented, so Commit
             // always wraps a non-empty name in token markers.
-            RegisterParam(PARAM_OderingParameter, "", "Ordering Parameter", Core.API.Enums.ParamEditorType.ProjectParam, Core.API.Enums.ParamBlankAction.Prevent);
-            RegisterParam(PARAM_HidingParameter, "", "Hiding Parameter", Core.API.Enums.ParamEditorType.ProjectParam, Core.API.Enums.ParamBlankAction.Prevent);
-            RegisterParam(PARAM_ListParameter, "", "List Parameter", Core.API.Enums.ParamEditorType.ProjectParam, Core.API.Enums.ParamBlankAction.Prevent);
-            RegisterParam(PARAM_ReqdParameter, "", "Required Parameter", Core.API.Enums.ParamEditorType.ProjectParam, Core.API.Enums.ParamBlankAction.Prevent);
+            RegisterParam(PARAM_OderingParameter, "", "Ordering Parameter", Core.API.Enums.ParamEditorType.COMBOBOX, Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_HidingParameter, "", "Hiding Parameter", Core.API.Enums.ParamEditorType.COMBOBOX, Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ListParameter, "", "List Parameter", Core.API.Enums.ParamEditorType.COMBOBOX, Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ReqdParameter, "", "Required Parameter", Core.API.Enums.ParamEditorType.COMBOBOX, Core.API.Enums.ParamBlankAction.ErrorOnBlank);
         }
         public override string ToString() { return SHORT_DESC; }
         public override void PreCommit() { }

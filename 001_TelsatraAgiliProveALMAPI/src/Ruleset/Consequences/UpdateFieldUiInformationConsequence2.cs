@@ -26,10 +26,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
 
         public UpdateFieldUiInformationConsequence2()
             : base() {
-            RegisterParam(PARAM_OderingParameter, "", "Ordering Parameter", Core.API.Enums.ParamEditorType.Text, Core.API.Enums.ParamBlankAction.Prevent);
-            RegisterParam(PARAM_HidingParameter, "", "Hiding Parameter", Core.API.Enums.ParamEditorType.Text, Core.API.Enums.ParamBlankAction.Prevent);
-            RegisterParam(PARAM_ListParameter, "", "List Parameter", Core.API.Enums.ParamEditorType.Text, Core.API.Enums.ParamBlankAction.Prevent);
-            RegisterParam(PARAM_ReqdParameter, "", "Required Parameter", Core.API.Enums.ParamEditorType.Text, Core.API.Enums.ParamBlankAction.Prevent);
+            RegisterParam(PARAM_OderingParameter, "", "Ordering Parameter", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_HidingParameter, "", "Hiding Parameter", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ListParameter, "", "List Parameter", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ReqdParameter, "", "Required Parameter", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.ErrorOnBlank);
         }
         public override string ToString() { return SHORT_DESC; }
         public override void PreCommit() { }

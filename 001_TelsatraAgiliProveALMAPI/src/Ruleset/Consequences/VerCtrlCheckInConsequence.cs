@@ -29,9 +29,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
             : base() {
             // The default token reads the variable that the check-out consequence sets by default,
             // so a check-in only happens when that check-out succeeded.
-            RegisterParam(PARAM_PerformCheckIn        , "#IACheckOutPerformed#", "Perform Check In"       , Core.API.Enums.ParamEditorType.Text, Core.API.Enums.ParamBlankAction.Warn);
-            RegisterParam(PARAM_CheckInComment        , "", "Check In Comment"       , Core.API.Enums.ParamEditorType.Text, Core.API.Enums.ParamBlankAction.Warn);
-            RegisterParam(PARAM_AllowAlreadyCheckedIn , bool.FalseString, "Allow Already Checked In", Core.API.Enums.ParamEditorType.CheckBox, Core.API.Enums.ParamBlankAction.Warn);
+            RegisterParam(PARAM_PerformCheckIn        , "#IACheckOutPerformed#", "Perform Check In"       , Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_CheckInComment        , "", "Check In Comment"       , Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_AllowAlreadyCheckedIn , bool.FalseString, "Allow Already Checked In", Core.API.Enums.ParamEditorType.CHECKBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
         }
 
         public override string ToString() { return $"Check In Entity <<{GetParamValue(PARAM_PerformCheckIn)}>>";}

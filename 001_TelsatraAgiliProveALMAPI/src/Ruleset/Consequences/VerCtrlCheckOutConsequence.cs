@@ -30,9 +30,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
             : base() {
             // The default is a bare variable name, not a token; the check-in consequence's default
             // "#IACheckOutPerformed#" reads it.
-            RegisterParam(PARAM_CheckOutVariable, "IACheckOutPerformed", "Check Out Variable", Core.API.Enums.ParamEditorType.Text, Core.API.Enums.ParamBlankAction.Warn);
-            RegisterParam(PARAM_CheckOutComment, "", "Check Out Comment", Core.API.Enums.ParamEditorType.Text, Core.API.Enums.ParamBlankAction.Warn);
-            RegisterParam(PARAM_AllowAlreadyCheckedOut, false.ToString(), "Allow Already Checked Out", Core.API.Enums.ParamEditorType.CheckBox, Core.API.Enums.ParamBlankAction.Warn);
+            RegisterParam(PARAM_CheckOutVariable, "IACheckOutPerformed", "Check Out Variable", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_CheckOutComment, "", "Check Out Comment", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_AllowAlreadyCheckedOut, false.ToString(), "Allow Already Checked Out", Core.API.Enums.ParamEditorType.CHECKBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
         }
 
         public override string ToString() { return "Check Out Entity <<" + GetParamValue(PARAM_CheckOutVariable) + ">>"; }
@@ -55,7 +55,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
             }
             // Always written, even when no check-out happened, so a value left from an earlier
             // consequence sharing the name is overwritten.
-            RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_CheckOutVariable), wasCheckedOut.ToString(), Core.API.Enums.RulesetVarType.DynamicRulesetRunVar);
+            RulesetEntity.RulesetContext.SetVariable(GetParamValue(PARAM_CheckOutVariable), wasCheckedOut.ToString(), Core.API.Enums.RulesetVarType.Local);
         }
 
         public override void Commit() {
@@ -66,7 +66,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences {
         /// variable leaves it false and nothing is undone.
         /// </summary>
         public override void Rollback() {
-            string wasCheckedOut = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_CheckOutVariable), Core.API.Enums.RulesetVarType.DynamicRulesetRunVar);
+            string wasCheckedOut = RulesetEntity.RulesetContext.GetVariable(GetParamValue(PARAM_CheckOutVariable), Core.API.Enums.RulesetVarType.Local);
             bool wasCheckedOutBool = false;
             bool.TryParse(wasCheckedOut, out wasCheckedOutBool);
             if (wasCheckedOutBool) {

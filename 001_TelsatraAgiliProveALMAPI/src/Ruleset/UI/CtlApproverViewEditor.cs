@@ -157,24 +157,24 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                     var compareView = (IApproverView)((IDiff)approverView).CompareObject;
 
                     // Equals is ordinal and case-sensitive. For example, "Approve" against
-                    // "approve" is marked MODIFIED.
-                    this.picActionName.Image = UIHelper.GetDiffImage(this.approverView.ActionName.Equals(compareView.ActionName) ? DiffType.SAME : DiffType.MODIFIED);
-                    this.picApprovalSelection.Image = UIHelper.GetDiffImage(this.approverView.ApprovalSelection.Equals(compareView.ApprovalSelection) ? DiffType.SAME : DiffType.MODIFIED);
-                    this.picParallelGroups.Image = UIHelper.GetDiffImage(this.approverView.ParallelGroups.Equals(compareView.ParallelGroups) ? DiffType.SAME : DiffType.MODIFIED);
-                    this.picCurrentApprovalStatus.Image = UIHelper.GetDiffImage(this.approverView.CurrentStatus.Equals(compareView.CurrentStatus) ? DiffType.SAME : DiffType.MODIFIED);
-                    this.picCurrentPendingGroup.Image = UIHelper.GetDiffImage(this.approverView.CurrentPending.Equals(compareView.CurrentPending) ? DiffType.SAME : DiffType.MODIFIED);
-                    this.picStateMachine.Image = UIHelper.GetDiffImage(this.approverView.StateMachine.Equals(compareView.StateMachine) ? DiffType.SAME : DiffType.MODIFIED);
-                    this.picAddlFieldFilter.Image = UIHelper.GetDiffImage(this.approverView.AddlFieldFilter.Equals(compareView.AddlFieldFilter) ? DiffType.SAME : DiffType.MODIFIED);
+                    // "approve" is marked DIFFERENT.
+                    this.picActionName.Image = UIHelper.GetDiffImage(this.approverView.ActionName.Equals(compareView.ActionName) ? DiffType.SAME : DiffType.DIFFERENT);
+                    this.picApprovalSelection.Image = UIHelper.GetDiffImage(this.approverView.ApprovalSelection.Equals(compareView.ApprovalSelection) ? DiffType.SAME : DiffType.DIFFERENT);
+                    this.picParallelGroups.Image = UIHelper.GetDiffImage(this.approverView.ParallelGroups.Equals(compareView.ParallelGroups) ? DiffType.SAME : DiffType.DIFFERENT);
+                    this.picCurrentApprovalStatus.Image = UIHelper.GetDiffImage(this.approverView.CurrentStatus.Equals(compareView.CurrentStatus) ? DiffType.SAME : DiffType.DIFFERENT);
+                    this.picCurrentPendingGroup.Image = UIHelper.GetDiffImage(this.approverView.CurrentPending.Equals(compareView.CurrentPending) ? DiffType.SAME : DiffType.DIFFERENT);
+                    this.picStateMachine.Image = UIHelper.GetDiffImage(this.approverView.StateMachine.Equals(compareView.StateMachine) ? DiffType.SAME : DiffType.DIFFERENT);
+                    this.picAddlFieldFilter.Image = UIHelper.GetDiffImage(this.approverView.AddlFieldFilter.Equals(compareView.AddlFieldFilter) ? DiffType.SAME : DiffType.DIFFERENT);
                 }
                 else
                 {
-                    this.picActionName.Image = UIHelper.GetDiffImage(DiffType.MODIFIED);
-                    this.picApprovalSelection.Image = UIHelper.GetDiffImage(DiffType.MODIFIED);
-                    this.picParallelGroups.Image = UIHelper.GetDiffImage(DiffType.MODIFIED);
-                    this.picCurrentApprovalStatus.Image = UIHelper.GetDiffImage(DiffType.MODIFIED);
-                    this.picCurrentPendingGroup.Image = UIHelper.GetDiffImage(DiffType.MODIFIED);
-                    this.picStateMachine.Image = UIHelper.GetDiffImage(DiffType.MODIFIED);
-                    this.picAddlFieldFilter.Image = UIHelper.GetDiffImage(DiffType.MODIFIED);
+                    this.picActionName.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
+                    this.picApprovalSelection.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
+                    this.picParallelGroups.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
+                    this.picCurrentApprovalStatus.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
+                    this.picCurrentPendingGroup.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
+                    this.picStateMachine.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
+                    this.picAddlFieldFilter.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
                 }
             }
         }

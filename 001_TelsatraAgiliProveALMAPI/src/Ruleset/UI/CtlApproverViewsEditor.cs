@@ -550,7 +550,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
 			if (ndRoot.Tag is IApproverView)
 			{
 				IApproverView avRoot = (IApproverView)ndRoot.Tag;
-				if (((Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.ISearchable)avRoot).search(Telsatra.AgiliProve.Core.API.Enums.SearchType.Description, text) == true)
+				if (((Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.ISearchable)avRoot).search(Telsatra.AgiliProve.Core.API.Enums.SearchType.TEXT, text) == true)
 				{
 					//set the back color of the node in the treeView to highlight the search hit :)
 					ndRoot.BackColor = RulesetEditorConstants.clrTreeHighlight;
@@ -565,7 +565,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
 				// but never highlighted.
 				if (nd.Tag.GetType().GetInterface(typeof(Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.ISearchable).FullName) != null)
 				{
-					if (((Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.ISearchable)nd.Tag).search(Telsatra.AgiliProve.Core.API.Enums.SearchType.Description, text) == true)
+					if (((Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.ISearchable)nd.Tag).search(Telsatra.AgiliProve.Core.API.Enums.SearchType.TEXT, text) == true)
 						//set the back color of the node in the treeView to highlight the search hit :)
 						nd.BackColor = RulesetEditorConstants.clrTreeHighlight;
 				}

@@ -810,7 +810,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                 tnNode.BackColor = tvQCActions.BackColor;
                 if (tnNode.Tag.GetType().GetInterface(typeof(ISearchable).FullName) != null)
                 {
-                    if (((ISearchable)tnNode.Tag).search(SearchType.Main, text)) tnNode.BackColor = RulesetEditorConstants.clrTreeHighlight;
+                    if (((ISearchable)tnNode.Tag).search(SearchType.TEXT, text)) tnNode.BackColor = RulesetEditorConstants.clrTreeHighlight;
                 }
                 if (tnNode.Nodes.Count > 0) checkText(tnNode, text);
             }
@@ -852,7 +852,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                 foreach (TreeNode tnNode in tvQCActions.Nodes)
                 {
                     tnNode.Expand();
-                    checkHighlightType(tnNode, typ, SearchType.HasConsequenceType);
+                    checkHighlightType(tnNode, typ, SearchType.CONSEQUENCE);
                 }
             }
         }
@@ -890,7 +890,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                 foreach (TreeNode tnNode in tvQCActions.Nodes)
                 {
                     tnNode.Expand();
-                    checkHighlightType(tnNode, typ, SearchType.HasConditionType);
+                    checkHighlightType(tnNode, typ, SearchType.CONDITION);
                 }
             }
 
@@ -905,7 +905,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                 foreach (TreeNode tnNode in tvQCActions.Nodes)
                 {
                     tnNode.Expand();
-                    checkHighlightType(tnNode, typ, SearchType.HasVerificationType);
+                    checkHighlightType(tnNode, typ, SearchType.VERIFICATION);
                 }
             }
         }

@@ -127,10 +127,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
 
             if (dlgRes == DialogResult.OK)
             {
-                return CustomDialogResult.OK;
+                return CustomDialogResult.Success;
             }
 
-            return CustomDialogResult.CANCEL;
+            return CustomDialogResult.Failure;
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                     // The run data object is pointed at the new run before any field is set, so
                     // every SetFieldValue and Post below applies to this run.
                     _runData.AlmSetup(runId);
-                    _runData.RulesetContext.SetVariable("IsDraftRun", "N", RulesetVarType.SERVICE);
+                    _runData.RulesetContext.SetVariable("IsDraftRun", "N", RulesetVarType.Local);
                     _runSystemEntitySupport.New("Run");
                     _runData.SetFieldValue("RN_TESTER_NAME", tsi.AssignNewRun);
                     _runData.SetFieldValue(_runApprStatusFld, "Assigned");

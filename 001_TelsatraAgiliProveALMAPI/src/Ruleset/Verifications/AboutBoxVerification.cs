@@ -56,7 +56,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 			RulesetEntity.RulesetContext.SetVariable("AboutAlreadyShown", true.ToString(), RulesetVarType.Global);
 
 			string version = "";
-			if (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType == ALMClientType.VS)
+			if (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType == ALMClientType.HPINTEGRATION)
 			{
 				try
 				{
@@ -100,13 +100,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 			RulesetEntity.RulesetContext.SetVariable("ProjectPUID", (RulesetEntity.RulesetContext.GetRulesetEntity("Req").SystemEntitySupport as IALMSystemEntitySupport).ProjectPUID, RulesetVarType.Global);
 
 			string typeName = "";
-			// A client type other than VS or TD leaves typeName empty.
+			// A client type other than HPINTEGRATION or AGILIPROVE leaves typeName empty.
 			switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
 			{
-				case ALMClientType.VS:
+				case ALMClientType.HPINTEGRATION:
 					typeName = typeof(DlgAboutBox).AssemblyQualifiedName;
 					break;
-				case ALMClientType.TD:
+				case ALMClientType.AGILIPROVE:
 					typeName = "aboutbox";
 					break;
 			}

@@ -38,12 +38,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
 		public AllTestInstancesRuleBasedVerification()
 		{
-			RegisterParam(PARAM_ToolDisplay, "", "Tool Display", ParamEditorType.TextBox, ParamBlankAction.Continue);
-			RegisterParam(PARAM_ErrorMessage, "", "Error Message", ParamEditorType.TextBox, ParamBlankAction.Continue);
+			RegisterParam(PARAM_ToolDisplay, "", "Tool Display", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_ErrorMessage, "", "Error Message", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 			// Blank error details or failed-instance info stops the verification from running.
-			RegisterParam(PARAM_ErrorDetails, "", "Error Details", ParamEditorType.TextBox, ParamBlankAction.Stop);
-			RegisterParam(PARAM_FailedTSTestInfo, "", "Failed Test Instance Info", ParamEditorType.TextBox, ParamBlankAction.Stop);
-			RegisterParam(PARAM_Rules, "", "Rules", ParamEditorType.CustomUI_ListEditorByRulesetEntityType, ParamBlankAction.Stop);
+			RegisterParam(PARAM_ErrorDetails, "", "Error Details", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_FailedTSTestInfo, "", "Failed Test Instance Info", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+			RegisterParam(PARAM_Rules, "", "Rules", ParamEditorType.RULELIST, ParamBlankAction.ErrorOnBlank);
 		}
 		public override string ToString()
 		{

@@ -10,7 +10,7 @@ using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 {
     /// <summary>
-    /// Shows the approvers view dialog on the VS client only.
+    /// Shows the approvers view dialog on the HPINTEGRATION client only.
     /// </summary>
     public class ApprViewVerification : AbstractVerification
     {
@@ -54,17 +54,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 			string typeName = "";
 			switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
 			{
-				case ALMClientType.VS:
+				case ALMClientType.HPINTEGRATION:
 					typeName = typeof(DlgApprView).AssemblyQualifiedName;
 					break;
-				case ALMClientType.TD:
-					// The TD client has no such dialog, so the operation is blocked with a
+				case ALMClientType.AGILIPROVE:
+					// The AGILIPROVE client has no such dialog, so the operation is blocked with a
 					// configuration message.
 					throw Core.API.Exceptions.UIActionResponseException.CreateFailedShowMessage("Operation Prevented",
 						"There is an issue with the system Configuration",
 						"Please contact your administration with the details on how you got here", "", null);
 			}
-			// A client type other than VS or TD reaches this with an empty typeName.
+			// A client type other than HPINTEGRATION or AGILIPROVE reaches this with an empty typeName.
 			throw Core.API.Exceptions.UIActionResponseException.CreateCustomUI(typeName);
 		}
 	}

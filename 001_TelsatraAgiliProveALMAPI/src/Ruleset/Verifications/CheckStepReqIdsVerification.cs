@@ -37,8 +37,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
 		public CheckStepReqIdsVerification()
 		{
-			RegisterParam(PARAM_StepReqIdField, "", "Step [[Requirement ID(s)]] field", ParamEditorType.QCFieldListField, ParamBlankAction.Continue);
-			RegisterParam(PARAM_AddReqCoverageVariable, "AddReqCoverage", "Add Req Coverage Variable", ParamEditorType.TextBox, ParamBlankAction.Continue);
+			RegisterParam(PARAM_StepReqIdField, "", "Step [[Requirement ID(s)]] field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_AddReqCoverageVariable, "AddReqCoverage", "Add Req Coverage Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 		}
 
 		public override string ToString()

@@ -49,10 +49,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
         public CreateAndAssignRunsVerification()
         {
-            RegisterParam(PARAM_TestApprovalStatusField, "", "Test Approval Status Field", ParamEditorType.QCFieldByRulesetEntityType, ParamBlankAction.Continue);
-            RegisterParam(PARAM_RunApprovalStatusField, "", "Run Approval Status Field", ParamEditorType.QCFieldByRulesetEntityType, ParamBlankAction.Continue);
-			RegisterParam(PARAM_SupportPreReqId, "Y", "Support Run Pre Req:", ParamEditorType.TextBox, ParamBlankAction.Continue);
-			RegisterParam(PARAM_RunPreReqIdField, "", "Run Pre Req Id Field", ParamEditorType.QCFieldByRulesetEntityType, ParamBlankAction.Continue);
+            RegisterParam(PARAM_TestApprovalStatusField, "", "Test Approval Status Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_RunApprovalStatusField, "", "Run Approval Status Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_SupportPreReqId, "Y", "Support Run Pre Req:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_RunPreReqIdField, "", "Run Pre Req Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
 		}
  
         public override string ToString()
@@ -72,11 +72,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
             switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
-                case ALMClientType.VS:
+                case ALMClientType.HPINTEGRATION:
                     typeName = typeof(DlgCreateAndAssignRuns).AssemblyQualifiedName;
                     break;
-                case ALMClientType.TD:
-                    // Only the VS client has this dialog; TD is blocked with a configuration
+                case ALMClientType.AGILIPROVE:
+                    // Only the HPINTEGRATION client has this dialog; AGILIPROVE is blocked with a configuration
                     // message.
                     throw Core.API.Exceptions.UIActionResponseException.CreateFailedShowMessage("Operation Prevented",
                         "There is an issue with the system Configuration",

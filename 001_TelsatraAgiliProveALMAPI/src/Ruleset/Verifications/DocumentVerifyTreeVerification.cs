@@ -15,7 +15,7 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 {
 	/// <summary>
-	/// Builds a requirement tree through an OTA data extension and shows it in a dialog on the VS
+	/// Builds a requirement tree through an OTA data extension and shows it in a dialog on the HPINTEGRATION
 	/// client.
 	/// </summary>
 	public class DocumentVerifyTreeVerification : AbstractVerification
@@ -44,8 +44,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
 		public DocumentVerifyTreeVerification()
 		{
-			RegisterParam(PARAM_ApprovalStatusField, "", "Approval Status Field", ParamEditorType.QCFieldListField, ParamBlankAction.Continue);
-			RegisterParam(PARAM_IncludedStatuses, "", "Approval Statuses Included", ParamEditorType.TextBox, ParamBlankAction.Continue);
+			RegisterParam(PARAM_ApprovalStatusField, "", "Approval Status Field", ParamEditorType.FIELDLIST, ParamBlankAction.IgnoreBlank);
+			RegisterParam(PARAM_IncludedStatuses, "", "Approval Statuses Included", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 		}
 		public override string ToString()
 		{
@@ -87,10 +87,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
 			switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
 			{
-				case ALMClientType.VS:
+				case ALMClientType.HPINTEGRATION:
 					typeName = typeof(DlgDocumentVerifyTree).AssemblyQualifiedName;
 					break;
-				case ALMClientType.TD:
+				case ALMClientType.AGILIPROVE:
 					throw Core.API.Exceptions.UIActionResponseException.CreateFailedShowMessage("Operation Prevented",
 						"There is an issue with the system Configuration",
 						"Please contact your administration with the details on how you got here", "", null);

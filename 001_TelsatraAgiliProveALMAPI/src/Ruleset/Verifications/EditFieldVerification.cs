@@ -46,8 +46,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public EditFieldVerification() : base()
         {
-            base.RegisterParam(PARAM_DialogTitle, "Modify Defect", "Dialog Title", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Skip);
-            base.RegisterParam(PARAM_FieldConfig, "#FieldConfig#", "Field Config", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Skip);
+            base.RegisterParam(PARAM_DialogTitle, "Modify Defect", "Dialog Title", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_FieldConfig, "#FieldConfig#", "Field Config", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.IgnoreBlank);
             _guid = Guid.NewGuid().ToString();
         }
         public override string ToString()
@@ -61,16 +61,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         [ExcludeFromCodeCoverage]
         public override void Verification()
         {
-            if (RulesetEntity.RulesetContext.GetVariable(_guid, Core.API.Enums.RulesetVarType.Session).Equals("True"))
+            if (RulesetEntity.RulesetContext.GetVariable(_guid, Core.API.Enums.RulesetVarType.Global).Equals("True"))
                 return;
 
-            RulesetEntity.RulesetContext.SetVariable(_guid, "True", Core.API.Enums.RulesetVarType.Session);
+            RulesetEntity.RulesetContext.SetVariable(_guid, "True", Core.API.Enums.RulesetVarType.Global);
 
             IALMSystemSupport system = (IALMSystemSupport)RulesetEntity.RulesetContext.SystemSupport;
 
             switch (((IALMAgiliProveSupport) system).ClientType)
             {
-                case ALMClientType.WinForms:
+                case ALMClientType.HPINTEGRATION:
                     {
                         // Create variables required by the dialog
                         var variables = new Dictionary<string, object>();
@@ -85,13 +85,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
                                 variables.Add("FieldChange", "[]");
 
                                 RulesetEntity.RulesetContext.SetVariable("AP_DlgEditField",
-                                    "True", Core.API.Enums.RulesetVarType.System);
+                                    "True", Core.API.Enums.RulesetVarType.Global);
                                 DlgEditField dialog = new DlgEditField(system, RulesetEntity, variables);
                                 dialog.Text = RulesetEntity.ParseTokens(GetParamValue(PARAM_DialogTitle));
                                 var result = dialog.ShowDialog();
 
                                 RulesetEntity.RulesetContext.RemoveVariable("AP_DlgEditField",
-                                    Core.API.Enums.RulesetVarType.System);
+                                    Core.API.Enums.RulesetVarType.Global);
                                 if (result != DialogResult.OK)
                                 {
                                     UIActionResponseException e =
@@ -109,7 +109,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
                         break;
                     }
 
-                case ALMClientType.WebApp:
+                case ALMClientType.AGILIPROVE:
                     throw UIActionResponseException.CreateFailedShowMessage("Operation Prevented",
                         "There is an issue with the system Configuration",
                         "Please contact your administration with the details on how you got here");

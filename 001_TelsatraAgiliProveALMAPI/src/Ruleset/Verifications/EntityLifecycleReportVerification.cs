@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Text;
 using log4net;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Const;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Utilities.Attributes;
 using Telsatra.AgiliProve.ALM.Data.Enums;
@@ -53,8 +54,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public EntityLifecycleReportVerification() : base()
         {
-            base.RegisterParam(PARAM_ApprovalStatusField, "", "Approval Status Field", Core.API.Enums.ParamEditorType.Field, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_RejReasonField, "", "Rejction Reason Field", Core.API.Enums.ParamEditorType.Field, Core.API.Enums.ParamBlankAction.Warning);
+            base.RegisterParam(PARAM_ApprovalStatusField, "", "Approval Status Field", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_RejReasonField, "", "Rejction Reason Field", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
         }
         public override string ToString()
         {
@@ -66,10 +67,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public override void Verification()
         {
-            if (RulesetEntity.RulesetContext.GetVariable("LifecycleAlreadyShown", Core.API.Enums.RulesetVarType.Session).Equals("True"))
+            if (RulesetEntity.RulesetContext.GetVariable("LifecycleAlreadyShown", Core.API.Enums.RulesetVarType.Global).Equals("True"))
                 return;
 
-            RulesetEntity.RulesetContext.SetVariable("LifecycleAlreadyShown", "True", Core.API.Enums.RulesetVarType.Session);
+            RulesetEntity.RulesetContext.SetVariable("LifecycleAlreadyShown", "True", Core.API.Enums.RulesetVarType.Global);
 
             string entityType = RulesetEntity.RulesetEntityType;
             IALMSystemEntitySupport entitySupport = (IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport;
@@ -88,10 +89,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
             allEntityLifecycleItems = allEntityLifecycleItems.OrderBy(m => m.Date.ToLocalTime().ToString("yyyyMMdd:HHmmss.FFFFFFF") + m.Type).ToList();
 
-            RulesetEntity.RulesetContext.SetVariable("EntityLifecycleItems", JsonConvert.SerializeObject(allEntityLifecycleItems), Core.API.Enums.RulesetVarType.Session );
-            RulesetEntity.RulesetContext.SetVariable("EntityType", entityType, Core.API.Enums.RulesetVarType.Session );
-            RulesetEntity.RulesetContext.SetVariable("Name", entitySupport.Name, Core.API.Enums.RulesetVarType.Session);
-            RulesetEntity.RulesetContext.SetVariable("Id", entitySupport.Id, Core.API.Enums.RulesetVarType.Session);
+            RulesetEntity.RulesetContext.SetVariable("EntityLifecycleItems", JsonConvert.SerializeObject(allEntityLifecycleItems), Core.API.Enums.RulesetVarType.Global );
+            RulesetEntity.RulesetContext.SetVariable("EntityType", entityType, Core.API.Enums.RulesetVarType.Global );
+            RulesetEntity.RulesetContext.SetVariable("Name", entitySupport.Name, Core.API.Enums.RulesetVarType.Global);
+            RulesetEntity.RulesetContext.SetVariable("Id", entitySupport.Id, Core.API.Enums.RulesetVarType.Global);
 
             if (_logger.IsDebugEnabled)
             {
@@ -108,12 +109,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
             string customUIType = "";
             switch (((IALMSystemSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
-                case ALMClientType.WinForms:
+                case ALMClientType.HPINTEGRATION:
                     {
                         customUIType = typeof(CustomUI.DlgLifecycleReport).AssemblyQualifiedName;
                         break;
                     }
-                case ALMClientType.WebApp:
+                case ALMClientType.AGILIPROVE:
                     {
                         customUIType = "entity_lifecycle_report";
                         break;

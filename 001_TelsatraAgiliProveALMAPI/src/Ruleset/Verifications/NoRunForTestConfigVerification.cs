@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Const;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Utilities.Attributes;
 using Telsatra.AgiliProve.ALM.Data.Enums;
@@ -42,8 +43,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public NoRunForTestConfigVerification() : base()
         {
-            base.RegisterParam(PARAM_ErrorMessage, "", "Error Message", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_ErrorDetails, "", "Error Details", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Skip);
+            base.RegisterParam(PARAM_ErrorMessage, "", "Error Message", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_ErrorDetails, "", "Error Details", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Const;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Utilities.Attributes;
 using Telsatra.AgiliProve.ALM.Data.Enums;
@@ -50,12 +51,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public RichTextEditorVerification() : base()
         {
-            base.RegisterParam(PARAM_TargetVariable, "RichText", "Target Variable:", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_FieldName, "", "Field Name:", Core.API.Enums.ParamEditorType.Field, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_Title, "", "Title:", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_AllowBlank, "True", "Allow Blank:", Core.API.Enums.ParamEditorType.Boolean, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_EditorPageWidth, "4.0", "Editor Page Width:", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_UIScale, "1.5", "UI Scale:", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Warning);
+            base.RegisterParam(PARAM_TargetVariable, "RichText", "Target Variable:", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_FieldName, "", "Field Name:", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_Title, "", "Title:", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_AllowBlank, "True", "Allow Blank:", Core.API.Enums.ParamEditorType.CHECKBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_EditorPageWidth, "4.0", "Editor Page Width:", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_UIScale, "1.5", "UI Scale:", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
         }
 
         public override string ToString()
@@ -68,20 +69,20 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public override void Verification()
         {
-            if (RulesetEntity.RulesetContext.GetVariable("RichTextEditorVerificationAlreadyShown", Core.API.Enums.RulesetVarType.Session).Equals("True"))
+            if (RulesetEntity.RulesetContext.GetVariable("RichTextEditorVerificationAlreadyShown", Core.API.Enums.RulesetVarType.Global).Equals("True"))
                 return;
 
-            RulesetEntity.RulesetContext.SetVariable("RichTextEditorVerificationAlreadyShown", "True", Core.API.Enums.RulesetVarType.Session);
+            RulesetEntity.RulesetContext.SetVariable("RichTextEditorVerificationAlreadyShown", "True", Core.API.Enums.RulesetVarType.Global);
 
             string customUIType = "";
             switch (((IALMSystemSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
-                case ALMClientType.WinForms:
+                case ALMClientType.HPINTEGRATION:
                     {
                         customUIType = typeof(API.Ruleset.UI.RichTextEditor.DlgRichTextEditor).AssemblyQualifiedName;
                         break;
                     }
-                case ALMClientType.WebApp:
+                case ALMClientType.AGILIPROVE:
                     {
                         throw UIActionResponseException.CreateFailedShowMessage("Operation Prevented", 
                             "There is an issue with the system Configuration",

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Const;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI;
 using Telsatra.AgiliProve.ALM.API.Utilities.Attributes;
@@ -49,13 +50,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public RiskAssesmentVerification() : base()
         {
-            base.RegisterParam(PARAM_User1Field, "", "User1 Field:", Core.API.Enums.ParamEditorType.Field, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_User2Field, "", "User2 Field:", Core.API.Enums.ParamEditorType.Field, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_User3Field, "", "User3 Field:", Core.API.Enums.ParamEditorType.Field, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_Calc1Field, "", "Calc1 Field:", Core.API.Enums.ParamEditorType.Field, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_Calc2Field, "", "Calc2 Field:", Core.API.Enums.ParamEditorType.Field, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_RiskConfiguration, AgiliProveParameters.REQ_RISK_CONFIG, "Risk Configuration:", Core.API.Enums.ParamEditorType.TextBox, Core.API.Enums.ParamBlankAction.Warning);
-            base.RegisterParam(PARAM_RequireValidAssessment, "False", "Require Valid Assessment:", Core.API.Enums.ParamEditorType.Boolean, Core.API.Enums.ParamBlankAction.Skip);
+            base.RegisterParam(PARAM_User1Field, "", "User1 Field:", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_User2Field, "", "User2 Field:", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_User3Field, "", "User3 Field:", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_Calc1Field, "", "Calc1 Field:", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_Calc2Field, "", "Calc2 Field:", Core.API.Enums.ParamEditorType.FIELDLIST, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_RiskConfiguration, AgiliProveParameters.REQ_RISK_CONFIG, "Risk Configuration:", Core.API.Enums.ParamEditorType.TEXTBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_RequireValidAssessment, "False", "Require Valid Assessment:", Core.API.Enums.ParamEditorType.CHECKBOX, Core.API.Enums.ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -68,21 +69,21 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public override void Verification()
         {
-            if (RulesetEntity.RulesetContext.GetVariable("RiskAssessmentAlreadyShown", Core.API.Enums.RulesetVarType.Session).Equals("True"))
+            if (RulesetEntity.RulesetContext.GetVariable("RiskAssessmentAlreadyShown", Core.API.Enums.RulesetVarType.Global).Equals("True"))
                 return;
 
-            RulesetEntity.RulesetContext.SetVariable("RiskAssessmentAlreadyShown", "True", Core.API.Enums.RulesetVarType.Session);
+            RulesetEntity.RulesetContext.SetVariable("RiskAssessmentAlreadyShown", "True", Core.API.Enums.RulesetVarType.Global);
 
 
             string customUIType = "";
             switch (((IALMSystemSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
-                case ALMClientType.WinForms:
+                case ALMClientType.HPINTEGRATION:
                     {
                         customUIType = typeof(DlgRiskAssessment).AssemblyQualifiedName;
                         break;
                     }
-                case ALMClientType.WebApp:
+                case ALMClientType.AGILIPROVE:
                     {
                         throw UIActionResponseException.CreateFailedShowMessage("Operation Prevented",
                             "There is an issue with the system Configuration",

@@ -35,7 +35,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         /// </summary>
         public RunScriptParamVerification() : base()
         {
-            base.RegisterParam(PARAM_ScriptParameter, "", "Script Parameter", Core.API.Enums.ParamEditorType.AgiliProveMacro, Core.API.Enums.ParamBlankAction.Warning);
+            base.RegisterParam(PARAM_ScriptParameter, "", "Script Parameter", Core.API.Enums.ParamEditorType.COMBOBOX, Core.API.Enums.ParamBlankAction.WarnOnBlank);
         }
 
         public override string ToString()

@@ -36,8 +36,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
         public SelectFolderStructureVerification()
         {
-            RegisterParam(PARAM_SelectedFolderStructureParam, "", "Selected Folder Structure Param", ParamEditorType.NORMAL, ParamBlankAction.IGNORE);
-            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.WITH_TOKEN_FULL_EDITOR, ParamBlankAction.IGNORE);
+            RegisterParam(PARAM_SelectedFolderStructureParam, "", "Selected Folder Structure Param", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.DIALOG, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -60,9 +60,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
             // The parameter holds the name of a transaction variable, not the structure name
             // itself. A stored name that is no longer in the list does not count, and the user is
             // asked again.
-            if (RulesetEntity.RulesetContext.VariableExists(selectedFolderStructureVar, RulesetVarType.TRANSACTION))
+            if (RulesetEntity.RulesetContext.VariableExists(selectedFolderStructureVar, RulesetVarType.Transaction))
             {
-                string fsName = RulesetEntity.RulesetContext.GetVariable(selectedFolderStructureVar, RulesetVarType.TRANSACTION);
+                string fsName = RulesetEntity.RulesetContext.GetVariable(selectedFolderStructureVar, RulesetVarType.Transaction);
                 if (folderStructureNames.Contains(fsName))
                     return;
 
@@ -72,7 +72,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
             // The names are stored comma-joined for the input UI. A structure name that contains a
             // comma would be split wrongly by any reader that splits on commas.
             RulesetEntity.RulesetContext.SetVariable("FolderStructureNames"
-                , string.Join(",", folderStructureNames.ToArray()), RulesetVarType.TRANSACTION);
+                , string.Join(",", folderStructureNames.ToArray()), RulesetVarType.Transaction);
 
             // Throwing is how this step requests input. The ruleset is expected to run again after
             // the UI sets the selected variable.

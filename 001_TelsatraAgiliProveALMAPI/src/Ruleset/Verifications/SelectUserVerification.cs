@@ -51,15 +51,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         public SelectUserVerification()
         {
             RegisterParam(
-                PARAM_OnlyGroup, "", "Only Group", ParamEditorType.NORMAL, ParamBlankAction.IGNORE);
+                PARAM_OnlyGroup, "", "Only Group", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
-            RegisterParam(PARAM_DialogTitle, "", "Dialog Title", ParamEditorType.NORMAL, ParamBlankAction.IGNORE);
-
-            RegisterParam(
-                PARAM_UIRequireSelection, true.ToString(), "UI Require Selection", ParamEditorType.COMBO, ParamBlankAction.IGNORE);
+            RegisterParam(PARAM_DialogTitle, "", "Dialog Title", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
             RegisterParam(
-                PARAM_AllowOptional, false.ToString(), "Allow Optional", ParamEditorType.COMBO, ParamBlankAction.IGNORE);
+                PARAM_UIRequireSelection, true.ToString(), "UI Require Selection", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
+
+            RegisterParam(
+                PARAM_AllowOptional, false.ToString(), "Allow Optional", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
             
         }
 
@@ -71,7 +71,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         {
             // This reads .Length directly, so it relies on GetVariable returning a string rather
             // than null for an unset variable.
-            if (this.RulesetEntity.RulesetContext.GetVariable("SelectedUser",RulesetVarType.TRANSACTION).Length > 0)
+            if (this.RulesetEntity.RulesetContext.GetVariable("SelectedUser",RulesetVarType.Transaction).Length > 0)
                 return;
 
             string entityType = this.RulesetEntity.RulesetEntityType;
@@ -91,27 +91,27 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
             // they must be set before the throw below.
             this.RulesetEntity.RulesetContext.SetVariable(
                 "UserList",JsonConvert.SerializeObject(userList), 
-                RulesetVarType.TRANSACTION);
+                RulesetVarType.Transaction);
 
             this.RulesetEntity.RulesetContext.SetVariable(
-                "UserListTitle", GetParamValue(PARAM_DialogTitle), RulesetVarType.TRANSACTION);
+                "UserListTitle", GetParamValue(PARAM_DialogTitle), RulesetVarType.Transaction);
 
             // The raw parameter text is stored without boolean parsing.
             this.RulesetEntity.RulesetContext.SetVariable(
-                "UIRequireSelection", GetParamValue(PARAM_UIRequireSelection), RulesetVarType.TRANSACTION);
+                "UIRequireSelection", GetParamValue(PARAM_UIRequireSelection), RulesetVarType.Transaction);
 
             this.RulesetEntity.RulesetContext.SetVariable(
-                "AllowOptional", GetParamValue(PARAM_AllowOptional), RulesetVarType.TRANSACTION);
+                "AllowOptional", GetParamValue(PARAM_AllowOptional), RulesetVarType.Transaction);
            
             string dlgFullname = "";
             // Client types other than Windows or web give an empty dialog name.
             switch (
                 ((IALMAgiliProveSupport)this.RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
-                case ALMClientType.CLIENT_WINDOWS:
+                case ALMClientType.HPINTEGRATION:
                     dlgFullname = typeof(DlgSelectUser).AssemblyQualifiedName;
                     break;
-                case ALMClientType.CLIENT_WEB:
+                case ALMClientType.AGILIPROVE:
                     dlgFullname = "select-user";
                     break;
             }

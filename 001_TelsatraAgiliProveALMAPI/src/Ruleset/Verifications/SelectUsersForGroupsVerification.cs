@@ -44,19 +44,19 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         public SelectUsersForGroupsVerification()
         {
             RegisterParam(
-                PARAM_Required, "", "Required", ParamEditorType.NORMAL,ParamBlankAction.MAKE_REQUIRED);
+                PARAM_Required, "", "Required", ParamEditorType.TEXTBOX,ParamBlankAction.ErrorOnBlank);
 
             RegisterParam(
-                PARAM_GroupVariable, "REQ_SME_PENDING", "Group Variable", ParamEditorType.NORMAL, ParamBlankAction.IGNORE);
+                PARAM_GroupVariable, "REQ_SME_PENDING", "Group Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
             RegisterParam(
-              PARAM_ShowGroup, true.ToString(), "Show Group", ParamEditorType.COMBO, ParamBlankAction.MAKE_REQUIRED);
+              PARAM_ShowGroup, true.ToString(), "Show Group", ParamEditorType.COMBOBOX, ParamBlankAction.ErrorOnBlank);
 
             RegisterParam(
-                PARAM_UserEmailVariable, "EMAIL_USERS", "User Email Variable", ParamEditorType.NORMAL, ParamBlankAction.IGNORE);
+                PARAM_UserEmailVariable, "EMAIL_USERS", "User Email Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
             RegisterParam(
-                PARAM_AllowUserMultiple, true.ToString(), "Allow Same User on Multiple Groups", ParamEditorType.COMBO, ParamBlankAction.IGNORE);
+                PARAM_AllowUserMultiple, true.ToString(), "Allow Same User on Multiple Groups", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -73,16 +73,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
             // The key joins the email variable name and the group value. For example,
             // "EMAIL_USERS" and "SME" give "EMAIL_USERS_SME".
-            string varUser = RulesetEntity.RulesetContext.GetVariable(varUserEmail + "_" + varGroup,RulesetVarType.TRANSACTION);
+            string varUser = RulesetEntity.RulesetContext.GetVariable(varUserEmail + "_" + varGroup,RulesetVarType.Transaction);
 
             // An empty value means nothing has been chosen yet. The "#SKIP#" marker means the user
             // chose no one, so the output is set to empty rather than to the marker text.
             if(!varUser.Equals(""))
             {
                 if (varUser.Equals("#SKIP#"))
-                    RulesetEntity.RulesetContext.SetVariable(varUserEmail, "", RulesetVarType.TRANSACTION);
+                    RulesetEntity.RulesetContext.SetVariable(varUserEmail, "", RulesetVarType.Transaction);
                 else
-                    RulesetEntity.RulesetContext.SetVariable(varUserEmail, varUser, RulesetVarType.TRANSACTION);
+                    RulesetEntity.RulesetContext.SetVariable(varUserEmail, varUser, RulesetVarType.Transaction);
             }
             else
             {
@@ -92,10 +92,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
                 switch (
                     ((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
                 {
-                    case ALMClientType.CLIENT_WINDOWS:
+                    case ALMClientType.HPINTEGRATION:
                         dlgFullname = typeof(DlgSelectUsersForGroups).AssemblyQualifiedName;
                         break;
-                    case ALMClientType.CLIENT_WEB:
+                    case ALMClientType.AGILIPROVE:
                         dlgFullname = "select-users-for-groups";
                         break;
                 }

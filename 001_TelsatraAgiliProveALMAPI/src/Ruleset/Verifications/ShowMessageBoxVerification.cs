@@ -30,8 +30,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         
         public ShowMessageBoxVerification()
         {
-            RegisterParam(PARAM_Title, "", "Title", ParamEditorType.NORMAL, ParamBlankAction.MAKE_REQUIRED);
-            RegisterParam(PARAM_Message, "", "Message", ParamEditorType.NORMAL, ParamBlankAction.MAKE_REQUIRED);
+            RegisterParam(PARAM_Title, "", "Title", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_Message, "", "Message", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
             // Each instance gets its own GUID as a "shown" flag key, so two message-box steps in
             // one ruleset do not suppress each other. A new instance would show the message again.
             _guid = Guid.NewGuid().ToString();
@@ -47,14 +47,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         {
             // The flag is set before the box is shown, so the message appears at most once even if
             // the ruleset re-runs within the transaction.
-            if (RulesetEntity.RulesetContext.GetVariable(_guid, RulesetVarType.TRANSACTION).Equals((true.ToString())))
+            if (RulesetEntity.RulesetContext.GetVariable(_guid, RulesetVarType.Transaction).Equals((true.ToString())))
                 return;
 
-            RulesetEntity.RulesetContext.SetVariable(_guid, true.ToString(), RulesetVarType.TRANSACTION);
+            RulesetEntity.RulesetContext.SetVariable(_guid, true.ToString(), RulesetVarType.Transaction);
 
             switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
-                case Data.Enums.ALMClientType.CLIENT_WINDOWS:
+                case Data.Enums.ALMClientType.HPINTEGRATION:
                     {
                         var message = RulesetEntity.ParseTokens(GetParamValue(PARAM_Message));
                         var title = RulesetEntity.ParseTokens(GetParamValue(PARAM_Title));

@@ -34,9 +34,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
         public TestFolderIsEmptyVerification()
         {
-            RegisterParam(PARAM_FailIfItemsExist, true.ToString(), "Fail If Tests Exist", ParamEditorType.COMBO, ParamBlankAction.IGNORE);
-            RegisterParam(PARAM_ErrorMessage, "", "Error Message", ParamEditorType.NORMAL, ParamBlankAction.IGNORE);
-            RegisterParam(PARAM_ErrorDetails, "", "Error Details", ParamEditorType.NORMAL, ParamBlankAction.MAKE_REQUIRED);
+            RegisterParam(PARAM_FailIfItemsExist, true.ToString(), "Fail If Tests Exist", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_ErrorMessage, "", "Error Message", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_ErrorDetails, "", "Error Details", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString()

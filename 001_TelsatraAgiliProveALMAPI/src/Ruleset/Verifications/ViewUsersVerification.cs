@@ -40,20 +40,20 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 		{
 			// A fixed flag name means this dialog shows at most once per transaction, even if the
 			// step appears several times in a ruleset.
-			if (RulesetEntity.RulesetContext.GetVariable("ViewUsersAlreadyShown", RulesetVarType.TRANSACTION).Equals((true.ToString())))
+			if (RulesetEntity.RulesetContext.GetVariable("ViewUsersAlreadyShown", RulesetVarType.Transaction).Equals((true.ToString())))
 				return;
 
 			// The flag is set before the client check, so a refused web request also marks the
 			// list as shown.
-			RulesetEntity.RulesetContext.SetVariable("ViewUsersAlreadyShown", true.ToString(), RulesetVarType.TRANSACTION);
+			RulesetEntity.RulesetContext.SetVariable("ViewUsersAlreadyShown", true.ToString(), RulesetVarType.Transaction);
 			string dlgFullname = "";
 			// Client types other than Windows or web fall through with an empty dialog name.
 			switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
 			{
-				case ALMClientType.CLIENT_WINDOWS:
+				case ALMClientType.HPINTEGRATION:
 					dlgFullname = typeof(DlgViewUsers).AssemblyQualifiedName;
 					break;
-				case ALMClientType.CLIENT_WEB:
+				case ALMClientType.AGILIPROVE:
 					throw UIActionResponseException.CreateFailedShowMessage("Operation Prevented"
 						, "There is an issue with the system Configuration", "Please contact your administration with the details on how you got here", "", null);
 			}

@@ -11,7 +11,6 @@ namespace Telsatra.AgiliProve.ALM.API.RulesetEditorSupport
 	[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 	public class CtlQCLogon : System.Windows.Forms.UserControl
 	{
-		public delegate void CtlQCLogonDataUpdated(object sender, QCLogonData e);
 		public event CtlQCLogonDataUpdated? QCLogonDataUpdated;
 		protected virtual void OnCtlQCLogonDataUpdated(QCLogonData e)
 		{

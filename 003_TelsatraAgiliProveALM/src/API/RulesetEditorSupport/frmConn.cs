@@ -74,7 +74,7 @@ namespace Telsatra.AgiliProve.ALM.API.RulesetEditorSupport
             this.Height = this.connectDomainProject ? 400 : 280;
 
             // Populate other controls
-            chkSaveHist.Checked = Settings.Default.SaveHist;
+            chkSaveHist.Checked = Properties.Settings.Default.SaveHist;
 
             btnUseProject.Text = this.connectDomainProject ? "Use Project" : "Use Server";
         }

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.Analyzer.Strings;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.Logging.Support;
 using Mercury.TD.Client.Ota.QC9;
 using Log4NetExtensions = Telsatra.Analyzer.Log.Log4NetExtensions;
 

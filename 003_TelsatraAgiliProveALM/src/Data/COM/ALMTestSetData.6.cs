@@ -2,14 +2,10 @@ using System;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.API;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.UI;
 using Telsatra.Analyzer.Log;
 using log4net;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.Ruleset.Extensions;
-using Telsatra.Helpers;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

@@ -176,7 +176,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 				throw new System.InvalidOperationException("Not connected to a project");
 			// The result is unused; the call is made only so an invalid filter raises its
 			// exception here.
-			var x = ComponentFolderFilteredItems(filter);
+			var x = ComponentFolderFilteredItems(filter, _almHelper.otaTDConn.ComponentFolderFactory.Root().ID);
 		}
 		public bool IsVersionControl()
 		{

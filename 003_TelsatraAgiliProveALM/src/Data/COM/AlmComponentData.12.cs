@@ -26,7 +26,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
                     // owning test's id rather than the asset's own id.
                     if (ua["UAS_OWNER_TYPE"].ToString().Equals("TEST")) {
                         component.DependenciesUsing.Add(
-                            new API.Models.Link(typeof(API.Models.Link), ua["UAS_OWNER_ID"].ToString(), "TEST", ua["UAS_NAME"].ToString()));
+                            new API.Models.Link(ua["UAS_OWNER_ID"].ToString(), "TEST", ua["UAS_NAME"].ToString()));
                     }
                 }
 
@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
                     Mercury.TD.Client.Ota.QC9.QCResource res = (Mercury.TD.Client.Ota.QC9.QCResource)rfactory[res_id];
 
                     component.DependenciesUsing.Add(
-                        new API.Models.Link(typeof(API.Models.Link), res_id, "RESOURCE", res.Name));
+                        new API.Models.Link(res_id, "RESOURCE", res.Name));
                 }
             }
         }

@@ -2,20 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using Telsatra.Logging.Support;
 
 using log4net;
 using log4net.Config;
 
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.API.Constants;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Constants;
 using Telsatra.Analyzer.Log;
 
 using Mercury.TD.Client.Ota.QC9;
+using Link = Telsatra.AgiliProve.ALM.API.Models.Link;
 
 
 

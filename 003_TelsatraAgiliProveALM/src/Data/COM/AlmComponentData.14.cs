@@ -1,9 +1,5 @@
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Support;
-using Telsatra.Ruleset;
-using Telsatra.Ruleset.Interop;
-using Telsatra.Ruleset.QC;
 using Mercury.TD.Client.Ota.QC9;
 using System.Collections.Generic;
 

@@ -224,16 +224,16 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             {
                 case "Component":
                     ALMEntityType = "COMPONENT";
-                    sFldList = RulesetContext.GetVariable("BUSCOMP_SORTED_FIELDS", RulesetVarType.General);
+                    sFldList = RulesetContext.GetVariable("BUSCOMP_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 case "ComponentStep":
                     ALMEntityType = "COMPONENT_STEP";
-                    sFldList = RulesetContext.GetVariable("BUSCOMP_STEP_SORTED_FIELDS", RulesetVarType.General);
+                    sFldList = RulesetContext.GetVariable("BUSCOMP_STEP_SORTED_FIELDS", RulesetVarType.Global);
                     break;
 
                 case "ComponentParam":
                     ALMEntityType = "FRAMEWORK_PARAM";
-                    sFldList = RulesetContext.GetVariable("BUSCOMP_PARAM_SORTED_FIELDS", RulesetVarType.General);
+                    sFldList = RulesetContext.GetVariable("BUSCOMP_PARAM_SORTED_FIELDS", RulesetVarType.Global);
                     break;
 
                 default:

@@ -3,7 +3,6 @@ using System;
 using Telsatra.Analyzer.Log;
 
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset.StepDefs.UI;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

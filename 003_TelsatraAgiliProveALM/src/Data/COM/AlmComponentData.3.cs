@@ -1,15 +1,12 @@
-using Mercury.TD.Client.Ota.Api;
 using Mercury.TD.Client.Ota.QC9;
 using System;
 using System.Collections.Generic;
 using log4net;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.Core.API.BaseClassHelpers;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using System.Runtime.InteropServices.ComTypes;
 using System.Runtime.InteropServices;
-using Telsatra.AgiliProve.ALM.API.Interfaces.ALM;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

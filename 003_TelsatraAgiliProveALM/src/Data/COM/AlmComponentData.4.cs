@@ -1,8 +1,6 @@
 using Telsatra.AgiliProve.Core.API.Enums;
-using Telsatra.AgiliProve.ALM.API.Extensions;
 
 
-using StringExtensions = Telsatra.AgiliProve.ALM.API.Extensions.StringExtensions;
 
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
@@ -64,21 +62,21 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     // check for post processing messages
                     if (RulesetContext.GetPostProcessingMessageCount() > 0)
                     {
-                        response.Status = UIActionResponseType.SuccessWithMessage;
+                        response.Status = UIActionResponseType.CompletePostProcessing;
                         // The post-processing messages are passed to the caller as a JSON string
                         // in AddlInfo, and the status tells the caller to read them.
                         response.AddlInfo = JsonConvert.SerializeObject(RulesetContext.GetPostProcessingMessages());
                     }
                     else
                     {
-                        response.Status = UIActionResponseType.Success;
+                        response.Status = UIActionResponseType.Complete;
                     }
                     response.Name = UIActionName;
                 }
                 else
                 {
                     // Exectution failed
-                    response.Status = UIActionResponseType.Error;
+                    response.Status = UIActionResponseType.FailedSilent;
                     response.Name = UIActionName;
                     response.Message = "ExecuteAgiliProveAction failed without proper exception";
                 }
@@ -95,9 +93,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             }
             catch (Exception e)
             {
-                // UnableToProcess marks an unexpected exception. This is distinct from Error,
+                // UnhandledException marks an unexpected exception. This is distinct from Error,
                 // which means the ruleset returned false without throwing.
-                response.Status = UIActionResponseType.UnableToProcess;
+                response.Status = UIActionResponseType.UnhandledException;
                 response.Name = UIActionName;
                 response.ErrorMessage = "Problem running action <" + UIActionName + ">";
                 response.ErrorDetails = e.GetType().Name + " :: " + e.Message;

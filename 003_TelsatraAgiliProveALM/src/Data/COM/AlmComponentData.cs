@@ -1,35 +1,18 @@
 using System;
-using Mercury.TD.Client.Ota.COMWrapper;
 
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
-using Telsatra.AgiliProve.Core.API.Interfaces.Model;
-using Telsatra.AgiliProve.Core.API.Models.Messages;
-using Telsatra.Logging.Support;
 using log4net;
-using Mercury.TD.Client.Ota.COMWrapper.Core;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Models.Jobs;
-using Telsatra.AgiliProve.Core.API.Interfaces.Jobs;
-using ReportFactory = Telsatra.Reporting.ReportFactory;
-using Telsatra.Reporting;
-using Telsatra.Reporting.Support;
 using Newtonsoft.Json;
 using System.Reflection.Emit;
 using System.Runtime.Remoting.Lifetime;
 
-using Base = Telsatra.AgiliProve.Core.API.Models.Base;
 using Telsatra.AgiliProve.Core.API.Factories;
 using Newtonsoft.Json.Linq;
-using Telsatra.AgiliProve.ALM.Engine.Tasks.Document;
-using Telsatra.AgiliProve.Core.API.Interfaces.Web;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.Core.OpenXmlReport;
-using Telsatra.Spire.Doc;
-using Telsatra.AgiliProve.ALM.Report.Core;
 using Telsatra.Analyzer.Log;
-using Mercury.TD.Client.Ota.COMWrapper.Utils;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 

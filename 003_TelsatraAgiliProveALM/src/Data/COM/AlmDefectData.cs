@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text;
 
 using log4net;
-using Telsatra.AgiliProve.Core.Helper.Util;
 using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
@@ -15,6 +14,7 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Helper;
 using Mercury.TD.Client.Ota.QC9;
+using Link = Mercury.TD.Client.Ota.QC9.Link;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.Analyzer.Log;
 
@@ -297,18 +297,18 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         {
           if (RulesetContext.GetPostProcessingMessageCount() > 0)
           {
-            UIActionResponse.Status = Telsatra.AgiliProve.Core.API.Enums.UIActionResponseType.SUCCESS_WITH_POST_MESSAGE;
+            UIActionResponse.Status = Telsatra.AgiliProve.Core.API.Enums.UIActionResponseType.CompletePostProcessing;
             UIActionResponse.AddlInfo = Newtonsoft.Json.JsonConvert.SerializeObject(RulesetContext.GetPostProcessingMessages());
           }
           else
           {
-            UIActionResponse.Status = UIActionResponseType.SUCCESSFUL;
+            UIActionResponse.Status = UIActionResponseType.Complete;
           }
           UIActionResponse.Name = UIActionName;
         }
         else
         {
-          UIActionResponse.Status = UIActionResponseType.FAILED_EXECUTE_ACTION_NO_EXCEPTION;
+          UIActionResponse.Status = UIActionResponseType.FailedSilent;
           UIActionResponse.Name = UIActionName;
           UIActionResponse.Message = "ExecuteAgiliProveAction failed without proper exception";
         }
@@ -320,7 +320,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
       }
       catch (Exception ex)
       {
-        UIActionResponse.Status = UIActionResponseType.FAILED_EXECUTE_ACTION_EXCEPTION;
+        UIActionResponse.Status = UIActionResponseType.UnhandledException;
         UIActionResponse.Name = UIActionName;
         UIActionResponse.ErrorMessage = ("Problem running action <" + UIActionName + ">");
         UIActionResponse.ErrorDetails = ex.GetType().Name + " :: " + ex.Message;
@@ -839,7 +839,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
       {
         case "Defect":
           ALMTableName = "BUG";
-          sortedFields = RulesetContext.GetVariable("DEFECT_SORTED_FIELDS", RulesetVarType.String);
+          sortedFields = RulesetContext.GetVariable("DEFECT_SORTED_FIELDS", RulesetVarType.Global);
           break;
         default:
           throw new ArgumentException("Entity type " + entityType + " is invalid for Defect");

@@ -4,10 +4,7 @@ using System.Windows.Forms;
 using log4net;
 using Telsatra.AgiliProve.Core.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
-using Telsatra.AgiliProve.Core.API.Interfaces.DAL.DTO.Pagination;
 using Telsatra.AgiliProve.ALM.Data;
-using Telsatra.AgiliProve.Core.Common.Enums;
-using Telsatra.AgiliProve.Core.Ruleset.Data;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.Analyzer.Log;
 

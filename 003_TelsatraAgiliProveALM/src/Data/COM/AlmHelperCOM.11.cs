@@ -1,15 +1,10 @@
 using log4net;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.SMEModule.API.Models;
 using Telsatra.Analyzer.Log;
-using Telsatra.Core.API.Components;
-using Telsatra.Core.API.Helpers;
 using Mercury.TD.Client.Ota.QC9;
-using SAClientLib;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using AL = Telsatra.AgiliProve.ALMLibrary.API;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

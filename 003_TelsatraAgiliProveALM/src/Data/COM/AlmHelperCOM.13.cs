@@ -5,24 +5,13 @@ using System.Text;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.Analyzer.Log;
 
-using Telsatra.AgiliProve.Core.API.DAL;
-using Telsatra.AgiliProve.Core.API.DAL.AlmEntity;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
 
-using Telsatra.AgiliProve.Core.API.Constants;
-using Telsatra.AgiliProve.Core.API.Constants.Designer;
-using Telsatra.AgiliProve.Core.API.Security;
 
-using Telsatra.Logging.Support;
 using Telsatra.AgiliProve.Core.API;
-using Telsatra.AgiliProve.Core.API.APIExceptions;
-using Telsatra.AgiliProve.Core.API.Constants.APIExceptions;
 
 
-using Telsatra.AgiliProve.Core.API.Settings;
 
-using Telsatra.AgiliProve.ALM.Designer.TreeNode;
-using static Telsatra.AgiliProve.ALM.Designer.TreeNode.WdDesignerTreeNodeInfo;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

@@ -7,12 +7,9 @@ using Microsoft.CodeAnalysis.CSharp.Scripting;
 using Microsoft.CodeAnalysis.Scripting;
 using Mercury.TD.Client.Ota.QC9;
 using log4net;
-using Telsatra.AgiliProve.Core.API.Base;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
-using Telsatra.AgiliProve.Core.Ruleset.Validations;
 using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.Core.API.Logging;
 using Telsatra.Analyzer.Log;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM

@@ -6,14 +6,11 @@ using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.Security;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.AgiliProve.Core.API.Report;
 
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using log4net;
-using Telsatra.Executor;
-using Telsatra.Executor.Interfaces;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

@@ -1,16 +1,10 @@
 using Telsatra.Analyzer.Log;
-using Mercury.TD.Client.Ota.Core;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.BLL;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.BLL;
-using Telsatra.AgiliProve.ALM.API.Interfaces.DAL;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
-using Telsatra.CoreReporting.ALMReports.CustomPDFExporter;
 using log4net;
 using Telsatra.CoreReporting;
-using Telsatra.Logging.Support;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -8,7 +8,6 @@ using Mercury.TD.Client.Ota.QC9;
 using System.Linq;
 using System.Dynamic;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
-using Mercury.TD.Client.Ota.Interface;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {
@@ -330,7 +329,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             var otaReqAttrachment = (Attachment)otaAttrachmentFactory.AddItem(DBNull.Value);
             otaReqAttrachment.FileName = fileName;
             // Marks the attachment as a file, so FileName is read as a local file to upload.
-            otaReqAttrachment.Type = (int)TDAPIOLELib.TDAPI_ATTACHMENT_TYPE.TDATT_FILE;
+            otaReqAttrachment.Type = (int)tagTDAPI_ATTACH_TYPE.TDATT_FILE;
             otaReqAttrachment.Post();
         }
 

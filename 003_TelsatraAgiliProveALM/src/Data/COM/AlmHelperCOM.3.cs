@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using Telsatra.AgiliProve.Core.API;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.Core.API.Models;
-using Telsatra.Reporting.SpirePdfReporting;
 using Drawing = System.Drawing;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using Telsatra.Analyzer.Log;

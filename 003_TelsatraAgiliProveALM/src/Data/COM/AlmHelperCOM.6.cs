@@ -3,9 +3,7 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.Data.Model;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
 using Telsatra.Analyzer.Log;
-using Mercury.TD.Client.Ota.Api;
 using Mercury.TD.Client.Ota.QC9;
-using Mercury.TD.Client.Ota.Utils;
 using Telsatra.AgiliProve.ALM.API.Models;
 using System;
 using System.Collections.Generic;
@@ -21,7 +19,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
         /// named in sortedFieldNames first in that order and all others after them by user label. A
         /// null sortedFieldNames means no preferred fields.
         /// </summary>
-        public List<IALMSchemaField> GetSortedSchema(string type, IModelFactory<IALMSchemaField> almSchemaFieldFactory, List<string> sortedFieldNames) {
+        public List<IALMSchemaField> GetSortedSchema(string type, IModelFactory<IALMSchemaField> almSchemaFieldFactory, List<string> sortedFieldNames = null) {
             Log4NetExtensions.Trace(_logger, "GetSortedSchema::type(" + Log4NetExtensions.LogParam(type) + ")  " +
                               "almSchemaFieldFactory(" + Log4NetExtensions.LogParam(almSchemaFieldFactory) + ")  " +
                               "sortedFieldNames(" + Log4NetExtensions.LogParam(sortedFieldNames) + ")");

@@ -24,6 +24,7 @@ using Telsatra.AgiliProve.Core.API.Models;
 
 
 using Mercury.TD.Client.Ota.QC9;
+using Module = Mercury.TD.Client.Ota.QC9.Module;
 using Telsatra.AgiliProve.ALM.Web.ServerTasks;
 using Telsatra.Analyzer.Log;
 
@@ -224,16 +225,16 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
         // default is empty, the result becomes false, but the remaining parameters are still
         // loaded.
         if (pValue == null) {
-          rulesetContext.SetVariable(projectParam.VarName, projectParam.DefaultValue, RulesetVarType.TDValue);
+          rulesetContext.SetVariable(projectParam.VarName, projectParam.DefaultValue, RulesetVarType.Global);
           if (projectParam.Required && !(projectParam.DefaultValue.Length > 0)) {
             returnValue = false;
           }
         } else {
-          // Only file-path parameters whose value starts with the marker are compiled. Their raw
+          // Only scriptable parameters whose value starts with the marker are compiled. Their raw
           // value, marker included, is still stored as a variable below.
-          if ((projectParam.ParamType == ParamType.XLSFilePath
-            || projectParam.ParamType == ParamType.XMLFilePath
-            || projectParam.ParamType == ParamType.JSONFilePath)
+          if ((projectParam.ParamType == ParamType.ScriptableText
+            || projectParam.ParamType == ParamType.ScriptableDropDown
+            || projectParam.ParamType == ParamType.Script)
             && pValue.StartsWith("~~SCRIPT~~")) {
 
             Microsoft.CodeAnalysis.Scripting.ScriptOptions so = Microsoft.CodeAnalysis.Scripting.ScriptOptions.Default.WithEmitDebugInformation(true);
@@ -259,7 +260,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
             } catch { }
           }
           
-          rulesetContext.SetVariable(projectParam.VarName, pValue, RulesetVarType.TDValue);
+          rulesetContext.SetVariable(projectParam.VarName, pValue, RulesetVarType.Global);
           // A required parameter that is present but empty also makes the result false.
           if (projectParam.Required && !(pValue.Length > 0)) {
             returnValue = false;
@@ -336,12 +337,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
 
     public bool ProjectUpdateSupport_DoUpdate(string projectUpdateDefFile, StringBuilder errors) {
       _logger.Trace($"ProjectUpdateSupport_DoUpdate::projectUpdateDefFile({projectUpdateDefFile.LogParam()})  errors({errors.LogParam()})");
-      return ProjectUpdateSupport.ProjectUpdateSupportHelper.DoUpdate(otaTDConn, projectUpdateDefFile, errors);
+      return Web.ServerTasks.ProjectUpdateSupport.ProjectUpdateSupportHelper.DoUpdate(otaTDConn, projectUpdateDefFile, errors);
     }
 
     public void ProjectUpdateSupportHelper_VerifyDataFile(string projectUpdateDefFile) {
       _logger.Trace($"ProjectUpdateSupportHelper_VerifyDataFile::projectUpdateDefFile({projectUpdateDefFile.LogParam()})");
-      ProjectUpdateSupport.ProjectUpdateSupportHelper.VerifyDataFile(projectUpdateDefFile);
+      Web.ServerTasks.ProjectUpdateSupport.ProjectUpdateSupportHelper.VerifyDataFile(projectUpdateDefFile);
     }
 
     public void ReadProjectParamsAndValues(ProjectParamsAndValues ppv) {

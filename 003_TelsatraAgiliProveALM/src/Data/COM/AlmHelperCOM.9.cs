@@ -1,5 +1,4 @@
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.Reporting.ALM.Data;
 using Mercury.TD.Client.Ota.QC9;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.DAL;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.Core.API.Attributes;
 using Telsatra.AgiliProve.Core.API.Enums;
@@ -17,7 +16,6 @@ using System.Text;
 using System.Windows.Forms;
 using TRecordSet = Mercury.TD.Client.Ota.QC9.Recordset;
 using System.Runtime.InteropServices;
-using Telsatra.AgiliProve.Core.API.Interfaces.Logging;
 using Telsatra.AgiliProve.ALM.Data.COM;
 using Telsatra.Analyzer.Log;
 using log4net;
@@ -375,7 +373,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 // Substring(3) strips the first three characters of the enum name to form the
                 // attachment field key, so that key depends on the enum keeping its current
                 // naming.
-                string attachmentName = attachment[AttachmentFieldEnum.AttFileName.EnumToString().Substring(3)];
+                string attachmentName = attachment[AttachmentFieldEnum.AttFileName.ToString().Substring(3)];
                 attachmentNames.Add(attachmentName);
             }
 

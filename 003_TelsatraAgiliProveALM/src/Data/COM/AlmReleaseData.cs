@@ -4,23 +4,15 @@ using System.Windows.Forms;
 using System.Text;
 using log4net;
 using Telsatra.Analyzer.Log;
-using Telsatra.Logging.Support;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Enums;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.Data.Models;
-using Telsatra.AgiliProve.Core.API.Enums.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
 using Telsatra.AgiliProve.Core.API.Models;
 using Telsatra.AgiliProve.Core.API.Helpers;
-using Telsatra.AgiliProve.Core.API.Constants;
 using Telsatra.AgiliProve.Core.API.Factories;
-using Telsatra.AgiliProve.Core.API.Enums.Json;
 using Newtonsoft.Json;
-using Mercury.TD.Client.Ota.QC9.UDRedefine;
-using Mercury.TD.Client.Ota.QC9.UDRedefine.Adapters;
 
 
 namespace Telsatra.AgiliProve.ALM.Data.COM

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Types;
 using Telsatra.Analyzer.Log;
 using Mercury.TD.Client.Ota.QC9;
 using log4net;

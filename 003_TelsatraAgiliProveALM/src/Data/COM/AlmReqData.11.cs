@@ -4,7 +4,6 @@ using System.Linq;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.Types;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Models;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;

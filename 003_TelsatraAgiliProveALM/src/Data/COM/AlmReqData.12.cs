@@ -1,8 +1,6 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Models.Traceability;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.Logging.Support;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using Telsatra.AgiliProve.ALM.API;
 using Newtonsoft.Json;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Interfaces;
-using Telsatra.AgiliProve.Core.API.Interfaces.ControllerClasses;
 using Telsatra.AgiliProve.Core.API.Models;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using System.Web;
@@ -258,18 +257,18 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     // warning, with the messages serialized to JSON in AddlInfo.
                     if (RulesetContext.GetPostProcessingMessageCount() > 0)
                     {
-                        response.Status = UIActionResponseType.Warning;
+                        response.Status = UIActionResponseType.CompletePostProcessing;
                         response.AddlInfo = JsonConvert.SerializeObject(RulesetContext.GetPostProcessingMessages());
                     }
                     else
                     {
-                        response.Status = UIActionResponseType.OK;
+                        response.Status = UIActionResponseType.Complete;
                     }
                     response.Name = UIActionName;
                 }
                 else
                 {
-                    response.Status = UIActionResponseType.Failed;
+                    response.Status = UIActionResponseType.FailedSilent;
                     response.Name = UIActionName;
                     response.Message = "ExecuteAgiliProveAction failed without proper exception";
                 }
@@ -283,9 +282,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             }
             catch (Exception ex)
             {
-                // Any other exception becomes a ServerError response that holds the exception
+                // Any other exception becomes a UnhandledException response that holds the exception
                 // type, message and full text, so the caller always gets a response.
-                response.Status = UIActionResponseType.ServerError;
+                response.Status = UIActionResponseType.UnhandledException;
                 response.Name = UIActionName;
                 response.ErrorMessage = "Problem running action <" + UIActionName + ">";
                 response.ErrorDetails = ex.GetType().Name + " :: " + ex.Message;

@@ -8,11 +8,9 @@ using Telsatra.Analyzer.Log;
 using System.Collections.Generic;
 using System;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.AgiliProve.ALM.API.Interfaces.SH;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {
-    [Analyzer.Log.AnalyzeLogging]
 	public partial class AlmReqData : IAlmReqData, ISystemEntitySupportLockable
 	{
 		/// <summary>

@@ -162,7 +162,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
             // The ruleset variable holds a comma-separated field order, for example
             // "RQ_REQ_NAME,RQ_REQ_STATUS" gives a two-item list.
-            var sortedReqFieldsVar = RulesetContext.GetVariable("REQ_SORTED_FIELDS", RulesetVarType.Any);
+            var sortedReqFieldsVar = RulesetContext.GetVariable("REQ_SORTED_FIELDS", RulesetVarType.Global);
             List<IALMSchemaField> lstItems = _almHelper.GetSortedSchemaReqType(reqType, schemaFieldFactory, sortedReqFieldsVar.Split(',').ToList());
 
             if (_logger.IsDebugEnabled)

@@ -3,29 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Telsatra.AgiliProve.Core.API.Models.Ruleset;
+using Telsatra.AgiliProve.Core.API.Models;
 
-using AgiliProve.Core.API.Models.Ruleset;
-using AgiliProve.Core.API.Models;
 
-using AgiliProve.Ruleset.Core;
-using AgiliProve.Analyzer.Support;
 
 using Mercury.TD.Client.Ota.QC9;
-using Mercury.TD.Client.Ota.Api;
 using  Telsatra.Analyzer.Log;
 
 using log4net;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Mercury.TD.Client.Ota.Core;
-using Telsatra.AgiliProve.Core.API.CommonExtensions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Helper;
-using Telsatra.AgiliProve.Core.API.Model;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.Data.DataModels;
-using Telsatra.AgiliProve.Core.API.Models.Xml;
 
 
 namespace Telsatra.AgiliProve.ALM.Data.COM

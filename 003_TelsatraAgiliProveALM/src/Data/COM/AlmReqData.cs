@@ -12,11 +12,10 @@ using System.Runtime.InteropServices;
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {
     [AnalyzeLogging]
-    public class AlmReqData : IAlmReqData, ISystemEntitySupportLockable
+    public partial class AlmReqData : IAlmReqData, ISystemEntitySupportLockable
     {
         AlmHelperCOM _almHelper;
         private IRulesetContext _rulesetContext;
-        private static ILog _logger;
         private IRulesetEntity reqRulesetEntity = null;
         private Req otaReq = null;
         private bool isNewReq = true;
@@ -26,10 +25,6 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         private IModelFactory<IALMSchemaField> schemaFieldFactory = null;
         private IModelFactory<IReqEntity> reqEntityFactory = null;
         private IModelFactory<IEntityField> entityFieldFactory = null;
-        public string Id { get; }
-
-        public string Name { get; }
-
         public IRulesetContext RulesetContext
         {
             get

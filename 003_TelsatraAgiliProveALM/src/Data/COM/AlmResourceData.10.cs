@@ -166,7 +166,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     adfm_name = "RESOURCES";
                     // A null ruleset variable would make the Split below throw. An empty one gives
                     // a single empty field name.
-                    ruleset_param = (string)RulesetContext.GetVariable("RES_SORTED_FIELDS", RulesetVarType.INPUT);
+                    ruleset_param = (string)RulesetContext.GetVariable("RES_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 default:
                     // Only "Resource" is accepted. Any other entity type is rejected before the

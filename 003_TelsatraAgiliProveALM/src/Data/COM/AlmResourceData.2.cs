@@ -1,6 +1,5 @@
 using log4net;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.Logging.Support;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,6 +5,7 @@ using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
 using Mercury.TD.Client.Ota.QC9;
+using ILink = Telsatra.AgiliProve.ALM.API.Interfaces.ILink;
 using System.Collections.Generic;
 
 using Newtonsoft.Json;

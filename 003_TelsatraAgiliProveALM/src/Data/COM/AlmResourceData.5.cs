@@ -11,8 +11,6 @@ using Telsatra.Analyzer.Log;
 
 using Mercury.TD.Client.Ota.QC9;
 
-using Telsatra.AgiliProve.ALM.Data.Support;
-using Telsatra.Extensions;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

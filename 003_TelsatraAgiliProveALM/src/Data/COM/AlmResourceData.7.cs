@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Mercury.TD.Client.Ota.QC9;
-using ALM_COM;
+using Link = Telsatra.AgiliProve.ALM.API.Models.Link;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.Data.COM.Models;
-using Telsatra.AgiliProve.ALM.Ruleset;
 using Telsatra.Analyzer.Log;
-using Telsatra.Analyzer.Utils;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {
@@ -42,7 +39,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     // carries the owner test's id, not the asset's own id.
                     if (userAsset["UAS_OWNER_TYPE"].ToString() == "TEST")
                     {
-                        resource.DependenciesUsing.Add(new Link(typeof(Link), userAsset["UAS_OWNER_ID"].ToString(), "TEST", userAsset["UAS_NAME"].ToString()));
+                        resource.DependenciesUsing.Add(new Link(userAsset["UAS_OWNER_ID"].ToString(), "TEST", userAsset["UAS_NAME"].ToString()));
                     }
                 }
                 else if (item["ASR_RELATED_TYPE"].ToString() == "RESOURCES")
@@ -52,7 +49,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     var objId = item["ASR_RELATED_ID"].ToString();
                     var qcResource = (QCResource)resourceFactory[objId];
 
-                    resource.DependenciesUsing.Add(new Link(typeof(Link), objId, "RESOURCE", qcResource.Name));
+                    resource.DependenciesUsing.Add(new Link(objId, "RESOURCE", qcResource.Name));
                 }
             }
         }

@@ -3,14 +3,9 @@ using System;
 using log4net;
 using System.Collections.Generic;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.Audit;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Helpers;
-using Telsatra.AgiliProve.ALM.API.COM;
 using Telsatra.AgiliProve.Core.API.Helpers;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Configuration;
-using Telsatra.AgiliProve.ALM.API.ViewModels;
 using Telsatra.Analyzer.Log;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM

@@ -1,15 +1,11 @@
-using Telsatra.AgiliProve.ALM.API.Enums;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.Data.COM.Helpers;
-using Telsatra.AgiliProve.Core.API.Enums.Ruleset;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.Analyzer.Log;
-using Telsatra.Logging.Support;
 using log4net;
 using Mercury.TD.Client.Ota.QC9;
 using System;

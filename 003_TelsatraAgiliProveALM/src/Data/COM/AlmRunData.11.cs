@@ -236,6 +236,31 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             // agili:functionGetCode GetCheckedOutByUser
         }
 
+        // Runs are not version controlled: as for test sets, the check-out operations throw.
+        public bool IsCheckedOut()
+        {
+            _logger.Trace("IsCheckedOut::");
+            throw (new InvalidOperationException("IsCheckedOut is not valid for RunSystemEntitySupport"));
+        }
+
+        public void CheckOut(string comment, bool allowAlreadyCheckedOut, out bool checkOutPerformed)
+        {
+            _logger.Trace("CheckOut::comment(" + comment.LogParam() + ")  allowAlreadyCheckedOut(" + allowAlreadyCheckedOut.LogParam() + ")");
+            throw (new InvalidOperationException("CheckOut is not valid for RunSystemEntitySupport"));
+        }
+
+        public void CheckIn(string comment, bool allowAlreadyCheckedIn)
+        {
+            _logger.Trace("CheckIn::comment(" + comment.LogParam() + ")  allowAlreadyCheckedIn(" + allowAlreadyCheckedIn.LogParam() + ")");
+            throw (new InvalidOperationException("CheckIn is not valid for RunSystemEntitySupport"));
+        }
+
+        public void UndoCheckOut(bool allowAlreadyCheckedIn)
+        {
+            _logger.Trace("UndoCheckOut::allowAlreadyCheckedIn(" + allowAlreadyCheckedIn.LogParam() + ")");
+            throw (new InvalidOperationException("UndoCheckOut is not valid for RunSystemEntitySupport"));
+        }
+
         public bool IsLocked()
         {
             _logger.Trace("IsLocked::");

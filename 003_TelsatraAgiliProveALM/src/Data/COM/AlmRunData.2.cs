@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using SAClientLib;
-using Telsatra.Common;
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.Core.API.Models;
 using Telsatra.AgiliProve.Core.API.Interfaces;
@@ -13,9 +11,7 @@ using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Story = Mercury.TD.Client.Ota.QC9.Story;
 using Test = Mercury.TD.Client.Ota.QC9.Test;
-using QCProject = Mercury.TD.Client.Ota.QC9.Project;
 using Newtonsoft.Json;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM {
@@ -122,18 +118,18 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
                     // instead of Success, with the messages serialized as JSON into AddlInfo.
                     if (RulesetContext.GetPostProcessingMessageCount() > 0)
                     {
-                        retResponse.Status = UIActionResponseType.Notification;
+                        retResponse.Status = UIActionResponseType.CompletePostProcessing;
                         retResponse.AddlInfo = JsonConvert.SerializeObject(RulesetContext.GetPostProcessingMessages());
                     }
                     else
                     {
-                        retResponse.Status = UIActionResponseType.Success;
+                        retResponse.Status = UIActionResponseType.Complete;
                     }
                     retResponse.Name = UIActionName;
                 }
                 else
                 {
-                    retResponse.Status = UIActionResponseType.Failure;
+                    retResponse.Status = UIActionResponseType.FailedSilent;
                     retResponse.Name = UIActionName;
                     retResponse.Message = "ExecuteAgiliProveAction failed without proper exception";
                 }
@@ -148,9 +144,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
             }
             catch (Exception e)
             {
-                // Any other exception is turned into a FatalCoding response instead of
+                // Any other exception is turned into a UnhandledException response instead of
                 // propagating, so callers always get a response object back.
-                retResponse.Status = UIActionResponseType.FatalCoding;
+                retResponse.Status = UIActionResponseType.UnhandledException;
                 retResponse.Name = UIActionName;
                 retResponse.ErrorMessage = "Problem running action <" + UIActionName + ">";
                 retResponse.ErrorDetails = e.GetType().Name + " :: " + e.Message;

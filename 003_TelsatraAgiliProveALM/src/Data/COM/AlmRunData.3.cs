@@ -3,28 +3,19 @@ using System.Collections.Generic;
 using Mercury.TD.Client.Ota.QC9;
 using System.Linq;
 using System.Windows.Forms;
-using Telsatra.AgiliProve.ALM.Data.COM.DataMaps;
 using log4net;
 using static Telsatra.Analyzer.Log.Log4NetExtensions;
 using Telsatra.Analyzer.Log;
 
 using Telsatra.AgiliProve.Core.API;
-using Telsatra.AgiliProve.Core.API.Configuration;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.API.Enums;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Interfaces.Ruleset.Data;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.Helpers;
-using Telsatra.AgiliProve.ALM.Data.Helpers.Request;
-using Telsatra.AgiliProve.ALM.Data.Helpers.Response.TDAPIOLELib;
 using Telsatra.AgiliProve.ALM.Data.COM;
-using Telsatra.AgiliProve.ALM.API.Interfaces.TestSet;
 using Telsatra.AgiliProve.Core.API.Enums;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM

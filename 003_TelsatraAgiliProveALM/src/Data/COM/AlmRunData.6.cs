@@ -2,11 +2,8 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using System;
 using Mercury.TD.Client.Ota.QC9;
-using Mercury.TD.Client.Ota.Core;
-using Telsatra.AgiliProve.Api;
 using System.Diagnostics;
 using log4net;
-using Telsatra.Logging.Support.Extension;
 using Telsatra.Analyzer.Log;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM

@@ -18,9 +18,7 @@ using log4net;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Models.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Helper;
-using Telsatra.AgiliProve.ALM.API.Helper.Ruleset;
 
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
 using Telsatra.AgiliProve.Core.API.Factories;

@@ -1,5 +1,3 @@
-using AgiliProve.Core.API.Interfaces;
-using AgiliProve.Core.Common;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;

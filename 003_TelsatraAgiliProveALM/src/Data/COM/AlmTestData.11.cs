@@ -3,16 +3,14 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using log4net;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
-using Telsatra.AgiliProve.ALM.API.Factories;
 using Telsatra.AgiliProve.ALM.API.Helper;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.Core.API.Engine;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
 using Telsatra.Analyzer.Log;
-using Telsatra.Logging.Support;
 using Mercury.TD.Client.Ota.QC9;
+using Link = Telsatra.AgiliProve.ALM.API.Models.Link;
 using Newtonsoft.Json;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM

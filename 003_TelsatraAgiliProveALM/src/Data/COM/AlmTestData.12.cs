@@ -14,7 +14,6 @@ using Telsatra.Analyzer.Log;
 using Mercury.TD.Client.Ota.QC9;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Telsatra.AgiliProve.ALM.Data.COM.GlueCode;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telsatra.Core.Scripting.ALM.Entity;
-using Telsatra.Core.Scripting;
-using Telsatra.Core;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.Data;
@@ -13,13 +10,9 @@ using System.Windows.Forms;
 using log4net;
 using Telsatra.AgiliProve.ALM.Data.COM;
 using Telsatra.AgiliProve.Core.API.Interfaces;
-using Telsatra.AgiliProve.Core.API.Classes;
 using System.Linq.Expressions;
 using Telsatra.AgiliProve.Core.API;
 using Telsatra.Analyzer.Log;
-using Telsatra.AlmTreeView;
-using Telsatra.AlmTreeView.Entity;
-using Telsatra.AgiliProve.ALM.API.Classes;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

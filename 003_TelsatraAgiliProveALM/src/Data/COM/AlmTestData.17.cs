@@ -17,21 +17,15 @@ using System.Data.SqlClient;
 
 using log4net;
 using Newtonsoft.Json;
-using Telsatra.Logging.Support;
 using Telsatra.Analyzer.Log;
-using Telsatra.Core.Constants;
 
-using AgiliProve.Core.API.XSD_82.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.Data.MODEL;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
-using Institution = Telsatra.AgiliProve.Institution;
-using Telsatra.AgiliProve.ALM.Cache;
-using Telsatra.AgiliProve.ALM.All.Cache;
 
 using Mercury.TD.Client.Ota.QC9;
+using Link = Telsatra.AgiliProve.ALM.API.Models.Link;
 using Microsoft.CSharp.RuntimeBinder;
 #endregion
 
@@ -70,7 +64,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		            {
 		                // The link points at the owning test's ID, not at the user asset's own ID,
 		                // and takes its label from the asset name.
-		                testEntity.DependenciesUsing.Add(new Link(typeof(Link), userAsset["UAS_OWNER_ID"].ToString(), "TEST", userAsset["UAS_NAME"].ToString()));
+		                testEntity.DependenciesUsing.Add(new Link(userAsset["UAS_OWNER_ID"].ToString(), "TEST", userAsset["UAS_NAME"].ToString()));
                     }
                 }
 
@@ -81,7 +75,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		            dynamic testId = assetRelationTmp["ASR_RELATED_ID"].ToString();
 		            Test test = testFactory[testId];
 
-		            testEntity.DependenciesUsing.Add(new Link(typeof(Link), testId, "TEST", test.Name));
+		            testEntity.DependenciesUsing.Add(new Link(testId, "TEST", test.Name));
                 }
 
 		        if (assetRelationTmp["ASR_RELATED_TYPE"].ToString().Equals("COMPONENT"))
@@ -89,7 +83,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		            dynamic componentId = assetRelationTmp["ASR_RELATED_ID"].ToString();
 		            Component component = componentFactory[componentId];
 
-		            testEntity.DependenciesUsing.Add(new Link(typeof(Link), componentId, "COMPONENT", component.Name));
+		            testEntity.DependenciesUsing.Add(new Link(componentId, "COMPONENT", component.Name));
 		        }
 
 		        // Relations of type RESOURCES are stored as links of type RESOURCE, so the link
@@ -99,7 +93,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		            dynamic resourcesId = assetRelationTmp["ASR_RELATED_ID"].ToString();
 		            QCResource component = qCResourceFactory[resourcesId];
 
-		            testEntity.DependenciesUsing.Add(new Link(typeof(Link), resourcesId, "RESOURCE", component.Name));
+		            testEntity.DependenciesUsing.Add(new Link(resourcesId, "RESOURCE", component.Name));
 		        }
             }
         }

@@ -1,23 +1,14 @@
-using AgiliProve.Core.API.Models;
-using AgiliProve.Core.API.Models.Settings;
-using AgiliProve.Core.Support.Impersonification;
-using Telsatra.AgiliProve.ALM.API.Enums;
-using Telsatra.AgiliProve.ALM.API.Helpers;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.CoreReporting;
 using System;
 using System.Collections.Generic;
-using Action = Telsatra.AgiliProve.ALM.API.Interfaces.Action;
-using Component = Telsatra.AgiliProve.ALM.API.Interfaces.Component;
 using Log4NetExtensions = Telsatra.Analyzer.Log.Log4NetExtensions;
 using OTA = Mercury.TD.Client.Ota.QC9;
-using Requirement = Telsatra.AgiliProve.ALM.API.Interfaces.Requirement;
-using RequirementDetails = Telsatra.AgiliProve.ALM.API.Interfaces.RequirementDetails;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.ALM.Data.Support;
 using Mercury.TD.Client.Ota.QC9;
+using Link = Telsatra.AgiliProve.ALM.API.Models.Link;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

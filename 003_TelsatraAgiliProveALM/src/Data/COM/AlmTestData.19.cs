@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Data;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.API;
 using Telsatra.AgiliProve.Core.API.Helpers;
 using log4net;
 using Microsoft.CSharp.RuntimeBinder;

@@ -1,33 +1,8 @@
 using System;
 using System.Timers;
 using System.Windows.Forms;
-using LongPaths;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.ALM.API.Record;
-using Telsatra.AgiliProve.ALM.API.Metrics;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Data;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Mediator;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Record;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Rest;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Structure;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Validation;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Value;
-using Telsatra.AgiliProve.ALM.API.Enum;
-using Telsatra.AgiliProve.ALM.API.Exception;
-using Telsatra.AgiliProve.ALM.API.Const;
-using Telsatra.AgiliProve.ALM.API.Path.Structure;
-using Telsatra.AgiliProve.ALM.Business.COM;
-using Telsatra.AgiliProve.ALM.API.Attribute.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.ADO.Record;
-using Telsatra.AgiliProve.ALM.Data.RAZM.Record;
-using AgiliProve.Core.API.Record.Enum;
-using AgiliProve.Core.API.Interfaces.Record;
-using AgiliProve.Core.API.Context;
-using AgiliProve.Core.API.Record;
-using AgiliProve.Core.Ruleset.Record.Activity;
-using AgiliProve.Core.Ruleset.Record.Enum;
-using WTestCase = Telsatra.AgiliProve.ALM.API.Record.WTestCase;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

@@ -16,22 +16,9 @@ using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {
-    [AnalyzeLogging()]
     public partial class AlmTestData : IAlmTestData, ALM.API.Interfaces.Ruleset.ISystemEntitySupportLockable
     {
         private static ILog _logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName);
-
-        private AlmHelperCOM _almHelper = null;
-        private Mercury.TD.Client.Ota.QC9.Test otaTest = null;
-
-        Core.API.Interfaces.Factories.IModelFactory<IALMSchemaField> schemaFieldFactory;
-        Core.API.Interfaces.Factories.IModelFactory<IEntityField> entityFieldFactory;
-
-
-        public Core.API.Interfaces.Ruleset.IRulesetContext RulesetContext { get; set; }
-
-        public string Id { get; }
-        public string Name { get; }
 
 
         #region Test Params
@@ -166,21 +153,21 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             {
                 case "Test":
                     almSchemaValues = "TEST";
-                    schemaSorting = RulesetContext.GetVariable("TEST_SORTED_FIELDS", RulesetVarType.STRING);
+                    schemaSorting = RulesetContext.GetVariable("TEST_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 // The case label is compared as spelled, so callers must pass "DesginStep"
                 // exactly.
                 case "DesginStep":
                     almSchemaValues = "DESSTEPS";
-                    schemaSorting = RulesetContext.GetVariable("TEST_STEP_SORTED_FIELDS", RulesetVarType.STRING);
+                    schemaSorting = RulesetContext.GetVariable("TEST_STEP_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 case "TestConfiguration":
                     almSchemaValues = "TEST_CONFIGS";
-                    schemaSorting = RulesetContext.GetVariable("TEST_CONFIG_SORTED_FIELDS", RulesetVarType.STRING);
+                    schemaSorting = RulesetContext.GetVariable("TEST_CONFIG_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 case "TestParam":
                     almSchemaValues = "TEST_PARAMS";
-                    schemaSorting = RulesetContext.GetVariable("TEST_PARAM_SORTED_FIELDS", RulesetVarType.STRING);
+                    schemaSorting = RulesetContext.GetVariable("TEST_PARAM_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 default:
                     throw new ArgumentException($"Entity type {entityType} is invalid for Test");

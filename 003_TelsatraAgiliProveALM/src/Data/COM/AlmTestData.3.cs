@@ -3,12 +3,9 @@ using log4net;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Common.API.Data.Models;
-using Telsatra.AgiliProve.ALM.API.Data.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using System;
 using System.Diagnostics;
-using Telsatra.AgiliProve.Config.Data.Models;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
-using Telsatra.AgiliProve.ALM.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
+using Telsatra.AgiliProve.Core.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.Analyzer.Log;
-using Telsatra.Analyzer.Log.Extras;
 using Mercury.TD.Client.Ota.QC9;
 using Newtonsoft.Json;
 using Attachment = Mercury.TD.Client.Ota.QC9.Attachment;
@@ -42,22 +41,22 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         bool actionSuccess = testRulesetEntity.ExecuteAction(UIActionName);
         if (actionSuccess)
         {
-          // Post-processing messages turn a success into WarnReload and are passed on as JSON in
+          // Post-processing messages turn a success into CompletePostProcessing and are passed on as JSON in
           // AddlInfo.
           if (RulesetContext.GetPostProcessingMessageCount() > 0)
           {
-            uiActionResponse.Status = UIActionResponseType.WarnReload;
+            uiActionResponse.Status = UIActionResponseType.CompletePostProcessing;
             uiActionResponse.AddlInfo = JsonConvert.SerializeObject(RulesetContext.GetPostProcessingMessages());
           }
           else
           {
-            uiActionResponse.Status = UIActionResponseType.Success;
+            uiActionResponse.Status = UIActionResponseType.Complete;
           }
           uiActionResponse.Name = UIActionName;
         }
         else
         {
-          uiActionResponse.Status = UIActionResponseType.Error;
+          uiActionResponse.Status = UIActionResponseType.FailedSilent;
           uiActionResponse.Name = UIActionName;
           uiActionResponse.Message = "ExecuteAgiliProveAction failed without proper exception";
         }
@@ -73,7 +72,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
       {
         // Unexpected exceptions become a response rather than propagating, so the parameter merge
         // and unlock below still run.
-        uiActionResponse.Status = UIActionResponseType.UnhandledSystemException;
+        uiActionResponse.Status = UIActionResponseType.UnhandledException;
         uiActionResponse.Name = UIActionName;
         uiActionResponse.ErrorMessage = "Problem running action <" + UIActionName + ">";
         uiActionResponse.ErrorDetails = e.GetType().Name + " :: " + e.Message;
@@ -151,13 +150,13 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
       //NEED REFRESH=TRUE!!!  Otherwise we just show the last time we've viewed
       //this particular folder
-      Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.TestFactory fact = (Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.TestFactory)otaTestFolder.TestFactory;
+      Mercury.TD.Client.Ota.QC9.TestFactory fact = (Mercury.TD.Client.Ota.QC9.TestFactory)otaTestFolder.TestFactory;
       // Tests are checked first. Subfolders are only queried when the folder holds no tests.
       List testList = fact.NewList( "[force_refresh]");
       if (testList.Count > 0)
         return true;
 
-      Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.TestFolderFactory fact2 = (Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.TestFolderFactory)otaTestFolder.TestFolderFactory;
+      Mercury.TD.Client.Ota.QC9.TestFolderFactory fact2 = (Mercury.TD.Client.Ota.QC9.TestFolderFactory)otaTestFolder.TestFolderFactory;
       List folderList = fact2.NewList("[force_refresh]");
       if (folderList.Count > 0)
       {
@@ -181,13 +180,13 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         "  uiActionName(" + uiActionName.LogParam() + ")");
 
       List<API.Interfaces.IApproverViewEntityItem> approverList = new List<IApproverViewEntityItem>();
-      Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.TestFolderFactory tf = otaTestFolder.TestFolderFactory;
+      Mercury.TD.Client.Ota.QC9.TestFolderFactory tf = otaTestFolder.TestFolderFactory;
       List l = null;
       try
       {
         // Any failure while building or running the filter is rethrown as AlmFilterException
         // carrying only the message.
-        Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.TDFilter filter = GetTDFilter(FieldValues);
+        Mercury.TD.Client.Ota.QC9.TDFilter filter = GetTDFilter(FieldValues);
         l = filter.NewList();
       }
       catch (Exception filterException)
@@ -214,7 +213,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         // OTA lists are 1-based, so the counter is incremented before indexing. Offset 10 reads
         // l[11] first.
         folderTotalCnt++;
-        Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.Test t = l[folderTotalCnt];
+        Mercury.TD.Client.Ota.QC9.Test t = l[folderTotalCnt];
         if (approverType.Length > 0)
         {
           string fieldVal = _almHelper.GetFieldStringRepresentation(t[approvalPendingFieldName]);
@@ -256,8 +255,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
       // This counts every row the filter returns and does not apply the approver match
       // GetApproverList applies, so it can exceed the rows that list yields.
-      Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.TDFilter filter = GetTDFilter(FieldValues);
-      Telsatra.AgiliProve.ALM.Data.COM.Mercury.TD.Client.Ota.QC9.List l = filter.NewList();
+      Mercury.TD.Client.Ota.QC9.TDFilter filter = GetTDFilter(FieldValues);
+      Mercury.TD.Client.Ota.QC9.List l = filter.NewList();
       return l.Count;
 
     }

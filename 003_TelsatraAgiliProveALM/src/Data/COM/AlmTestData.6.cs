@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using log4net;
-using Mercury.TD.Client.Ota.Infra;
 using Telsatra.Analyzer.Log;
 
 using Mercury.TD.Client.Ota.QC9;

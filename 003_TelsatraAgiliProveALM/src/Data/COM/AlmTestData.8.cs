@@ -1,18 +1,11 @@
 using System;
 using System.Data;
-using Telsatra.AgiliProve.ALM.API.DataInterface;
-using Telsatra.Core.Reporting.Utility;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.AgiliProve.ALM.Object.Definition;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using log4net;
-using Telsatra.AgiliProve.ALM.Data.COM.Connectors;
-using Telsatra.AgiliProve.ALM.API.Utility;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using System.Linq.Expressions;
-using Telsatra.AgiliProve.ALM.API.DataInterface.Utilities;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.ALM.API.DataInterface.SystemEntities;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Telsatra.AgiliProve.ALM.API.Entities.Ruleset.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.Analyzer.Log;
 using log4net;

@@ -1,14 +1,9 @@
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Infra.OTA;
 using Telsatra.AgiliProve.Core.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Models;
-using Telsatra.AgiliProve.Core.Ota.Interfaces;
-using Telsatra.Logging;
-using Telsatra.Logging.Support;
-using Mercury.TD.Client.Ota.Core;
 using Mercury.TD.Client.Ota.QC9;
 using System;
 using System.Collections.Generic;

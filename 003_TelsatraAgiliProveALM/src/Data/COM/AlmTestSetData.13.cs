@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.AgiliProve.ALM.API.Exceptions.Almhelper;
 using Telsatra.AgiliProve.ALM.API.Helper;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;

@@ -1,7 +1,6 @@
 using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.COM.Interfaces;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
 using Telsatra.Analyzer.Log;
 using Mercury.TD.Client.Ota.QC9;

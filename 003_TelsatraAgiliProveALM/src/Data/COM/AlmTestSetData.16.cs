@@ -1,8 +1,5 @@
 using System;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
-using Telsatra.AgiliProve.ALM.API.Helpers;
-using Telsatra.AgiliProve.ALM.API.Messages;
-using Telsatra.AgiliProve.ALM.Data.Helpers;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.Analyzer.Log;
 using log4net;

@@ -95,19 +95,19 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 if (returnValue)
                 {
                     // Messages queued for post-processing turn a plain success into
-                    // SUCCESS_WITH_MESSAGES and are passed back as JSON in AddlInfo.
+                    // CompletePostProcessing and are passed back as JSON in AddlInfo.
                     if (RulesetContext.GetPostProcessingMessageCount() > 0)
                     {
-                        actionResponse.Status = UIActionResponseType.SUCCESS_WITH_MESSAGES;
+                        actionResponse.Status = UIActionResponseType.CompletePostProcessing;
                         actionResponse.AddlInfo = Newtonsoft.Json.JsonConvert.SerializeObject(RulesetContext.GetPostProcessingMessages());
                     } else
                     {
-                        actionResponse.Status = UIActionResponseType.SUCCESS;
+                        actionResponse.Status = UIActionResponseType.Complete;
                     }
                     actionResponse.Name = UIActionName;
                 } else
                 {
-                    actionResponse.Status = UIActionResponseType.FAILURE;
+                    actionResponse.Status = UIActionResponseType.FailedSilent;
                     actionResponse.Name = UIActionName;
                     // ExecuteAction returned false without throwing, so no detail is available
                     // beyond this fixed message.
@@ -124,7 +124,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             }
             catch (Exception ex)
             {
-                actionResponse.Status = UIActionResponseType.ERROR;
+                actionResponse.Status = UIActionResponseType.UnhandledException;
                 actionResponse.Name = UIActionName;
                 actionResponse.ErrorMessage = "Problem running action <" + UIActionName + ">";
                 actionResponse.ErrorDetails = ex.GetType().Name + " :: " + ex.Message;

@@ -4,11 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.ImportExport;
 using Telsatra.Analyzer.Log;
 using log4net;
-using AgiliProve.Core.API;
-using OtaGeneric;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {

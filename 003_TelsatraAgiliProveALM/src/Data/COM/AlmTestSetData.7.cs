@@ -4,10 +4,10 @@ using System.Linq;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Mercury.TD.Client.Ota.QC9;
+using Link = Mercury.TD.Client.Ota.QC9.Link;
 using log4net;
 using Newtonsoft.Json;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.ALM.API.Enums;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
@@ -143,15 +143,15 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             {
                 case "TestSet":
                     tableName = "CYCLE";
-                    fieldList = RulesetContext.GetVariable("TESTSET_SORTED_FIELDS", RulesetVarType.System);
+                    fieldList = RulesetContext.GetVariable("TESTSET_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 case "TSTest":
                     tableName = "TESTCYCL";
-                    fieldList = RulesetContext.GetVariable("TESTSET_TEST_SORTED_FIELDS", RulesetVarType.System);
+                    fieldList = RulesetContext.GetVariable("TESTSET_TEST_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 case "TestLabFolder":
                     tableName = "CYCL_FOLD";
-                    fieldList = RulesetContext.GetVariable("TESTSET_FOLD_SORTED_FIELDS", RulesetVarType.System);
+                    fieldList = RulesetContext.GetVariable("TESTSET_FOLD_SORTED_FIELDS", RulesetVarType.Global);
                     break;
                 default:
                     // Any other entity type is rejected before the schema is read.

@@ -6,16 +6,11 @@ using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Helper;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.Data.Interfaces;
-using Telsatra.Logging.Support;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.Analyzer.Log;
 using log4net;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
-using Telsatra.AgiliProve.CommonAPI.Models;
-using Telsatra.AgiliProve.CommonAPI.Interfaces;
 
-using Telsatra.AgiliProve.ALM.Common.COM.API;
-using Telsatra.AgiliProve.ALM.API.Interfaces.COM;
 
 using Mercury.TD.Client.Ota.QC9;
 using global::System.Runtime.InteropServices;
@@ -24,7 +19,7 @@ using Telsatra.AgiliProve.ALM.Data.COM;
 
 namespace Telsatra.AgiliProve.ALM.Data.COM
 {
-    public partial class AlmTestSetData : Telsatra.AgiliProve.ALM.Data.Interfaces.IAlmTestSetData, ISystemEntitySupportLockable
+    public partial class AlmTestSetData : Telsatra.AgiliProve.ALM.Data.IAlmTestSetData, ISystemEntitySupportLockable
     {
         #region [ Methods ]
 

@@ -4,25 +4,16 @@ using System.Linq;
 
 using Microsoft.Win32.SafeHandles;
 
-using Mercury.TD.Client.Ota.Infrastructure;
-using Mercury.TD.Client.Ota.Qc.Client;
 using Mercury.TD.Client.Ota.QC9;
 
 using Telsatra.Analyzer.Log;
 
-using Telsatra.AgiliProve.Core.API.Logging;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.API.Interfaces.Logging;
-using Telsatra.AgiliProve.Core.API.Constants;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Factories;
 using Telsatra.AgiliProve.Core.API.Factories;
 
-using Telsatra.AgiliProve.ALM.API.Logging;
-using Telsatra.AgiliProve.ALM.API.Constants;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Data;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Models;
@@ -93,7 +84,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		
 		public TestLabFolder GetOtaTestSetFolder()
 		{
-			Log.Trace( "GetOtaTestSetFolder::" );
+			_logger.Trace( "GetOtaTestSetFolder::" );
 			return this.otaTestLabFolder;
 		}
 
@@ -107,7 +98,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		//***********************************************************************************************
 		public TestSet GetOtaTestSet()
 		{
-			Log.Trace( "GetOtaTestSet::" );
+			_logger.Trace( "GetOtaTestSet::" );
 
 			return this.otaTestSet;
 		}
@@ -119,7 +110,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		//***********************************************************
 		public bool IsTestSetSelected()
 		{
-			Log.Trace( "IsTestSetSelected::" );
+			_logger.Trace( "IsTestSetSelected::" );
 			// A test set counts as selected only while an OTA item is held; a new test set that
 			// has not been created yet reports false.
 			return ( this.otaTestSet == null ? false : true );
@@ -135,7 +126,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		//***********************************************************
 		public TSTest GetOtaTSTest()
 		{
-			Log.Trace( "GetOtaTSTest::" );
+			_logger.Trace( "GetOtaTSTest::" );
 			return this.otaTSTest;
 		}
 
@@ -159,7 +150,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		//************************************************************************************************* 			
 		public AlmTestSetData(AlmHelperCOM almHelper)
 		{
-			Log.Trace( "<constructor>AlmTestSetData::almHelper(" + Log.LogParam(almHelper) + ")" );
+			_logger.Trace( "<constructor>AlmTestSetData::almHelper(" + _logger.LogParam(almHelper) + ")" );
 			this._almHelper = almHelper;
 
 			// Each factory builds the concrete model type behind its interface, so callers receive
@@ -178,7 +169,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		//***********************************************************************************   	
 		public bool AlmEntityExists(string id)
 		{
-			Log.Trace( "AlmEntityExists::id(" + Log.LogParam(id) + ")" );
+			_logger.Trace( "AlmEntityExists::id(" + _logger.LogParam(id) + ")" );
 			TestSetFactory testSetFactory = (TestSetFactory)this._almHelper.otaTDConn.TestSetFactory;
 			// The ID must parse as a long; a null, empty or non-numeric ID throws here, outside
 			// the try, instead of returning false.
@@ -206,7 +197,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		//******************************************************************************************************
 		public void AlmSetup(string testSetId, bool doRefresh = false)
 		{
-			Log.Trace( "AlmSetup::testSetId(" + Log.LogParam(testSetId) + ")  doRefresh(" + Log.LogParam(doRefresh) + ")" );
+			_logger.Trace( "AlmSetup::testSetId(" + _logger.LogParam(testSetId) + ")  doRefresh(" + _logger.LogParam(doRefresh) + ")" );
 
 			// A null or empty ID means a new test set is about to be created, so nothing is held
 			// and GetOtaTestSet returns null until one is.
@@ -240,7 +231,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 		//**********************************************************************************************************
 		public void AlmTestLabFolderSetup(string testLabFolderId, bool doRefresh = false)
 		{
-			Log.Trace( "AlmTestLabFolderSetup::testLabFolderId(" + Log.LogParam(testLabFolderId) + ")  doRefresh(" + Log.LogParam(doRefresh) + ")" );
+			_logger.Trace( "AlmTestLabFolderSetup::testLabFolderId(" + _logger.LogParam(testLabFolderId) + ")  doRefresh(" + _logger.LogParam(doRefresh) + ")" );
 
 			// Changing the folder always clears the held test set and test, and their new-item
 			// flags, so a later AlmSetup or test lookup cannot pair them with a folder they do not

@@ -7,14 +7,12 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.ALM.Data.Configuration;
 using Telsatra.AgiliProve.ALM.Data.Enums;
 using Telsatra.AgiliProve.ALM.Data.Interfaces;
 using Telsatra.AgiliProve.ALM.Data.Interfaces.SApiHelper;
 using Telsatra.AgiliProve.ALM.Data.Model;
 using Telsatra.AgiliProve.ALM.Data.Model.SApiHelper;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Extensions.Process;
 using log4net;
 using Mercury.TD.Client.Ota.QC9;
 

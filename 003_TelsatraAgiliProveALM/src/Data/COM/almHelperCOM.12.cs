@@ -4,14 +4,10 @@ using Mercury.TD.Client.Ota.QC9;
 using Microsoft.CSharp;
 using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Objects;
 using Telsatra.AgiliProve.ALM.Data.COM;
 using Telsatra.AgiliProve.ALM.Data.Properties;
 using Telsatra.Analyzer.Log;
 
-using Telsatra.Core;
-using Telsatra.Core.Interfaces;
-using Telsatra.Reporting;
 using otaEntities = Mercury.TD.Client.Ota.QC9;
 #pragma warning disable 1591
 
@@ -29,7 +25,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         /// of a defect link into lnk. Each check is tested independently, so if more than one
         /// matched, the later block's values would overwrite the earlier ones.
         /// </summary>
-        internal void FillInLinkInfoForDefect(Link otaLink, ILink lnk)
+        internal void FillInLinkInfoForDefect(Link otaLink, API.Interfaces.ILink lnk)
         {
             _logger.Trace("FillInLinkInfoForDefect::otaLink(" + Telsatra.Analyzer.Log.Log4NetExtensions.LogParam(otaLink) + ")  lnk(" + Telsatra.Analyzer.Log.Log4NetExtensions.LogParam(lnk) + ")");
             if (CheckReqBugLink(otaLink))

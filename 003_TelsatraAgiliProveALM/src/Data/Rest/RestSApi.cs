@@ -295,7 +295,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
 
             foreach (var o in obj.DbServerList.DbServers)
             {
-                Model.SApiHelper.AlmDBInfo almDBInfo = new Model.SApiHelper.AlmDBInfo(
+                Data.Model.SApiHelper.AlmDBInfo almDBInfo = new Data.Model.SApiHelper.AlmDBInfo(
                     o.Id,
                     o.Name,
                     (Enums.AlmDBType)o.Type,
@@ -337,7 +337,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             foreach (var tbl in obj.TablespaceList.Tablespaces)
             {
                 // Free space is passed on as text.
-                Model.SApiHelper.TablespaceInfo tableSpace = new Model.SApiHelper.TablespaceInfo(tbl.Name, tbl.IsTemp, tbl.FreeSpace.ToString());
+                Data.Model.SApiHelper.TablespaceInfo tableSpace = new Data.Model.SApiHelper.TablespaceInfo(tbl.Name, tbl.IsTemp, tbl.FreeSpace.ToString());
 
                 tablespaces.Add(tableSpace);
             }
@@ -393,7 +393,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             </SiteConnection>
             </SiteConnections>
          */
-        public async Task<List<Model.ALMConnInfo>> GetConnectionInfos()
+        public async Task<List<Data.Model.ALMConnInfo>> GetConnectionInfos()
         {
             _logger.Trace($"GetConnectionInfos::");
 
@@ -405,12 +405,12 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             SiteConnection_Response obj = JsonConvert.DeserializeObject<SiteConnection_Response>(sRet);
 
             // create the list
-            List<Model.ALMConnInfo> almConnInfos = new List<Model.ALMConnInfo>();
+            List<Data.Model.ALMConnInfo> almConnInfos = new List<Data.Model.ALMConnInfo>();
 
             foreach (var o in obj.SiteConnectionList.SiteConnections)
             {
                 // The session id is turned into a string for the model.
-                almConnInfos.Add(new Model.ALMConnInfo() { Domain = o.Domain, Project = o.Project, UserName = o.Username, ProjectSessionId = o.ProjectSessionId.ToString(), ClientType = o.ClientType, HostName = o.Host, LastAction = o.LastAction });
+                almConnInfos.Add(new Data.Model.ALMConnInfo() { Domain = o.Domain, Project = o.Project, UserName = o.Username, ProjectSessionId = o.ProjectSessionId.ToString(), ClientType = o.ClientType, HostName = o.Host, LastAction = o.LastAction });
             }
 
             return almConnInfos;
@@ -453,7 +453,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             foreach (var o in obj.ProjectList.Projects)
             {
                 // Each project is tagged "Template" or "Project" from its IsTemplate flag.
-                Model.SApiHelper.DomainProject dp = new Model.SApiHelper.DomainProject() { Domain = o.DomainName, Project = o.Name, Type=o.IsTemplate?"Template":"Project" };
+                Data.Model.SApiHelper.DomainProject dp = new Data.Model.SApiHelper.DomainProject() { Domain = o.DomainName, Project = o.Name, Type=o.IsTemplate?"Template":"Project" };
                 domainProjects.Add(dp);
             }
 
@@ -505,7 +505,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 {
                     // Targets of the links are returned with the type fixed to "Standard",
                     // whatever link type the server reports.
-                    Model.SApiHelper.DomainProject dp = new Model.SApiHelper.DomainProject() { Domain = o.TargetDomain, Project = o.TargetProject, Type = "Standard" };
+                    Data.Model.SApiHelper.DomainProject dp = new Data.Model.SApiHelper.DomainProject() { Domain = o.TargetDomain, Project = o.TargetProject, Type = "Standard" };
                     domainProjects.Add(dp);
                 }
             }
@@ -1403,7 +1403,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
 
 
 
-        internal async Task<List<Model.AlmUserInfo>> GetAllUsers()
+        internal async Task<List<Data.Model.AlmUserInfo>> GetAllUsers()
         {
             _logger.Trace($"GetAllUsers::");
 
@@ -1415,12 +1415,12 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
 
 
             // create the list
-            List<Model.AlmUserInfo> users = new List<Model.AlmUserInfo>();
+            List<Data.Model.AlmUserInfo> users = new List<Data.Model.AlmUserInfo>();
 
             foreach (var o in obj.UserList.Users)
             {
                 // The user's Name becomes UserId in the model.
-                users.Add(new Model.AlmUserInfo() { UserId = o.Name, Email = o.Email, UserFullName = o.FullName });
+                users.Add(new Data.Model.AlmUserInfo() { UserId = o.Name, Email = o.Email, UserFullName = o.FullName });
             }
 
 
@@ -1493,7 +1493,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             // throws a NullReferenceException.
             ProjectLink projLink = obj.ProjectLinkList.ProjectLinks.FirstOrDefault();
 
-            Model.SApiHelper.DomainProject dp = new Model.SApiHelper.DomainProject() { Domain = projLink.SourceDomain, Project = projLink.SourceProject, Type = "Standard" };
+            Data.Model.SApiHelper.DomainProject dp = new Data.Model.SApiHelper.DomainProject() { Domain = projLink.SourceDomain, Project = projLink.SourceProject, Type = "Standard" };
 
             return dp;
         }

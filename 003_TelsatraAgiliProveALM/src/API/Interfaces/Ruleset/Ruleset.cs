@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.Core.API.Interfaces;
-using Telsatra.AgiliProve.Core.API.Interfaces.EventSupport;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 
 namespace Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset

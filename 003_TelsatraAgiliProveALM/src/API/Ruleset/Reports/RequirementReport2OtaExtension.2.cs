@@ -58,8 +58,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 IParagraph headerPara = wordReport.AddHeaderParagraph();
                 // Tab stops at 3.25 and 6.5 inches put the center part halfway across a 6.5 inch
                 // text width and the right part flush at its edge.
-                headerPara.AddTabStop(3.25f, enumTabStopValues.center);
-                headerPara.AddTabStop(6.5f, enumTabStopValues.right);
+                headerPara.AddTabStop(3.25f, enumTabStopValues.Center);
+                headerPara.AddTabStop(6.5f, enumTabStopValues.Right);
                 IRun run = headerPara.AddRun();
                 // The exact token "#PAGE_INFO#" is replaced by live page fields. Any other text
                 // goes through token parsing.
@@ -87,8 +87,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             foreach (CHeaderFooterLine footerItems in footerLines)
             {
                 IParagraph footerPara = wordReport.AddFooterParagraph();
-                footerPara.AddTabStop(3.25f, enumTabStopValues.center);
-                footerPara.AddTabStop(6.5f, enumTabStopValues.right);
+                footerPara.AddTabStop(3.25f, enumTabStopValues.Center);
+                footerPara.AddTabStop(6.5f, enumTabStopValues.Right);
                 IRun run = footerPara.AddRun();
                 if (footerItems._sLeft.Equals("#PAGE_INFO#"))
                     AddPageInfo(run);

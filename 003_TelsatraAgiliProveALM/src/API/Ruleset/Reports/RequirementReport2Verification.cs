@@ -49,20 +49,20 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             : base()
         {
             RegisterParam(PARAM_IncludeTestCoverageVariable, "IncludeTest", "Include Test Coverage Variable",
-                        ParamEditorType.TextBox,
-                        ParamBlankAction.BLANK_HINT);
+                        ParamEditorType.TEXTBOX,
+                        ParamBlankAction.WarnOnBlank);
             RegisterParam(PARAM_IncludeMostRecentRunVariable, "IncludeRun", "    Include Last Run Variable",
-                        ParamEditorType.TextBox,
-                        ParamBlankAction.BLANK_HINT);
+                        ParamEditorType.TEXTBOX,
+                        ParamBlankAction.WarnOnBlank);
             RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable",
-                        ParamEditorType.TextBox,
-                        ParamBlankAction.BLANK_HINT);
+                        ParamEditorType.TEXTBOX,
+                        ParamBlankAction.WarnOnBlank);
             RegisterParam(PARAM_ReportFormatVariable, "ReportFormat", "Report Format Variable",
-                        ParamEditorType.TextBox,
-                        ParamBlankAction.BLANK_HINT);
+                        ParamEditorType.TEXTBOX,
+                        ParamBlankAction.WarnOnBlank);
             RegisterParam(PARAM_UIInfo, "", "UI Info",
-                        ParamEditorType.MultiLineTextDisplay,
-                        ParamBlankAction.BLANK_HINT);
+                        ParamEditorType.DIALOG,
+                        ParamBlankAction.WarnOnBlank);
         }
 
             #endregion
@@ -95,39 +95,39 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     RulesetEntity.RulesetContext.SetVariable(
                         sIncludeTestCoverageVariable,
                         RulesetEntity.RulesetContext.GetVariable(sIncludeTestCoverageVariable, RulesetVarType.Local),
-                        RulesetVarType.ExtensionProtectedLocal);
+                        RulesetVarType.Global);
 
                     //IncludeRun
                     RulesetEntity.RulesetContext.SetVariable(
                         sIncludeMostRecentRunVariable,
                         RulesetEntity.RulesetContext.GetVariable(sIncludeMostRecentRunVariable, RulesetVarType.Local),
-                        RulesetVarType.ExtensionProtectedLocal);
+                        RulesetVarType.Global);
 
                     //IncludeDefects
                     RulesetEntity.RulesetContext.SetVariable(
                         sIncludeDefectsVariable,
                         RulesetEntity.RulesetContext.GetVariable(sIncludeDefectsVariable, RulesetVarType.Local),
-                        RulesetVarType.ExtensionProtectedLocal);
+                        RulesetVarType.Global);
 
                     //ReportFormat
                     RulesetEntity.RulesetContext.SetVariable(
                         sReportFormatVariable,
                         RulesetEntity.RulesetContext.GetVariable(sReportFormatVariable, RulesetVarType.Local),
-                        RulesetVarType.ExtensionProtectedLocal);
+                        RulesetVarType.Global);
                 }
                 else
                 {
                     //IncludeTest
-                    RulesetEntity.RulesetContext.SetVariable(sIncludeTestCoverageVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeTestCoverageVariable, RulesetVarType.ExtensionProtectedLocal), RulesetVarType.Local);
+                    RulesetEntity.RulesetContext.SetVariable(sIncludeTestCoverageVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeTestCoverageVariable, RulesetVarType.Global), RulesetVarType.Local);
 
                     //IncludeRun
-                    RulesetEntity.RulesetContext.SetVariable(sIncludeMostRecentRunVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeMostRecentRunVariable, RulesetVarType.ExtensionProtectedLocal), RulesetVarType.Local);
+                    RulesetEntity.RulesetContext.SetVariable(sIncludeMostRecentRunVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeMostRecentRunVariable, RulesetVarType.Global), RulesetVarType.Local);
 
                     //IncludeDefects
-                    RulesetEntity.RulesetContext.SetVariable(sIncludeDefectsVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeDefectsVariable, RulesetVarType.ExtensionProtectedLocal), RulesetVarType.Local);
+                    RulesetEntity.RulesetContext.SetVariable(sIncludeDefectsVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeDefectsVariable, RulesetVarType.Global), RulesetVarType.Local);
 
                     //ReportFormat
-                    String strTemp = RulesetEntity.RulesetContext.GetVariable(sReportFormatVariable, RulesetVarType.ExtensionProtectedLocal);
+                    String strTemp = RulesetEntity.RulesetContext.GetVariable(sReportFormatVariable, RulesetVarType.Global);
                     // When nothing has been remembered yet, the report format defaults to "pdf".
                     strTemp = String.IsNullOrEmpty(strTemp) ? "pdf" : strTemp;
                     RulesetEntity.RulesetContext.SetVariable(sReportFormatVariable, strTemp, RulesetVarType.Local);

@@ -69,14 +69,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             _lstAddlReqFields = new List<string>();
 
             RegisterParam(PARAM_HeadingData, "", "Heading Data"
-                        , ParamEditorType.MultiLineTextDisplay, ParamBlankAction.BLANK_HINT);
-            RegisterParam(PARAM_Watermark, (false).ToString(), "Do Watermark", ParamEditorType.CheckBox, ParamBlankAction.BLANK_HINT);
+                        , ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_Watermark, (false).ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.WarnOnBlank);
             RegisterParam(ITM_HeaderLines, "", "Header Lines",
-                        ParamEditorType.CustomEditor, ParamBlankAction.BLANK_HINT);
+                        ParamEditorType.DELEGATE, ParamBlankAction.WarnOnBlank);
             RegisterParam(ITM_FooterLines, "", "Footer Lines",
-                        ParamEditorType.CustomEditor, ParamBlankAction.BLANK_HINT);
+                        ParamEditorType.DELEGATE, ParamBlankAction.WarnOnBlank);
             RegisterParam(ITM_AddlReqFields, "", "Additional Requirement Fields",
-                                                ParamEditorType.CustomEditor, ParamBlankAction.BLANK_HINT);
+                                                ParamEditorType.DELEGATE, ParamBlankAction.WarnOnBlank);
         }
 
             #endregion

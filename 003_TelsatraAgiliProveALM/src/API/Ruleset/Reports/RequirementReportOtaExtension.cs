@@ -50,7 +50,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             }
             // Only OTA clients are accepted, since the report reads requirements and children
             // through the OTA connection.
-            if (((IALMAgiliProveSupport)this.almSystemEntitySupport.ALMSystemSupport).ClientType !=enumAlmClientType.OTA) 
+            if (((IALMAgiliProveSupport)this.almSystemEntitySupport.ALMSystemSupport).ClientType !=Data.Enums.ALMClientType.HPINTEGRATION) 
             {
                 throw new InvalidOperationException("TestPlanReport is current not supported for non Integration Client");
             }
@@ -184,8 +184,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 var oheaderParagraph = wordReport.AddHeaderParagraph();
                 // The tab stops at 3.25 and 6.5 inches give a centre and a right-aligned slot
                 // across a 6.5 inch text width, which matches the memo width.
-                oheaderParagraph.AddTabStop(3.25f, enumTabStopValues.CENTER);
-                oheaderParagraph.AddTabStop(6.5f, enumTabStopValues.RIGHT);
+                oheaderParagraph.AddTabStop(3.25f, enumTabStopValues.Center);
+                oheaderParagraph.AddTabStop(6.5f, enumTabStopValues.Right);
                 var run = oheaderParagraph.AddRun();
                 // A cell whose text is exactly #PAGE_INFO# becomes live "Page X of Y" fields. Any
                 // other text goes through token parsing.
@@ -203,8 +203,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             foreach (var footerLine in lstFooterLines)
             {
                 var oheaderParagraph = wordReport.AddFooterParagraph();
-                oheaderParagraph.AddTabStop(3.25f, enumTabStopValues.CENTER);
-                oheaderParagraph.AddTabStop(6.5f, enumTabStopValues.RIGHT);
+                oheaderParagraph.AddTabStop(3.25f, enumTabStopValues.Center);
+                oheaderParagraph.AddTabStop(6.5f, enumTabStopValues.Right);
                 var run = oheaderParagraph.AddRun();
                 if (footerLine._sLeft.Equals("#PAGE_INFO#")) AddPageInfo(run);
                 else run.AddText(_RulesetEntity.ParseTokens(footerLine._sLeft));

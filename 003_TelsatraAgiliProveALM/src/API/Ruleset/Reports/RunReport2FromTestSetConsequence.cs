@@ -48,14 +48,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports {
         }
 
         public RunReport2FromTestSetConsequence() {
-            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.REMOVE);
+            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             // Unlike the other parameters, a blank value here falls back to the "#LastRunOnly#"
             // variable reference instead of being removed.
-            RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#", "Last Run Only", ParamEditorType.VARIABLE, ParamBlankAction.DEFAULT_VALUE);
-            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
-            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
-            RegisterParam(PARAM_REPORT_CONFIG, "", "Report Config Param", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
-            RegisterParam(PARAM_REPORT_FORMAT, "", "Report Format", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
+            RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#", "Last Run Only", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_REPORT_CONFIG, "", "Report Config Param", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_REPORT_FORMAT, "", "Report Format", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString() {

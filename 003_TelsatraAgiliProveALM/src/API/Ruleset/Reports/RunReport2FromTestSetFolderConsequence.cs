@@ -57,19 +57,19 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports {
         }
 
         public RunReport2FromTestSetFolderConsequence() {
-            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.REMOVE);
+            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             // A blank value falls back to the "#LastRunOnly#" variable reference rather than being
             // removed like the other parameters.
-            RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#", "Last Run Only", ParamEditorType.VARIABLE, ParamBlankAction.DEFAULT_VALUE);
-            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
-            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
-            RegisterParam(PARAM_REPORT_CONFIG, "", "Report Config Param", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
-            RegisterParam(PARAM_REPORT_FORMAT, "", "Report Format", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
+            RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#", "Last Run Only", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_REPORT_CONFIG, "", "Report Config Param", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_REPORT_FORMAT, "", "Report Format", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
             // Registered last, so these three parameters follow the shared ones in the parameter
             // order.
-            RegisterParam(PARAM_SingleFileVariable, "SingleFile", "Single File", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
-            RegisterParam(PARAM_MaxFolderLength, "", "Max Folder Length", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
-            RegisterParam(PARAM_MaxFileLength, "", "Max File Length", ParamEditorType.VARIABLE, ParamBlankAction.REMOVE);
+            RegisterParam(PARAM_SingleFileVariable, "SingleFile", "Single File", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_MaxFolderLength, "", "Max Folder Length", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_MaxFileLength, "", "Max File Length", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString() {

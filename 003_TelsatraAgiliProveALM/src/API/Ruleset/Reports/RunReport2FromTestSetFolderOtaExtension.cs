@@ -66,7 +66,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         {
             if (parameters.Length != 1)
                 throw new ArgumentException("Incorrect number of parameters");
-            if (this.almSystemEntitySupport.ALMSystemSupport.ClientType != ClientType.Integration)
+            if (this.almSystemEntitySupport.ALMSystemSupport.ClientType != Data.Enums.ALMClientType.HPINTEGRATION)
                 throw new InvalidOperationException("RunReportFromTest is current not supported for non Integration Client");
             this._ReportConsequence = (RunReport2FromTestSetFolderConsequence)parameters[0];
             string rptFormat = this.almSystemEntitySupport.RulesetContext.ParseTokens(this._ReportConsequence.GetParamValue("reportFormat"));
@@ -340,13 +340,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     _rrh.DoRunInfoWSteps(wordReport, otaRun, otaTestSet, execTest, headingLevel + 1);
 
                     string requirementsVarName = this._ReportConsequence.GetParamValue("includeRequirementsVariable");
-                    if (this._RulesetEntity.RulesetContext.GetVariable(requirementsVarName, RulesetVarType.String).Equals("Y"))
+                    if (this._RulesetEntity.RulesetContext.GetVariable(requirementsVarName, RulesetVarType.Transaction).Equals("Y"))
                     {
                         _rrh.DoCoveredReqs(wordReport, execTest);
                     }
 
                     string linkedDefectsVarName = this._ReportConsequence.GetParamValue("includeDefectsVariable");
-                    if (this._RulesetEntity.RulesetContext.GetVariable(linkedDefectsVarName, RulesetVarType.String).Equals("Y"))
+                    if (this._RulesetEntity.RulesetContext.GetVariable(linkedDefectsVarName, RulesetVarType.Transaction).Equals("Y"))
                     {
                         _rrh.DoLinkedDefects(wordReport, otaRun);
                     }
@@ -375,13 +375,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                         _rrh.DoRunInfoWSteps(wordReport, otaRun, otaTestSet, execTest, headingLevel + 1);
 
                         string requirementsVarName = this._ReportConsequence.GetParamValue("includeRequirementsVariable");
-                        if (this._RulesetEntity.RulesetContext.GetVariable(requirementsVarName, RulesetVarType.String).Equals("Y"))
+                        if (this._RulesetEntity.RulesetContext.GetVariable(requirementsVarName, RulesetVarType.Transaction).Equals("Y"))
                         {
                             _rrh.DoCoveredReqs(wordReport, execTest);
                         }
 
                         string linkedDefectsVarName = this._ReportConsequence.GetParamValue("includeDefectsVariable");
-                        if (this._RulesetEntity.RulesetContext.GetVariable(linkedDefectsVarName, RulesetVarType.String).Equals("Y"))
+                        if (this._RulesetEntity.RulesetContext.GetVariable(linkedDefectsVarName, RulesetVarType.Transaction).Equals("Y"))
                         {
                             _rrh.DoLinkedDefects(wordReport, otaRun);
                         }

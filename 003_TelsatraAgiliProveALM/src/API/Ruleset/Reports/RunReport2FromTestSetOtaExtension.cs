@@ -59,9 +59,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             // any other type fails at the cast below.
             if (parameters.Length != 1) throw new ArgumentException("Incorrect number of parameters");
 
-            // Only the Integration client type is supported. Any other client throws before any
+            // Only the HPINTEGRATION client type is supported. Any other client throws before any
             // file is touched.
-            if (almSystemEntitySupport.ALMSystemSupport.ClientType != API.Enums.ALMClientType.Integration) throw new InvalidOperationException("RunReportFromTest is current not supported for non Integration Client");
+            if (almSystemEntitySupport.ALMSystemSupport.ClientType != Data.Enums.ALMClientType.HPINTEGRATION) throw new InvalidOperationException("RunReportFromTest is current not supported for non Integration Client");
 
             //Get consequence parameters and TestSet info
             _ReportConsequence = (RunReport2FromTestSetConsequence)parameters[0];
@@ -172,13 +172,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     var includeRequirementsVariable = _ReportConsequence.GetParamValue("includeRequirementsVariable");
                     // The include flags are read from ALM variables and compared to "Y",
                     // case-sensitive. Any other value leaves the section out.
-                    if (runRulesetEntity.RulesetContext.GetVariable(includeRequirementsVariable, RulesetVarType.ALM).Equals("Y"))
+                    if (runRulesetEntity.RulesetContext.GetVariable(includeRequirementsVariable, RulesetVarType.Transaction).Equals("Y"))
                     {
                         runReport2Helper.DoCoveredReqs(report, otaTest);
                     }
 
                     var includeDefectsVariable = _ReportConsequence.GetParamValue("includeDefectsVariable");
-                    if (runRulesetEntity.RulesetContext.GetVariable(includeDefectsVariable, RulesetVarType.ALM).Equals("Y"))
+                    if (runRulesetEntity.RulesetContext.GetVariable(includeDefectsVariable, RulesetVarType.Transaction).Equals("Y"))
                     {
                         runReport2Helper.DoLinkedDefects(report, otaRun);
                     }
@@ -198,13 +198,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                         runReport2Helper.DoRunInfoWSteps(report, otaRun, otaTestSet, otaRunTest, 2);
 
                         var includeRequirementsVariable = _ReportConsequence.GetParamValue("includeRequirementsVariable");
-                        if (runRulesetEntity.RulesetContext.GetVariable(includeRequirementsVariable, RulesetVarType.ALM).Equals("Y"))
+                        if (runRulesetEntity.RulesetContext.GetVariable(includeRequirementsVariable, RulesetVarType.Transaction).Equals("Y"))
                         {
                             runReport2Helper.DoCoveredReqs(report, otaRunTest);
                         }
 
                         var includeDefectsVariable = _ReportConsequence.GetParamValue("includeDefectsVariable");
-                        if (runRulesetEntity.RulesetContext.GetVariable(includeDefectsVariable, RulesetVarType.ALM).Equals("Y"))
+                        if (runRulesetEntity.RulesetContext.GetVariable(includeDefectsVariable, RulesetVarType.Transaction).Equals("Y"))
                         {
                             runReport2Helper.DoLinkedDefects(report, otaRun);
                         }

@@ -83,14 +83,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         public RunReport2FromTestSetVerification()
             : base()
         {
-            // All five variable names are required; ParamBlankAction.NotAllowed rejects a blank
+            // All five variable names are required; ParamBlankAction.ErrorOnBlank rejects a blank
             // name.
-            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_LastRunVariable, "LastRun", "Last Run Variable", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_ReportFormatVariable, "ReportFormat", "Report Format Variable", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_SingleFileVariable, "SingleFile", "Single File Variable", ParamEditorType.String, ParamBlankAction.NotAllowed);
-            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.Label, ParamBlankAction.NotAllowed);
+            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_LastRunVariable, "LastRun", "Last Run Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ReportFormatVariable, "ReportFormat", "Report Format Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_SingleFileVariable, "SingleFile", "Single File Variable", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.DIALOG, ParamBlankAction.ErrorOnBlank);
         }
 
         /// <summary>
@@ -115,32 +115,32 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             var singleFileVariable = GetParamValue(PARAM_SingleFileVariable);
 
             //Determine if UI response is necessary
-            if (RulesetEntity.RulesetContext.VariableExists(includeRequirementsVariable, RulesetVarType.ALM) &&
-                RulesetEntity.RulesetContext.VariableExists(includeDefectsVariable, RulesetVarType.ALM) &&
-                RulesetEntity.RulesetContext.VariableExists(reportFormatVariable, RulesetVarType.ALM))
+            if (RulesetEntity.RulesetContext.VariableExists(includeRequirementsVariable, RulesetVarType.Transaction) &&
+                RulesetEntity.RulesetContext.VariableExists(includeDefectsVariable, RulesetVarType.Transaction) &&
+                RulesetEntity.RulesetContext.VariableExists(reportFormatVariable, RulesetVarType.Transaction))
             {
                 //Changes the response variables to all be regular so we don't ask user twice
-                RulesetEntity.RulesetContext.SetVariable(includeRequirementsVariable, RulesetEntity.RulesetContext.GetVariable(includeRequirementsVariable, RulesetVarType.ALM), RulesetVarType.Internal);
+                RulesetEntity.RulesetContext.SetVariable(includeRequirementsVariable, RulesetEntity.RulesetContext.GetVariable(includeRequirementsVariable, RulesetVarType.Transaction), RulesetVarType.Global);
                 // Moving the answers to Internal means the check above fails on the next pass, so
                 // the user is asked again then.
-                RulesetEntity.RulesetContext.SetVariable(includeDefectsVariable, RulesetEntity.RulesetContext.GetVariable(includeDefectsVariable, RulesetVarType.ALM), RulesetVarType.Internal);
-                RulesetEntity.RulesetContext.SetVariable(lastRunVariable, RulesetEntity.RulesetContext.GetVariable(lastRunVariable, RulesetVarType.ALM), RulesetVarType.Internal);
-                RulesetEntity.RulesetContext.SetVariable(reportFormatVariable, RulesetEntity.RulesetContext.GetVariable(reportFormatVariable, RulesetVarType.ALM), RulesetVarType.Internal);
-                RulesetEntity.RulesetContext.SetVariable(singleFileVariable, RulesetEntity.RulesetContext.GetVariable(singleFileVariable, RulesetVarType.ALM), RulesetVarType.Internal);
+                RulesetEntity.RulesetContext.SetVariable(includeDefectsVariable, RulesetEntity.RulesetContext.GetVariable(includeDefectsVariable, RulesetVarType.Transaction), RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(lastRunVariable, RulesetEntity.RulesetContext.GetVariable(lastRunVariable, RulesetVarType.Transaction), RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(reportFormatVariable, RulesetEntity.RulesetContext.GetVariable(reportFormatVariable, RulesetVarType.Transaction), RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(singleFileVariable, RulesetEntity.RulesetContext.GetVariable(singleFileVariable, RulesetVarType.Transaction), RulesetVarType.Global);
 
                 return;
             }
 
             //Changes the response variables to all be ALM variables so we ask user
-            RulesetEntity.RulesetContext.SetVariable(includeRequirementsVariable, RulesetEntity.RulesetContext.GetVariable(includeRequirementsVariable, RulesetVarType.Internal), RulesetVarType.ALM);
-            RulesetEntity.RulesetContext.SetVariable(includeDefectsVariable, RulesetEntity.RulesetContext.GetVariable(includeDefectsVariable, RulesetVarType.Internal), RulesetVarType.ALM);
-            RulesetEntity.RulesetContext.SetVariable(lastRunVariable, RulesetEntity.RulesetContext.GetVariable(lastRunVariable, RulesetVarType.Internal), RulesetVarType.ALM);
-            RulesetEntity.RulesetContext.SetVariable(singleFileVariable, RulesetEntity.RulesetContext.GetVariable(singleFileVariable, RulesetVarType.Internal), RulesetVarType.ALM);
+            RulesetEntity.RulesetContext.SetVariable(includeRequirementsVariable, RulesetEntity.RulesetContext.GetVariable(includeRequirementsVariable, RulesetVarType.Global), RulesetVarType.Transaction);
+            RulesetEntity.RulesetContext.SetVariable(includeDefectsVariable, RulesetEntity.RulesetContext.GetVariable(includeDefectsVariable, RulesetVarType.Global), RulesetVarType.Transaction);
+            RulesetEntity.RulesetContext.SetVariable(lastRunVariable, RulesetEntity.RulesetContext.GetVariable(lastRunVariable, RulesetVarType.Global), RulesetVarType.Transaction);
+            RulesetEntity.RulesetContext.SetVariable(singleFileVariable, RulesetEntity.RulesetContext.GetVariable(singleFileVariable, RulesetVarType.Global), RulesetVarType.Transaction);
 
-            var reportFormat = RulesetEntity.RulesetContext.GetVariable(reportFormatVariable,RulesetVarType.Internal);
+            var reportFormat = RulesetEntity.RulesetContext.GetVariable(reportFormatVariable,RulesetVarType.Global);
             // Format defaults to "pdf" when no earlier answer exists, matching the fallback used
             // when the report is built.
-            RulesetEntity.RulesetContext.SetVariable(reportFormatVariable, string.IsNullOrEmpty(reportFormat) ? "pdf" : reportFormat, RulesetVarType.ALM);
+            RulesetEntity.RulesetContext.SetVariable(reportFormatVariable, string.IsNullOrEmpty(reportFormat) ? "pdf" : reportFormat, RulesetVarType.Transaction);
 
             // Throwing is how the prompt is raised. Verification stops here and continues once the
             // user answers.

@@ -32,7 +32,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         public RunReport2Helper(RunReport2Options rro, IReport report)
         {
             _RRO = rro;
-            Format_Heading = report.CreateFormatInfo("Calibri", 11, false, System.Drawing.Color.RoyalBlue, HighlightColorValues.wdWhite);
+            Format_Heading = report.CreateFormatInfo("Calibri", 11, false, System.Drawing.Color.RoyalBlue, HighlightColorValues.White);
 
             // The run schema list is expected at index 0 and the step schema list at index 1;
             // fewer than two lists throws here.
@@ -76,8 +76,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 IParagraph par = wordReport.AddHeaderParagraph();
                 // Both tab stops must be set before the run's AddTab calls, so the first tab lands
                 // on the center stop and the second on the right stop.
-                par.AddTabStop(3.25f, enumTabStopValues.wdList);    //center
-                par.AddTabStop(6.5f, enumTabStopValues.wdMoveRight); //right
+                par.AddTabStop(3.25f, enumTabStopValues.Center);    //center
+                par.AddTabStop(6.5f, enumTabStopValues.Right); //right
                 // All three parts share one run, separated by two tabs; an empty part still keeps
                 // its tab so later parts stay aligned.
                 IRun run = par.AddRun(null);
@@ -96,8 +96,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             foreach (CHeaderFooterLine cLine in listFooterLines)
             {
                 IParagraph par = wordReport.AddFooterParagraph();
-                par.AddTabStop(3.25f, enumTabStopValues.wdList);    //center
-                par.AddTabStop(6.5f, enumTabStopValues.wdMoveRight); //right
+                par.AddTabStop(3.25f, enumTabStopValues.Center);    //center
+                par.AddTabStop(6.5f, enumTabStopValues.Right); //right
                 IRun run = par.AddRun( null);
                 if (cLine._sLeft.Equals("#PAGE_INFO#")) AddPageInfo(run);
                 else run.AddText(_RRO.rulesetEntity.ParseTokens(cLine._sLeft), null);

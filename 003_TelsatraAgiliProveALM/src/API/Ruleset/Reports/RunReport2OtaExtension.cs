@@ -43,7 +43,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             // Only the integration client is accepted. Any other client type throws before any
             // file is touched.
-            if (((IALMAgiliProveSupport)almSystemEntitySupport.ALMSystemSupport).ClientType != IALMAgiliProveSupport.ALMClientType.NA_INTEGRATION)
+            if (((IALMAgiliProveSupport)almSystemEntitySupport.ALMSystemSupport).ClientType != Data.Enums.ALMClientType.HPINTEGRATION)
             {
                 throw new InvalidOperationException("TestPlanReport is current not supported for non Integration Client");
             }
@@ -142,13 +142,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             String includeReqs = _ReportConsequence.GetParamValue("includeRequirementsVariable");
             // Only the exact string "Y" turns the section on. "y" or "Yes" leave it out.
-            if (rulesetRun.RulesetContext.GetVariable(includeReqs, RulesetVarType.CONFIG).Equals("Y"))
+            if (rulesetRun.RulesetContext.GetVariable(includeReqs, RulesetVarType.Transaction).Equals("Y"))
             {
                 runReport2Helper.DoCoveredReqs(testReport, test);
             }
 
             String includeDefects = _ReportConsequence.GetParamValue("includeDefectsVariable");
-            if (rulesetRun.RulesetContext.GetVariable(includeDefects, RulesetVarType.CONFIG).Equals("Y"))
+            if (rulesetRun.RulesetContext.GetVariable(includeDefects, RulesetVarType.Transaction).Equals("Y"))
             {
                 runReport2Helper.DoLinkedDefects(testReport, run);
             }

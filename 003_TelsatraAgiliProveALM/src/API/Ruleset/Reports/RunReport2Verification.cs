@@ -53,18 +53,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
         /// <summary>
         /// Defaults name the variables IncludeRequirements, IncludeDefects and ReportFormat;
-        /// DoNotReplace leaves a blank edited value blank instead of restoring the default.
+        /// IgnoreBlank leaves a blank edited value blank instead of restoring the default.
         /// </summary>
         public RunReport2Verification() : base()
         {
             // IParametrizable and IConfigurable basic data elements - customers can edit the RS Definition for these Param/Config items
-            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.STRING, ParamBlankAction.DoNotReplace);
-            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.STRING, ParamBlankAction.DoNotReplace);
-            RegisterParam(PARAM_ReportFormatVariable, "ReportFormat", "Report Format Variable", ParamEditorType.STRING, ParamBlankAction.DoNotReplace);
+            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_ReportFormatVariable, "ReportFormat", "Report Format Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
             // The blank default means the UI element description comes entirely from the ruleset
             // definition.
-            RegisterParam(PARAM_UIInfo, "",     "UI Info", ParamEditorType.UI_Element, ParamBlankAction.DoNotReplace);
+            RegisterParam(PARAM_UIInfo, "",     "UI Info", ParamEditorType.DIALOG, ParamBlankAction.IgnoreBlank);
 
         }
 
@@ -74,7 +74,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         }
 
         /// <summary>
-        /// Two-pass step: the first call seeds ResponseInit values and throws to ask the user; the
+        /// Two-pass step: the first call seeds Transaction values and throws to ask the user; the
         /// call after the user answers copies the answers into User variables.
         /// </summary>
         public override void Verification()
@@ -85,28 +85,28 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             String sReportFormat            = GetParamValue(PARAM_ReportFormatVariable);
 
             // See if we have context variables for return values, 
-            if (RulesetEntity.RulesetContext.VariableExists(sIncludeRequirements, RulesetVarType.ResponseInit) &&
-                RulesetEntity.RulesetContext.VariableExists(sIncludeDefects, RulesetVarType.ResponseInit) &&
-                RulesetEntity.RulesetContext.VariableExists(sReportFormat, RulesetVarType.ResponseInit))
+            if (RulesetEntity.RulesetContext.VariableExists(sIncludeRequirements, RulesetVarType.Transaction) &&
+                RulesetEntity.RulesetContext.VariableExists(sIncludeDefects, RulesetVarType.Transaction) &&
+                RulesetEntity.RulesetContext.VariableExists(sReportFormat, RulesetVarType.Transaction))
             {
                 // We believe the user has responded - store values in user variables. Will verify return values later
-                RulesetEntity.RulesetContext.SetVariable(sIncludeRequirements, RulesetEntity.RulesetContext.GetVariable(sIncludeRequirements, RulesetVarType.ResponseInit), RulesetVarType.User);
-                // All three ResponseInit variables must exist; if any one is missing, the else
+                RulesetEntity.RulesetContext.SetVariable(sIncludeRequirements, RulesetEntity.RulesetContext.GetVariable(sIncludeRequirements, RulesetVarType.Transaction), RulesetVarType.Global);
+                // All three Transaction variables must exist; if any one is missing, the else
                 // branch reseeds all three and asks again.
-                RulesetEntity.RulesetContext.SetVariable(sIncludeDefects, RulesetEntity.RulesetContext.GetVariable(sIncludeDefects, RulesetVarType.ResponseInit), RulesetVarType.User);
-                RulesetEntity.RulesetContext.SetVariable(sReportFormat, RulesetEntity.RulesetContext.GetVariable(sReportFormat, RulesetVarType.ResponseInit), RulesetVarType.User);
+                RulesetEntity.RulesetContext.SetVariable(sIncludeDefects, RulesetEntity.RulesetContext.GetVariable(sIncludeDefects, RulesetVarType.Transaction), RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(sReportFormat, RulesetEntity.RulesetContext.GetVariable(sReportFormat, RulesetVarType.Transaction), RulesetVarType.Global);
             }
 
             else
             {
                 // Seeds the dialog with the current User values, so a second prompt shows the last
                 // answers.
-                RulesetEntity.RulesetContext.SetVariable(sIncludeRequirements, RulesetEntity.RulesetContext.GetVariable(sIncludeRequirements, RulesetVarType.User), RulesetVarType.ResponseInit);
-                RulesetEntity.RulesetContext.SetVariable(sIncludeDefects, RulesetEntity.RulesetContext.GetVariable(sIncludeDefects, RulesetVarType.User), RulesetVarType.ResponseInit);
+                RulesetEntity.RulesetContext.SetVariable(sIncludeRequirements, RulesetEntity.RulesetContext.GetVariable(sIncludeRequirements, RulesetVarType.Global), RulesetVarType.Transaction);
+                RulesetEntity.RulesetContext.SetVariable(sIncludeDefects, RulesetEntity.RulesetContext.GetVariable(sIncludeDefects, RulesetVarType.Global), RulesetVarType.Transaction);
                 // An empty or missing report format is shown as "pdf" in the dialog; the User
                 // variable itself is left unchanged until the user responds.
-                string currentReportFormat = RulesetEntity.RulesetContext.GetVariable(sReportFormat, RulesetVarType.User);
-                RulesetEntity.RulesetContext.SetVariable(sReportFormat, string.IsNullOrEmpty(currentReportFormat) ? "pdf" : currentReportFormat, RulesetVarType.ResponseInit);
+                string currentReportFormat = RulesetEntity.RulesetContext.GetVariable(sReportFormat, RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(sReportFormat, string.IsNullOrEmpty(currentReportFormat) ? "pdf" : currentReportFormat, RulesetVarType.Transaction);
 
                 // Read only on this branch because only the prompt needs it.
                 String sUIInfo  = GetParamValue(PARAM_UIInfo);

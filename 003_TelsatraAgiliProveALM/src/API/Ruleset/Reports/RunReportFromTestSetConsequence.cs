@@ -80,17 +80,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             _lstAddlStepFields = new List<String>();
 
             // IParametrizable and IConfigurable basic data elements - customers can edit the RS Definition for these Param/Config items
-            RegisterParam(PARAM_Watermark, false.ToString(),        "Do Watermark", ParamEditorType.BOOLEAN, ParamBlankAction.DoNotReplace);
-            RegisterParam(PARAM_PDF, false.ToString(),              "As PDF File", ParamEditorType.BOOLEAN, ParamBlankAction.DoNotReplace);
+            RegisterParam(PARAM_Watermark, false.ToString(),        "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            RegisterParam(PARAM_PDF, false.ToString(),              "As PDF File", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             // Unlike the other parameters, Replace restores "#LastRunOnly#" when the value is left
             // blank, so the value is never empty.
-            RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#",       "Last Run Only", ParamEditorType.STRING, ParamBlankAction.Replace);
+            RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#",       "Last Run Only", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
             // Edited through delegateFunction and stored through DoSaveAddlXML.
-            RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.CUSTOM_DELEGATE, ParamBlankAction.DoNotReplace);
-            RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.CUSTOM_DELEGATE, ParamBlankAction.DoNotReplace);
-            RegisterParam(ITM_AddlRunFields, "", "Additional Run Fields", ParamEditorType.CUSTOM_DELEGATE, ParamBlankAction.DoNotReplace);
-            RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.CUSTOM_DELEGATE, ParamBlankAction.DoNotReplace);
+            RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
+            RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
+            RegisterParam(ITM_AddlRunFields, "", "Additional Run Fields", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
+            RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()
@@ -190,7 +190,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         }
 
         /// <summary>
-        /// Return data for CUSTOM_DELEGATE UI elements.  
+        /// Return data for DELEGATE UI elements.  
         /// Printed next to the button on initial UI - white space present if nothing special with 'sName'
         /// </summary>
         public override string populateControlValueDelegate(string sName, System.Windows.Forms.Control ctrl)

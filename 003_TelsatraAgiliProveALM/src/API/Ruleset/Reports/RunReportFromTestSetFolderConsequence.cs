@@ -66,17 +66,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports {
             this._lstAddlRunFields = new List<string>();
             this._lstAddlStepFields = new List<string>();
 
-            base.RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.Check, ParamBlankAction.Allowed);
-            base.RegisterParam(PARAM_PDF, false.ToString(), "As PDF File", ParamEditorType.Check, ParamBlankAction.Allowed);
+            base.RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_PDF, false.ToString(), "As PDF File", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             // The choice is stored as a token, "#LastRunOnly#" or "#AllRuns#", not as a boolean.
-            base.RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#", "Last Run Only", ParamEditorType.Combo, ParamBlankAction.PreventedWarning, "#LastRunOnly#","#AllRuns#");
+            base.RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#", "Last Run Only", ParamEditorType.COMBOBOX, ParamBlankAction.WarnOnBlank, "#LastRunOnly#","#AllRuns#");
 
             // These four entries hold no value of their own; their content lives in the lists
             // below and is saved through DoSaveAddlXML.
-            base.RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.DelegateEditor, ParamBlankAction.Allowed);
-            base.RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.DelegateEditor, ParamBlankAction.Allowed);
-            base.RegisterParam(ITM_AddlRunFields, "", "Additional Run Fields", ParamEditorType.DelegateEditor, ParamBlankAction.Allowed);
-            base.RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.DelegateEditor, ParamBlankAction.Allowed);
+            base.RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(ITM_AddlRunFields, "", "Additional Run Fields", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString() {

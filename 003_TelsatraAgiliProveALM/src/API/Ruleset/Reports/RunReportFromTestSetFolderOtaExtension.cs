@@ -75,7 +75,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             }
 
             // Only the Integration Client mode is supported for this report.
-            if (almSystemEntitySupport.ALMSystemSupport.ClientType != ALMIntegrationMode.IntegrationClient)
+            if (almSystemEntitySupport.ALMSystemSupport.ClientType != Data.Enums.ALMClientType.HPINTEGRATION)
             {
                 throw new InvalidOperationException("RunReportFromTest is current not supported for non Integration Client");
             }

@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             }
 
             // throw on not integration client
-            if (this.almSystemEntitySupport.ALMSystemSupport.ClientType != ClientType.Integration)
+            if (this.almSystemEntitySupport.ALMSystemSupport.ClientType != Data.Enums.ALMClientType.HPINTEGRATION)
             {
                 throw new InvalidOperationException("RunReportFromTest is current not supported for non Integration Client");
             }

@@ -21,7 +21,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 		public RunReportHelper(RunReportOptions rro, IReport report)
 		{
 			_RRO = rro;
-			Format_Heading = report.CreateFormatInfo("Calibri", 16, false, System.Drawing.Color.RoyalBlue, Telsatra.CoreReporting.Interfaces.HighlightColorValues.bmNONE);
+			Format_Heading = report.CreateFormatInfo("Calibri", 16, false, System.Drawing.Color.RoyalBlue, Telsatra.CoreReporting.Interfaces.HighlightColorValues.None);
 			// Index 0 holds the run schema and index 1 holds the step schema. Additional field
 			// lookups depend on this order.
 			List<List<IALMSchemaField>> sortedLists = _RRO.almRunSystemEntitySupport.GetRunSchemas();
@@ -43,8 +43,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 				// The 6.5 inch right stop marks the text width and the center stop sits at half of
 				// it, 3.25. The two AddTab calls move the run through the left, center and right
 				// slots.
-				paragraph.AddTabStop(3.25F, enumTabStopValues.tsCenter);
-				paragraph.AddTabStop(6.5F, enumTabStopValues.tsRight);
+				paragraph.AddTabStop(3.25F, enumTabStopValues.Center);
+				paragraph.AddTabStop(6.5F, enumTabStopValues.Right);
 				IRun run = paragraph.AddRun();
 				// Only an exact, case-sensitive match of the whole slot gets page numbering; any
 				// other text goes through token parsing. Each slot must be non-null.
@@ -79,8 +79,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 			foreach (CHeaderFooterLine ftrLine in ftrLines)
 			{
 				IParagraph paragraph = wordReport.AddFooterParagraph();
-				paragraph.AddTabStop(3.25F, enumTabStopValues.tsCenter);
-				paragraph.AddTabStop(6.5F, enumTabStopValues.tsRight);
+				paragraph.AddTabStop(3.25F, enumTabStopValues.Center);
+				paragraph.AddTabStop(6.5F, enumTabStopValues.Right);
 				IRun run = paragraph.AddRun();
 				if (ftrLine._sLeft.Equals("#PAGE_INFO#"))
 				{

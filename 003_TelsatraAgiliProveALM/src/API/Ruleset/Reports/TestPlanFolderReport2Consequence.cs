@@ -44,15 +44,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             // Each parameter is registered with its key, a default value, a label and an editor
             // type. Most of the defaults are variable names that are resolved when the rule runs.
-            RegisterParam(PARAM_Watermark, "False", "Do Watermark", ParamEditorType.CHECK_BOX);
-            RegisterParam(PARAM_IncludeMostRecentRunVariable, "IncludeRun", "Include Most Recent Run Variable", ParamEditorType.VARIABLE);
-            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Covered Requirements Variable", ParamEditorType.VARIABLE);
-            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.VARIABLE);
-            RegisterParam(PARAM_REPORT_CONFIG, "", "Report Config Param", ParamEditorType.VARIABLE);
-            RegisterParam(PARAM_SingleFileVariable, "SingleFile", "Single File", ParamEditorType.VARIABLE);
-            RegisterParam(PARAM_MaxFolderLength, "", "Max Folder Length", ParamEditorType.VARIABLE);
-            RegisterParam(PARAM_MaxFileLength, "", "Max File Length", ParamEditorType.VARIABLE);
-            RegisterParam(PARAM_REPORT_FORMAT, "", "Report Format", ParamEditorType.VARIABLE);
+            RegisterParam(PARAM_Watermark, "False", "Do Watermark", ParamEditorType.CHECKBOX);
+            RegisterParam(PARAM_IncludeMostRecentRunVariable, "IncludeRun", "Include Most Recent Run Variable", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Covered Requirements Variable", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_REPORT_CONFIG, "", "Report Config Param", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_SingleFileVariable, "SingleFile", "Single File", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_MaxFolderLength, "", "Max Folder Length", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_MaxFileLength, "", "Max File Length", ParamEditorType.TEXTBOX);
+            RegisterParam(PARAM_REPORT_FORMAT, "", "Report Format", ParamEditorType.TEXTBOX);
         }
 
         public override string ToString()

@@ -55,7 +55,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             // Only the integration client is supported. Other client types are rejected before any
             // file or folder is touched.
-            if (almSystemEntitySupport.ALMSystemSupport.ClientType != Telsatra.AgiliProve.ALM.Data.ALMClientType.IntegrationClient)
+            if (almSystemEntitySupport.ALMSystemSupport.ClientType != Telsatra.AgiliProve.ALM.Data.Enums.ALMClientType.HPINTEGRATION)
             {
                 throw new InvalidOperationException("TestPlanReport is current not supported for non Integration Client");
             }
@@ -235,21 +235,21 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     // See if the tester wants last test instance
                     string variable = _ReportConsequence.GetParamValue("includeMostRecentRunVariable");
                     // This comparison is exact and case-sensitive. Only "Y" enables the section.
-                    if (testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.DataReadWrite).Equals("Y"))
+                    if (testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.Global).Equals("Y"))
                     {
                         _trh.DoLastRun(_wordReport, otaTest);
                     }
 
                     // See if the tester wants Requirements
                     variable = _ReportConsequence.GetParamValue("includeRequirementsVariable");
-                    if (testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.DataReadWrite).Equals("Y"))
+                    if (testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.Global).Equals("Y"))
                     {
                         _trh.DoCoveredReqs(_wordReport, otaTest);
                     }
 
                     // See if the tester wants Defects 
                     variable = _ReportConsequence.GetParamValue("includeDefectsVariable");
-                    String defectsOptionStr = testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.DataReadWrite);
+                    String defectsOptionStr = testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.Global);
                     // This is an exact, case-sensitive match. "Direct Links" passes false and "All
                     // Links" passes true; any other value adds no defect section.
                     switch (defectsOptionStr)
@@ -305,21 +305,21 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
                     // See if the tester wants last test instance
                     string variable = _ReportConsequence.GetParamValue("includeMostRecentRunVariable");
-                    if (testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.DataReadWrite).Equals("Y"))
+                    if (testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.Global).Equals("Y"))
                     {
                         _trh.DoLastRun(_wordReport, otaTest);
                     }
 
                     // See if the tester wants Requirements
                     variable = _ReportConsequence.GetParamValue("includeRequirementsVariable");
-                    if (testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.DataReadWrite).Equals("Y"))
+                    if (testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.Global).Equals("Y"))
                     {
                         _trh.DoCoveredReqs(_wordReport, otaTest);
                     }
 
                     // See if the tester wants Defects 
                     variable = _ReportConsequence.GetParamValue("includeDefectsVariable");
-                    String defectsOptionStr = testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.DataReadWrite);
+                    String defectsOptionStr = testRulesetEntity.RulesetContext.GetVariable(variable, RulesetVarType.Global);
                     switch (defectsOptionStr)
                     {
                         case "Direct Links":

@@ -79,18 +79,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             _lstAddlStepFields = new List<string>();
 
 
-            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.DoNotVerify);
+            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
 
             // No code shown here reads the pdf flag. The OTA extension always writes a .docx file.
-            RegisterParam(PARAM_PDF, false.ToString(), "As PDF File", ParamEditorType.CHECKBOX, ParamBlankAction.DoNotVerify);
+            RegisterParam(PARAM_PDF, false.ToString(), "As PDF File", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
 
-            // COMPLEX params keep an empty default. Their real values live in the lists and are
+            // DELEGATE params keep an empty default. Their real values live in the lists and are
             // stored through DoSaveAddlXML, not in the param value.
-            RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.COMPLEX, ParamBlankAction.DoNotVerify);
-            RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.COMPLEX, ParamBlankAction.DoNotVerify);
+            RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
+            RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
 
-            RegisterParam(ITM_AddlTestFields, "", "Additional Test Fields", ParamEditorType.COMPLEX, ParamBlankAction.DoNotVerify);
-            RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.COMPLEX, ParamBlankAction.DoNotVerify);
+            RegisterParam(ITM_AddlTestFields, "", "Additional Test Fields", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
+            RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.DELEGATE, ParamBlankAction.IgnoreBlank);
 
 
         }

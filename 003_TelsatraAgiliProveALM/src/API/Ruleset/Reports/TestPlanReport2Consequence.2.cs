@@ -72,12 +72,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports {
             _lstAddlTestFields = new List<string>();
             _lstAddlStepFields = new List<string>();
 
-            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.BOOLEAN, ParamBlankAction.NEED_INFO);
-            RegisterParam(PARAM_PDF, false.ToString(), "As PDF File", ParamEditorType.BOOLEAN, ParamBlankAction.NEED_INFO);
-            RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.BUTTON, ParamBlankAction.NEED_INFO);
-            RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.BUTTON, ParamBlankAction.NEED_INFO);
-            RegisterParam(ITM_AddlTestFields, "", "Additional Test Fields", ParamEditorType.BUTTON, ParamBlankAction.NEED_INFO);
-            RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.BUTTON, ParamBlankAction.NEED_INFO);
+            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_PDF, false.ToString(), "As PDF File", ParamEditorType.CHECKBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(ITM_HeaderLines, "", "Header Lines", ParamEditorType.DELEGATE, ParamBlankAction.WarnOnBlank);
+            RegisterParam(ITM_FooterLines, "", "Footer Lines", ParamEditorType.DELEGATE, ParamBlankAction.WarnOnBlank);
+            RegisterParam(ITM_AddlTestFields, "", "Additional Test Fields", ParamEditorType.DELEGATE, ParamBlankAction.WarnOnBlank);
+            RegisterParam(ITM_AddlStepFields, "", "Additional Step Fields", ParamEditorType.DELEGATE, ParamBlankAction.WarnOnBlank);
         }
 
         public override string ToString() {

@@ -50,20 +50,20 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
         public TestPlanReport2Consequence()
         {
-            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.DoNotVerify);
+            RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
 
             // These three params hold variable names, not flags. Their defaults are IncludeRun,
             // IncludeRequirements and IncludeDefects.
-            RegisterParam(PARAM_IncludeMostRecentRunVariable, "IncludeRun", "Include Most Recent Run Variable", ParamEditorType.TEXT, ParamBlankAction.DoNotVerify);
+            RegisterParam(PARAM_IncludeMostRecentRunVariable, "IncludeRun", "Include Most Recent Run Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
-            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Covered Requirements Variable", ParamEditorType.TEXT, ParamBlankAction.DoNotVerify);
+            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Covered Requirements Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
-            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.TEXT, ParamBlankAction.DoNotVerify);
+            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
             // Report config and format default to empty and are not checked when blank.
-            RegisterParam(PARAM_REPORT_CONFIG, "", "Report Config Param", ParamEditorType.TEXT, ParamBlankAction.DoNotVerify);
+            RegisterParam(PARAM_REPORT_CONFIG, "", "Report Config Param", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
-            RegisterParam(PARAM_REPORT_FORMAT, "", "Report Format", ParamEditorType.TEXT, ParamBlankAction.DoNotVerify);
+            RegisterParam(PARAM_REPORT_FORMAT, "", "Report Format", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString()

@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         {
             _TRO = tro;
 
-            Format_Heading = report.CreateFormatInfo("Calibri", 11, false, Color.RoyalBlue, HighlightColorValues.yellow);
+            Format_Heading = report.CreateFormatInfo("Calibri", 11, false, Color.RoyalBlue, HighlightColorValues.Yellow);
             // The test schema list must hold at least two entries: index 0 is the sorted test
             // schema and index 1 the design step schema.
             List<List<IALMSchemaField>> theSchemas = _TRO.almTestSystemEntitySupport.GetTestSchemas();
@@ -81,8 +81,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 IParagraph paragraph = wordReport.AddHeaderParagraph();
                 // The center and right tab stops at 3.25 and 6.5 line up with the two AddTab calls
                 // below, so the three parts land left, centered and right-aligned.
-                paragraph.AddTabStop(3.25f, enumTabStopValues.worddefs_wdAlignTabCenter);
-                paragraph.AddTabStop(6.5f, enumTabStopValues.worddefs_wdAlignTabRight);
+                paragraph.AddTabStop(3.25f, enumTabStopValues.Center);
+                paragraph.AddTabStop(6.5f, enumTabStopValues.Right);
 
                 // All three parts go into one run, so the order of text, tab, text, tab, text
                 // decides the placement.
@@ -114,8 +114,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             foreach (CHeaderFooterLine theLine in footerLines)
             {
                 IParagraph paragraph = wordReport.AddFooterParagraph();
-                paragraph.AddTabStop(3.25f, enumTabStopValues.worddefs_wdAlignTabCenter);
-                paragraph.AddTabStop(6.5f, enumTabStopValues.worddefs_wdAlignTabRight);
+                paragraph.AddTabStop(3.25f, enumTabStopValues.Center);
+                paragraph.AddTabStop(6.5f, enumTabStopValues.Right);
 
                 IRun autoRun = paragraph.AddRun(null);
                 if (theLine._sLeft.Equals("#PAGE_INFO#"))

@@ -160,14 +160,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             var stIncludeRun = _ReportConsequence.GetParamValue("includeMostRecentRunVariable");
             // The parameter names a global variable; only the exact value "Y" includes the
             // section, so "y" or "Yes" leave it out.
-            if (rulesetEntity.RulesetContext.GetVariable(stIncludeRun, dataType: RulesetVarType.Global).Equals("Y")) {
+            if (rulesetEntity.RulesetContext.GetVariable(stIncludeRun, varType: RulesetVarType.Global).Equals("Y")) {
                 // run requested
                 _trh.DoLastRun(pdfReport, passTest);
             }
 
             // exp: <!UserEnteredData_IncludeRequirements!>
             var stIncludeReq = _ReportConsequence.GetParamValue("includeRequirementsVariable");
-            if (rulesetEntity.RulesetContext.GetVariable(stIncludeReq, dataType: RulesetVarType.Global).Equals("Y"))
+            if (rulesetEntity.RulesetContext.GetVariable(stIncludeReq, varType: RulesetVarType.Global).Equals("Y"))
             {
                 // requirements requested
                 _trh.DoCoveredReqs(pdfReport, passTest);
@@ -176,7 +176,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             // exp: <!UserEnteredData_IncludeDefects!>
             var stIncludeDefects = _ReportConsequence.GetParamValue("includeDefectsVariable");
             // Values other than the two listed, including empty, add no defect section.
-            var sDefectLevel = rulesetEntity.RulesetContext.GetVariable(stIncludeDefects, dataType: RulesetVarType.Global);
+            var sDefectLevel = rulesetEntity.RulesetContext.GetVariable(stIncludeDefects, varType: RulesetVarType.Global);
             switch (sDefectLevel)
             {
                 case "Direct Links":

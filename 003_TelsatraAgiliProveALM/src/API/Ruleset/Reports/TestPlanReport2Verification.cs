@@ -46,14 +46,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
         public TestPlanReport2Verification() : base()
         {
-            RegisterParam(PARAM_IncludeMostRecentRunVariable, "IncludeRun", "Include Last Run Variable", ParamEditorType.STRING, ParamBlankAction.NEED_INFO);
-            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.STRING, ParamBlankAction.NEED_INFO);
-            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.STRING, ParamBlankAction.NEED_INFO);
-            RegisterParam(PARAM_ReportFormatVariable, "ReportFormat", "Report Format Variable", ParamEditorType.STRING, ParamBlankAction.NEED_INFO);
-            RegisterParam(PARAM_SingleFileVariable, "SingleFile", "Single File Variable", ParamEditorType.STRING, ParamBlankAction.NEED_INFO);
+            RegisterParam(PARAM_IncludeMostRecentRunVariable, "IncludeRun", "Include Last Run Variable", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_IncludeRequirementsVariable, "IncludeRequirements", "Include Requirements Variable", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_IncludeDefectsVariable, "IncludeDefects", "Include Defects Variable", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_ReportFormatVariable, "ReportFormat", "Report Format Variable", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            RegisterParam(PARAM_SingleFileVariable, "SingleFile", "Single File Variable", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
             // Hidden parameter carrying the description of the prompt shown when information is
             // missing.
-            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.HIDDEN, ParamBlankAction.NEED_INFO);
+            RegisterParam(PARAM_UIInfo, "", "UI Info", ParamEditorType.DIALOG, ParamBlankAction.WarnOnBlank);
         }
 
         public override string ToString()
@@ -76,32 +76,32 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             var st_SingleFile = GetParamValue(PARAM_SingleFileVariable);
             // The single file variable is not part of this check, so its absence alone does not
             // trigger the prompt.
-            if (RulesetEntity.RulesetContext.VariableExists(st_IncludeRun, dataType: RulesetVarType.Global) &&
-                RulesetEntity.RulesetContext.VariableExists(st_IncludeReq, dataType: RulesetVarType.Global) &&
-                RulesetEntity.RulesetContext.VariableExists(st_IncludeDef, dataType: RulesetVarType.Global) &&
-                RulesetEntity.RulesetContext.VariableExists(st_ReportFormat, dataType: RulesetVarType.Global)) {
+            if (RulesetEntity.RulesetContext.VariableExists(st_IncludeRun, varType: RulesetVarType.Global) &&
+                RulesetEntity.RulesetContext.VariableExists(st_IncludeReq, varType: RulesetVarType.Global) &&
+                RulesetEntity.RulesetContext.VariableExists(st_IncludeDef, varType: RulesetVarType.Global) &&
+                RulesetEntity.RulesetContext.VariableExists(st_ReportFormat, varType: RulesetVarType.Global)) {
 
                 // When all globals exist, they are copied into scenario scope so later steps read
                 // the user's answers.
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeRun, RulesetEntity.RulesetContext.GetVariable(st_IncludeRun, dataType: RulesetVarType.Global), dataType : RulesetVarType.Scenario);
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeReq, RulesetEntity.RulesetContext.GetVariable(st_IncludeReq, dataType: RulesetVarType.Global), dataType: RulesetVarType.Scenario);
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeDef, RulesetEntity.RulesetContext.GetVariable(st_IncludeDef, dataType: RulesetVarType.Global), dataType: RulesetVarType.Scenario);
-                RulesetEntity.RulesetContext.SetVariable(st_ReportFormat, RulesetEntity.RulesetContext.GetVariable(st_ReportFormat, dataType: RulesetVarType.Global), dataType: RulesetVarType.Scenario);
-                RulesetEntity.RulesetContext.SetVariable(st_SingleFile, RulesetEntity.RulesetContext.GetVariable(st_SingleFile, dataType: RulesetVarType.Global), dataType: RulesetVarType.Scenario);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeRun, RulesetEntity.RulesetContext.GetVariable(st_IncludeRun, varType: RulesetVarType.Global), varType : RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeReq, RulesetEntity.RulesetContext.GetVariable(st_IncludeReq, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeDef, RulesetEntity.RulesetContext.GetVariable(st_IncludeDef, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_ReportFormat, RulesetEntity.RulesetContext.GetVariable(st_ReportFormat, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_SingleFile, RulesetEntity.RulesetContext.GetVariable(st_SingleFile, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
 
             }
             else {
 
                 // Otherwise the scenario values are pushed to global scope to pre-fill the prompt,
                 // and the exception asks the UI for the missing info.
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeRun, RulesetEntity.RulesetContext.GetVariable(st_IncludeRun, dataType: RulesetVarType.Scenario), dataType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeReq, RulesetEntity.RulesetContext.GetVariable(st_IncludeReq, dataType: RulesetVarType.Scenario), dataType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeDef, RulesetEntity.RulesetContext.GetVariable(st_IncludeDef, dataType: RulesetVarType.Scenario), dataType: RulesetVarType.Global);
-                var reportFormat = RulesetEntity.RulesetContext.GetVariable(st_ReportFormat, dataType: RulesetVarType.Scenario);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeRun, RulesetEntity.RulesetContext.GetVariable(st_IncludeRun, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeReq, RulesetEntity.RulesetContext.GetVariable(st_IncludeReq, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeDef, RulesetEntity.RulesetContext.GetVariable(st_IncludeDef, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                var reportFormat = RulesetEntity.RulesetContext.GetVariable(st_ReportFormat, varType: RulesetVarType.Global);
                 // An empty format is seeded as "pdf", which matches the fallback in the OTA
                 // extension.
-                RulesetEntity.RulesetContext.SetVariable(st_ReportFormat, string.IsNullOrEmpty(reportFormat) ? "pdf" : reportFormat, dataType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_SingleFile, RulesetEntity.RulesetContext.GetVariable(st_SingleFile, dataType: RulesetVarType.Scenario), dataType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_ReportFormat, string.IsNullOrEmpty(reportFormat) ? "pdf" : reportFormat, varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_SingleFile, RulesetEntity.RulesetContext.GetVariable(st_SingleFile, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
 
                 throw UIActionResponseException.CreateNeedsInfoUI(GetParamValue(PARAM_UIInfo), "", "");
             }

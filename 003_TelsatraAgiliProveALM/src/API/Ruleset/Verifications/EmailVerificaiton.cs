@@ -45,11 +45,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         public EmailVerificaiton()
             : base()
         {
-            base.RegisterParam(PARAM_ToUsersSV, "EmailToUsers", "Email To Users Variable Name:", ParamEditorType.Text, ParamBlankAction.ShowMessage);
-            base.RegisterParam(PARAM_ccUsersSV, "EmailCcUsers", "Email CC Users Variable Name:", ParamEditorType.Text, ParamBlankAction.ShowMessage);
-            base.RegisterParam(PARAM_SubjectSV, "EmailSubject", "Email Subject Variable Name:", ParamEditorType.Text, ParamBlankAction.ShowMessage);
-            base.RegisterParam(PARAM_CommentsSV, "EmailComments", "Email Comments Variable Name:", ParamEditorType.Text, ParamBlankAction.ShowMessage);
-            base.RegisterParam(PARAM_AttachmentsSV, "EmailAttachments", "Email Attachments Variable Name:", ParamEditorType.Text, ParamBlankAction.ShowMessage);
+            base.RegisterParam(PARAM_ToUsersSV, "EmailToUsers", "Email To Users Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_ccUsersSV, "EmailCcUsers", "Email CC Users Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_SubjectSV, "EmailSubject", "Email Subject Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_CommentsSV, "EmailComments", "Email Comments Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_AttachmentsSV, "EmailAttachments", "Email Attachments Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
 
         }
 
@@ -62,12 +62,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         {
             // GetVariable is assumed to return a non-null string here, because Equals is called on
             // its result. A cached "True" stops the dialog from showing again.
-            if (RulesetEntity.RulesetContext.GetVariable("EmailInfoSelectionShown", RulesetVarType.Cache).Equals(Boolean.TrueString))
+            if (RulesetEntity.RulesetContext.GetVariable("EmailInfoSelectionShown", RulesetVarType.Local).Equals(Boolean.TrueString))
                 return;
 
             // The flag is set before the dialog is requested, so a cancelled or failed dialog
             // still will not repeat during the same cached run.
-            RulesetEntity.RulesetContext.SetVariable("EmailInfoSelectionShown", Boolean.TrueString, RulesetVarType.Cache);
+            RulesetEntity.RulesetContext.SetVariable("EmailInfoSelectionShown", Boolean.TrueString, RulesetVarType.Local);
 
             // KEEP track of this variable so that it is only shown once when there are several test steps
 

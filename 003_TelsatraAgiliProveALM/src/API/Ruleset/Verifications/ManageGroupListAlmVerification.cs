@@ -54,9 +54,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
             base.RegisterParam(PARAM_Title, "Select Groups...", "Dialog Title:");
             base.RegisterParam(PARAM_CurrentlySelected, "", "Currently Selected:");
             base.RegisterParam(PARAM_TargetListVariable, "", "Target Variable:");
-            base.RegisterParam(PARAM_AllowDuplicates, "", "Allow Duplicates", ParamEditorType.Bool, ParamBlankAction.RunAnyway);
-            base.RegisterParam(PARAM_AllowEmpty, "", "Allow Empty", ParamEditorType.Bool, ParamBlankAction.RunAnyway);
-            base.RegisterParam(PARAM_AllowRemoveCurrent, "", "Allow Remove Current", ParamEditorType.Bool, ParamBlankAction.RunAnyway);
+            base.RegisterParam(PARAM_AllowDuplicates, "", "Allow Duplicates", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_AllowEmpty, "", "Allow Empty", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_AllowRemoveCurrent, "", "Allow Remove Current", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             base.RegisterParam(PARAM_IncludeGroups, "", "Include Groups:");
             base.RegisterParam(PARAM_ExcludeGroups, "", "Exclude Groups:");
         }
@@ -80,7 +80,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
             // Customization Start:
 
-            string sv = RulesetEntity.RulesetContext.GetVariable(targetListVar + "_VAR", RulesetVarType.Cache);
+            string sv = RulesetEntity.RulesetContext.GetVariable(targetListVar + "_VAR", RulesetVarType.Local);
             // The cache key is the target variable name followed by "_VAR". An empty or null value
             // there means no answer yet, which leads to the dialog.
             if (!string.IsNullOrEmpty(sv))
@@ -90,11 +90,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
                 // "".
                 if (sv.Equals("#EMPTY#"))
                 {
-                    RulesetEntity.RulesetContext.SetVariable(targetListVar, "", RulesetVarType.Cache);
+                    RulesetEntity.RulesetContext.SetVariable(targetListVar, "", RulesetVarType.Local);
                 }
                 else
                 {
-                    RulesetEntity.RulesetContext.SetVariable(targetListVar, sv, RulesetVarType.Cache);
+                    RulesetEntity.RulesetContext.SetVariable(targetListVar, sv, RulesetVarType.Local);
                 }
             }
             else

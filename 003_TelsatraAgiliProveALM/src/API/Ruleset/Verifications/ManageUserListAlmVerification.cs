@@ -52,9 +52,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         {
             base.RegisterParam(PARAM_CurrentlySelected, "", "Currently Selected:");
             base.RegisterParam(PARAM_TargetListVariable, "", "Target Variable:");
-            base.RegisterParam(PARAM_AllowEmpty, "", "Allow Empty", ParamEditorType.Bool, ParamBlankAction.RunAnyway);
-            base.RegisterParam(PARAM_AllowRemoveCurrent, "", "Allow Remove Current", ParamEditorType.Bool, ParamBlankAction.RunAnyway);
-            base.RegisterParam(PARAM_ShowGroupFilter, "", "Show Group Filter", ParamEditorType.Bool, ParamBlankAction.RunAnyway);
+            base.RegisterParam(PARAM_AllowEmpty, "", "Allow Empty", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_AllowRemoveCurrent, "", "Allow Remove Current", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ShowGroupFilter, "", "Show Group Filter", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             base.RegisterParam(PARAM_ExcludeGroups, "", "Exclude Groups:");
         }
 
@@ -74,7 +74,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
             string excludeGroups = GetParamValue(PARAM_ExcludeGroups);
 
             // Customized Section Start
-            string sv = RulesetEntity.RulesetContext.GetVariable(targetListVar + "_VAR", RulesetVarType.Cache);
+            string sv = RulesetEntity.RulesetContext.GetVariable(targetListVar + "_VAR", RulesetVarType.Local);
             // An answer cached under targetListVar + "_VAR" skips the dialog, and that answer is
             // copied into the target variable.
             if (!string.IsNullOrEmpty(sv))
@@ -83,11 +83,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
                 // would trigger the dialog again.
                 if (sv.Equals("#EMPTY#"))
                 {
-                    RulesetEntity.RulesetContext.SetVariable(targetListVar, "", RulesetVarType.Cache);
+                    RulesetEntity.RulesetContext.SetVariable(targetListVar, "", RulesetVarType.Local);
                 }
                 else
                 {
-                    RulesetEntity.RulesetContext.SetVariable(targetListVar, sv, RulesetVarType.Cache);
+                    RulesetEntity.RulesetContext.SetVariable(targetListVar, sv, RulesetVarType.Local);
                 }
             }
             else

@@ -60,15 +60,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         public NewDocReqVerification()
             : base()
         {
-            base.RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG", "Document Configuration Parameter", ParamEditorType.Text, ParamBlankAction.ShowMessage);
-            base.RegisterParam(PARAM_ReqDocIdGenParam, "REQ_NEW_DOCID", "Document ID Generator Parameter", ParamEditorType.Text, ParamBlankAction.ShowMessage);
+            base.RegisterParam(PARAM_ReqDocConfig, "REQ_DOC_CONFIG", "Document Configuration Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_ReqDocIdGenParam, "REQ_NEW_DOCID", "Document ID Generator Parameter", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
 
-            base.RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE", "Document Type Field", ParamEditorType.SelectableReqField, ParamBlankAction.ShowMessage);
-            base.RegisterParam(PARAM_ReqDocIdField, "DOC_ID", "Document Id Field", ParamEditorType.SelectableReqField, ParamBlankAction.ShowMessage);
-            base.RegisterParam(PARAM_ReqDocAlmIdField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.SelectableReqField, ParamBlankAction.ShowMessage);
+            base.RegisterParam(PARAM_ReqDocTypeField, "DOC_TYPE", "Document Type Field", ParamEditorType.FIELDLIST, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_ReqDocIdField, "DOC_ID", "Document Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_ReqDocAlmIdField, "DOC_ALM_ID", "Document ALM Id Field", ParamEditorType.FIELDLIST, ParamBlankAction.WarnOnBlank);
 
-            base.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.SelectableReqField, ParamBlankAction.ShowMessage);
-            base.RegisterParam(PARAM_ValidDocApprovalStatuses, "Draft,Rework", "Valid Document Approval Statuses", ParamEditorType.Text, ParamBlankAction.ShowMessage);
+            base.RegisterParam(PARAM_ApprovalStatusField, "APPROVAL_STATUS", "Approval Status Field", ParamEditorType.FIELDLIST, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_ValidDocApprovalStatuses, "Draft,Rework", "Valid Document Approval Statuses", ParamEditorType.TEXTBOX, ParamBlankAction.WarnOnBlank);
         }
 
         public override string ToString()
@@ -80,12 +80,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
         {
             // GetVariable must return a non-null string here. A cached "True" means the dialog was
             // already requested.
-            if (RulesetEntity.RulesetContext.GetVariable("DlgDocNewReqAlreadyShown", RulesetVarType.Cache).Equals(Boolean.TrueString))
+            if (RulesetEntity.RulesetContext.GetVariable("DlgDocNewReqAlreadyShown", RulesetVarType.Local).Equals(Boolean.TrueString))
                 return;
 
             // The flag is set before the request is thrown, so a cancelled dialog will not show
             // again while the cache lasts.
-            RulesetEntity.RulesetContext.SetVariable("DlgDocNewReqAlreadyShown", Boolean.TrueString, RulesetVarType.Cache);
+            RulesetEntity.RulesetContext.SetVariable("DlgDocNewReqAlreadyShown", Boolean.TrueString, RulesetVarType.Local);
             string dialogClazz = "";
 
             switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)

@@ -33,9 +33,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         }
 
         public ReleaseCycleSelectionVerificaiton() : base() {
-            base.RegisterParam(PARAM_ReleaseCycleFieldValuesSV, "SelReleaseCycleFieldValues", "Release Field Values SV:", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_ShowWindowChrome, false.ToString(), "Show Window Chrome:", ParamEditorType.BOOL, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_MultiSelect, false.ToString(), "Multiselect:", ParamEditorType.BOOL, ParamBlankAction.SAVE_AS_IS);
+            base.RegisterParam(PARAM_ReleaseCycleFieldValuesSV, "SelReleaseCycleFieldValues", "Release Field Values SV:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ShowWindowChrome, false.ToString(), "Show Window Chrome:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_MultiSelect, false.ToString(), "Multiselect:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString() {
@@ -45,10 +45,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         public override void Verification() {
             // Runs once per iteration. The flag is stored as the string form of true and compared
             // as a string, so only that exact text counts as already shown.
-            if (base.RulesetEntity.RulesetContext.GetVariable("ReleaseSelectionShown", RulesetVarType.ITERATION).Equals(true.ToString())) return;
+            if (base.RulesetEntity.RulesetContext.GetVariable("ReleaseSelectionShown", RulesetVarType.Local).Equals(true.ToString())) return;
             // The flag is set before the dialog is requested. When the step runs again in the same
             // iteration it returns early instead of raising the dialog a second time.
-            base.RulesetEntity.RulesetContext.SetVariable("ReleaseSelectionShown", true.ToString(), RulesetVarType.ITERATION);
+            base.RulesetEntity.RulesetContext.SetVariable("ReleaseSelectionShown", true.ToString(), RulesetVarType.Local);
 
             IALMAgiliProveSupport support = (IALMAgiliProveSupport)this.RulesetEntity.RulesetContext.SystemSupport;
 

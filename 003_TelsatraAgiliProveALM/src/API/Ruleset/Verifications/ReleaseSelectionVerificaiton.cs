@@ -34,11 +34,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         }
 
         public ReleaseSelectionVerificaiton() : base() {
-            base.RegisterParam(PARAM_ReleaseCycleFieldValuesSV, "SelReleaseCycleFieldValues", "Release Field Values SV:", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_ShowWindowChrome, false.ToString(), "Show Window Chrome:", ParamEditorType.BOOL, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_MultiSelect, false.ToString(), "Multiselect:", ParamEditorType.BOOL, ParamBlankAction.SAVE_AS_IS);
+            base.RegisterParam(PARAM_ReleaseCycleFieldValuesSV, "SelReleaseCycleFieldValues", "Release Field Values SV:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ShowWindowChrome, false.ToString(), "Show Window Chrome:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_MultiSelect, false.ToString(), "Multiselect:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             // Folder is a boolean despite its name. It defaults to the string form of false.
-            base.RegisterParam(PARAM_Folder, false.ToString(), "Folder:", ParamEditorType.BOOL, ParamBlankAction.SAVE_AS_IS);
+            base.RegisterParam(PARAM_Folder, false.ToString(), "Folder:", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString() {
@@ -47,8 +47,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
 
         public override void Verification() {
             // The once-per-iteration guard shares its variable name with the release/cycle step.
-            if (base.RulesetEntity.RulesetContext.GetVariable("ReleaseSelectionShown", RulesetVarType.ITERATION).Equals(true.ToString())) return;
-            base.RulesetEntity.RulesetContext.SetVariable("ReleaseSelectionShown", true.ToString(), RulesetVarType.ITERATION);
+            if (base.RulesetEntity.RulesetContext.GetVariable("ReleaseSelectionShown", RulesetVarType.Local).Equals(true.ToString())) return;
+            base.RulesetEntity.RulesetContext.SetVariable("ReleaseSelectionShown", true.ToString(), RulesetVarType.Local);
 
             IALMAgiliProveSupport support = (IALMAgiliProveSupport)this.RulesetEntity.RulesetContext.SystemSupport;
 

@@ -45,19 +45,19 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         public RequirementSelectionVerificaiton() : base() {
             // "0" is the default start. The value may contain tokens, which are resolved when the
             // step runs.
-            base.RegisterParam(PARAM_StartingReqId, "0", "Starting Requirement ID", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
+            base.RegisterParam(PARAM_StartingReqId, "0", "Starting Requirement ID", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
             // "*" is the default for both type and status value lists.
-            base.RegisterParam(PARAM_ReqTypes, "*", "Requirement Types", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_ReqTypesInvalid, "false", "Requirement Types Invalid", ParamEditorType.BOOL, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_ReqApprovalStatusField, "Approval Status", "Approval Status Field", ParamEditorType.COMBO, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_ReqApprStatus, "*", "Approval Status Values", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_ReqApprStatusInvalid, "false", "Approval Status Invalid", ParamEditorType.BOOL, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_ReqApprovalAppliedField, "Approval Applied", "Approval Applied Field", ParamEditorType.COMBO, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_RequireAppliedBlank, "false", "Require Applied Blank", ParamEditorType.BOOL, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_ReqIdList, "ReqIdList", "Requirement List Variable", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
+            base.RegisterParam(PARAM_ReqTypes, "*", "Requirement Types", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ReqTypesInvalid, "false", "Requirement Types Invalid", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ReqApprovalStatusField, "Approval Status", "Approval Status Field", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ReqApprStatus, "*", "Approval Status Values", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ReqApprStatusInvalid, "false", "Approval Status Invalid", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ReqApprovalAppliedField, "Approval Applied", "Approval Applied Field", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_RequireAppliedBlank, "false", "Require Applied Blank", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_ReqIdList, "ReqIdList", "Requirement List Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
             // Only this parameter replaces a blank with its default. The others keep blanks as
             // entered.
-            base.RegisterParam(PARAM_AutoExpand, false.ToString(), "Auto Expand", ParamEditorType.BOOL, ParamBlankAction.USE_DEFAULT);
+            base.RegisterParam(PARAM_AutoExpand, false.ToString(), "Auto Expand", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString() {
@@ -67,8 +67,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         public override void Verification() {
             // Uses its own shown flag, so in one iteration this dialog is independent of the
             // release dialogs.
-            if (base.RulesetEntity.RulesetContext.GetVariable("RequirementSelectionShown", RulesetVarType.ITERATION).Equals(true.ToString())) return;
-            base.RulesetEntity.RulesetContext.SetVariable("RequirementSelectionShown", true.ToString(), RulesetVarType.ITERATION);
+            if (base.RulesetEntity.RulesetContext.GetVariable("RequirementSelectionShown", RulesetVarType.Local).Equals(true.ToString())) return;
+            base.RulesetEntity.RulesetContext.SetVariable("RequirementSelectionShown", true.ToString(), RulesetVarType.Local);
 
             IALMAgiliProveSupport support = (IALMAgiliProveSupport)this.RulesetEntity.RulesetContext.SystemSupport;
 

@@ -37,7 +37,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         }
 
         public RunReExecutionSelectStartVerification() : base() {
-            base.RegisterParam(PARAM_VariableName, "RunReExecutionInfo", "Variable Name:", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
+            base.RegisterParam(PARAM_VariableName, "RunReExecutionInfo", "Variable Name:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
 
 
         }
@@ -48,8 +48,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
 
         public override void Verification() {
             // Runs once per iteration, using its own flag variable.
-            if (RulesetEntity.RulesetContext.GetVariable("RunReExecutionSelectStartAlreadyShown", RulesetVarType.ITERATION).Equals(true.ToString())) return;
-            RulesetEntity.RulesetContext.SetVariable("RunReExecutionSelectStartAlreadyShown", true.ToString(), RulesetVarType.ITERATION);
+            if (RulesetEntity.RulesetContext.GetVariable("RunReExecutionSelectStartAlreadyShown", RulesetVarType.Local).Equals(true.ToString())) return;
+            RulesetEntity.RulesetContext.SetVariable("RunReExecutionSelectStartAlreadyShown", true.ToString(), RulesetVarType.Local);
 
             String infoVariableValue = "";
             // For the integration client, the version of the loaded assembly whose full name

@@ -46,8 +46,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         }
 
         public SelectFilterVerification() : base() {
-            base.RegisterParam(PARAM_FilterDataVariable, "", "Variable for Filter:", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_FilterFormat, FILTERFORMAT_TDFILTER, "Format", ParamEditorType.COMBO, ParamBlankAction.SAVE_AS_IS);
+            base.RegisterParam(PARAM_FilterDataVariable, "", "Variable for Filter:", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_FilterFormat, FILTERFORMAT_TDFILTER, "Format", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString() {
@@ -56,8 +56,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
 
         public override void Verification() {
             // Runs once per iteration, using its own flag variable.
-            if (RulesetEntity.RulesetContext.GetVariable("SelectFilterAlreadyShown", RulesetVarType.ITERATION).Equals(true.ToString())) return;
-            RulesetEntity.RulesetContext.SetVariable("SelectFilterAlreadyShown", true.ToString(), RulesetVarType.ITERATION);
+            if (RulesetEntity.RulesetContext.GetVariable("SelectFilterAlreadyShown", RulesetVarType.Local).Equals(true.ToString())) return;
+            RulesetEntity.RulesetContext.SetVariable("SelectFilterAlreadyShown", true.ToString(), RulesetVarType.Local);
 
             String variable = this.GetParamValue(PARAM_FilterDataVariable);
             // A name wrapped in # marks, for example "#MyFilter#", becomes "MyFilter". The dialog

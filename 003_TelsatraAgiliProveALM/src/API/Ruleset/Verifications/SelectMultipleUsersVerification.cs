@@ -44,10 +44,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         }
 
         public SelectMultipleUsersVerification() : base() {
-            base.RegisterParam(PARAM_OnlyGroup, "", "Only Group", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_DialogTitle, "Select Users", "Dialog Title", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_InitiallySelected, "", "Initially Selected", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
-            base.RegisterParam(PARAM_TargetVariable, "SelectedUsers", "Target Variable", ParamEditorType.TEXT, ParamBlankAction.SAVE_AS_IS);
+            base.RegisterParam(PARAM_OnlyGroup, "", "Only Group", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_DialogTitle, "Select Users", "Dialog Title", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_InitiallySelected, "", "Initially Selected", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
+            base.RegisterParam(PARAM_TargetVariable, "SelectedUsers", "Target Variable", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override String ToString() {
@@ -57,8 +57,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         public override void Verification() {
             // Any non-empty value counts as shown. The flag stores "TRUE" rather than the string
             // form of true.
-            if(RulesetEntity.RulesetContext.GetVariable("SelectMultipleUsersVerification", RulesetVarType.ITERATION).Length > 0) return;
-            RulesetEntity.RulesetContext.SetVariable("SelectMultipleUsersVerification", "TRUE", RulesetVarType.ITERATION);
+            if(RulesetEntity.RulesetContext.GetVariable("SelectMultipleUsersVerification", RulesetVarType.Local).Length > 0) return;
+            RulesetEntity.RulesetContext.SetVariable("SelectMultipleUsersVerification", "TRUE", RulesetVarType.Local);
 
 
             String type = RulesetEntity.RulesetEntityType;

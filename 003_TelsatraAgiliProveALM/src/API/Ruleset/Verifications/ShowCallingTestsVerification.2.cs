@@ -45,10 +45,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         }
 
         public TestPlanRiskFromReqsVerification() {
-            RegisterParam(PARAM_ReqTotalRiskField, "", "Requirement Total Risk Field:", ParamEditorType.FIELD, ParamBlankAction.MUST_EXIST);
-            RegisterParam(PARAM_HighestRiskVariable, "HighestRisk", "Highest Risk Variable:", ParamEditorType.TEXT, ParamBlankAction.MUST_EXIST);
-            RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.TEXT, ParamBlankAction.MUST_EXIST);
-            RegisterParam(PARAM_ShowUI, false.ToString(), "Show UI", ParamEditorType.DDL, ParamBlankAction.ALLOW_BLANK);
+            RegisterParam(PARAM_ReqTotalRiskField, "", "Requirement Total Risk Field:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_HighestRiskVariable, "HighestRisk", "Highest Risk Variable:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_RiskConfiguration, "REQ_RISK_CONFIG", "Risk Configuration:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ShowUI, false.ToString(), "Show UI", ParamEditorType.COMBOBOX, ParamBlankAction.IgnoreBlank);
         }
 
         public override string ToString() {
@@ -58,8 +58,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         public override void Verification() {
             // Shown once per record ruleset run; the flag is set before the dialog is requested so
             // later calls in the run skip it.
-            if (RulesetEntity.RulesetContext.GetVariable("RiskTestFromReqsVerificationAlreadyShown", RulesetVarType.RECORDRULESET).Equals(true.ToString())) return;
-            RulesetEntity.RulesetContext.SetVariable("RiskTestFromReqsVerificationAlreadyShown", true.ToString(), RulesetVarType.RECORDRULESET);
+            if (RulesetEntity.RulesetContext.GetVariable("RiskTestFromReqsVerificationAlreadyShown", RulesetVarType.Local).Equals(true.ToString())) return;
+            RulesetEntity.RulesetContext.SetVariable("RiskTestFromReqsVerificationAlreadyShown", true.ToString(), RulesetVarType.Local);
 
             string customUI = "";
 

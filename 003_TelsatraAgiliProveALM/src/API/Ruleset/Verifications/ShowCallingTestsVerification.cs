@@ -44,9 +44,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
             return false;
         }
         public ShowCallingTestsVerification() {
-            RegisterParam(PARAM_ApprStatusField, "", "Approval Status Field:", ParamEditorType.ALMFIELD, ParamBlankAction.MUST_EXIST);
-            RegisterParam(PARAM_ShowMissingReqCoverage, true.ToString(), "Show Missing Req Coverage:", ParamEditorType.TEXT, ParamBlankAction.MUST_EXIST);
-            RegisterParam(PARAM_AllowCopyReqCoverage, true.ToString(), "Allow Copy Req Coverage:", ParamEditorType.TEXT, ParamBlankAction.MUST_EXIST);
+            RegisterParam(PARAM_ApprStatusField, "", "Approval Status Field:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ShowMissingReqCoverage, true.ToString(), "Show Missing Req Coverage:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_AllowCopyReqCoverage, true.ToString(), "Allow Copy Req Coverage:", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString() {
@@ -56,8 +56,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications {
         public override void Verification() {
             // Once per record ruleset run: the flag is set before any work, so a later call in the
             // same run returns at once even if this one threw.
-            if (RulesetEntity.RulesetContext.GetVariable("ShowCallingTestsAlreadyShown", RulesetVarType.RECORDRULESET).Equals(true.ToString())) return;
-            RulesetEntity.RulesetContext.SetVariable("ShowCallingTestsAlreadyShown", true.ToString(), RulesetVarType.RECORDRULESET);
+            if (RulesetEntity.RulesetContext.GetVariable("ShowCallingTestsAlreadyShown", RulesetVarType.Local).Equals(true.ToString())) return;
+            RulesetEntity.RulesetContext.SetVariable("ShowCallingTestsAlreadyShown", true.ToString(), RulesetVarType.Local);
 
             // get the variables we need
             ITestSystemEntitySupport testSystemEntitySupport = (ITestSystemEntitySupport)RulesetEntity.SystemEntitySupport;

@@ -13,7 +13,7 @@ using System.Xml.Serialization;
 using System.Data.OleDb;
 
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.ALM.QC;
+using Module = Mercury.TD.Client.Ota.QC9.Module;
 using Telsatra.Analyzer.Log;
 using log4net;
 

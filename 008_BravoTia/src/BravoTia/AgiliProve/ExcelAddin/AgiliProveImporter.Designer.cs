@@ -84,6 +84,7 @@ namespace BravoTia.AgiliProve.ExcelAddin
 
         internal Microsoft.Office.Tools.Ribbon.RibbonTab tab1;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup group1;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnImport;
     }
 
     [System.Diagnostics.DebuggerNonUserCode]

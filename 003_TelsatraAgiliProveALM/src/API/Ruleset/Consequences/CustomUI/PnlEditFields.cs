@@ -549,8 +549,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
         /// </summary>
         private void FieldChanged(FieldInfo fldInfo, string newValue)
         {
-            _rulesetContext.SetVariable("FieldName", fldInfo.almSchemaField.ALMFldName, RulesetVarType.Configuration2);
-            _rulesetContext.SetVariable("FieldValue", newValue, RulesetVarType.Configuration2);
+            _rulesetContext.SetVariable("FieldName", fldInfo.almSchemaField.ALMFldName, RulesetVarType.Local);
+            _rulesetContext.SetVariable("FieldValue", newValue, RulesetVarType.Local);
             _rulesetContext.ParseTokens(_fieldChange);
 
             // UpdateFields is a JSON list of FieldInfo objects. Only Name, IsVisible and
@@ -591,9 +591,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
                 }
                 // The variables are cleared only when the rules produced UpdateFields. Otherwise
                 // FieldName and FieldValue stay set until the next change.
-                _rulesetContext.RemoveVariable("UpdateFields", RulesetVarType.Configuration2);
-                _rulesetContext.RemoveVariable("FieldName", RulesetVarType.Configuration2);
-                _rulesetContext.RemoveVariable("FieldValue", RulesetVarType.Configuration2);
+                _rulesetContext.RemoveVariable("UpdateFields", RulesetVarType.Local);
+                _rulesetContext.RemoveVariable("FieldName", RulesetVarType.Local);
+                _rulesetContext.RemoveVariable("FieldValue", RulesetVarType.Local);
             }
 
             // This runs on every change, even when no rule fired, so the apply state follows each
@@ -646,17 +646,17 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
             _localVars.Clear();
             _transVars.Clear();
 
-            var localVarsNames = _rulesetContext.GetVariableNames(RulesetVarType.Configuration2);
+            var localVarsNames = _rulesetContext.GetVariableNames(RulesetVarType.Local);
             foreach (String varName in localVarsNames)
             {
-                _localVars.Add(varName, _rulesetContext.GetVariable(varName, RulesetVarType.Configuration2));
+                _localVars.Add(varName, _rulesetContext.GetVariable(varName, RulesetVarType.Local));
             }
 
-            var transVarsNames = _rulesetContext.GetVariableNames(RulesetVarType.Configuration2);
+            var transVarsNames = _rulesetContext.GetVariableNames(RulesetVarType.Transaction);
 
             foreach (String varName in transVarsNames)
             {
-                _transVars.Add(varName, _rulesetContext.GetVariable(varName, RulesetVarType.Personal));
+                _transVars.Add(varName, _rulesetContext.GetVariable(varName, RulesetVarType.Transaction));
             }
 
             // Local variables are reset only after their values have been copied.

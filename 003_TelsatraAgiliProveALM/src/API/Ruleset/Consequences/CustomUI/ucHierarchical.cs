@@ -57,7 +57,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
             parameters.Add("Multi", _multi.ToString());
             // Seeds the session variable with the current value before the dialog opens, in the
             // same way the release pickers do.
-            _rulesetContext.SetVariable("releaseCycleFieldValuesSV", lbl.Text, RulesetVarType.Session);
+            _rulesetContext.SetVariable("releaseCycleFieldValuesSV", lbl.Text, RulesetVarType.Global);
 
             ICustomUI customUI = new DlgHierarchicalCombo();
             // After setup, the dialog is moved just under the picker's bottom-left corner, in
@@ -65,7 +65,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
             customUI.Setup(_otaTDConn, _rulesetContext, _almModule, parameters);
             ((Form)customUI).Location = PointToScreen(new Point(0, Height));
             CustomDialogResult result = customUI.ShowDialog();
-            if (result == CustomDialogResult.OK)
+            if (result == CustomDialogResult.Success)
             {
                 // Multiple picks are joined with semicolons. For example, the selections A and B
                 // become "A;B".

@@ -53,18 +53,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
             parameters.Add("Folder", false.ToString());
             // The current text is stored in that variable before the dialog opens, so the dialog
             // can preselect it.
-            _rulesetContext.SetVariable("releaseCycleFieldValuesSV", lbl.Text, RulesetVarType.Session);
+            _rulesetContext.SetVariable("releaseCycleFieldValuesSV", lbl.Text, RulesetVarType.Global);
 
             ICustomUI customUI = new DlgReleaseCombo();
             customUI.Setup(_otaTDConn, _rulesetContext, _almModule, parameters);
             ((Form)customUI).Location = PointToScreen(new Point(0, Height));
             CustomDialogResult result = customUI.ShowDialog();
-            if (result == CustomDialogResult.OK)
+            if (result == CustomDialogResult.Success)
             {
                 // Reads the selection back and then removes the variable, so a later picker does
                 // not see this value.
-                string values = _rulesetContext.GetVariable("releaseCycleFieldValuesSV", RulesetVarType.Any);
-                _rulesetContext.RemoveVariable("releaseCycleFieldValuesSV", RulesetVarType.Any);
+                string values = _rulesetContext.GetVariable("releaseCycleFieldValuesSV", RulesetVarType.Global);
+                _rulesetContext.RemoveVariable("releaseCycleFieldValuesSV", RulesetVarType.Global);
                 lbl.Text = values;
                 // Setting lbl.Text does not raise this control's TextChanged, so it is raised here
                 // for listeners.

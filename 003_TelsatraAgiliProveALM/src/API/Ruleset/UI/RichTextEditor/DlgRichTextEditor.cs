@@ -155,13 +155,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI.RichTextEditor
                     // Tables are made fixed before the string is read, so the stored value holds
                     // the fixed tables.
                     if(_makkeTablesFixed) memoEditor.MakeAllTablesFixed();
-                    _systemEntitySupport.RulesetContext.SetVariable(_targetVariable, memoEditor.GetAlmString(), RulesetVarType.Cache);
+                    _systemEntitySupport.RulesetContext.SetVariable(_targetVariable, memoEditor.GetAlmString(), RulesetVarType.Local);
                     // The form is disposed on both paths, so each instance can be shown only once.
                     Dispose(true);
                     return CustomDialogResult.Success;
                 default:
                     Dispose(true);
-                    return CustomDialogResult.Skip;
+                    return CustomDialogResult.Failure;
             }
         }
 

@@ -63,10 +63,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 			// Transient variables are copied before any state machine runs, so
 			// ICustomUI.ShowDialog can put them back after the per-record runs have overwritten
 			// them.
-			var varNames = rulesetContext.GetVariableNames(RulesetVarType.Transient);
+			var varNames = rulesetContext.GetVariableNames(RulesetVarType.Transaction);
 			foreach (var v in varNames)
 			{
-				_transVars.Add(v, rulesetContext.GetVariable(v, RulesetVarType.Transient));
+				_transVars.Add(v, rulesetContext.GetVariable(v, RulesetVarType.Transaction));
 			}
 			_otaTDConn = (TDConnection)otaTDConn;
 			_rulesetContext = rulesetContext;
@@ -341,7 +341,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 			_rulesetContext.ResetLocalVariables();
 			foreach (var kv in _transVars)
 			{
-				_rulesetContext.SetVariable(kv.Key, kv.Value, RulesetVarType.Transient);
+				_rulesetContext.SetVariable(kv.Key, kv.Value, RulesetVarType.Transaction);
 			}
 			switch (_almModule)
 			{
@@ -373,7 +373,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 					((AlmDefectData)_almHelper.AlmDefectData).AlmSetup(defId);
 					break;
 			}
-			return CustomDialogResult.OK;
+			return CustomDialogResult.Success;
 		}
 
 		private void cboAppViewType_SelectedIndexChanged(object sender, EventArgs e)
@@ -436,7 +436,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 			// The state machine name and the target state are published as ruleset variables so
 			// rules run during the transition can read them.
 			_rulesetContext.SetVariable("@StateMachineName@", sm, RulesetVarType.Global);
-			_rulesetContext.SetVariable("NewState", cboAppViewType.Text, RulesetVarType.Transient);
+			_rulesetContext.SetVariable("NewState", cboAppViewType.Text, RulesetVarType.Transaction);
 
 			var approverView = ((IAlmRulesetEntity)_rulesetEntity).GetApproverView(cboAppViewType.Text);
 
@@ -651,14 +651,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 				}
 				catch (UIActionResponseException ex)
 				{
-					if ((ex.UIActionResponse.Status == UIActionResponseType.Exception) ||
+					if ((ex.UIActionResponse.Status == UIActionResponseType.UnhandledException) ||
 						(ex.UIActionResponse.Status == UIActionResponseType.FailedShowMessage))
 					{
 						// HandleUIActionResponse lets the user choose between continue, cancel and
 						// retry. Retry loops back and re-runs the whole transition.
 						switch (((IALMSystemSupport)_rulesetContext.SystemSupport).HandleUIActionResponse(ex, Name))
 						{
-							case HandleUIActionResult.Continue:
+							case HandleUIActionResult.TRUE:
 								if (!entityIsLocked && systemEntitySupport.IsLocked())
 								{
 									// On continue, changes made under the new lock are posted.
@@ -667,7 +667,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 								addlText = "";
 								returnValue = true;
 								break;
-							case HandleUIActionResult.Cancel:
+							case HandleUIActionResult.FALSE:
 								if (!entityIsLocked && systemEntitySupport.IsLocked())
 								{
 									// On cancel, the entity is refreshed, which discards the
@@ -677,7 +677,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 								addlText = "Cancelled";
 								returnValue = false;
 								break;
-							case HandleUIActionResult.Retry:
+							case HandleUIActionResult.CONTINUE:
 								continue;
 							default:
 								throw new InvalidOperationException("Bad UIActionResponseExceptionType (" + ex.UIActionResponse.Status.ToString() + ")", ex);

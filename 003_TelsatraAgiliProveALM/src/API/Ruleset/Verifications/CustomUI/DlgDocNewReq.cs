@@ -199,10 +199,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 
       if(dlgResult == DialogResult.OK)
       {
-        return CustomDialogResult.OK;
+        return CustomDialogResult.Success;
       }
 
-      return CustomDialogResult.Cancel;
+      return CustomDialogResult.Failure;
     }
 
     private void cboReqType_SelectedIndexChanged(object sender, EventArgs e)

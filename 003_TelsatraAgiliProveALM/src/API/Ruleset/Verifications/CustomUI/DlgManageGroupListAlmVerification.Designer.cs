@@ -134,9 +134,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
             switch (this.ShowDialog())
             {
                 case DialogResult.OK:
-                    return CustomDialogResult.OK;
+                    return CustomDialogResult.Success;
                 default:
-                    return CustomDialogResult.CANCEL;
+                    return CustomDialogResult.Failure;
             }
         }
 
@@ -157,7 +157,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 
             if (sb.Length == 0) sb.Append("#EMPTY#");
 
-            rulesetContext.SetVariable(targetListVariable + "_VAR", sb.ToString(), RulesetVarType.LOCAL);
+            rulesetContext.SetVariable(targetListVariable + "_VAR", sb.ToString(), RulesetVarType.Local);
 
             DialogResult = DialogResult.OK;
             this.Close();

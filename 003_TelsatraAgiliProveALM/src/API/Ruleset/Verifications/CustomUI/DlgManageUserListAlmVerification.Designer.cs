@@ -129,9 +129,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
             switch (this.ShowDialog())
             {
                 case DialogResult.OK:
-                    return CustomDialogResult.OK;
+                    return CustomDialogResult.Success;
                 default:
-                    return CustomDialogResult.CANCEL;
+                    return CustomDialogResult.Failure;
             }
         }
 
@@ -168,7 +168,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
             string theValue = string.Join(",", uiCurrentlySelected);
             if (theValue.Length == 0) theValue = "#EMPTY#";
 
-            rulesetContext.SetVariable(targetListVariable + "_VAR", theValue, RulesetVarType.LOCAL);
+            rulesetContext.SetVariable(targetListVariable + "_VAR", theValue, RulesetVarType.Local);
 
             DialogResult = DialogResult.OK;
             this.Close();

@@ -159,9 +159,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
             switch (result)
             {
                 case System.Windows.Forms.DialogResult.OK:
-                    return CustomDialogResult.AL_RESULT_OK;
+                    return CustomDialogResult.Success;
                 default:
-                    return CustomDialogResult.AL_RESULT_CANCEL;
+                    return CustomDialogResult.Failure;
             }
         }
 
@@ -302,7 +302,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
                 idArray.Add(info.AlmId);
             }
 
-            this._rulesetContext.SetVariable(this._reqIdListVariable, String.Join(",", idArray), RulesetVarType.VAR_COMMON);
+            this._rulesetContext.SetVariable(this._reqIdListVariable, String.Join(",", idArray), RulesetVarType.Local);
             // Cancel closes without a result, which ICustomUI.ShowDialog maps to cancel, so the
             // variable is only written on OK.
             this.DialogResult = DialogResult.OK;

@@ -240,14 +240,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
             switch (ShowDialog())
             {
                 case DialogResult.OK:
-                    return CustomDialogResult.Commit;
+                    return CustomDialogResult.Success;
 
 
             }
 
 
 
-            return CustomDialogResult.Cancel;
+            return CustomDialogResult.Failure;
         }
 
         private void btnSave_Click(object sender, EventArgs e)

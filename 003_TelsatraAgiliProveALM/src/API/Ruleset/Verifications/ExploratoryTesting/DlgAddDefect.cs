@@ -79,7 +79,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
 
             // DefectAddlFields is a comma-separated list of field names; empty or unset adds
             // nothing. Names are not trimmed, so "A, B" looks up " B".
-            string defectAddlFields = _rulesetContext.GetVariable("DefectAddlFields", RulesetVarType.CurrentRsVar);
+            string defectAddlFields = _rulesetContext.GetVariable("DefectAddlFields", RulesetVarType.Global);
             if (!string.IsNullOrEmpty(defectAddlFields))
             {
                 string[] flds = defectAddlFields.Split(',');

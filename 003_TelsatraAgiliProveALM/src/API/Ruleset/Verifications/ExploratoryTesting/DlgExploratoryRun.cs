@@ -219,7 +219,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
       }
 
       // Ok is returned whether or not observations were started.
-      return CustomDialogResult.Ok;
+      return CustomDialogResult.Success;
 
 
 

@@ -47,22 +47,22 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
 
         public ExploratoryRunVerification()
         {
-            RegisterParam(PARAM_RunExpField, "", "Run Exploratory Test Field:", ParamEditorType.FieldSelect, ParamBlankAction.BlockSave);
-            RegisterParam(PARAM_RunTestersField, "", "Run Testers Field:", ParamEditorType.FieldSelect, ParamBlankAction.BlockSave);
-            RegisterParam(PARAM_StepReqLinkage, "", "Step Req Linkage:", ParamEditorType.FieldSelect, ParamBlankAction.BlockSave);
-            RegisterParam(PARAM_AutoCreateObservation, true.ToString(), "Auto Create First Observation:", ParamEditorType.Bool, ParamBlankAction.BlockSave);
+            RegisterParam(PARAM_RunExpField, "", "Run Exploratory Test Field:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_RunTestersField, "", "Run Testers Field:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_StepReqLinkage, "", "Step Req Linkage:", ParamEditorType.FIELDLIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_AutoCreateObservation, true.ToString(), "Auto Create First Observation:", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
             // Registered as a Bool with a default of "True", and read below with
             // GetParamValueBool.
-            RegisterParam(PARAM_DurationInMinutes, true.ToString(), "Duration In Minutes:", ParamEditorType.Bool, ParamBlankAction.BlockSave);
-            RegisterParam(PARAM_ObservationUIScaleFactor, "1.0", "Observation UI Scale Factor", ParamEditorType.String, ParamBlankAction.BlockSave);
+            RegisterParam(PARAM_DurationInMinutes, true.ToString(), "Duration In Minutes:", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_ObservationUIScaleFactor, "1.0", "Observation UI Scale Factor", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
 
             // Only the pre-consequence list may be skipped when blank. Every other parameter
             // blocks saving when left blank.
-            RegisterParam(PARAM_PreConsequences, "", "Pre Run Consequences", ParamEditorType.Csq, ParamBlankAction.BlockUnlessSkip);
-            RegisterParam(PARAM_TestViewFieldInfo, "", "Test View Field List", ParamEditorType.String, ParamBlankAction.BlockSave);
-            RegisterParam(PARAM_RunViewFieldInfo, "", "Run View Field List", ParamEditorType.String, ParamBlankAction.BlockSave);
-            RegisterParam(PARAM_StepAddlFieldInfo, "", "Step Addl Fields", ParamEditorType.String, ParamBlankAction.BlockSave);
-            RegisterParam(PARAM_DefectViewFieldInfo, "", "Defect View Fields", ParamEditorType.String, ParamBlankAction.BlockSave);
+            RegisterParam(PARAM_PreConsequences, "", "Pre Run Consequences", ParamEditorType.CONSEQUENCELIST, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_TestViewFieldInfo, "", "Test View Field List", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_RunViewFieldInfo, "", "Run View Field List", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_StepAddlFieldInfo, "", "Step Addl Fields", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            RegisterParam(PARAM_DefectViewFieldInfo, "", "Defect View Fields", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
         }
 
         public override string ToString()
@@ -75,12 +75,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
             // A Temp ruleset variable guards against re-entry. Once it is set, later evaluations
             // in the same context return at once, without running the pre-actions or opening the
             // screen again.
-            if (RulesetEntity.RulesetContext.GetVariable("ExploratoryRunVerification", RulesetVarType.Temp).Equals(true.ToString()))
+            if (RulesetEntity.RulesetContext.GetVariable("ExploratoryRunVerification", RulesetVarType.Local).Equals(true.ToString()))
                 return;
 
             // The flag is set before the pre-actions run, so a failing pre-action still leaves it
             // set.
-            RulesetEntity.RulesetContext.SetVariable("ExploratoryRunVerification", true.ToString(), RulesetVarType.Temp);
+            RulesetEntity.RulesetContext.SetVariable("ExploratoryRunVerification", true.ToString(), RulesetVarType.Local);
 
             // The extended data is cast straight to a List of IConsequence, so it must hold that
             // type or the cast throws.

@@ -14,7 +14,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
     /// COLOR, BOLD, ITALIC, UNDERLINE
     /// </summary>
     [AnalyzeLogging]
-    class HtmlFormattingHelper
+    static class HtmlFormattingHelper
     {
         //Initialize logging object
         private static ILog _logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName);
@@ -73,7 +73,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
         /// </summary>
         /// <param name="myCell">Excel Cell Value</param>
         /// <returns>Formatted HTML string</returns>
-        public static String Covert2Html(Range myCell)
+        public static String Covert2Html(this Range myCell)
         {
             // Each call reuses the shared output buffer and the formatting stack, so any result
             // from an earlier call has to be taken as a string before calling again.

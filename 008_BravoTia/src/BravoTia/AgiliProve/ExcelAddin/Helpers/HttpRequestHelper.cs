@@ -13,8 +13,6 @@ using Newtonsoft.Json;
 using Log4NetAddin = log4net.LogManager;
 using log4net.Config;
 using log4net;
-using BravoTia.AgiliProve.ExcelAddin.Forms;
-using BravoTia.AgiliProve.ExcelAddin.Exceptions;
 using BravoTia.AgiliProve.ExcelAddin.Properties;
 
 namespace BravoTia.AgiliProve.ExcelAddin.Helpers
@@ -192,9 +190,8 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
             // the content is disposed.
             foreach (var fileName in fileNames)
             {
-                // The part name is the text after the last backslash; a path without one yields an
-                // empty file name.
-                content.Add(CreateFileContent(fileName, fileName.GetTextAfterLast("\\"), "application/octet-stream"));
+                // The part's file name is the file name of the path.
+                content.Add(CreateFileContent(fileName, Path.GetFileName(fileName), "application/octet-stream"));
             }
             // rawData must not be null here, since StringContent rejects null.
             content.Add(new StringContent(rawData), "rawData");

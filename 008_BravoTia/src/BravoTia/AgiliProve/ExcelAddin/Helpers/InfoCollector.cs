@@ -85,7 +85,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
 
                 CollectReqDataSheet(importData, xlWs, "", dataRange, lblCollectInfo);
             }
-            else if (importData.SelectionType == SelectionType.AllSheets)
+            else if (importData.SelectionType == SelectionType.Sheet)
             {
 
                 var sheetCount = window.SelectedSheets.Count;
@@ -219,7 +219,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
                             {
                                 importData.Attachments.Add(new ExcelAttachment()
                                 {
-                                    FileName = fileName.GetTextAfterLast("\\"),
+                                    FileName = Path.GetFileName(fileName),
                                     SourceFullPath = fileName,
                                     TempFile = ""
                                 });
@@ -254,7 +254,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
 
                 CollectTestDataSheet(importData, xlWs, "", dataRange, lblCollectInfo);
             }
-            else if (importData.SelectionType == SelectionType.AllSheets)
+            else if (importData.SelectionType == SelectionType.Sheet)
             {
                 var sheetCount = window.SelectedSheets.Count;
 
@@ -376,7 +376,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
                                 {
                                     importData.Attachments.Add(new ExcelAttachment()
                                     {
-                                        FileName = fileName.GetTextAfterLast("\\"),
+                                        FileName = Path.GetFileName(fileName),
                                         SourceFullPath = fileName,
                                         TempFile = ""
                                     });
@@ -475,7 +475,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
 
             rawLabels = new List<string>();
             CollectLabelSheet(xlWs, dataRange, importData, rawLabels, fieldLabelRow);
-            if (importData.SelectionType == SelectionType.AllSheets)
+            if (importData.SelectionType == SelectionType.Sheet)
             {
                 var sheetCount = window.SelectedSheets.Count;
                 for (var i = 2; i <= sheetCount; i++)

@@ -14,7 +14,7 @@ using Category = Telsatra.Analyzer.Log.AnalyzeLoggingAttribute;
 using System.Reflection;
 
 namespace BravoTia.AgiliProve.ExcelAddin.UI {
-    [Category]
+    [@Category]
     public partial class ucProcess : UserControl {
         private static log4net.ILog _logger = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using Telsatra.Analyzer.Log;
-using Telsatra.Logging.Support.CommandLogging;
 using Newtonsoft.Json;
 using API = Telsatra.AgiliProve.ALM.API;
 

@@ -5,17 +5,11 @@ using System.Windows.Forms;
 using Telerik.WinControls;
 using Telerik.WinControls.RichTextEditor.UI;
 using Telerik.WinControls.UI;
-using Telerik.WinControls.UI.Docking;
-using Telerik.WinControls.UI.Export;
 using Telerik.WinForms.Documents.Model.Styles;
 using FontWeights = Telerik.WinControls.RichTextEditor.UI.FontWeights;
 using FontFamily = Telerik.WinControls.RichTextEditor.UI.FontFamily;
 using Telerik.WinForms.Documents.FormatProviders.Html;
-using Telerik.WinControls.RichTextEditor.Ribbon;
-using Telerik.WinControls.UI.RichTextEditor.Commands;
-using Telerik.WinForms.Documents.Commands;
 using Telerik.WinForms.Documents.Model;
-using Telerik.WinForms.Documents.Model.Editing;
 using Telerik.WinForms.Documents.Layout;
 using Telerik.WinControls.RichTextEditor;
 

@@ -22,14 +22,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Helpers
         }
         public static void DialogBox(API.Interfaces.UI.Service.IAlmContext almContext, string name, bool isOpen)
         {
-            almContext.RulesetContext.SetVariable($"DLG:{name}", isOpen.ToString());
-            almContext.RulesetContext.SetVariable($"CurrentDialogName", name, Core.API.Enums.RulesetVarType.OPERATION);
-            almContext.RulesetContext.SetVariable($"CurrentDialogIsOpen", isOpen.ToString(), Core.API.Enums.RulesetVarType.OPERATION);
-            // The OPERATION-scoped variables exist only for this run, so the script must execute
+            almContext.RulesetContext.SetVariable($"DLG:{name}", isOpen.ToString(), Core.API.Enums.RulesetVarType.Global);
+            almContext.RulesetContext.SetVariable($"CurrentDialogName", name, Core.API.Enums.RulesetVarType.Local);
+            almContext.RulesetContext.SetVariable($"CurrentDialogIsOpen", isOpen.ToString(), Core.API.Enums.RulesetVarType.Local);
+            // The Local-scoped variables exist only for this run, so the script must execute
             // between setting and removing them; the DLG variable stays set afterwards.
             almContext.RulesetContext.ContextEntity.GetExecutableSupport("ContextDialog").Execute();
-            almContext.RulesetContext.RemoveVariable($"CurrentDialogName", Core.API.Enums.RulesetVarType.OPERATION);
-            almContext.RulesetContext.RemoveVariable($"CurrentDialogIsOpen", Core.API.Enums.RulesetVarType.OPERATION);
+            almContext.RulesetContext.RemoveVariable($"CurrentDialogName", Core.API.Enums.RulesetVarType.Local);
+            almContext.RulesetContext.RemoveVariable($"CurrentDialogIsOpen", Core.API.Enums.RulesetVarType.Local);
             DoPostProcessing(almContext);
         }
     }

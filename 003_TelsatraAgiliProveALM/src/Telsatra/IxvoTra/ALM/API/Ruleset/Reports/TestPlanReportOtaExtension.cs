@@ -50,9 +50,9 @@ namespace Telsatra.IxvoTra.ALM.API.Ruleset.Reports
 				throw new ArgumentException("Incorrect number of parameters");
 			}
 
-			// Only the Integration client is supported; any other client type fails before a file
+			// Only the HPINTEGRATION client is supported; any other client type fails before a file
 			// is touched.
-			if (almSystemEntitySupport.ALMSystemSupport.ClientType != ALMClientType.Integration)
+			if (almSystemEntitySupport.ALMSystemSupport.ClientType != ALMClientType.HPINTEGRATION)
 			{
 				throw new InvalidOperationException("TestPlanReport is current not supported for non Integration Client");
 			}
