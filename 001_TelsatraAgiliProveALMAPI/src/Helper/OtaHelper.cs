@@ -8,7 +8,6 @@ using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Properties;
 using Telsatra.AgiliProve.Core.Ruleset;
 
 namespace Telsatra.AgiliProve.ALM.API.Helper

@@ -1,4 +1,3 @@
-using Telsatra.AgiliProve.ALM.API.Data;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Converters;
 using Newtonsoft.Json;

@@ -10,7 +10,6 @@ using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.Listeners;
-using Telsatra.AgiliProve.ALM.API.Helpers;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Helpers;

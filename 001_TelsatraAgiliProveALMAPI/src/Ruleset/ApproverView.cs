@@ -305,7 +305,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             return (-1);
         }
 
-        public List<(string Value, string Display)> ApproverViewSelections()
+        public List<(string, string)> ApproverViewSelections()
         {
             _logger.Trace("ApproverViewSelections::");
             List<(string Value, string Display)> oList = new List<(string Value, string Display)>();

@@ -1,10 +1,8 @@
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.Type;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset.Conditions;
 using Telsatra.AgiliProve.Core.Ruleset.Consequences;
-using Telsatra.AgiliProve.Core.Ruleset.PlugInFiles;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.Ruleset;
-using Telsatra.Logging.Support;
 using System.Windows.Forms;
 
 

@@ -1,4 +1,3 @@
-using Telsatra.AgiliProve.ALM.API.Ruleset.Trigger.OTAMessage;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using System;
 using System.Collections.Generic;

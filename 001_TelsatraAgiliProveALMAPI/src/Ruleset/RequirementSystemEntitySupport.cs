@@ -4,7 +4,6 @@ using log4net;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.Data;
-using Telsatra.AgiliProve.Core.API.Constants;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces;

@@ -6,7 +6,6 @@ using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using System.Windows.Forms;
-using Telsatra.Logging.Support;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset

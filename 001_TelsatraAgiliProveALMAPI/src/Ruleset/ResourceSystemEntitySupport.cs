@@ -3,7 +3,6 @@ using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.API.Models.Ruleset;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;

@@ -8,7 +8,6 @@ using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using System.Windows.Forms;
-using Telsatra.Logging.Support.LogSupport;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset
 {

@@ -1080,7 +1080,7 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
             return AlmTestData.GetTestFieldsForVersion(testId, version, fieldNames);
         }
 
-        public List<(string desStepId, string compStepId)> GetComponentStepIds()
+        public List<(string type, string id)> GetComponentStepIds()
         {
             _logger.Trace("GetComponentStepIds::");
             return AlmTestData.GetComponentStepIds();

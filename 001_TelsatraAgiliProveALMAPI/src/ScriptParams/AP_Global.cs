@@ -1,5 +1,4 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.Data.Model.Rows.Main;
 
 namespace Telsatra.AgiliProve.ALM.API.ScriptParams
 {

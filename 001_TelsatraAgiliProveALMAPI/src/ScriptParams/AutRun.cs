@@ -2,18 +2,8 @@ using System;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.QC9;
-using Telsatra.AgiliProve.CommonSystemEntity;
-using Telsatra.AgiliProve.Core.API.CommonDefs;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.API.Interfaces.UI;
-using Telsatra.AgiliProve.Core.API.Interfaces.Database;
-using Telsatra.AgiliProve.Core.API.SystemEntity;
-using Telsatra.AgiliProve.Core.API.Support;
-using Telsatra.AgiliProve.Core.API.UI;
-using Telsatra.Logging.Support;
-using Telsatra.Logging.Support.Logging4Net;
-using Telsatra.AgiliProve.ALM.API.Support;
 using System.Collections.Generic;
 using Telsatra.AgiliProve.ALM.Data;
 

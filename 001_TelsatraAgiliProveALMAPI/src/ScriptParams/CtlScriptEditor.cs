@@ -14,8 +14,6 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
     using AgiliProve.ALM.API.Interfaces.UI.Service;
     using AgiliProve.Core.API.Interfaces.Ruleset;
     using AgiliProve.Core.API.Interfaces.System;
-    using AgiliProve.Core.API.Interfaces.UI.Ruleset;
-    using AgiliProve.Core.API.Support;
 
     using Core.API.Extensions;
 

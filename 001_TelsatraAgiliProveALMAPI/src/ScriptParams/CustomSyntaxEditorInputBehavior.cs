@@ -6,7 +6,6 @@ using Telsatra.AgiliProve.Core.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Enums;
-using Telsatra.AgiliProve.Core.API.Service;
 using Microsoft.CodeAnalysis.Scripting;
 using Microsoft.CodeAnalysis.CSharp.Scripting;
 using Microsoft.CSharp.RuntimeBinder;

@@ -2,12 +2,9 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
 {
     using Core.API.Models;
     using Core.API.Models.DAL;
-    using Core.Ruleset.Scripting;
     using Data;
     using Data.Model.Sql;
     using Interfaces.Ruleset;
-    using Interfaces.ScriptParams;
-    using Interfaces.System;
     using Models;
     using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using Telsatra.AgiliProve.Core.Ruleset.Conditions;
-using Telsatra.AgiliProve.Core.Ruleset.Entities;
 using Telsatra.AgiliProve.ALM.Data;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset.Conditions;
-using Telsatra.AgiliProve.Core.Ruleset.Entities;
 using System;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions

@@ -1,6 +1,5 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset.Conditions;
-using Telsatra.AgiliProve.Core.Ruleset.Entities;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 
 using System;

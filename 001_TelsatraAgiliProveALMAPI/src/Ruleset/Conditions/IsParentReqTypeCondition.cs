@@ -1,6 +1,5 @@
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.Ruleset.Conditions;
-using Telsatra.AgiliProve.Core.Ruleset.Entities;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions

@@ -1,5 +1,4 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.Managers;
 using Telsatra.AgiliProve.Core.Ruleset.Conditions;
 using System;
 using System.Diagnostics.CodeAnalysis;

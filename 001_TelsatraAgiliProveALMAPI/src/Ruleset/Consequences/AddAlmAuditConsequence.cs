@@ -6,13 +6,9 @@ using System;
 using System.Reflection;
 using log4net;
 using Telsatra.AgiliProve.Core.API.Enums;
-using Telsatra.AgiliProve.Core.API.Interfaces.ALM;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Interfaces.Audit;
-using Telsatra.AgiliProve.Core.API.Support;
 using Newtonsoft.Json;
-using Telsatra.AgiliProve.Core.API.Properties;
 
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences

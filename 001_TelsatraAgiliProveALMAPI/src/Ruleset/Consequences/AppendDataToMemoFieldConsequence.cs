@@ -1,8 +1,6 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Support;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Interfaces.ALM;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.Ruleset.Consequences;
 using System;

@@ -9,7 +9,6 @@ using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset.Consequences;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.ALM.Data.Enums;
-using Telsatra.AgiliProve.ALM.Data.Exceptions;
 using Telsatra.AgiliProve.Core.API.Models;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences

@@ -10,7 +10,6 @@ using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Newtonsoft.Json;
-using Telsatra.AgiliProve.Core.API.Constants.Execution;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences

@@ -4,7 +4,6 @@ using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
 using Telsatra.AgiliProve.Core.Ruleset.Consequences;
-using Telsatra.Logging.Support;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.Core.Ruleset;
 

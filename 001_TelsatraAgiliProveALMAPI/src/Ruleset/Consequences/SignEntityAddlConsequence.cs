@@ -4,7 +4,6 @@ using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Models;
 using Telsatra.AgiliProve.Core.Ruleset.Consequences;
-using Telsatra.Logging.Support;
 using System.Collections.Generic;
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;

@@ -9,7 +9,6 @@ using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications

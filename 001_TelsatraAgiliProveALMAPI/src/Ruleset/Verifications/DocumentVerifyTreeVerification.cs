@@ -6,7 +6,6 @@ using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.OtaExtensions;
 using Telsatra.AgiliProve.ALM.Data.Enums;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 using Newtonsoft.Json;
 using System.Collections.Generic;

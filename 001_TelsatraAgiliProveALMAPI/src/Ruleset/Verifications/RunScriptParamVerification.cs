@@ -8,7 +8,6 @@ using Telsatra.AgiliProve.ALM.Data.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Models;
 using Telsatra.AgiliProve.Core.API.Models;
-using Telsatra.AgiliProve.Core.API.Utilities.Helpers;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications

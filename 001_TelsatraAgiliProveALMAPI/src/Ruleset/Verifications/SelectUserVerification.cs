@@ -8,7 +8,6 @@ using Telsatra.AgiliProve.ALM.Data.Enums;
 using Telsatra.AgiliProve.ALM.Data.Model;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.Ruleset.Interfaces;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 using Newtonsoft.Json;
 

@@ -158,7 +158,7 @@ namespace Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset
         /// <summary>
         /// Returns a list of named tuples holding the StepId and Name of each component step.
         /// </summary>
-        List<(string StepId, string Name)> GetComponentStepIds();
+        List<(string type, string id)> GetComponentStepIds();
         Dictionary<string, Dictionary<string, string>> GetConfigFields(List<string> fieldNames);
         Dictionary<string, Dictionary<string, string>> GetChildFolderFields(List<string> fieldNames, int depth = 0);
         Dictionary<string, Dictionary<string, string>> GetChildTestFields(List<string> fieldNames, int depth = 0);

@@ -5,15 +5,10 @@ using Telsatra.AgiliProve.ALM.API.Ruleset.Reports;
 
 using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.Core.API.Models;
-using Telsatra.AgiliProve.Core.API.Models.BLL;
-using Telsatra.AgiliProve.Core.API.Models.Excel.Ruleset;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset;
-using Telsatra.AgiliProve.Core.Ruleset.reports;
 using Telsatra.CoreReporting;
 using Telsatra.CoreReporting.Interfaces;
-using Telsatra.CoreReporting.Models;
-using Telsatra.CoreReporting.Interfaces.Model;
 using Mercury.TD.Client.Ota.QC9;
 using Microsoft.CSharp;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.API.Models.Reporting;
 using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.CoreReporting.Interfaces;

@@ -1,8 +1,5 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.QCOTAConnection;
-using Telsatra.AgiliProve.Core.API.ContainerToolFactory;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
-using Telsatra.AgiliProve.Core.API.Reports;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
 using System;

@@ -2,21 +2,15 @@ using System;
 using System.Collections.Generic;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
-using Telsatra.AgiliProve.Core.Utility.Extensions;
 using Telsatra.CoreReporting.Interfaces;
-using Mercury.TD.Client.Ota.Api;
 using Newtonsoft.Json.Linq;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.Core.API.Models;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Enums;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.ALM.API.Utility;
 using Newtonsoft.Json;
 using Telsatra.AgiliProve.Core.API.Factories;
-using Telsatra.AgiliProve.Core.Utility;
-using Telsatra.AgiliProve.Core.API.Models.Web;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {

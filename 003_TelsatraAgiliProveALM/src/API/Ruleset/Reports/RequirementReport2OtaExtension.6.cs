@@ -1,9 +1,7 @@
-using Telsatra.AgiliProve.ALM.API.Classes;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Models;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
-using Telsatra.AgiliProve.Core.Ruleset.Classes;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
 using System;

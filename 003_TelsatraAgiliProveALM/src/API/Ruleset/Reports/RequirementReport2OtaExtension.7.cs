@@ -8,22 +8,14 @@ using System.Windows.Forms;
 using Mercury.TD.Client.Ota.QC9;
 using Microsoft.Win32;
 
-using Telsatra.Logging.Support;
 
 using Telsatra.CoreReporting.Interfaces;
-using Telsatra.CoreReporting.Commons;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset.Reports;
 using Telsatra.AgiliProve.ALM.API.Ruleset.Reports;
-using Telsatra.AgiliProve.Core.API.Context;
-using Telsatra.AgiliProve.Core.API.MelanieSupport.Logging.Impl;
 using System.Web;
 using Telsatra.AgiliProve.Core.API.Extensions;
 
-using Telsatra.AgiliProve.ALM.API.Ruleset.Charting;
-using Telsatra.AgiliProve.ALM.API.DataClasses;
-using Telsatra.AgiliProve.Core.API.MelanieSupport.Events.Impl;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {

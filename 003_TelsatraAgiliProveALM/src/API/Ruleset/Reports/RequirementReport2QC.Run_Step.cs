@@ -1,18 +1,13 @@
 using System.Collections.Generic;
 
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.Common.StringUtils;
 using Telsatra.CoreReporting.Interfaces;
-using Telsatra.BusinessRules.API.Interfaces.Ruleset;
 
 using Newtonsoft.Json.Linq;
 using Mercury.TD.Client.Ota.QC9;
 
 using Newtonsoft.Json;
 using Telsatra.AgiliProve.Core.API.Interfaces;
-using Telsatra.AgiliProve.Core.API.Expressions.Variable;
-using Telsatra.AgiliProve.Core.API.Models.API.Ruleset;
-using Telsatra.AgiliProve.Core.API.Enums.Expressions;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports {
     internal partial class RequirementReport2OtaExtension : IDataExtension {

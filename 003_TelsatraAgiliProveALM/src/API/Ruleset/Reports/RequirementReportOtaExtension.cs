@@ -5,7 +5,6 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.ALM.Data.COM;
-using Telsatra.AgiliProve.Core.API.AbstractionExtensions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset;

@@ -3,18 +3,12 @@ using System.Collections.Generic;
 
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.COM;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Extensions;
 using Telsatra.AgiliProve.ALM.Data.COM;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 
-using Telsatra.Reporting.SpiraTeamTasks;
 using System.IO;
-using Telsatra.CoreTableExcel;
 using Telsatra.CoreReporting.Interfaces;
-using Telsatra.Reporting.Report1Task;
 using System.Drawing;
 using System.Diagnostics.Contracts;
 using Telsatra.AgiliProve.Core.API.Helpers;

@@ -5,16 +5,11 @@ using log4net;
 
 using Newtonsoft.Json;
 
-using Telsatra.Logging.Support;
 using Telsatra.AgiliProve.Core.API;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Entities;
-using Telsatra.AgiliProve.Data.API.Interfaces;
-using Telsatra.AgiliProve.Data.API.Interfaces.Entities;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Entities;
 using Telsatra.CoreReporting;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.AgiliProve.Ruleset.Types.ALM.Utilities;
-using Telsatra.AgiliProve.Ruleset.Types;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {

@@ -7,9 +7,7 @@ using Telsatra.AgiliProve.Core.API.Extensions;
 using Mercury.TD.Client.Ota.QC9;
 using QC9 = Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Entities;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.Logging.Support;
 using Telsatra.CoreReporting;
 
 

@@ -1,8 +1,6 @@
-using AgiliProve.Core.API.Utils;
 using Mercury.TD.Client.Ota.QC9;
 using System;
 using Telsatra.CoreReporting.Interfaces;
-using Telsatra.CoreReporting.Utils;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {

@@ -6,7 +6,6 @@ using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.CoreOpenXmlReporting;
 using System;
 using System.IO;
 using Newtonsoft.Json;

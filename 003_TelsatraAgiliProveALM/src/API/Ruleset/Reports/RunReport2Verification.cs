@@ -1,13 +1,9 @@
 using log4net;
-using Telsatra.AgiliProve.Core.API.DTO;
 using Telsatra.AgiliProve.Core.API.Enums;
-using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.WorkflowTask;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.DI;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset.Consequences;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
-using Telsatra.Logging.Support;
 using System;
 using System.Data.SqlTypes;
 using System.Windows.Forms;

@@ -10,10 +10,8 @@ using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 
-using Telsatra.AgiliProve.ALM.API.Exceptions.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Helpers;
 using Telsatra.AgiliProve.ALM.Data.COM;
 
 using Mercury.TD.Client.Ota.QC9;

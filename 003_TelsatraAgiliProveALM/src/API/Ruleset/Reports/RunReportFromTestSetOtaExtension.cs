@@ -1,6 +1,5 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.COM.Ota;
 using System;
 using System.IO;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Telsatra.AgiliProve.ALM.API.Helpers.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Enums;

@@ -3,7 +3,6 @@ using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.API.Exceptions.Ruleset;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.UIControl;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;

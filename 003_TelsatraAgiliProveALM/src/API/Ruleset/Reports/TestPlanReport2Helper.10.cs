@@ -5,7 +5,6 @@ using Mercury.TD.Client.Ota.QC9;
 
 using Microsoft.CSharp.RuntimeBinder;
 
-using Telsatra.Logging.Support;
 
 using Telsatra.AgiliProve.Core.API;
 using Telsatra.AgiliProve.Core.API.Extensions;
@@ -15,10 +14,8 @@ using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 
 using Telsatra.CoreReporting;
-using Telsatra.OtaWrappers.QC;
 using Telsatra.CoreReporting.Interfaces;
 using System.Security.Cryptography;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Implementation;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {

@@ -2,8 +2,6 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Ruleset;
-using Telsatra.AgiliProve.Core.API.Utils;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
 using System;

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using Telsatra.CoreReporting.Interfaces;
-using Telsatra.CoreReporting.Enums;
 
 using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Helpers;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {

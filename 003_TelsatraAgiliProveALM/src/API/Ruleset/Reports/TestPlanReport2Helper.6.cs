@@ -2,9 +2,7 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using System;
 using System.Windows.Forms;
-using Telsatra.Logging.Support;
 using Mercury.TD.Client.Ota.QC9;
-using Telerik.WinControls.Data;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {

@@ -10,7 +10,6 @@ using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 
 using Telsatra.AgiliProve.ALM.API.Models;
-using Telsatra.AgiliProve.ALM.API.Factories;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 

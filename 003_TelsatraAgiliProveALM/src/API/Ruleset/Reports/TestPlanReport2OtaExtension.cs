@@ -2,8 +2,6 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.API.Interfaces.Text;
-using Telsatra.AgiliProve.Core.API.Interfaces.UI.DialogBox;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.CoreSpirePdfReporting;
@@ -13,19 +11,9 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.ALM.Data.COM.Models;
-using Telsatra.AgiliProve.ALM.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Extensions.UI;
-using Telsatra.CoreReporting.Spire.Pdf.Enums;
-using Telsatra.AgiliProve.Core.API.Extensions.UI.Iface;
-using Telsatra.AgiliProve.Core.API.Extensions.Gui.Table;
-using Telsatra.AgiliProve.Core.API.Table;
 using Telsatra.AgiliProve.ALM.Data.COM;
-using Telsatra.AgiliProve.ALM.Data.Constants;
 using Telsatra.CoreReporting.Interfaces;
 using Telsatra.CoreReporting;
-using Telsatra.AgiliProve.Core.API.Controls;
-using Telsatra.AgiliProve.Core.API.Controls.GridControl;
 using Telsatra.AgiliProve.ALM.Data.Enums;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports

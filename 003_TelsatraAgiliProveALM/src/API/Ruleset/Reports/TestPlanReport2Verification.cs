@@ -1,6 +1,5 @@
 using log4net;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.Interfaces;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 using System.Reflection;
 using Telsatra.AgiliProve.Core.API.Enums;

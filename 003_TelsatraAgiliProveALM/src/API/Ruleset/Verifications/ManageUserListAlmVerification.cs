@@ -4,20 +4,13 @@ using System.Windows.Forms;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Interfaces.Scripting;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
-using Telsatra.AgiliProve.Core.Ruleset.Verifications.TestRun;
 using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI;
 using Telsatra.AgiliProve.Core.API.Interfaces;
-using Telsatra.Logging.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Classes;
-using Telsatra.Reporting.Runtime;
-using Telsatra.AgiliProve.Core.Data.Datasources;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.Data.Enums;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Scripting;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 {

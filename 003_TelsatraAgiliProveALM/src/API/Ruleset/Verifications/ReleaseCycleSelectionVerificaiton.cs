@@ -3,7 +3,6 @@ using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI;
 using Telsatra.AgiliProve.ALM.Data.Enums;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.Ruleset.API;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications.Attributes;
 using System;

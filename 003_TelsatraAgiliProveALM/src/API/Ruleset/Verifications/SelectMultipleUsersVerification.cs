@@ -5,7 +5,6 @@ using Telsatra.AgiliProve.ALM.Data.Enums;
 using Telsatra.AgiliProve.ALM.Data.Model;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.Ruleset.VariablesTable;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications;
 using Telsatra.AgiliProve.Core.Ruleset.Verifications.Attributes;
 using Newtonsoft.Json;

@@ -7,27 +7,12 @@ using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Interfaces.Scripting;
-using Telsatra.AgiliProve.Core.Ruleset.Verifications.TestRun;
 using Telsatra.AgiliProve.Core.API.Interfaces;
-using Telsatra.AgiliProve.Core.Ruleset.Parser;
-using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.Verifications;
-using Telsatra.AgiliProve.Core.Ruleset.SourceControl;
-using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.Enums;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Scripting;
 using Telsatra.AgiliProve.Core.API.Interfaces.UI;
-using Telsatra.Logging.Interfaces;
-using Telsatra.Reporting.Runtime;
-using Telsatra.AgiliProve.Core.Data.Datasources;
 using System.Drawing;
 using Telsatra.AgiliProve.Core.API;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.Support;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Classes;
-using Telsatra.AgiliProve.Core.API.Classes;
-using Telsatra.AgiliProve.Core.API.Extensions.CDataExtension;
-using Telsatra.AgiliProve.Core.API.Interfaces.Json;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI.RichTextEditor

@@ -1,14 +1,6 @@
-using Telsatra.AgiliProve.ALM.API.Data.APIModels;
-using Telsatra.AgiliProve.ALM.API.Data.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Data.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Data.Models.APIModels.Dependencies.Binder;
-using Telsatra.AgiliProve.ALM.API.Data.Util;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Dependencies.Logging;
 using Telsatra.AgiliProve.Core.API.Enums;
-using Telsatra.AgiliProve.Core.API.Filtering;
-using Telsatra.AgiliProve.Core.API.Implementations.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.API.Interfaces.Util;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Interfaces.Data;
-using Telsatra.AgiliProve.Core.API.Interfaces.Data.Collections;
 using Telsatra.AgiliProve.Core.API.Factories;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.ALM.Data;
@@ -18,7 +16,6 @@ using System.Collections.Generic;
 using Telsatra.AgiliProve.Core.API.Interfaces.UI;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.ALM.API.Ruleset.UI;
-using Obmerio.eApprove.QC12_53.Consequences.Plugin._Cylefen.ExploratoryTesting;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
 {

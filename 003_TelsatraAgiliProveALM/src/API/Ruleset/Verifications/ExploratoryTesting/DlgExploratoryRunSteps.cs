@@ -5,16 +5,10 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Telsatra.Logging.Support;
 using log4net;
 using Ot = Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.DefectManagement;
 using Telsatra.AgiliProve.ALM.API.Ruleset.UI;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Runtime;
-using Telsatra.AgiliProve.ALM.API.Extensions;
-using Telsatra.AgiliProve.ALM.API.Interfaces.System;
-using Telsatra.AgiliProve.ALM.API.Factories;
 using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Factories;
@@ -25,8 +19,6 @@ using Telsatra.AgiliProve.ALM.Data.COM;
 using Telsatra.AgiliProve.ALM.API.Ruleset.UI.RichTextEditor;
 using log4net.Core;
 using Telsatra.AgiliProve.ALM.Data.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Fields;
-using Telsatra.AgiliProve.Core.API.Interfaces.BusinessLogicEngine;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting {

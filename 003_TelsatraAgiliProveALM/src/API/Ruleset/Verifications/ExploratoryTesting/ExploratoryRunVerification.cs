@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.FunctionalTesting;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Models;

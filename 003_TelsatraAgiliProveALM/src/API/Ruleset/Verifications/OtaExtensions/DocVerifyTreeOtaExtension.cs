@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.ALM.Data.COM;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.Data.Constants;
-using Telsatra.AgiliProve.ALM.Data.LinkFields;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.OtaExtensions

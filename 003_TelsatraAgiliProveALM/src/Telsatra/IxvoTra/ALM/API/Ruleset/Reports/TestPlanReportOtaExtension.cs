@@ -1,17 +1,14 @@
 using System;
 
-using Telsatra.IxvoTra.ALM.API.Exceptions;
-using Telsatra.IxvoTra.ALM.API.Interfaces;
-using Telsatra.IxvoTra.ALM.API.Models;
-using Telsatra.IxvoTra.ALM.API.Extensions;
-using Telsatra.IxvoTra.ALM.API.Interfaces.Ruleset;
-using Telsatra.IxvoTra.ALM.API.Models.ALMSchemaFields;
-using Telsatra.IxvoTra.ALM.Data;
-using Telsatra.IxvoTra.ALM.Data.COM;
-using Telsatra.IxvoTra.Core.API.Extensions;
-using Telsatra.IxvoTra.Core.API.Interfaces.Ruleset;
-using Telsatra.IxvoTra.Core.API.Models.Ruleset.ConsequenceParams;
-using Telsatra.IxvoTra.Core.Ruleset;
+using Telsatra.AgiliProve.ALM.API.Exceptions;
+using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Models;
+using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
+using Telsatra.AgiliProve.ALM.Data;
+using Telsatra.AgiliProve.ALM.Data.COM;
+using Telsatra.AgiliProve.Core.API.Extensions;
+using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
+using Telsatra.AgiliProve.Core.Ruleset;
 
 using Telsatra.CoreReporting;
 using Telsatra.CoreReporting.Interfaces;
@@ -21,7 +18,7 @@ using Mercury.TD.Client.Ota.QC9;
 
 using Newtonsoft.Json;
 
-namespace Telsatra.IxvoTra.ALM.API.Ruleset.Reports
+namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {
 	/*----- class TestPlanReportOtaExtension -----*/
 

@@ -4,22 +4,21 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using Telsatra.IxvoTra.ALM.API.Models;
-using Telsatra.IxvoTra.ALM.Data;
-using Telsatra.IxvoTra.Core.API.Extensions;
-using Telsatra.IxvoTra.Core.API.Interfaces.Ruleset;
-using Telsatra.IxvoTra.Core.API.Models.Ruleset.ConsequenceParams;
+using Telsatra.AgiliProve.ALM.API.Models;
+using Telsatra.AgiliProve.ALM.Data;
+using Telsatra.AgiliProve.Core.API.Extensions;
+using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 
-using static Telsatra.IxvoTra.ALM.API.Ruleset.Consequences.CustomUI.PnlEditFields;
-using IRulesetContext = Telsatra.IxvoTra.Core.API.Interfaces.Ruleset.IRulesetContext;
-using Telsatra.IxvoTra.ALM.API.Interfaces.Ruleset;
-using Telsatra.IxvoTra.ALM.API.Interfaces;
-using Telsatra.IxvoTra.ALM.API.Exceptions;
+using static Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI.PnlEditFields;
+using IRulesetContext = Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.IRulesetContext;
+using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
+using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Exceptions;
 
 using Mercury.TD.Client.Ota.QC9;
 #endregion
 
-namespace Telsatra.IxvoTra.ALM.API.Ruleset.Consequences.CustomUI
+namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
 {
 	/*----- class DlgEditField -----*/
 

@@ -2,22 +2,21 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Telsatra.IxvoTra.ALM.API.Interfaces;
-using Telsatra.IxvoTra.ALM.API.Interfaces.Ruleset;
-using Telsatra.IxvoTra.ALM.API.Models.ALMSchemaFields;
-using Telsatra.IxvoTra.ALM.Data;
-using Telsatra.IxvoTra.ALM.Data.COM;
-using Telsatra.IxvoTra.Core.API.Models.Ruleset;
-using Telsatra.IxvoTra.ALM.API.Models;
+using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
+using Telsatra.AgiliProve.ALM.Data;
+using Telsatra.AgiliProve.ALM.Data.COM;
+using Telsatra.AgiliProve.Core.API.Models.Ruleset;
+using Telsatra.AgiliProve.ALM.API.Models;
 
 using Newtonsoft.Json;
-using Telsatra.IxvoTra.Core.API.Interfaces.Ruleset;
+using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 
 using Mercury.TD.Client.Ota.QC9;
-using Telsatra.IxvoTra.Core.Ruleset;
+using Telsatra.AgiliProve.Core.Ruleset;
 #endregion
 
-namespace Telsatra.IxvoTra.ALM.API.Ruleset.Consequences.OtaExtensions
+namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.OtaExtensions
 {
 	/*----- class TestPlanRiskFromReqsOtaExtension -----*/
 
