@@ -693,7 +693,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             List<IConfigurableRowDefinition> rowDefinitions = new List<IConfigurableRowDefinition>();
             // When DEFECT_UI_COLUMNS is not defined, an empty list is returned rather than null,
             // so callers can always enumerate the result.
-            if (almSystemSupport.RulesetContext.VariableExists("DEFECT_UI_COLUMNS"))
+            if (almSystemSupport.RulesetContext.VariableExists("DEFECT_UI_COLUMNS", RulesetVarType.Global))
             {
                 // Only 10 column definitions allowed. 
                 string[] uiColumns = almSystemSupport.RulesetContext.GetVariable("DEFECT_UI_COLUMNS").Split(',');

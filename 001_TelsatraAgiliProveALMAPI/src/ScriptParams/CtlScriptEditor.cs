@@ -22,7 +22,6 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
     using Microsoft.CodeAnalysis.Scripting;
 
     using Telerik.WinForms.Controls.SyntaxEditor.Taggers;
-    using Telerik.WinForms.SyntaxEditor.Core.Editor;
     using Telerik.WinForms.SyntaxEditor.Core.Tagging;
     using Telerik.WinForms.SyntaxEditor.Core.Text;
 

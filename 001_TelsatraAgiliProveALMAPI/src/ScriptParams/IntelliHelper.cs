@@ -6,7 +6,6 @@ using System.Reflection;
 using Newtonsoft.Json;
 using Telerik.WinForms.Controls.SyntaxEditor.UI.IntelliPrompt.Completion;
 using Telerik.WinForms.Controls.SyntaxEditor.UI.IntelliPrompt.Overloading;
-using Telerik.WinForms.Controls.SyntaxEditor.UI.IntelliPrompt.QuickInfo;
 using Telerik.WinControls.UI;
 
 namespace Telsatra.AgiliProve.ALM.API.ScriptParams

@@ -25,7 +25,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
       // The check-in is skipped when the resource is not checked out. The log line is still
       // written either way.
       if (resourceSys.IsCheckedOut())
-        resourceSys.CheckIn(comment);
+        resourceSys.CheckIn(comment, true);
 
       if (_AP_Global._autoLog)
         _AP_Global.AP_Helper.LogData("AL:  Resource.CheckIn()");
@@ -45,7 +45,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
       resourceSys.AlmOtaSetup(resourceId);
 
       if (resourceSys.IsCheckedOut())
-        resourceSys.CheckIn(comment);
+        resourceSys.CheckIn(comment, true);
 
       if (_AP_Global._autoLog)
         _AP_Global.AP_Helper.LogData("AL:  Resource.CheckIn()");
@@ -309,7 +309,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
         resourceSys.Post("Resource");
 
         if (usingVersionControl && checkedOut)
-          resourceSys.CheckIn(versionControlComment);
+          resourceSys.CheckIn(versionControlComment, true);
 
         if (wasStashed)
           resourceSys.RecoverStash();
@@ -329,7 +329,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
     {
       IResourceSystemEntitySupport resourceSys = _AP_Global._ALMSystemSupport.ResourceSystemEntitySupport;
 
-      resourceSys.UndoCheckOut();
+      resourceSys.UndoCheckOut(true);
 
       if (_AP_Global._autoLog)
         _AP_Global.AP_Helper.LogData("AL:  Resource.UndoCheckOut()");
@@ -342,7 +342,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
       resourceSys.StashState();
       resourceSys.AlmOtaSetup(resourceId);
 
-      resourceSys.UndoCheckOut();
+      resourceSys.UndoCheckOut(true);
 
       if (_AP_Global._autoLog)
         _AP_Global.AP_Helper.LogData("AL:  Resource.UndoCheckOut()");

@@ -55,7 +55,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions {
 
             if (testIds.Count > 0) {
                 foreach (int testid in testIds) {                    
-                    string value = ml.GetFieldValue(fldName, testid);
+                    string value = ml.GetFieldValue(fldName, testid, null, null, null);
                     // Case-insensitive comparison uses the invariant culture, so the outcome does
                     // not depend on the user's locale.
                     bool result = IgnoreCase ? value.Equals(prsdValue, StringComparison.InvariantCultureIgnoreCase) : value.Equals(prsdValue);

@@ -63,7 +63,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions {
             // No called tests means the condition passes, as in the test version.
             if (testIds.Count > 0) {
                 foreach (int testid in testIds) {
-                    string value = ml.GetFieldValue(fldName, testid);
+                    string value = ml.GetFieldValue(fldName, testid, null, null, null);
                     bool result = IgnoreCase ? value.Equals(prsdValue, StringComparison.InvariantCultureIgnoreCase) : value.Equals(prsdValue);
                     if ((NotValue & result) || (!NotValue && !result)) {
                         // Restores the stashed test state before the early return.

@@ -128,7 +128,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
                 {
                     // int.Parse throws on any id that is not numeric; the first using test whose
                     // value is not in the list fails the whole condition.
-                    var fieldValue = testSES.GetFieldValue(testFieldName, int.Parse(testId));
+                    var fieldValue = testSES.GetFieldValue(testFieldName, int.Parse(testId), null, null, null);
                     if (!validPossibleValues.Contains(fieldValue.ToLower()))
                     {
                         return false;

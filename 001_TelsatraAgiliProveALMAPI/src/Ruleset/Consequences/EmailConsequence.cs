@@ -220,7 +220,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             }
             catch (Exception ex)
             {
-                RulesetEntity.RulesetContext.AddPostProcessingMessage(new PostProcessMessage("Error Sending Email", ex.Message));
+                RulesetEntity.RulesetContext.AddPostProcessingMessage(new PostProcessMessage("Error Sending Email", ex.Message, ""));
             }
         }
     }

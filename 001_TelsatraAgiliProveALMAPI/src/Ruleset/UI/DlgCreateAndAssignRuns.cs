@@ -17,6 +17,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
     {
         private TestSetSystemEntitySupport  _testSetSystemEntitySupport =  null;
         private RunSystemEntitySupport      _runSystemEntitySupport     = null;
+        private IAlmHelper _almHelper = null;
         private IAlmTestSetData _tsData = null;
         private IAlmRunData _runData = null;
         private List<TSTestInfo> _tsTests = null;

@@ -56,7 +56,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 
                 if (!string.IsNullOrEmpty(result))
                 {
-                    RulesetEntity.RulesetContext.AddPostProcessingMessage(new PostProcessMessage(result));
+                    RulesetEntity.RulesetContext.AddPostProcessingMessage(new PostProcessMessage(result, "", ""));
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         public void AddAttachments(IReport wordReport, List otaListAttachments, Color shadeColor)
         {
 
-            ITable tblAttachments = wordReport.CreateTable(2, 1);
+            ITable tblAttachments = wordReport.CreateTable(2, 1, false);
             int iSection = 0;
             tblAttachments.GetCell(iSection, 0).Shading(shadeColor).SetText("Attachments");
             iSection++;

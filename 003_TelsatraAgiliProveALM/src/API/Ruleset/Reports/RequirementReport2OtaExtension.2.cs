@@ -10,6 +10,7 @@ using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.CoreReporting;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
+using Link = Mercury.TD.Client.Ota.QC9.Link;
 using Microsoft.CSharp;
 
 using System;

@@ -5,7 +5,7 @@ using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
-using static Telsatra.AgiliProve.ALM.API.Ruleset.AgiliProveReportingUtilitiesOTA;
+using Link = Mercury.TD.Client.Ota.QC9.Link;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {
@@ -166,7 +166,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                         } else { 
                             var lbl = schemaField.ALMUserLabel;
                             var value = GetFieldValue(schemaField, otaTest);
-                            if (schemaField.ALMType == (int)AgiliProveReportingUtilitiesOTA.ALMSchemaFieldType.Memo) { 
+                            if (schemaField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_MEMO) { 
                                 // A memo can fill several rows, so row moves on by the count
                                 // AddMemoToTable returns, not by one.
                                 row += AddMemoToTable(wordReport, tbl, lbl, value, row, true, path);

@@ -112,7 +112,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     {
                         switch (schemaField.ALMType)
                         {
-                            case ALMTypeJson.StepValue:
+                            case Constants.TDFIELD_TYPE.TDTYPE_MEMO:
                                 string attachmentText = GetFieldValue(schemaField, lastRun);
                                 // A memo field can span several rows, so i moves by the row count
                                 // AddMemoToTable returns rather than by one.

@@ -101,7 +101,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     // The extension returns the path of the generated file, and that path is
                     // opened with its associated program. The class name string must match the
                     // registered extension.
-                    String strPDF = (String)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RequirementReportOtaExtension", this);
+                    String strPDF = (String)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RequirementReportOtaExtension", new object[] { this });
 
                     try
                     {

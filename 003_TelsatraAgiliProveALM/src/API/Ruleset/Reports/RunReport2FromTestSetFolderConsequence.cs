@@ -10,10 +10,6 @@ using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.Ruleset.Consequences;
 using Newtonsoft.Json;
-using Se = Telsatra.CoreReporting.Enums;
-using S = Telsatra.CoreReporting.Structure;
-using ST = Telsatra.CoreReporting.Structure.Format.Content.ContentTabularFormat;
-using SU = Telsatra.AgiliProve.ALM.API.Ruleset.Reports.Source.ALM.Util;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports {
     /// <summary>

@@ -13,8 +13,6 @@ using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.CoreReporting;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
-using static Telsatra.AgiliProve.ALM.API.Ruleset.ALMRulesetLogic;
-using static Telsatra.AgiliProve.ALM.API.Ruleset.ALMConstants;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {

@@ -68,7 +68,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                             {
                                 string strUserLabel = foundField.ALMUserLabel;
                                 string strFieldVal = GetFieldValue(foundField, otaReq);
-                                if (foundField.ALMType == ALMNativeType.text)
+                                if (foundField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_MEMO)
                                 {
                                     // Rich content is given the plain attachment path, while other
                                     // text memos are given the REQ_<ID>_ prefixed path.

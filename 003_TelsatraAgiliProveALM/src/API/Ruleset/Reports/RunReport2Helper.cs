@@ -6,7 +6,6 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {
     using Telsatra.AgiliProve.ALM.API.Interfaces;
     using System.Collections.Generic;
-    using static Telsatra.AgiliProve.ALM.API.Interfaces.ALMConstants;
     using static Telsatra.CoreReporting.Interfaces.IReport;
 
     internal partial class RunReport2Helper

@@ -109,7 +109,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     {
                         // The extension is found by its full type name string, so renaming or
                         // moving that class breaks this call without a compile error.
-                        string filename = (string)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RunReportOtaExtension", this);
+                        string filename = (string)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RunReportOtaExtension", new object[] { this });
 
                         try
                         {

@@ -111,7 +111,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     {
                         // The extension is resolved by its type name string, so renaming that
                         // class breaks this at run time, not at compile time.
-                        string filename = (string)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RunReportFromTestSetOtaExtension", this);
+                        string filename = (string)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RunReportFromTestSetOtaExtension", new object[] { this });
 
                         try
                         {

@@ -5,6 +5,7 @@ using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Factories;
 using Telsatra.CoreReporting.Interfaces;
 using Mercury.TD.Client.Ota.QC9;
+using Link = Mercury.TD.Client.Ota.QC9.Link;
 using System;
 using System.Collections.Generic;
 

@@ -5,6 +5,7 @@ using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Helpers;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset;
+using Telsatra.AgiliProve.ALM.Data.COM;
 using Telsatra.CoreReporting.Interfaces;
 using Telsatra.CoreSpirePdfReporting;
 using Mercury.TD.Client.Ota.QC9;
@@ -80,7 +81,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             // These are the Extended Entities ( not the OTA Objects )
             ITestSystemEntitySupport almTestSystemEntitySupport = (ITestSystemEntitySupport)almSystemEntitySupport;
-            TestFolder otaTestFolder = almTestSystemEntitySupport.AlmTestData.GetOtaTestFolder();
+            TestFolder otaTestFolder = ((AlmTestData)almTestSystemEntitySupport.AlmTestData).GetOtaTestFolder();
             AbstractRulesetEntity testRulesetEntity = (AbstractRulesetEntity)almTestSystemEntitySupport.RulesetContext.GetRulesetEntity("Test");
 
             // Any value other than "False" (in any case) selects single-file mode, including an

@@ -109,13 +109,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             // Only the integration client builds the file here. Any client type not listed falls
             // through and does nothing.
-            switch (RulesetEntity.RulesetContext.SystemSupport.ClientType)
+            switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
                 case ALMClientType.HPINTEGRATION:
                     // The extension is found by its full type name as a string, so renaming or
                     // moving TestPlanFolderReportOtaExtension breaks this call without a compile
                     // error.
-                    string testFolderReportOutputFile = (string)RulesetEntity.SystemEntitySupport.RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.TestPlanFolderReportOtaExtension", this);
+                    string testFolderReportOutputFile = (string)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.TestPlanFolderReportOtaExtension", new object[] { this });
 
                     try
                     {

@@ -77,12 +77,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         public override void Commit()
         {
 
-            switch (RulesetEntity.RulesetContext.SystemSupport.ClientType)
+            switch (((IALMAgiliProveSupport)RulesetEntity.RulesetContext.SystemSupport).ClientType)
             {
                 case ALMClientType.HPINTEGRATION:
                     // The extension is found by its full type name as a string, so a rename breaks
                     // this only at run time.
-                    string testReportOutputFile = (string)RulesetEntity.SystemEntitySupport.RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.TestPlanReport2OtaExtension", this);
+                    string testReportOutputFile = (string)((IALMSystemEntitySupport)RulesetEntity.SystemEntitySupport).RunDataExtension("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.TestPlanReport2OtaExtension", new object[] { this });
 
                     try
                     {

@@ -33,12 +33,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
 			// Created with two rows only. Later rows are addressed by the running index iPart, so
 			// GetCell and GetRow here must reach rows past the second.
-			ITable t = wordReport.CreateTable(2, 2, floats: new List<float>() { 2f, 3.5f });
+			ITable t = wordReport.CreateTable(2, 2, false, new List<float>() { 2f, 3.5f });
 
 			int iPart = 0;
 			t.GetCell(0, 0).SetText("Step Number [Id]");
 			t.GetCell(0, 1).SetText("Step Name");
-			t.GetRow(0).Shading(TestPlanReport2Helper.shadeColor);
+			t.GetRow(0).Shading(shadeColor);
 			iPart = iPart + 1;
 
 			// Shows the 1-based display number given by the caller with the step ID in brackets,
@@ -49,7 +49,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
 			t.GetCell(iPart, 0).SetText("Status");
 			t.GetCell(iPart, 1).SetText("Date/Time");
-			t.GetRow(iPart).Shading(TestPlanReport2Helper.shadeColor);
+			t.GetRow(iPart).Shading(shadeColor);
 			iPart = iPart + 1;
 
 			t.GetCell(iPart, 0).SetText(otaStep["ST_STATUS"] + "");
@@ -76,7 +76,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 				if(almField == null)
 				{
 					t.GetCell(iPart, 0).SetText(sField);
-					t.GetCell(iPart, 0).Shading(TestPlanReport2Helper.shadeColor);
+					t.GetCell(iPart, 0).Shading(shadeColor);
 
 					t.GetCell(iPart, 1).SetText("<< Unknown Field >>");
 				}
@@ -84,7 +84,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 				{
 					string sLabel = almField.ALMUserLabel;
 					t.GetCell(iPart, 0).SetText(sLabel);
-					t.GetCell(iPart, 0).Shading(TestPlanReport2Helper.shadeColor);
+					t.GetCell(iPart, 0).Shading(shadeColor);
 
 					string sValue = GetFieldValue(almField, otaStep);
 

@@ -7,9 +7,6 @@ using Mercury.TD.Client.Ota.QC9;
 using System;
 using System.IO;
 using System.Linq;
-using static Telsatra.AgiliProve.Core.API.Extensions.XmlExtensions;
-using static Telsatra.AgiliProve.Core.API.Ruleset.Report;
-using static Telsatra.AgiliProve.Core.API.Utils.Config;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 {
@@ -24,7 +21,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             List attachFolder = otaAttachments.NewList("[force_refresh]");
             // The OTA list is indexed from 1, so the loop runs from 1 to Count inclusive.
             for (int i = 1; i <= attachFolder.Count; i++)
-                if (((IAttachment3)attachFolder[i])[Telsatra.AgiliProve.ALM.Enums.AttachmentPropery.FileName]
+                if (((IAttachment3)attachFolder[i])[0]
                     .Contains("RichContentImage", StringComparison.OrdinalIgnoreCase))
                 {
                     ((Attachment)attachFolder[i]).Load(true, ref Result);

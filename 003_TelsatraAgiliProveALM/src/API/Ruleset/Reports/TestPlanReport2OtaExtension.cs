@@ -2,6 +2,7 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Exceptions;
+using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Models.Ruleset;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.CoreSpirePdfReporting;
@@ -116,7 +117,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             if (stReportConfig.StartsWith("#") & stReportConfig.EndsWith("#"))
             {
                 // this is a token so grab it without the hash
-                stReportConfig = stReportConfig.GetTextBetween(textStart: "#", textEnd: "#");
+                stReportConfig = stReportConfig.GetTextBetween("#", "#");
             }
 
             // The variable is expected to hold JSON that deserializes into TestReportConfig.
@@ -168,12 +169,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             switch (sDefectLevel)
             {
                 case "Direct Links":
-                    _trh.DoLinkedDefects(pdfReport, passTest);
+                    _trh.DoLinkedDefects(pdfReport, passTest, false);
                     break;
                 case "All Links":
                     // "All Links" also follows downstream links, while "Direct Links" lists only
                     // directly linked defects.
-                    _trh.DoLinkedDefects(pdfReport, passTest, doDownStream: true);
+                    _trh.DoLinkedDefects(pdfReport, passTest, true);
                     break;
             }
 

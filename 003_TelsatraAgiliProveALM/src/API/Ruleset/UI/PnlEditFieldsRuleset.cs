@@ -151,10 +151,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
 
             switch (schemaFld.ALMType)
             {
-                case (short)AlmTypes.Memo:
+                case Constants.TDFIELD_TYPE.TDTYPE_MEMO:
                     AddUIFieldMemoSimple(f, strValue);
                     break;
-                case (short)AlmTypes.List:
+                case Constants.TDFIELD_TYPE.TDTYPE_LIST:
                     string[] listValues = _almHelper.GetListValues(schemaFld.ALMListName);
                     // Hierarchical lists use a tree-capable control instead of a flat combo, so
                     // the values fetched above are not used for them.
@@ -167,7 +167,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                         AddUIFieldCombo(f, listValues.ToList(), strValue);
                     }                    
                     break;
-                case (short)AlmTypes.User:
+                case Constants.TDFIELD_TYPE.TDTYPE_USER:
                     List<AlmUserInfo> users = _almHelper.GetProjectUsers();
                     string selectedUser = "";
                     List<string> uList = new List<string>();
@@ -183,16 +183,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                     // parsing.
                     AddUIFieldCombo(f, uList, selectedUser, false);
                     break;
-                case (short)AlmTypes.Release:
+                case FieldTypes.Release:
                     AddReleaseField(f, strValue, false);
                     break;
-                case (short)AlmTypes.ReleaseMulti:
+                case FieldTypes.ReleaseList:
                     AddReleaseField(f, strValue, true);
                     break;
-                case (short)AlmTypes.ReleaseCycle:
+                case FieldTypes.ReleaseCycle:
                     AddReleaseCycleField(f, strValue, false);
                     break;
-                case (short)AlmTypes.ReleaseCycleMulti:
+                case FieldTypes.ReleaseCycleList:
                     AddReleaseCycleField(f, strValue, true);
                     break;
                 default:
@@ -673,7 +673,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
             if (cbo.Text.Equals(fieldInfo.OriginalValue)) return;
 
             string txt = cbo.Text;
-            if (fieldInfo.almSchemaField.ALMType == (short)AlmTypes.User)
+            if (fieldInfo.almSchemaField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_USER)
             {
                 // User combo items read "id : full name", but rules and storage expect only the
                 // id. For example, "jsmith : John Smith" is checked as "jsmith".
@@ -697,7 +697,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
             FieldInfo fieldInfo = (FieldInfo)cbo.Tag;
 
             string txt = cbo.Text;
-            if (fieldInfo.almSchemaField.ALMType == (short)AlmTypes.User)
+            if (fieldInfo.almSchemaField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_USER)
             {
                 txt = cbo.Text.GetTextBefore(" : ");
             }
@@ -724,7 +724,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
             if (cbo.Text.Equals(fieldInfo.OriginalValue)) return;
 
             string txt = cbo.Text;
-            if (fieldInfo.almSchemaField.ALMType == (short)AlmTypes.User)
+            if (fieldInfo.almSchemaField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_USER)
             {
                 txt = cbo.Text.GetTextBefore(" : ");
             }

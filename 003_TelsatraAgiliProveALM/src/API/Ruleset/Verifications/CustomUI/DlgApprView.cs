@@ -93,7 +93,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 						// must still exist in _schema, or UpdateUI's First call throws.
 						_tableFields = JsonConvert.DeserializeObject<List<TableField>>(reqFldList);
 					}
-					_schema = almSystemSupport.AlmHelper.GetSortedSchema("REQ", _schemaFieldFactory);
+					_schema = almSystemSupport.AlmHelper.GetSortedSchema("REQ", _schemaFieldFactory, null);
 					var showRQBM = almSystemSupport.RulesetContext.GetVariable("REQ_SHOW_RQBM");
 					var reqBMStyle = true;
 					// With REQ_SHOW_RQBM set to "N", RQ_RBT_ fields are dropped from the schema. A
@@ -124,7 +124,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 						{
 							_tableFields = JsonConvert.DeserializeObject<List<TableField>>(resFldList);
 						}
-						_schema = _almHelper.GetSortedSchema("RESOURCES", _schemaFieldFactory);
+						_schema = _almHelper.GetSortedSchema("RESOURCES", _schemaFieldFactory, null);
 					}
 					else
 					{
@@ -154,7 +154,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 						{
 							_tableFields = JsonConvert.DeserializeObject<List<TableField>>(compFldList);
 						}
-						_schema = _almHelper.GetSortedSchema("COMPONENT", _schemaFieldFactory);
+						_schema = _almHelper.GetSortedSchema("COMPONENT", _schemaFieldFactory, null);
 					}
 					else
 					{
@@ -191,7 +191,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 						{
 							_tableFields = JsonConvert.DeserializeObject<List<TableField>>(tstFldList);
 						}
-						_schema = _almHelper.GetSortedSchema("TEST", _schemaFieldFactory);
+						_schema = _almHelper.GetSortedSchema("TEST", _schemaFieldFactory, null);
 					}
 					else
 					{
@@ -227,7 +227,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 						{
 							_tableFields = JsonConvert.DeserializeObject<List<TableField>>(run_tstSetFldList);
 						}
-						_schema = _almHelper.GetSortedSchema("CYCLE", _schemaFieldFactory);
+						_schema = _almHelper.GetSortedSchema("CYCLE", _schemaFieldFactory, null);
 					}
 					else
 					{
@@ -252,7 +252,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 						{
 							_tableFields = JsonConvert.DeserializeObject<List<TableField>>(run_tstSetFldList);
 						}
-						_schema = _almHelper.GetSortedSchema("RUN", _schemaFieldFactory);
+						_schema = _almHelper.GetSortedSchema("RUN", _schemaFieldFactory, null);
 					}
 					break;
 				case "Defect":
@@ -274,7 +274,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 					{
 						_tableFields = JsonConvert.DeserializeObject<List<TableField>>(defFldList);
 					}
-					_schema = _almHelper.GetSortedSchema("BUG", _schemaFieldFactory);
+					_schema = _almHelper.GetSortedSchema("BUG", _schemaFieldFactory, null);
 					break;
 			}
 			// The scope filter built above is kept apart from _filter, so the filter dialog can
@@ -398,7 +398,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 			var fields = new List<string>();
 			fields.AddRange(_tableFields.Select(o => o.FldName).ToList());
 
-			var appViewItems = approverView.GetApproverViewEntityList(cboAppViewType.Text, fields, _filter, maxRecs);
+			var appViewItems = approverView.GetApproverViewEntityList(cboAppViewType.Text, fields, _filter, maxRecs, 1);
 			foreach (var avi in appViewItems)
 			{
 				var lvitem = lvItems.Items.Add(avi.Elements[0]);

@@ -225,7 +225,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
       }
       if (reqType.Equals("Document"))
       {
-        List<IALMSchemaField> almSchemaFields = _almHelper.GetSortedSchemaReqType(reqType, _almSchemaFieldFactory);
+        List<IALMSchemaField> almSchemaFields = _almHelper.GetSortedSchemaReqType(reqType, _almSchemaFieldFactory, null);
 
         // Vet field names against existing AlmReq data structure
         IALMSchemaField field = almSchemaFields.First(fld => fld.ALMFldName == _reqDocTypeFieldName);
@@ -276,7 +276,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
       String reqType = this.cboReqType.Text;
       _newOtaReq.TypeId = reqType;
 
-      List<IALMSchemaField> almSchemaFields = _almHelper.GetSortedSchemaReqType(reqType, _almSchemaFieldFactory);
+      List<IALMSchemaField> almSchemaFields = _almHelper.GetSortedSchemaReqType(reqType, _almSchemaFieldFactory, null);
       ucFields.ResetFields();
 
       List<String> fldsAdded = new List<string>();

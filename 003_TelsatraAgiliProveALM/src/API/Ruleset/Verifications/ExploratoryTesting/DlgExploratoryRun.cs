@@ -354,7 +354,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
 
       List<IALMSchemaField> testSchema = _almHelper.GetSortedSchema("TEST", _schemaFieldFactory, null);
 
-      object tcId = tc["TS_TEST_ID"].ToString();
+      string tcId = tc["TS_TEST_ID"].ToString();
       object tcName = tc["TS_NAME"].ToString();
 
       DlgTestInfo dlgTestInfo = new DlgTestInfo();

@@ -67,8 +67,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI.ReqDocSuppo
                 string value = fi.control.Text;
                 // User combos show "UserId : UserFullName" and are cut at " : " before storing,
                 // e.g. "jdoe : J Doe" gives "jdoe".
-                if (fi.almSchemaField.ALMType == (int)ALM_SCHEMA_FLD_TYPE.FT_USER)
-                    value = GetTextBefore(value, " : ");
+                if (fi.almSchemaField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_USER)
+                    value = value.GetTextBefore(" : ");
                 result.Add(fi.almSchemaField.ALMFldName, value);
             }
 
@@ -107,18 +107,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI.ReqDocSuppo
 
             switch (schemaField.ALMType)
             {
-                case (long)ALM_SCHEMA_FLD_TYPE.FT_MEMO:
+                case Constants.TDFIELD_TYPE.TDTYPE_MEMO:
                     {
                         AddUIFieldMemo(fi, value);
                         break;
                     }
-                case (long)ALM_SCHEMA_FLD_TYPE.FT_LIST_NODE:
+                case Constants.TDFIELD_TYPE.TDTYPE_LIST:
                     {
                         string[] items = this._almHelper.GetListValues(schemaField.ALMListName);
                         AddUIFieldCombo(fi, items.ToList<string>(), value);
                         break;
                     }
-                case (long)ALM_SCHEMA_FLD_TYPE.FT_USER:
+                case Constants.TDFIELD_TYPE.TDTYPE_USER:
                     {
                         // A user is preselected only when value equals a UserId exactly. Otherwise
                         // the combo starts empty. value must not be null, because Equals is called

@@ -15,6 +15,7 @@ using Telsatra.CoreReporting.Interfaces;
 using Telsatra.OpenXmlReporting;
 
 using Mercury.TD.Client.Ota.QC9;
+using Telsatra.AgiliProve.ALM.Data.Enums;
 
 using Newtonsoft.Json;
 
