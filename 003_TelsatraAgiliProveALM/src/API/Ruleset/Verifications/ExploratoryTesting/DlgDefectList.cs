@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Telsatra.AgiliProve.Ruleset.Editor.UIControl;
 
 namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
 {

@@ -69,7 +69,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
         #region Private Methods
 
         /// <summary>
-        /// Selection mode uses only the active sheet's selection. AllSheets mode reads each
+        /// Selection mode uses only the active sheet's selection. Sheet mode reads each
         /// selected sheet from its first non-empty data row to its last used cell.
         /// </summary>
         private static void CollectReqData(Window window, ImportData importData, Label lblCollectInfo, int fieldLabelRow)
