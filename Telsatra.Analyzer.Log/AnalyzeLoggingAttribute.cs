@@ -22,7 +22,7 @@ namespace Telsatra.Analyzer.Log
     /// <summary>
     /// Names a parameter that holds a workflow field collection, logged by its count only.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Parameter)]
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter)]
     public sealed class FieldsParameterAttribute : Attribute
     {
         public FieldsParameterAttribute(string name)
@@ -36,7 +36,7 @@ namespace Telsatra.Analyzer.Log
     /// <summary>
     /// Names a parameter that holds a password, never written to a log.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Parameter)]
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter)]
     public sealed class PasswordParameterAttribute : Attribute
     {
         public PasswordParameterAttribute(string name)

@@ -32,7 +32,6 @@ using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.API.Interfaces.UI;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.Analyzer.Log;
-using Telsatra.Logging.Support;
 using Microsoft.CodeAnalysis.Scripting;
 using Mercury.TD.Client.Ota.QC9;
 using Newtonsoft.Json;

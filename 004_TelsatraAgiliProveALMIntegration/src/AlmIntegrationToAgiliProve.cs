@@ -4,7 +4,6 @@ using Telsatra.AgiliProve.ALM.API.Models;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.ALM.Integration.ClientDialog;
 using Telsatra.AgiliProve.ALM.Integration.Models;
-using Telsatra.AgiliProve.ALM.Integration.Service.Logic;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.DAL;
 using Telsatra.AgiliProve.Core.API.Interfaces.Models;

@@ -1,19 +1,14 @@
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
-using Telsatra.Logging.Support;
 using System;
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.Data.Enums;
-using Telsatra.AgiliProve.ALM.Data.Consts;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.ALM.Integration;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
-using Telsatra.AgiliProve.ALM.API.Structs.Path;
 using System.Dynamic;
-using Telsatra.AgiliProve.Core.API.Interfaces.UI.Errors;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.Entities.Client;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Microsoft.CSharp.RuntimeBinder;
 
@@ -36,7 +31,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         {
             // The inputs are logged before the try block, so anything LogFields throws on these
             // dynamic arguments reaches the caller and is not passed to the user error handlers.
-            _logger.Trace(string.Format("ComponentParameter_New::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})",
+            _logger.Trace((string)string.Format("ComponentParameter_New::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})",
                     ObjectExtensions.LogFields(ComponentFolder_Fields),
                     ObjectExtensions.LogFields(Component_Fields),
                     ObjectExtensions.LogFields(ComponentStep_Fields),
@@ -91,7 +86,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 		            dynamic ComponentStep_Fields,
 		            dynamic ComponentParam_Fields)
         {
-            _logger.Trace(string.Format("ComponentParameter_CanPost::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})",
+            _logger.Trace((string)string.Format("ComponentParameter_CanPost::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})",
                     ObjectExtensions.LogFields(ComponentFolder_Fields),
                     ObjectExtensions.LogFields(Component_Fields),
                     ObjectExtensions.LogFields(ComponentStep_Fields),
@@ -139,7 +134,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 		            dynamic ComponentStep_Fields,
 		            dynamic ComponentParam_Fields)
         {
-            _logger.Trace(string.Format("ComponentParameter_CanDelete::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})",
+            _logger.Trace((string)string.Format("ComponentParameter_CanDelete::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})",
                     ObjectExtensions.LogFields(ComponentFolder_Fields),
                     ObjectExtensions.LogFields(Component_Fields),
                     ObjectExtensions.LogFields(ComponentStep_Fields),

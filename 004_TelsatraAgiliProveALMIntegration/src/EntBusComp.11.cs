@@ -1,6 +1,5 @@
 using System;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.Core.API.Utility;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.ALM.API.Ruleset;

@@ -7,10 +7,7 @@ using System;
 using log4net;
 
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.DataItem;
-using Telsatra.AgiliProve.ALM.API.Support;
 using Telsatra.AgiliProve.ALM.Integration.ClientDialog;
-using Telsatra.AgiliProve.ALM.Integration.Service.DataItems;
 
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.Integration.Service;

@@ -15,13 +15,10 @@ using Telsatra.Analyzer.Log;
 #endregion
 
 #region AgiliProve
-using Telsatra.AgiliProve.Core.API.Rules;
 using Telsatra.AgiliProve.Core.API;
 using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
-using Telsatra.AgiliProve.ALM.Data.API;
-using Telsatra.AgiliProve.ALM.Data.Entities;
 using Telsatra.AgiliProve.ALM.Integration.ClientDialog;
 #endregion
 

@@ -1,15 +1,12 @@
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.Data.Entities;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.Analyzer.Log;
-using Telsatra.Analyzer.Log.Tracing;
-using Telsatra.Logging.Support.Class;
 using System;
 using log4net;
 

@@ -3,34 +3,18 @@ using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 
-using API_SS = Telsatra.AgiliProve.ALM.API.StateMachine;
-using API_SSD = Telsatra.AgiliProve.ALM.API.StateMachine.Defines;
-using Telsatra.AgiliProve.Core.API.StateMachine.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using ALM = Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.API.Exceptions.Message;
-using Telsatra.AgiliProve.ALM.API.Documents;
-using Telsatra.AgiliProve.ALM.API.Exceptions.Messages;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
-using Telsatra.AgiliProve.Core.API.StateMachine.Defines;
-using Telsatra.AgiliProve.Core.API.Logic.FRST;
-using Telsatra.AgiliProve.Core.API.Interfaces.Logic;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Security;
-using Telsatra.AgiliProve.Core.API.Exceptions.UserMessages;
 
-using IRS_T100 = Telsatra.AgiliProve.ALM.API.Ruleset.T100;
-using DNAE_T100 = Telsatra.AgiliProve.ALM.Data.Native.Entities.T100;
-using API_ST = Telsatra.AgiliProve.ALM.API.StateMachine.Transaction;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.ALM.Integration.ClientDialog;
-using API_MES = Telsatra.AgiliProve.ALM.API.Exceptions.Messages;
-using Telsatra.AgiliProve.ALM.API.Interfaces.HMI;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service
 {

@@ -1,24 +1,14 @@
 using System;
 using System.Dynamic;
-using Telsatra.AgiliProve.ALM.API.Constants;
-using Telsatra.AgiliProve.ALM.API.Helpers;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.ALM.Data.Interfaces;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
-using Telsatra.AgiliProve.ALM.Integration.Service.Response;
-using Telsatra.AgiliProve.ALM.Integration.Service.Response.Step;
-using Telsatra.AgiliProve.ALM.Integration.Service.Response.Step.Param;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Helpers;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
-using Telsatra.AgiliProve.Core.API.Interfaces.UI.Response;
-using Telsatra.AgiliProve.Core.API.Interfaces.UI.Response.Story;
-using Telsatra.AgiliProve.Core.API.Interfaces.UI.Response.Story.Step;
-using Telsatra.AgiliProve.Core.API.Interfaces.UI.Response.Story.Step.Param;
-using Telsatra.AgiliProve.Core.API.Support;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.Analyzer.Log;
 
@@ -31,7 +21,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         [FieldsParameter("ComponentFolder_Fields,Component_Fields,ComponentStep_Fields,ComponentParam_Fields")]
         public void ComponentStep_MoveTo(dynamic ComponentFolder_Fields, dynamic Component_Fields, dynamic ComponentStep_Fields, dynamic ComponentParam_Fields)
         {
-            _logger.Trace(string.Format("ComponentStep_MoveTo::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})", ObjectExtensions.LogFields(ComponentFolder_Fields), ObjectExtensions.LogFields(Component_Fields), ObjectExtensions.LogFields(ComponentStep_Fields), ObjectExtensions.LogFields(ComponentParam_Fields)));
+            _logger.Trace((string)string.Format("ComponentStep_MoveTo::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})", ObjectExtensions.LogFields(ComponentFolder_Fields), ObjectExtensions.LogFields(Component_Fields), ObjectExtensions.LogFields(ComponentStep_Fields), ObjectExtensions.LogFields(ComponentParam_Fields)));
 
             try
             {
@@ -73,7 +63,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         [FieldsParameter("ComponentFolder_Fields,Component_Fields,ComponentStep_Fields,ComponentParam_Fields")]
         public bool ComponentStep_FieldCanChange(dynamic ComponentFolder_Fields, dynamic Component_Fields, dynamic ComponentStep_Fields, dynamic ComponentParam_Fields, string fieldName, dynamic newDynamicValue)
         {
-            _logger.Trace(String.Format("ComponentStep_FieldCanChange::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})  fieldName({4})  newDynamicValue(newDynamicValue-dynamic)", ObjectExtensions.LogFields(ComponentFolder_Fields), ObjectExtensions.LogFields(Component_Fields), ObjectExtensions.LogFields(ComponentStep_Fields), ObjectExtensions.LogFields(ComponentParam_Fields), fieldName.LogParam()));
+            _logger.Trace((string)String.Format("ComponentStep_FieldCanChange::ComponentFolder_Fields({0})  Component_Fields({1})  ComponentStep_Fields({2})  ComponentParam_Fields({3})  fieldName({4})  newDynamicValue(newDynamicValue-dynamic)", ObjectExtensions.LogFields(ComponentFolder_Fields), ObjectExtensions.LogFields(Component_Fields), ObjectExtensions.LogFields(ComponentStep_Fields), ObjectExtensions.LogFields(ComponentParam_Fields), fieldName.LogParam()));
 
             string OldValue = "";
             try

@@ -5,35 +5,18 @@ using System.Security.Cryptography;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces;
-using Telsatra.AgiliProve.Core.API.Interfaces.Data.EntityRelation;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.UI;
-using Telsatra.AgiliProve.Core.Data.Reference.Types;
-using Telsatra.AgiliProve.Core.Data.System.Log;
 using Telsatra.AgiliProve.Core.Ruleset;
-using Telsatra.AgiliProve.Core.Ruleset.Exceptions;
 
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.Extensions;
-using Telsatra.AgiliProve.ALM.API.Reference.Types;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Data.Major;
-using Telsatra.AgiliProve.ALM.API.Data.Support;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Data.Major;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Data.Support;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
-using Telsatra.AgiliProve.ALM.Integration.API;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
-using Telsatra.AgiliProve.ALM.Integration.Client.Reference.Types;
-using Telsatra.AgiliProve.ALM.Integration.Client.Interfaces.UI.Client;
-using Telsatra.AgiliProve.ALM.Integration.ClientDialog.Dialogs;
-using Telsatra.AgiliProve.ALM.Integration.ClientDialog.Dialogs.Environment;
-using Telsatra.AgiliProve.ALM.Integration.Server.Interfaces.UI.Server;
-using Telsatra.Logging.API;
 
 using Telsatra.Analyzer.Log;
 

@@ -10,7 +10,6 @@ using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.Core.API.Utils;
 using Telsatra.Analyzer.Log;
 using Mercury.TD.Client.Ota.QC9;
 

@@ -1,20 +1,11 @@
-using Telsatra.AgiliProve.ALM.API.DataModel;
-using Telsatra.AgiliProve.ALM.API.DataModel.Entities.Other;
-using Telsatra.AgiliProve.ALM.API.DataModel.Entities.UI.SystemRequest;
-using Telsatra.AgiliProve.ALM.API.DataModel.Entities.UI.UIAction;
-using Telsatra.AgiliProve.ALM.API.DataModel.Entities.Vendor.QC;
-using Telsatra.AgiliProve.ALM.API.Exceptions.Connection;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using OTAQCBase;
-using QcIntegration;
 using System;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.ALM.API.Interfaces.System;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service
 {

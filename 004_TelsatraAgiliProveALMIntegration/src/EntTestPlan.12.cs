@@ -1,19 +1,13 @@
 using System;
 using System.Windows.Forms;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.Entities;
-using Telsatra.AgiliProve.ALM.API.Entities.Wrappers;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.DataRecord;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API;
-using Telsatra.AgiliProve.Core.API.Attributes.Trace;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.API.Interfaces.Context;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
-using Telsatra.AgiliProve.ALM.Data.VirtualField;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.Analyzer.Log;
 

@@ -1,18 +1,11 @@
-using Telsatra.AgiliProve.ALM.API.socket.client;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Service;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Util.System;
-using Telsatra.AgiliProve.ALM.Integration.Controllers;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.Analyzer.Log;
-using Telsatra.Logging.Support;
 using System;
-using static Telsatra.AgiliProve.Core.API.Extensions.StringHtmlExtensions;
-using static Telsatra.AgiliProve.Core.API.Extensions.StringLogExtensions;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service
 {

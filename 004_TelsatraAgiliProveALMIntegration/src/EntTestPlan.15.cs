@@ -1,13 +1,9 @@
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using log4net;
-using Telsatra.AgiliProve.ALM.API.Common.Utilities;
-using Telsatra.AgiliProve.ALM.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.System;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.Integration.Extensions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.API.Exceptions;

@@ -1,25 +1,9 @@
-using Telsatra.AgiliProve.ALM.API.Base;
-using Telsatra.AgiliProve.ALM.API.Constants;
-using Telsatra.AgiliProve.ALM.API.Entities;
-using Telsatra.AgiliProve.ALM.API.Entities.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Enumeration;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Data;
-using Telsatra.AgiliProve.ALM.Data.Util;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Util;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Service;
-using Telsatra.AgiliProve.ALM.Data.Base;
-using Telsatra.AgiliProve.ALM.Integration.ClientDialog.Dialog;
-using Telsatra.AgiliProve.ALM.Integration.Data;
-using Telsatra.AgiliProve.ALM.Integration.Dialog;
-using Telsatra.AgiliProve.ALM.Integration.Dialog.UI;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
-using Telsatra.AgiliProve.Core.API.Constants;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.Ruleset;
-using Telsatra.AgiliProve.Core.Util;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.Analyzer.Log;
 using System;
@@ -37,7 +21,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         [FieldsParameter("TestFolder_Fields,Test_Fields,DesignStep_Fields,TestConfig_Fields,TestParam_Fields")]
         public void TestParams_MoveTo(dynamic TestFolder_Fields, dynamic Test_Fields, dynamic DesignStep_Fields, dynamic TestConfig_Fields, dynamic TestParam_Fields)
         {
-            _logger.Trace(string.Format("TestParams_MoveTo::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})", ObjectExtensions.LogFields(TestFolder_Fields), ObjectExtensions.LogFields(Test_Fields), ObjectExtensions.LogFields(DesignStep_Fields), ObjectExtensions.LogFields(TestConfig_Fields), ObjectExtensions.LogFields(TestParam_Fields)));
+            _logger.Trace((string)string.Format("TestParams_MoveTo::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})", ObjectExtensions.LogFields(TestFolder_Fields), ObjectExtensions.LogFields(Test_Fields), ObjectExtensions.LogFields(DesignStep_Fields), ObjectExtensions.LogFields(TestConfig_Fields), ObjectExtensions.LogFields(TestParam_Fields)));
             try
             {
                 // Marks this event as not a folder event before the context is set up.
@@ -75,7 +59,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         [FieldsParameter("TestFolder_Fields,Test_Fields,DesignStep_Fields,TestConfig_Fields,TestParam_Fields")]
         public bool TestParams_FieldCanChange(dynamic TestFolder_Fields, dynamic Test_Fields, dynamic DesignStep_Fields, dynamic TestConfig_Fields, dynamic TestParam_Fields, string fieldName, dynamic newDynamicValue)
         {
-            _logger.Trace(string.Format("TestParams_FieldCanChange::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})  fieldName({5})  newDynamicValue(newDynamicValue-dynamic)", 
+            _logger.Trace((string)string.Format("TestParams_FieldCanChange::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})  fieldName({5})  newDynamicValue(newDynamicValue-dynamic)", 
                 ObjectExtensions.LogFields(TestFolder_Fields)
                 , ObjectExtensions.LogFields(Test_Fields)
                 , ObjectExtensions.LogFields(DesignStep_Fields)

@@ -5,18 +5,14 @@ using log4net;
 using log4net.Core;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.Data;
-using Telsatra.AgiliProve.ALM.Data.Entities;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.Ruleset;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.API.Utils;
-using Telsatra.AgiliProve.Core.API.ConfigurationFile;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.Core.API.Utils.WebApi;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service {
     /// <summary>

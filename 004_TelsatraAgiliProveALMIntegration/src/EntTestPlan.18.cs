@@ -1,23 +1,13 @@
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.Constants;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Services;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.Data;
-using Telsatra.AgiliProve.ALM.Data.SimWorker;
-using Telsatra.AgiliProve.ALM.Data.Sync.Design;
-using Telsatra.AgiliProve.ALM.Integration.Dialogs.AvailableTestplanExecution;
-using Telsatra.AgiliProve.ALM.Integration.ExternalExecutor;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
-using Telsatra.AgiliProve.ALM.Integration.ImportExport;
-using Telsatra.AgiliProve.ALM.Integration.WinExtrasFormWrappers;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
-using Telsatra.AgiliProve.Core.Ruleset.Builder;
 using Telsatra.Analyzer.Log;
-using Telsatra.Logging;
 using System;
 using System.Diagnostics;
 

@@ -1,9 +1,7 @@
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Interfaces.System;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
-using Telsatra.AgiliProve.ALM.Data.Entities;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.Ruleset;

@@ -24,7 +24,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             {
                 //Update the state of AgiliProve from ALM. Dialog might be started.
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string AgiliProveFolderPath, out string AgiliProveTestId, out string testStep, out string AgiliProveTestTestParam);
-                // Setup must run first, with dialogAlreadyStarted false, because the rules below
+                // Setup must run first, with doRefresh false, because the rules below
                 // read the test context it loads from these field sets.
                 this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(AgiliProveFolderPath, AgiliProveTestId, testStep, AgiliProveTestTestParam, false);
 

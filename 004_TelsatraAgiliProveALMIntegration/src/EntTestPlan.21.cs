@@ -7,16 +7,6 @@ using Telsatra.Analyzer.Log;
 //using application specific namespaces
 
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Service;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Pocos;
-using Telsatra.AgiliProve.ALM.Data.Descriptors;
-using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Plugins;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Generated;
-using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Common;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Search.UI;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Service.Base;
-using Telsatra.AgiliProve.ALM.Database.Services;
-using Telsatra.AgiliProve.ALM.Data.Constants;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service
 {

@@ -3,14 +3,12 @@
 namespace Telsatra.AgiliProve.ALM.Integration.Service
 {
     using Telsatra.AgiliProve.ALM.API;
-    using Telsatra.AgiliProve.ALM.API.Extensions;
     using Telsatra.AgiliProve.ALM.API.Interfaces;
     using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
     using Telsatra.AgiliProve.ALM.API.Models;
     using Telsatra.AgiliProve.ALM.Integration.Helpers;
     using Telsatra.AgiliProve.Core.API.Extensions;
     using Telsatra.Analyzer.Log;
-    using Telsatra.Logging.Support;
     using Mercury.TD.Client.Ota.QC9;
     using System;
     using System.Collections.Generic;

@@ -1,14 +1,9 @@
-using AgiliProve.ALM.Integration.ClientDialog;
 using log4net;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.DataAccess.Entities;
-using Telsatra.AgiliProve.ALM.API.DataAccess.Entities.Support;
-using Telsatra.AgiliProve.ALM.API.Entities;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Information;
 using Telsatra.Analyzer.Log;
 using System;
 using Telsatra.AgiliProve.ALM.API.Interfaces;

@@ -1,24 +1,18 @@
 using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.ALM.Integration.Extensions;
 
 using Telsatra.Analyzer.Log;
 using log4net;
 
 using System;
-using Telsatra.AgiliProve.ALM.API.Extensions;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.Core.API;
-using Telsatra.AgiliProve.Core.API.Constants;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces;
 using Telsatra.AgiliProve.Core.Ruleset;
-using Telsatra.AgiliProve.Core.Ruleset.Extensions;
 using System.Runtime.CompilerServices;
 using System.Web.UI.WebControls;
-using Telsatra.AgiliProve.ALM.Integration.Main;
-using Telsatra.AgiliProve.ALM.Integration.Properties;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service {
     public partial class EntTestPlan: Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service.IEntTestPlan, Telsatra.AgiliProve.ALM.API.Interfaces.IVirtualFieldSupport {

@@ -2,20 +2,11 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Telsatra.AgiliProve.ALM.API;
-using Telsatra.AgiliProve.ALM.API.BaseCollection;
-using Telsatra.AgiliProve.ALM.API.Factories;
-using Telsatra.AgiliProve.ALM.API.TreeSelectableItem.Result;
-using Telsatra.AgiliProve.ALM.API.Util;
 using Telsatra.AgiliProve.ALM.Integration.ClientDialog;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
-using Telsatra.AgiliProve.Core.API.Enum;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.State;
 using Telsatra.Analyzer.Log;
-using Telsatra.Logging.Support;
-using Telsatra.AgiliProve.ALM.Integration.Localization;
-using Telsatra.AgiliProve.ALM.Integration.Service.Baseclass;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service {
     public partial class EntTestPlan : Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service.IEntTestPlan, Telsatra.AgiliProve.ALM.API.Interfaces.IVirtualFieldSupport {

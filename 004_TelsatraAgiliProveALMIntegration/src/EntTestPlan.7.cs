@@ -6,11 +6,9 @@ using System.Windows.Forms;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Entities;
 using Telsatra.Analyzer.Log;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.Integration.ClientDialog.Helper;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service

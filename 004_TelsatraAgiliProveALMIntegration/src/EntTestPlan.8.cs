@@ -2,8 +2,6 @@ using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.Data;
-using Telsatra.AgiliProve.ALM.Data.Cache;
-using Telsatra.AgiliProve.ALM.Data.Mapping;
 using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.Analyzer.Log;

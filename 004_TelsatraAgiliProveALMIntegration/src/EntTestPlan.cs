@@ -9,16 +9,11 @@ using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Shared;
-using Telsatra.AgiliProve.Core.API.Entity;
 using Telsatra.AgiliProve.Core.API.Exceptions;
-using Telsatra.AgiliProve.Core.API.Interfaces.General;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
-using Telsatra.AgiliProve.Core.API.LocalStorage;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.Core.API.Extensions;
-using Telsatra.AgiliProve.Core.API.Option;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service
 {
@@ -171,7 +166,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 // Checkout is skipped when the field is TS_SUBJECT, so changing a test's folder
                 // never checks it out. Every other field on a version-controlled test is checked
-                // out first, and alreadyCheckedOut is passed by ref only to satisfy the call.
+                // out first, and alreadyCheckedOut is passed as out only to satisfy the call.
                 if (((ISystemEntitySupportLockable)almContext.TestSystemEntitySupport).IsVersionControl() && !fieldName.Equals("TS_SUBJECT"))
                 {
                     bool alreadyCheckedOut = false;

@@ -1,20 +1,10 @@
 using System;
-using Telsatra.AgiliProve.ALM.API.Entity.UI;
-using Telsatra.AgiliProve.Core.API.Interface;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI;
-using Telsatra.AgiliProve.Core.API.Service.EntityExtender;
-using Telsatra.AgiliProve.Core.API.Data;
-using Telsatra.AgiliProve.Core.API.Interface.Ruleset.UI.Service;
 using log4net;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
-using Telsatra.AgiliProve.ALM.API.Ruleset.UI.Service;
-using Telsatra.AgiliProve.ALM.API.Ruleset.UI.Dialog;
-using Telsatra.AgiliProve.Core.API.Data.Rule;
 using Telsatra.Analyzer.Log;
-using Telsatra.AgiliProve.Core.API.NativeApi;
-using Telsatra.AgiliProve.Utility;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
-using Telsatra.AgiliProve.Core.API.Utilities;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Types;
 using Telsatra.AgiliProve.Core.API;
-using Telsatra.AgiliProve.ALM.API.Interfaces.Status;
 using System.Diagnostics;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Extensions;

@@ -1,6 +1,5 @@
 using System;
 
-using Telsatra.AgiliProve.ALM.API.Interfaces.IntegrationDialogs.QC;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;

@@ -9,14 +9,8 @@ using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.Analyzer.Log;
 using Microsoft.CodeAnalysis.Emit;
-using Telsatra.AgiliProve.ALM.Integration.Ruleset;
 using Telsatra.AgiliProve.ALM.Integration.Helpers;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
-using Telsatra.Logger;
-using Telsatra.AgiliProve.ALM.Data.Ruleset.Entity;
-using static Telsatra.AgiliProve.ALM.Integration.MediatR.MediatR;
-using Telsatra.AgiliProve.ALM.Integration.MediatR.Repositories;
-using Telsatra.AgiliProve.ALM.Integration.MediatR.Models;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Service
 {

@@ -1,14 +1,9 @@
 using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.API.ScriptParams;
-using Telsatra.AgiliProve.ALM.Data.ProjectInterfaces;
-using Telsatra.AgiliProve.ALM.Integration.Helper;
-using Telsatra.AgiliProve.ALM.Object;
 using Telsatra.AgiliProve.Core.API;
-using Telsatra.AgiliProve.Core.API.Enum;
 using Telsatra.AgiliProve.Core.API.Extensions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Services;
-using Telsatra.Logging.Support;
 using System;
 using System.IO;
 using System.Windows.Forms;

@@ -1,7 +1,5 @@
 using System.Net.Http;
-using Telsatra.AgiliProve.ALM.Data.Impl.UI.ViewModels;
 using Telsatra.AgiliProve.ALM.Integration.UI;
-using Telsatra.AgiliProve.ALM.Support;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Helpers
 {

@@ -3,13 +3,6 @@ using Mercury.TD.Client.Ota.QC9;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
 using log4net.Config;
-using Telsatra.Logging.Support.Impl;
-using Telsatra.AgiliProve.Core.API.Impl.UI.DataItems;
-using Telsatra.AgiliProve.Core.API.Impl;
-using Telsatra.AgiliProve.ALM.Integration.Images;
-using Telsatra.AgiliProve.Core.API.Impl.Measurements;
-using Telsatra.AgiliProve.Core.API.Impl.Restrictions;
-using Telsatra.AgiliProve.Core.API.Impl.Restrictions.Support;
 using Telsatra.AgiliProve.Core.API.Enums;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Helpers

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Converters;
-using Telsatra.AgiliProve.ALM.API.Inventory;
 using Newtonsoft.Json;
 
 namespace Telsatra.AgiliProve.ALM.Integration.Models
