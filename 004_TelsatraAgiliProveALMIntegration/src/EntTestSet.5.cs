@@ -28,7 +28,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // This must happen before the ruleset event runs, so the rules see the current
                 // folder and not the previous one.
                 SetupTestLabFolderFields(TestLabFolder_Fields, out setupTestLabFolderFields);
-                TestSetRulesetEntity.SystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
                 // Clears local rule variables left over from an earlier event. Rules that read
                 // them would otherwise see values from another folder or event.
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -59,7 +59,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             {
                 string setupTestLabFolderFields = null;
                 SetupTestLabFolderFields(TestLabFolder_Fields, out setupTestLabFolderFields);
-                TestSetRulesetEntity.SystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
                 bool testLabFolder_CanPost = almContext.TestSetSystemEntitySupport.CanPost("TestLabFolder");
                 UpdateTestLabFieldsCollections("TestLabFolder");
@@ -91,7 +91,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             {
                 string setupTestLabFolderFields = null;
                 SetupTestLabFolderFields(TestLabFolder_Fields, out setupTestLabFolderFields);
-                TestSetRulesetEntity.SystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
                 bool testLabFolder_CanDelete = almContext.TestSetSystemEntitySupport.CanDelete("TestLabFolder");
                 UpdateTestLabFieldsCollections("TestLabFolder");
@@ -119,7 +119,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             {
                 string setupTestLabFolderFields = null;
                 SetupTestLabFolderFields(TestLabFolder_Fields, out setupTestLabFolderFields);
-                TestSetRulesetEntity.SystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
                 almContext.TestSetSystemEntitySupport.AfterPost("TestLabFolder");
                 UpdateTestLabFieldsCollections("TestLabFolder");

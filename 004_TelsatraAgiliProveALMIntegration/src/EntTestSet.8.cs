@@ -41,7 +41,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 string xmlLabFolder = null;
                 string xmlTestSet = null;
                 SetupTestSetFields(TestSet_Fields, TSTest_Fields, out xmlLabFolder, out xmlTestSet);
-                TestSetRulesetEntity.SystemEntitySupport.AlmOtaTestSetSetup(xmlLabFolder, xmlTestSet);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(xmlLabFolder, xmlTestSet);
 
                 // Local variables are cleared after the field data is loaded and before the
                 // AfterPost rules run, so each event starts without leftover values.

@@ -79,7 +79,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 SetupTestSetFields(TestSet_Fields, TSTest_Fields, out tsPath, out tsName);
 
                 // The third argument is always false in these three events.
-                this.TestSetRulesetEntity.SystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
                 this.almContext.RulesetContext.ResetLocalVariables();
 
                 // The move rule is applied to the "TestSet" entity, and the collections are
@@ -167,7 +167,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 // The test set is set up again on every event from the path and name just read, so
                 // the rules see the entity the host passed in, not one left from an earlier event.
-                this.TestSetRulesetEntity.SystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
                 // Local ruleset variables are cleared after setup and before the rule call, so
                 // values from a previous event do not leak into this one.
                 this.almContext.RulesetContext.ResetLocalVariables();
@@ -223,7 +223,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 SetupTestSetFields(TestSet_Fields, TSTest_Fields, out tsPath, out tsName);
 
-                this.TestSetRulesetEntity.SystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
                 this.almContext.RulesetContext.ResetLocalVariables();
 
                 // FieldChange runs after the change has been made, so unlike FieldCanChange it

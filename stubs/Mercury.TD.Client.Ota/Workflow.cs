@@ -6,8 +6,15 @@ using System.Linq;
 
 namespace Mercury.TD.Client.Ota.QC9
 {
-    public class WorkflowFields
+    public class WorkflowFields : System.Dynamic.DynamicObject
     {
+        /// <summary>Fields("NAME"): the collection's default member, as the client's scripts call it.</summary>
+        public override bool TryInvoke(System.Dynamic.InvokeBinder binder, object[] args, out object result)
+        {
+            result = Field((string)args[0]);
+            return true;
+        }
+
         readonly List<WorkflowField> _fields;
 
         /// <summary>The active fields of the entity's table, in customization order.</summary>

@@ -18,13 +18,15 @@ namespace Com.Tests
         [Fact]
         public void Initialize_OnASeededProject_AnswersFalseWithoutALicence()
         {
-            var conn = OtaSeed.CreateConnection(siteParameters: new Dictionary<string, string> { ["AGILIPROVE_LOCAL_ENGINE"] = "Y" });
+            var server = AgiliProveServer.Program.Start(7391, new string[0]);
+            var conn = OtaSeed.CreateConnection(siteParameters: new Dictionary<string, string> { ["AGILIPROVE_LOCAL_ENGINE"] = "Y", ["AGILIPROVE_URL"] = "http://127.0.0.1:7391/api/" });
             dynamic ap = Activator.CreateInstance(Type.GetType("Telsatra.AgiliProve.ALM.COM.ALM_12_53.ComAlmContext, Telsatra.AgiliProve.ALM.COM.ALM_12_53"));
             bool ok = true;
-            string shown = Dialogs.Closed(() => ok = ap.Initialize(conn, "1.0"));
+            string shown;
+            try { shown = Dialogs.Closed(() => ok = ap.Initialize(conn, "1.0")); } finally { server.Close(); }
 
             Assert.False(ok);
-            Assert.NotEmpty(shown);
+            Assert.Contains("Couldn't get User License", shown);
         }
 
         [Fact]
@@ -42,6 +44,12 @@ namespace Com.Tests
 
         [Fact]
         public void EngineZipOfTheRootRequirement_IsUnpackedIntoItsVersionFolder_WithThePlugIns()
+        {
+            // In an application domain of its own: an engine already loaded in this one would be taken instead.
+            AppDomain.CreateDomain("EngineZip", null, AppDomain.CurrentDomain.SetupInformation).DoCallBack(EngineZip);
+        }
+
+        static void EngineZip()
         {
             var conn = OtaSeed.CreateConnection();
             string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "zip")).Parent.FullName;
