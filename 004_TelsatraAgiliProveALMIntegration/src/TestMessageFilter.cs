@@ -31,10 +31,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             try
             {
                 RulesetEditorAssembly = Assembly.GetExecutingAssembly();
-                string sLocationCurrentAss = RulesetEditorAssembly.Location.GetTextBeforeLast("\\");
+                string sLocationCurrentAss = Path.GetDirectoryName(RulesetEditorAssembly.Location);
 
             
-                RulesetEditorAssembly = Assembly.LoadFrom(sLocationCurrentAss + "\\AgiliProve.Ruleset.Editor.exe");
+                RulesetEditorAssembly = Assembly.LoadFrom(Path.Combine(sLocationCurrentAss, "AgiliProve.Ruleset.Editor.exe"));
             
                 SystemListService.Initialize(false);
                 SystemListService.AddSystem("ALM", "AgiliProve.ALM.Web", "Telsatra.AgiliProve.ALM.Web.ALMSystem", "");
@@ -50,7 +50,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         public static TestMessageFilter GetInstance(AlmContext oContext)
         {
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-            string sLocationCurrentAss = asm.Location.GetTextBeforeLast("\\") + "\\AgiliProve.Ruleset.Editor.exe";
+            string sLocationCurrentAss = Path.Combine(Path.GetDirectoryName(asm.Location), "AgiliProve.Ruleset.Editor.exe");
             // Without the editor executable next to this assembly, no instance is created and null
             // is returned, so the caller gets no filter.
             if (!File.Exists(sLocationCurrentAss))

@@ -85,6 +85,12 @@ namespace Integration.Tests
         }
 
         [Fact]
+        public void BehindTheLicence_TheEditorShortcutFindsTheRulesetEditorBesideTheEngine()
+        {
+            Assert.NotNull(Session(Project())._oTestMessageFilter);
+        }
+
+        [Fact]
         public void CanPost_RunsTheVerificationOnTheEntityFields()
         {
             var conn = Project();
