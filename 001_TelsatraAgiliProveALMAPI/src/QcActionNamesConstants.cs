@@ -39,8 +39,8 @@ namespace Telsatra.AgiliProve.ALM.API
             Telsatra.AgiliProve.ALM.API.QcActionNamesConstants.QCAN_Defect.Clear();
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             // The XML file must sit in the same folder as this assembly's file.
-            string executableDir = executingAssembly.Location.GetTextBeforeLast("\\");
-            string fileName = executableDir + "\\QCActions.xml";
+            string executableDir = System.IO.Path.GetDirectoryName(executingAssembly.Location);
+            string fileName = System.IO.Path.Combine(executableDir, "QCActions.xml");
             XmlDocument xDoc = new XmlDocument();
             // XmlDocument.Load throws if the file is missing or malformed.
             xDoc.Load(fileName);

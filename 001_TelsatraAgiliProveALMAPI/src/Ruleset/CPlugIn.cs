@@ -293,7 +293,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             string[] minVersion = MinVersion.Split(".".ToCharArray(), StringSplitOptions.RemoveEmptyEntries); // Expected floor
 
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
-            string execDir = executingAssembly.Location.GetTextBeforeLast("\\");
+            string execDir = System.IO.Path.GetDirectoryName(executingAssembly.Location);
 
             // Empty parts are not dropped here; a part that is not a number, or a bound with more
             // parts than the file version, throws.

@@ -94,10 +94,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             if (!Directory.Exists(PlugInPath))
             {
                 // If PlugInPath does not point at an existing folder it falls back to a PlugIns
-                // folder beside this assembly, keeping the trailing backslash that path joining
+                // folder beside this assembly, keeping the trailing separator that path joining
                 // here relies on.
-                string execDir = assembly.Location.GetTextBeforeLast("\\");
-                PlugInPath = execDir + "\\PlugIns\\";
+                string execDir = Path.GetDirectoryName(assembly.Location);
+                PlugInPath = Path.Combine(execDir, "PlugIns") + Path.DirectorySeparatorChar;
             }
 
             if (Directory.Exists(PlugInPath))

@@ -86,9 +86,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications
 			// the cast gives null and this line throws.
 			RulesetEntity.RulesetContext.SetVariable("AlmSessionId", (RulesetEntity.RulesetContext.GetRulesetEntity("Req").SystemEntitySupport as IALMSystemEntitySupport).AlmSessionId, RulesetVarType.Global);
 
-			// Directory of the engine assembly, i.e. everything before the last backslash of its
-			// path.
-			RulesetEntity.RulesetContext.SetVariable("EngineLocation", System.Reflection.Assembly.GetExecutingAssembly().Location.GetTextBeforeLast("\\"), RulesetVarType.Global);
+			// Directory of the engine assembly.
+			RulesetEntity.RulesetContext.SetVariable("EngineLocation", System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), RulesetVarType.Global);
 			if (RulesetEntity.RulesetContext.PlugInManager == null)
 			{
 				RulesetEntity.RulesetContext.SetVariable("PlugInLocation", "<< No Plug In Manager >>", RulesetVarType.Global);

@@ -186,7 +186,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
       ISupportCopyPaste iplus = (ISupportCopyPaste)fact;
       // The copy goes through the clipboard format of the factory. The paste creates a new defect,
       // not a link.
-      string clipboard = (string)iplus.CopyToClipBoard(otaDefect.ID, 0, "");
+      string clipboard = (string)iplus.CopyToClipBoard(otaDefect.ID.ToString(), 0, "");
       try
       {
         iplus.PasteFromClipBoard(clipboard, "", 0, -1);

@@ -144,7 +144,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             ISupportCopyPaste cbSupport = (ISupportCopyPaste)otaReqFactory;
             // The copy is pasted under the same parent as the source, so the clone becomes its
             // sibling.
-            string cBrdStr = cbSupport.CopyToClipBoard(otaReq.ID, 0, "");
+            string cBrdStr = cbSupport.CopyToClipBoard(otaReq.ID.ToString(), 0, "");
             
             // form the paste object
             try

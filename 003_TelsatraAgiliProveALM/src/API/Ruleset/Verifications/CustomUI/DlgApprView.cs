@@ -740,10 +740,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 		}
 
 		/// <summary>
-		/// This relies on the column order matching _tableFields, as built by UpdateUI.
+		/// This relies on the column order matching _tableFields, as built by UpdateUI; columns
+		/// without an entry there (the designer's placeholders) are skipped.
 		/// </summary>
 		private void lvItems_ColumnWidthChanged(object sender, ColumnWidthChangedEventArgs e)
 		{
+			if (e.ColumnIndex >= _tableFields.Count) return;
 			_tableFields[e.ColumnIndex].ColWidth = lvItems.Columns[e.ColumnIndex].Width;
 		}
 

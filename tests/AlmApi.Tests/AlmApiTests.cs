@@ -1,0 +1,403 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Mercury.TD.Client.Ota.QC9;
+using Microsoft.CodeAnalysis.Scripting;
+using Moq;
+using Telsatra.AgiliProve.ALM.API;
+using Telsatra.AgiliProve.ALM.API.Helper;
+using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
+using Telsatra.AgiliProve.ALM.API.Ruleset;
+using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI;
+using Telsatra.AgiliProve.ALM.API.ScriptParams;
+using Telsatra.AgiliProve.ALM.Data;
+using Telsatra.AgiliProve.ALM.Data.Enums;
+using Telsatra.AgiliProve.ALM.Data.Model;
+using Telsatra.AgiliProve.Core.API.Enums;
+using Telsatra.AgiliProve.Core.API.Exceptions;
+using Telsatra.AgiliProve.Core.API.Interfaces;
+using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
+using Telsatra.AgiliProve.Core.API.Interfaces.System;
+using Telsatra.AgiliProve.Core.API.Interfaces.UI;
+using Telerik.WinControls.UI;
+using Telerik.WinForms.SyntaxEditor.Core.Text;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AlmApi.Tests
+{
+    /// <summary>
+    /// The session as the engine joins it: a stand-in project seeded with Data/AlmRuleset.xml, 003's data layer,
+    /// 001's OtaHelper.GetRulesetContext and the seven entity supports over the host. The host
+    /// (IAlmContext) is a mock that hands on to the data layer and answers UI responses as the host does.
+    /// </summary>
+    public class Alm
+    {
+        public readonly TDConnection Conn;
+        public readonly IAlmHelper H;
+        public readonly IRulesetContext Ctx;
+        public readonly Mock<IAlmContext> Sys = new Mock<IAlmContext>();
+        public readonly List<IUIActionResponse> Shown = new List<IUIActionResponse>();
+        public readonly RequirementSystemEntitySupport Req;
+        public readonly TestSystemEntitySupport Test;
+
+        public Alm()
+        {
+            var ruleset = XDocument.Load(Path.Combine(Path.GetDirectoryName(typeof(Alm).Assembly.Location), "Data", "AlmRuleset.xml"));
+            var config = new Dictionary<string, string> { ["configName"] = "AlmApi Tests", ["configVersion"] = "1.0", ["publishDate"] = "2024-01-01", ["Context"] = ruleset.ToString() };
+            foreach (var e in ruleset.Root.Elements("rulesetEntity")) config[(string)e.Attribute("name")] = e.ToString();
+            Conn = OtaSeed.CreateConnection(commonSettings: new Dictionary<string, IDictionary<string, string>>
+            {
+                ["BravoTia_AgiliProve_ALM_Config"] = config,
+                ["ProjectParams"] = new Dictionary<string, string> { ["ReqSummary"] = "~~SCRIPT~~AP_Requirement.GetFieldValue(\"RQ_REQ_NAME\") + \" by \" + AP_Helper.GetVariable(\"UserName\")" },
+            });
+            var cust = (Customization)Conn.Customization;
+            var fields = (CustomizationFields)cust.Fields;
+            foreach (var label in new[] { "Impact", "Likelihood", "Risk", "Residual Risk", "Review" }) fields.AddActiveField("REQ").UserLabel = label;
+            fields.AddActiveField("DESSTEPS").UserLabel = "Req IDs";
+            cust.Commit();
+
+            H = AlmHelperFactory.Get(Conn);
+            Ctx = OtaHelper.GetRulesetContext(H, new PlugInManager());
+            Sys.SetupGet(s => s.AlmHelper).Returns(H);
+            Sys.SetupGet(s => s.RulesetContext).Returns(Ctx);
+            Sys.SetupGet(s => s.ClientType).Returns(ALMClientType.HPINTEGRATION);
+            Sys.SetupGet(s => s.UserId).Returns(Conn.UserName);
+            Sys.Setup(s => s.GetProjectUsers()).Returns(() => H.GetProjectUsers());
+            Req = new RequirementSystemEntitySupport(Sys.Object);
+            Test = new TestSystemEntitySupport(Sys.Object);
+            var supports = new Dictionary<string, ISystemEntitySupport>
+            {
+                ["Req"] = Req, ["Test"] = Test, ["Resource"] = new ResourceSystemEntitySupport(Sys.Object), ["Component"] = new ComponentSystemEntitySupport(Sys.Object),
+                ["TestSet"] = new TestSetSystemEntitySupport(Sys.Object), ["Run"] = new RunSystemEntitySupport(Sys.Object), ["Defect"] = new DefectSystemEntitySupport(Sys.Object),
+            };
+            Sys.SetupGet(s => s.RequirementSystemEntitySupport).Returns(Req);
+            Sys.SetupGet(s => s.TestSystemEntitySupport).Returns(Test);
+            Sys.Setup(s => s.GetSystemEntitySupport(It.IsAny<string>())).Returns((string n) => supports.TryGetValue(n, out var s) ? s : null);
+            Sys.Setup(s => s.RunScript(It.IsAny<Script>(), It.IsAny<string>())).Returns((Script script, string n) => script.RunAsync(new AP_Global(Sys.Object)).Result.ReturnValue?.ToString() ?? "");
+            Sys.Setup(s => s.HandleUIActionResponse(It.IsAny<UIActionResponseException>(), It.IsAny<string>())).Returns((UIActionResponseException e, string module) =>
+            {
+                Shown.Add(e.UIActionResponse);
+                switch (e.UIActionResponse.Status)
+                {
+                    case UIActionResponseType.CustomUI:
+                        var ui = (ICustomUI)Activator.CreateInstance(Type.GetType(e.UIActionResponse.AddlInfo, true));
+                        ui.Setup(Conn, Ctx, module, Ctx.PullTransactionVariables(new Dictionary<string, string>()));
+                        return ui.ShowDialog() == CustomDialogResult.Success ? HandleUIActionResult.CONTINUE : HandleUIActionResult.FALSE;
+                    case UIActionResponseType.Complete: return HandleUIActionResult.TRUE;
+                    default: return HandleUIActionResult.FALSE;
+                }
+            });
+            Ctx.SystemSetup(Sys.Object, new Dictionary<string, string> { ["UserName"] = Conn.UserName }, new Dictionary<string, string>());
+            H.LoadProjectParameters(Ctx, typeof(AP_Global));
+            H.AlmReqData.RulesetContext = H.AlmTestData.RulesetContext = Ctx;
+        }
+
+        public RequirementRulesetEntity ReqEntity => (RequirementRulesetEntity)Ctx.GetRulesetEntity("Req");
+
+        public string NewReq(string name, string parentId = null, params (string field, string value)[] values)
+        {
+            var req = (Req)((ReqFactory)Conn.ReqFactory).AddItem(name);
+            if (parentId != null) req.ParentId = int.Parse(parentId);
+            foreach (var (field, value) in values) req[field] = value;
+            req.Post();
+            return req.ID.ToString();
+        }
+
+        /// <summary>A test in Subject/Log-in with one design step whose "Req IDs" field holds reqIds.</summary>
+        public Mercury.TD.Client.Ota.QC9.Test NewTest(string name, string reqIds)
+        {
+            var folder = (SubjectNode)((SubjectNode)((TreeManager)Conn.TreeManager).TreeRoot("Subject")).AddNode("Log-in");
+            var test = (Mercury.TD.Client.Ota.QC9.Test)((TestFactory)folder.TestFactory).AddItem(name);
+            var step = (DesignStep)((DesignStepFactory)test.DesignStepFactory).AddItem(DBNull.Value);
+            step.StepName = "Enter user";
+            step["DS_USER_01"] = reqIds;
+            step.Post();
+            return test;
+        }
+
+        public string Message => Shown.Count == 0 ? null : Shown.Last().ErrorMessage;
+    }
+
+    /// <summary>Drives the modal dialog a call opens: once the UI is idle, the action runs on the first visible form of type T.</summary>
+    public sealed class Ui<T> : IDisposable where T : Form
+    {
+        readonly Action<T> act;
+        bool done;
+        public Ui(Action<T> act) { this.act = act; Application.Idle += Idle; }
+        public void Dispose() => Application.Idle -= Idle;
+
+        void Idle(object s, EventArgs e)
+        {
+            var f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
+            if (done || f == null) return;
+            done = true;
+            f.BeginInvoke(act, f);
+        }
+
+        public static TC Field<TC>(object o, string name) =>
+            (TC)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+    }
+
+    public class EventTests
+    {
+        [Fact]
+        public void NameOfARequirementWithChildrenCannotChange()
+        {
+            var alm = new Alm();
+            string parent = alm.NewReq("Log-in"), child = alm.NewReq("Password", parent);
+
+            alm.Req.AlmOtaSetup(parent);
+            Assert.False(alm.Req.FieldCanChange("RQ_REQ_NAME", "Sign-in"));
+            alm.Req.AlmOtaSetup(child);
+            Assert.True(alm.Req.FieldCanChange("RQ_REQ_NAME", "Secret"));
+        }
+
+        [Fact]
+        public void TestWithRunsCannotBeSaved()
+        {
+            var alm = new Alm();
+            var test = alm.NewTest("Login test", "");
+            alm.Test.AlmOtaSetup(test.ID.ToString());
+            Assert.True(alm.Test.CanPost("Test"));
+
+            var ts = (TestSet)((TestSetFactory)alm.Conn.TestSetFactory).AddItem("Sprint 1");
+            var tst = (TSTest)((TSTestFactory)ts.TSTestFactory).AddItem(test.ID);
+            ((Run)((RunFactory)tst.RunFactory).AddItem("Run 1")).Post();
+            Assert.False(alm.Test.CanPost("Test"));
+            Assert.Equal("Login test has runs", alm.Message);
+        }
+
+        [Fact]
+        public void PriorityChangeIsNotedInTheDescription()
+        {
+            var alm = new Alm();
+            alm.Req.AlmOtaSetup(alm.NewReq("Log-in", values: ("RQ_REQ_COMMENT", "Users log in.")));
+            alm.Req.SetFieldValue("RQ_REQ_PRIORITY", "3-High");
+
+            alm.Req.FieldChange("RQ_REQ_PRIORITY");
+            Assert.Equal("<html><body>Users log in.Priority 3-High set by alex_alm</body></html>", alm.Req.GetFieldValue("RQ_REQ_COMMENT"));
+        }
+
+        [Fact]
+        public void QcActionsAreGatedByTheirLists()
+        {
+            var alm = new Alm();
+            string parent = alm.NewReq("Log-in"), child = alm.NewReq("Password", parent);
+
+            alm.Req.AlmOtaSetup(parent);
+            Assert.False(alm.ReqEntity.ExecuteALMAction("Req", "Delete"));
+            Assert.Equal("Log-in has children", alm.Message);
+            alm.Req.AlmOtaSetup(child);
+            Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "Delete"));
+            // the list's consequence keeps ALM from running its own behaviour; an action in no list runs the default
+            Assert.False(alm.ReqEntity.ExecuteALMAction("Req", "Mail"));
+            Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "New"));
+
+            // the editor's catalogue of action names is read from QCActions.xml beside the assembly
+            QcActionNamesConstants.LoadQcActionNames(alm.Ctx);
+            var names = QcActionNamesConstants.QCAN_Requirements.getActionNames();
+            Assert.True(names["Delete"].Used);
+            Assert.False(names["New"].Used);
+        }
+
+        [Fact]
+        public void ApproverViewMovesDraftsToReviewed()
+        {
+            var alm = new Alm();
+            string folder = alm.NewReq("Log-in");
+            string draft = alm.NewReq("Password", folder, ("RQ_USER_05", "Draft"));
+            alm.NewReq("Token", folder, ("RQ_USER_05", "Reviewed"));
+            alm.Req.AlmOtaSetup(folder);
+            List<string> listed = null;
+
+            using (new Ui<Form>(f =>
+            {
+                var views = Ui<Form>.Field<ComboBox>(f, "cboAppViewType");
+                views.SelectedIndex = 0;
+                var items = Ui<Form>.Field<ListView>(f, "lvItems");
+                listed = items.Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
+                foreach (ListViewItem i in items.Items) i.Checked = true;
+                Ui<Form>.Field<Button>(f, "btnApply").PerformClick();
+                f.Close();
+            }))
+                Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "Review"));
+
+            Assert.Equal(new[] { draft }, listed);
+            alm.Req.AlmOtaSetup(draft, true);
+            Assert.Equal("Reviewed", alm.Req.GetFieldValue("RQ_USER_05"));
+        }
+
+        [Fact]
+        public void ScriptParameterRunsWithApGlobal()
+        {
+            var alm = new Alm();
+            alm.Req.AlmOtaSetup(alm.NewReq("Log-in"));
+
+            alm.Req.MoveTo();
+            Assert.Equal("Log-in by alex_alm", alm.Ctx.GetPostProcessingMessages().Single().Name);
+        }
+
+        [Fact]
+        public void ScriptDebuggerRunsTheTypedScript()
+        {
+            var alm = new Alm();
+            alm.Req.AlmOtaSetup(alm.NewReq("Log-in"));
+            using (var window = new ScriptDebug(alm.Ctx))
+            {
+                window.Show();
+                var editor = Ui<Form>.Field<CtlScriptEditor>(window, "ucScriptEditor");
+                Ui<Form>.Field<RadSyntaxEditor>(editor, "codeEditor").Document = new TextDocument("AP_Requirement.GetFieldValue(\"RQ_REQ_NAME\").ToUpper()");
+                Ui<Form>.Field<Button>(editor, "btnRunScript").PerformClick();
+                Assert.Equal("LOG-IN", Ui<Form>.Field<TextBox>(editor, "txtResult").Text);
+            }
+            alm.Sys.Verify(s => s.AuditRunScript(It.Is<Dictionary<string, string>>(d => d["Result"] == "LOG-IN" && d["Entities"].Contains("Requirment: "))));
+        }
+    }
+
+    public class TraceAndRiskTests
+    {
+        [Fact]
+        public void SavedRequirementIsCheckedInAndMailed()
+        {
+            var alm = new Alm();
+            alm.Conn.AlmProject.VersionControl = true;
+            alm.Req.AlmOtaSetup(alm.NewReq("Log-in"));
+
+            alm.Req.AfterPost();
+            var mail = alm.Conn.AlmProject.Mails.Single();
+            Assert.Equal(("alex_alm", "Log-in was saved"), (mail.To, mail.Subject));
+            Assert.EndsWith("Please review it.", mail.Body);
+            alm.Req.AlmOtaSetup(alm.Req.Id, true);
+            Assert.False(alm.Req.IsCheckedOut());
+            Assert.Equal("1", alm.Req.GetFieldValue("RQ_VC_VERSION_NUMBER"));
+        }
+
+        [Fact]
+        public void CopyActionClonesTheRequirement()
+        {
+            var alm = new Alm();
+            string id = alm.NewReq("Log-in", values: ("RQ_REQ_COMMENT", "Users log in."));
+            alm.Req.AlmOtaSetup(id);
+
+            Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "Copy"));
+            string clone = alm.Ctx.GetVariable("CloneNewReqId", RulesetVarType.Local);
+            Assert.NotEqual(id, clone);
+            Assert.Equal(id, alm.Req.Id);
+            alm.Req.AlmOtaSetup(clone);
+            Assert.Equal("Users log in.", alm.Req.GetFieldValue("RQ_REQ_COMMENT"));
+            Assert.Equal("Clone Successful", alm.Ctx.GetPostProcessingMessages().Last().Name);
+        }
+
+        [Fact]
+        public void StepRequirementIdsBecomeCoverage()
+        {
+            var alm = new Alm();
+            string req = alm.NewReq("Log-in");
+            var test = alm.NewTest("Login test", req);
+            alm.Test.AlmOtaSetup(test.ID.ToString());
+
+            Assert.True(alm.Test.CanPost("Test"));
+            alm.Test.AfterPost("Test");
+            Assert.Equal(new[] { req }, alm.Test.GetCoveredRequirementFields(new List<string> { "RQ_REQ_ID" }).Values.Select(v => v["RQ_REQ_ID"]));
+        }
+
+        [Fact]
+        public void RiskIsCalculatedFromImpactAndLikelihood()
+        {
+            var alm = new Alm();
+            alm.Req.AlmOtaSetup(alm.NewReq("Log-in", values: ("RQ_USER_02", "Rare")));
+            alm.Req.SetFieldValue("RQ_USER_01", "High");
+
+            alm.Req.FieldChange("RQ_USER_01");
+            Assert.Equal("Medium", alm.Req.GetFieldValue("RQ_USER_03"));
+            Assert.Equal("Medium", alm.Req.GetFieldValue("RQ_USER_04"));
+        }
+    }
+}
+
+namespace AlmApi.Tests
+{
+    public class DialogAndPlugInTests
+    {
+        [Fact]
+        public void SavingAsksForAReviewer()
+        {
+            var alm = new Alm();
+            alm.Req.AlmOtaSetup(alm.NewReq("Log-in"));
+            List<string> offered = null;
+
+            using (new Ui<DlgSelectUser>(f =>
+            {
+                var users = Ui<Form>.Field<ListBox>(f, "lbUsers");
+                offered = users.Items.Cast<AlmUserInfo>().Select(u => u.UserId).ToList();
+                users.SelectedIndex = 0;
+                Ui<Form>.Field<Button>(f, "btnOk").PerformClick();
+            }))
+                Assert.True(alm.Req.CanPost());
+            Assert.Equal(new[] { "alex_alm" }, offered);
+            Assert.Equal("<html><body>Reviewer: alex_alm</body></html>", alm.Req.GetFieldValue("RQ_REQ_COMMENT"));
+
+            // cancelling the dialog refuses the save
+            alm.Ctx.RemoveVariable("SelectedUser", RulesetVarType.Transaction);
+            using (new Ui<DlgSelectUser>(f => f.Close()))
+                Assert.False(alm.Req.CanPost());
+        }
+
+        [Fact]
+        public void PlugInsAreLoadedFromBesideTheEngine()
+        {
+            string dir = Path.Combine(Path.GetDirectoryName(typeof(PlugInManager).Assembly.Location), "PlugIns");
+            Directory.CreateDirectory(dir);
+            File.Copy(typeof(Alm).Assembly.Location, Path.Combine(dir, "AlmApi.Tests.dll"), true);
+            try
+            {
+                var pm = new PlugInManager { PlugInPath = "no such folder" };
+                pm.LoadAllFiles();
+                Assert.Equal(dir + Path.DirectorySeparatorChar, pm.PlugInPath);
+                Assert.Equal(new[] { "AlmApi.Tests.dll" }, pm.ActivePlugInsDictionary.Keys);
+                Assert.Equal("", pm.CheckVersions());
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+    }
+
+    public class ErrorPathTests
+    {
+        [Fact]
+        public void UnknownImpactLeavesTheRiskAlone()
+        {
+            var alm = new Alm();
+            alm.Req.AlmOtaSetup(alm.NewReq("Log-in", values: ("RQ_USER_02", "Rare")));
+            alm.Req.SetFieldValue("RQ_USER_01", "Huge");
+
+            alm.Req.FieldChange("RQ_USER_01");
+            Assert.StartsWith("Error with Impact Value", alm.Message);
+            Assert.Equal("", alm.Req.GetFieldValue("RQ_USER_03"));
+        }
+
+        [Fact]
+        public void StepWithABadRequirementIdCannotBeSaved()
+        {
+            var alm = new Alm();
+            var test = alm.NewTest("Login test", "12x");
+            alm.Test.AlmOtaSetup(test.ID.ToString());
+
+            Assert.False(alm.Test.CanPost("Test"));
+            Assert.Contains("Enter user contains invalid ReqId: 12x", alm.Shown.Last().ErrorDetails);
+        }
+
+        [Fact]
+        public void CopyWithoutASelectedRequirementFails()
+        {
+            var alm = new Alm();
+            Assert.False(alm.ReqEntity.ExecuteALMAction("Req", "Copy"));
+            Assert.Equal("No requirement selected for clone.", alm.Message);
+        }
+    }
+}
