@@ -270,13 +270,26 @@ namespace AlmApi003.Tests
         }
 
         [Fact]
-        public void TestPlanReportIsWrittenAsPdf()
+        public void TestPlanReportIsWrittenAsWordAndAsPdf()
         {
             var alm = new Alm();
             var run = alm.SeedRun();
             alm.H.AlmTestData.AlmSetup(run.TestId.ToString());
             alm.Ctx.SetVariable("TestCfg", "{}", RulesetVarType.Global);
             alm.Ctx.SetVariable("IncludeRun", "Y", RulesetVarType.Global);
+
+            var v1 = Alm.Make<AbstractConsequence>("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.TestPlanReportConsequence");
+            v1.RulesetEntity = alm.Ctx.GetRulesetEntity("Test");
+            v1.DoLoadXML(System.Xml.Linq.XElement.Parse("<consequence><HeaderLines><HeaderFooterLine Left='Test Report' Center='' Right='' /></HeaderLines>"
+                + "<FooterLines><HeaderFooterLine Left='Confidential' Center='' Right='' /></FooterLines></consequence>"));
+            string word = (string)alm.Ext("Reports.TestPlanReportOtaExtension", alm.Test.Object).RunMethod(new object[] { v1 });
+            Assert.Contains("Login test", DocxText(word));
+            Assert.Contains("Enter user in the log-in form", DocxText(word));
+            using (var doc = WordprocessingDocument.Open(word, false))
+            {
+                Assert.Equal("Test Report", doc.MainDocumentPart.HeaderParts.Single().Header.InnerText.Trim());
+                Assert.Equal("Confidential", doc.MainDocumentPart.FooterParts.Single().Footer.InnerText.Trim());
+            }
 
             var csq = Alm.Make<AbstractConsequence>("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.TestPlanReport2Consequence");
             csq.SetParamValue("reportConfig", "#TestCfg#");
@@ -305,6 +318,53 @@ namespace AlmApi003.Tests
             v2.SetParamValue("reportConfig", "#RunCfg#");
             text = PdfText((string)alm.Ext("Reports.RunReport2FromTestSetOtaExtension", alm.TestSet.Object).RunMethod(new object[] { v2 }));
             Assert.Contains("Run 1", text);
+            Assert.Contains("Enter user", text);
+        }
+
+        [Fact]
+        public void TestPlanFolderReportIsWrittenAsWordAndAsPdf()
+        {
+            var alm = new Alm();
+            var run = alm.SeedRun();
+            alm.H.AlmTestData.AlmTestFolderSetup(((Test)((TestFactory)alm.Conn.TestFactory)[run.TestId]).FolderId.ToString());
+
+            var v1 = Alm.Make<AbstractConsequence>("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.TestPlanFolderReportConsequence");
+            string text = DocxText((string)alm.Ext("Reports.TestPlanFolderReportOtaExtension", alm.Test.Object).RunMethod(new object[] { v1 }));
+            Assert.Contains("Folder : Log-in", text);
+            Assert.Contains("Login test", text);
+            Assert.Contains("Press OK", text);
+
+            alm.Ctx.SetVariable("TestCfg", "{}", RulesetVarType.Global);
+            var v2 = Alm.Make<AbstractConsequence>("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.TestPlanFolderReport2Consequence");
+            v2.SetParamValue("reportConfig", "#TestCfg#");
+            var ext = alm.Ext("Reports.TestPlanFolderReport2OtaExtension", alm.Test.Object);
+            text = PdfText((string)ext.RunMethod(new object[] { v2 }));
+            Assert.Contains("Folder : Log-in", text);
+            Assert.Contains("Enter user in the log-in form", text);
+            // not as one file: a folder named after the test folder, with a file per test
+            alm.Ctx.SetVariable("SingleFile", "False", RulesetVarType.Global);
+            string dir = (string)ext.RunMethod(new object[] { v2 });
+            Assert.Contains("Login test", PdfText(Path.Combine(dir, "Log-in", "Login test.pdf")));
+        }
+
+        [Fact]
+        public void TestSetFolderRunReportIsWrittenAsWordAndAsPdf()
+        {
+            var alm = new Alm();
+            alm.SeedRun();
+            alm.H.AlmTestSetData.AlmTestLabFolderSetup("0");
+
+            var v1 = Alm.Make<AbstractConsequence>("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RunReportFromTestSetFolderConsequence");
+            string text = DocxText((string)alm.Ext("Reports.RunReportFromTestSetFolderOtaExtension", alm.TestSet.Object).RunMethod(new object[] { v1 }));
+            Assert.Contains("Folder : Root", text);
+            Assert.Contains("Sprint 1", text);
+            Assert.Contains("Run 1", text);
+
+            alm.Ctx.SetVariable("RunCfg", "{}", RulesetVarType.Global);
+            var v2 = Alm.Make<AbstractConsequence>("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RunReport2FromTestSetFolderConsequence");
+            v2.SetParamValue("reportConfig", "#RunCfg#");
+            text = PdfText((string)alm.Ext("Reports.RunReport2FromTestSetFolderOtaExtension", alm.TestSet.Object).RunMethod(new object[] { v2 }));
+            Assert.Contains("Sprint 1", text);
             Assert.Contains("Enter user", text);
         }
 
@@ -353,6 +413,57 @@ namespace AlmApi003.Tests
             Assert.Equal(1, filter.NewList().Count);
             // shown once per pass: the second call lets the event go on
             v.Verification();
+        }
+
+        [Fact]
+        public void RequirementSelectionReturnsTheCheckedRequirementsOfValidType()
+        {
+            var alm = new Alm();
+            var reqs = (ReqFactory)alm.Conn.ReqFactory;
+            var login = (Req)reqs.AddItem("Login");
+            login.TypeId = "Functional";
+            login.Post();
+            reqs.AddItem("Logout");
+            var v = Alm.Make<AbstractVerification>("Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.RequirementSelectionVerificaiton");
+            v.RulesetEntity = alm.Ctx.GetRulesetEntity("Run");
+            v.SetParamValue("reqTypes", "Functional");
+
+            var ex = Assert.Throws<UIActionResponseException>(() => v.Verification());
+            var dlg = (ICustomUI)Activator.CreateInstance(Type.GetType(ex.UIActionResponse.AddlInfo, true));
+            dlg.Setup(alm.Conn, alm.Ctx, "Run", ex.UIActionResponse.Parameters);
+            using (new Ui().On<Form>(f =>
+            {
+                // check all: the requirement of another type gets no check box
+                Ui.Field<Button>(f, "btnToggleAll").PerformClick();
+                Ui.Field<Button>(f, "btnOK").PerformClick();
+            }))
+                Assert.Equal(CustomDialogResult.Success, dlg.ShowDialog());
+            Assert.Equal(login.ID.ToString(), alm.Ctx.GetVariable("ReqIdList", RulesetVarType.Local));
+        }
+
+        [Fact]
+        public void RichTextEditorWritesTheEditedMemoOfATestSet()
+        {
+            var alm = new Alm();
+            var run = alm.SeedRun();
+            var ts = (TestSet)((TestSetFactory)alm.Conn.TestSetFactory)[run.TestSetID];
+            ts["CY_COMMENT"] = "<html><body><p>Sprint goal</p></body></html>";
+            ts.Post();
+            alm.H.AlmTestSetData.AlmSetup(ts.ID.ToString());
+            alm.TestSet.Setup(t => t.GetFieldValue(It.IsAny<string>())).Returns((string f) => alm.H.AlmTestSetData.GetFieldValue(f));
+            // as the host does for RichTextEditorVerification: the dialog by its type name, with the parameters the verification sends
+            var dlg = Alm.Make<ICustomUI>("Telsatra.AgiliProve.ALM.API.Ruleset.UI.RichTextEditor.DlgRichTextEditor");
+            dlg.Setup(alm.Conn, alm.Ctx, "TestSet", new Dictionary<string, string> { ["TargetVariable"] = "RichText", ["FieldName"] = "CY_COMMENT",
+                ["Title"] = "", ["AllowBlank"] = "False", ["EditorPageWidth"] = "4.0", ["UIScale"] = "1.5" });
+            using (new Ui().On<Form>(f =>
+            {
+                var box = Ui.Field<Control>(Ui.Field<Control>(f, "memoEditor"), "Editor").Controls.OfType<RichTextBox>().Single();
+                box.Select(box.TextLength, 0);
+                box.SelectedText = " reached";
+                Ui.Field<Button>(f, "btnApply").PerformClick();
+            }))
+                Assert.Equal(CustomDialogResult.Success, dlg.ShowDialog());
+            Assert.Contains(">Sprint goal reached</span>", alm.Ctx.GetVariable("RichText", RulesetVarType.Local));
         }
 
         [Fact]

@@ -223,7 +223,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI.RichTextEditor
                     break;
 
                 case MemoEditorType.TestSet:
-                    TestSet otaTestset = ((AlmTestSetData)_almHelper.AlmTestData).GetOtaTestSet();
+                    TestSet otaTestset = ((AlmTestSetData)_almHelper.AlmTestSetData).GetOtaTestSet();
                     _otaAttachmentFactory = otaTestset.Attachments as AttachmentFactory;
                     _id = _systemEntitySupport.Id;
                     _attachPrefix = "TESTSET_" + _id + "_";

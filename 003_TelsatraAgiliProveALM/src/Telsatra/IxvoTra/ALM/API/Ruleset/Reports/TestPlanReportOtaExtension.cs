@@ -99,7 +99,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 				almTestSystemEntitySupport = testSystemEntitySupport,
 				rulesetEntity = test,
 				lstHeaderLines = _ReportConsequence._lstHeaderLines,
-				lstFooterLines = _ReportConsequence._lstHeaderLines,
+				lstFooterLines = _ReportConsequence._lstFooterLines,
 				lstAddlTestFields = _ReportConsequence._lstAddlTestFields,
 				lstAddlStepFields = _ReportConsequence._lstAddlStepFields,
 				watermark = _ReportConsequence.GetParamValueBool("watermark"),
