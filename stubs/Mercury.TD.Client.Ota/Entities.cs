@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 
 namespace Mercury.TD.Client.Ota.QC9
 {
@@ -101,7 +102,15 @@ namespace Mercury.TD.Client.Ota.QC9
         [IndexerName("Field")]
         public dynamic this[string FieldName] { get => GetField(FieldName); set => SetField(FieldName, value); }
 
-        internal virtual object GetField(string f) => _pending.TryGetValue(f, out var v) ? v : Row.Get(f);
+        internal virtual object GetField(string f)
+        {
+            var v = _pending.TryGetValue(f, out var p) ? p : Row.Get(f);
+            // With IgnoreHtmlFormat set, a memo field reads as its plain text.
+            return Conn.IgnoreHtmlFormat && v is string s && P.Rows("SYSTEM_FIELD").Any(r => AlmSite.Eq(r.Str("SF_TABLE_NAME"), Table)
+                && AlmSite.Eq(r.Str("SF_COLUMN_NAME"), f) && r.Str("SF_COLUMN_TYPE") == "memo")
+                ? System.Net.WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(s, @"<br\s*/?>", "\r\n", RegexOptions.IgnoreCase), "<[^>]*>", ""))
+                : v;
+        }
 
         internal virtual void SetField(string f, object v)
         {

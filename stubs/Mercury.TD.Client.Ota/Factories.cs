@@ -385,7 +385,7 @@ namespace Mercury.TD.Client.Ota.QC9
         internal RunFactory(TDConnection c, Row scope) : base(c, "RUN", scope) { }
         internal override void Init(Row row, object data)
         {
-            row["RN_STATUS"] = "Not Completed"; row["RN_TESTER_NAME"] = Conn.UserName;
+            row["RN_STATUS"] = "Not Completed"; row["RN_TESTER_NAME"] = Conn.UserName; row["RN_DURATION"] = 0;
             row["RN_EXECUTION_DATE"] = DateTime.Today; row["RN_EXECUTION_TIME"] = DateTime.Now.ToString("HH:mm:ss");
         }
     }
