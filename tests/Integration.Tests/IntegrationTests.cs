@@ -43,9 +43,11 @@ namespace Integration.Tests
         public AlmContextTests(ServerFixture server) { _server = server; }
 
         /// <summary>A project seeded with the test ruleset and the site pointing at the server stand-in.</summary>
-        TDConnection Project(string url = null)
+        TDConnection Project(string url = null, string minimumEngine = "*", string maximumEngine = "*")
         {
             var ruleset = XDocument.Load(Path.Combine(Path.GetDirectoryName(typeof(AlmContextTests).Assembly.Location), "Ruleset.xml"));
+            ruleset.Root.Element("context").SetAttributeValue("minimumEngineVersion", minimumEngine);
+            ruleset.Root.Element("context").SetAttributeValue("maximumEngineVersion", maximumEngine);
             var settings = new Dictionary<string, string>
             {
                 ["configName"] = "Integration", ["configVersion"] = "1.0", ["publishDate"] = "2024-01-01", ["Context"] = ruleset.ToString(),
@@ -82,6 +84,21 @@ namespace Integration.Tests
 
             Assert.Equal("alex_alm", context.GetGlobalVariable("SessionOf"));
             Assert.NotNull(context.GetReqEngine());
+        }
+
+        [Theory]
+        [InlineData("8.10", "*", true, "")]
+        [InlineData("99.0", "*", false, "does not meet minimum requirements")]
+        [InlineData("*", "8.9", false, "does not meet maximum requirements")]
+        public void BehindTheLicence_TheRulesetsEngineVersionsGateTheSession(string minimum, string maximum, bool starts, string message)
+        {
+            var context = new AlmContext();
+            context.Connect(Project(minimumEngine: minimum, maximumEngine: maximum), "1.0");
+            bool ok = !starts;
+            string shown = Dialogs.Closed(() => ok = context.InitializeLicensed(NoPlugIns));
+
+            Assert.Equal(starts, ok);
+            Assert.Contains(message, shown);
         }
 
         [Fact]
@@ -160,6 +177,50 @@ namespace Integration.Tests
             Assert.True(ok);
             Assert.Contains("Change status", shown);
             Assert.Equal("Open", bug["BG_STATUS"]);
+        }
+
+        [Fact]
+        public void ExploratoryRun_FromATestSetEndsWithItsStatusDurationAndPlainStepDescriptions()
+        {
+            var conn = Project();
+            var testSetEngine = Session(conn).GetTestSetEngine();
+            string file = Path.Combine(Path.GetTempPath(), "AgiliProve.txt");
+            File.WriteAllText(file, "AgiliProve");
+            dynamic att = conn.ReqFactory[0].Attachments.AddItem(DBNull.Value);
+            att.FileName = file;
+            att.Post();
+            dynamic test = conn.TestFactory.AddItem("Checkout");
+            test.Post();
+            dynamic testSet = conn.TestSetFactory.AddItem("Sprint 7");
+            testSet.Post();
+            dynamic instance = testSet.TSTestFactory.AddItem(test.ID);
+            instance.Post();
+
+            var done = new HashSet<Form>();
+            Control C(Form f, string name) => f.Controls.Find(name, true).First();
+            string shown = Dialogs.Closed(() => testSetEngine.TestSet_ActionCanExecute(null, new WorkflowFields(testSet), new WorkflowFields(instance), null, "Explore"), f =>
+            {
+                if (!done.Add(f)) return;
+                if (f.Controls.Find("btnStart", true).Any()) ((Button)C(f, "btnStart")).PerformClick();
+                else if (!f.Controls.Find("btnEndObservations", true).Any()) f.Close();
+                else
+                {
+                    C(f, "txtScenarioName").Text = "Pay with a <saved> card";
+                    ((Button)C(f, "btnPassObservation")).PerformClick();
+                    ((Button)C(f, "btnAdd")).PerformClick();
+                    C(f, "txtScenarioName").Text = "Cancel the payment";
+                    ((Button)C(f, "btnFailObservation")).PerformClick();
+                    ((ListView)C(f, "lvSteps")).Items[0].Selected = true;
+                    ((Button)C(f, "btnEndObservations")).PerformClick();
+                }
+            });
+
+            dynamic run = instance.RunFactory.NewList("")[1];
+            Assert.DoesNotContain("Unexpected Error", shown);
+            Assert.Equal("Failed", run.Status);
+            Assert.True(Convert.ToInt32(run["RN_DURATION"]) >= 1);
+            Assert.Equal(new[] { "<html><body>Pay with a &lt;saved&gt; card</body></html>", "<html><body>Cancel the payment</body></html>" },
+                ((System.Collections.IEnumerable)run.StepFactory.NewList("")).Cast<dynamic>().Select(s => (string)s["ST_DESCRIPTION"]));
         }
 
         [Fact]
