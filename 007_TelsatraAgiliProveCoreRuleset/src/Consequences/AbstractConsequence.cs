@@ -133,7 +133,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         /// DoLoadXML only fills parameters that already exist. Duplicate names are not rejected;
         /// lookups by name always hit the first match.
         /// </summary>
-        public void RegisterParam(string paramName, string initialValue, string label, ParamEditorType editorType = ParamEditorType.TEXTBOX, ParamBlankAction paramBlank = ParamBlankAction.WarnOnBlank)
+        public void RegisterParam(string paramName, string initialValue, string label, ParamEditorType editorType = ParamEditorType.TEXTBOX, ParamBlankAction paramBlank = ParamBlankAction.WarnOnBlank, params string[] comboList)
         {
             // Condition and dialog editors are refused here. Their branches in the other methods
             // are reached only if a Param of that type is added some other way.
@@ -144,7 +144,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                 throw and;
             }
 
-            parameters.Add(new Param(paramName, initialValue, label, editorType, paramBlank));
+            parameters.Add(new Param(paramName, initialValue, label, editorType, paramBlank) { ComboList = comboList.Length > 0 ? comboList.ToList() : null });
         }
 
         public virtual int GetParamCount()

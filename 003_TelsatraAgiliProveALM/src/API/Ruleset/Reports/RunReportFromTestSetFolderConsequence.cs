@@ -57,7 +57,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports {
             base.RegisterParam(PARAM_Watermark, false.ToString(), "Do Watermark", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             base.RegisterParam(PARAM_PDF, false.ToString(), "As PDF File", ParamEditorType.CHECKBOX, ParamBlankAction.IgnoreBlank);
             // The choice is stored as a token, "#LastRunOnly#" or "#AllRuns#", not as a boolean.
-            base.RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#", "Last Run Only", ParamEditorType.COMBOBOX, ParamBlankAction.WarnOnBlank);
+            base.RegisterParam(PARAM_LastRunOnly, "#LastRunOnly#", "Last Run Only", ParamEditorType.COMBOBOX, ParamBlankAction.WarnOnBlank, "#LastRunOnly#","#AllRuns#");
 
             // These four entries hold no value of their own; their content lives in the lists
             // below and is saved through DoSaveAddlXML.
