@@ -183,6 +183,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             // and must close it afterwards.
             writer.WriteAttributeString("name", name);
             writer.WriteAttributeString("system", system.ToString());
+            if (!editable)
+                writer.WriteAttributeString("editable", editable.ToString());
             if (!excludeUID)
             {
                 writer.WriteAttributeString("uid", UID);
