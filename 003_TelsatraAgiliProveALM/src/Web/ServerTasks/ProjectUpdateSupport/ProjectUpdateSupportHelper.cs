@@ -106,7 +106,7 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
                         var entity = almVerifyEntity.AlmVerifyFields.Where(m => m.ColumnName.Equals(otaField.ColumnName));
 
                         // Only the first definition with a matching column name is compared. Any
-                        // duplicates are removed together with it once its label matches.
+                        // duplicates are removed together with it.
                         if (entity.Count() > 0)
                         {
                             var currentDefinition = entity.First();
@@ -116,8 +116,7 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
                                 errors.AppendLine($"{otaField.ColumnName} invalid label: {otaField.UserLabel} :: {currentDefinition.UserLabel}");
                                 result = false;
                             }
-                            else
-                                almVerifyEntity.AlmVerifyFields.RemoveAll(m => m.ColumnName.Equals(otaField.ColumnName));
+                            almVerifyEntity.AlmVerifyFields.RemoveAll(m => m.ColumnName.Equals(otaField.ColumnName));
                         }
                         else
                         {
