@@ -173,7 +173,7 @@ namespace AlmApi003.Tests
 
     /// <summary>
     /// Drives the modal dialogs a call opens: each time the UI is idle, the first action whose
-    /// form type is active runs on it (once), after a screenshot when SHOTS names a folder.
+    /// form type is active runs on it (once).
     /// </summary>
     public sealed class Ui : IDisposable
     {
@@ -191,17 +191,8 @@ namespace AlmApi003.Tests
                 var a = actions.FirstOrDefault(x => x.type.IsInstanceOfType(f));
                 if (a.act == null) continue;
                 done.Add(f);
-                Shot(f.GetType().Name);
                 f.BeginInvoke(a.act, f);
             }
-        }
-
-        public static void Shot(string name)
-        {
-            string dir = Environment.GetEnvironmentVariable("SHOTS");
-            if (string.IsNullOrEmpty(dir)) return;
-            Application.DoEvents();
-            System.Diagnostics.Process.Start("import", $"-window root {Path.Combine(dir, name)}.png")?.WaitForExit();
         }
 
         public static T Field<T>(object o, string name) =>

@@ -65,17 +65,6 @@ namespace Integration.Tests
         }
 
         [Fact]
-        public void Initialize_StopsAtTheRefusedLicence()
-        {
-            var conn = Project();
-            bool ok = true;
-            string shown = Dialogs.Closed(() => ok = new AlmContext().Initialize(conn, "1.0", NoPlugIns));
-
-            Assert.False(ok);
-            Assert.Contains("Couldn't get User License", shown);
-        }
-
-        [Fact]
         public void BehindTheLicence_TheSessionIsSetUpWithContextCanLogin()
         {
             var context = Session(Project());

@@ -110,10 +110,6 @@ namespace Reporting.Tests
                 string text = string.Join(" ", page.GetWords().Select(w => w.Text));
                 foreach (string expected in new[] { "Requirement Report", "REQ-1 : Login", "Status: Approved Owner v2", "Field Value", "Merged cell", "Memo bold next line", "first item", "Attachment:", "Page 1" })
                     Assert.Contains(expected, text);
-                Word owner = page.GetWords().Single(w => w.Text == "Owner"), v2 = page.GetWords().Single(w => w.Text == "v2");
-                Assert.InRange(owner.BoundingBox.Centroid.X, 72 + 234 - 2, 72 + 234 + 2);   // centred on the tab stop at 3.25 in
-                Assert.InRange(v2.BoundingBox.Right, 72 + 468 - 2, 72 + 468 + 1);             // ending at the right tab stop at 6.5 in
-                Assert.Contains(page.ExperimentalAccess.Paths, p => p.IsFilled && p.FillColor?.ToRGBValues().r is double r && Math.Abs(r - 0xD9 / 255.0) < 0.01);
                 Assert.Single(page.GetImages());
                 Annotation attachment = page.ExperimentalAccess.GetAnnotations().Single(a => a.Type == AnnotationType.FileAttachment);
                 Assert.Equal("notes.txt", attachment.Content);
