@@ -21,10 +21,8 @@ namespace Mercury.TD.Client.Ota.QC9
         public AlmProject AlmProject => _project;
 
         public void InitConnectionEx(string ServerName) { _site = AlmSite.Current; _site.ServerUrl = ServerName; }
-        public void InitConnection(string ServerName, string DomainName = "", string DomainPswd = "") => InitConnectionEx(ServerName);
         public bool Connected => _site != null;
         public string ServerURL => _site?.ServerUrl ?? "";
-        public string ServerName => ServerURL;
 
         public void Login(string UserName, string Password)
         {
@@ -72,7 +70,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public List get_VisibleProjects(string DomainName) => new List(_site.Projects.Where(p => Visible(p) && AlmSite.Eq(p.Domain, DomainName)).Select(p => p.Name));
         public List GetAllVisibleProjectDescriptors() => new List(_site.Projects.Where(Visible).Select(p => new ProjectDescriptor(p)));
         bool Visible(AlmProject p) => p.Active && _user != null && p.ProjectUsers.Any(x => AlmSite.Eq(x, _user.Name));
-        public Indexer<int, bool> ModuleVisible => new Indexer<int, bool>(get_ModuleVisible, null);
         public bool get_ModuleVisible(int ModuleID)
         {
             var groups = Project.Groups.Where(g => g.Users.Contains(UserName)).ToList();
@@ -102,15 +99,12 @@ namespace Mercury.TD.Client.Ota.QC9
         public dynamic Command => new Command(this);
         public dynamic Customization => new Customization(this);
         public dynamic CommonSettings => new Settings(this, true);
-        public dynamic UserSettings => new Settings(this, false);
         public dynamic ProjectProperties => new ProjectProperties(Project);
         public dynamic TemplateManager => new TemplateManager(Project);
         public dynamic GetCommonFavoriteFolderFactory() => new Factory(this, "FAVORITE_FOLDERS", null);
 
         public void SendFramedMail(string SendTo, string SendFrom = "", string Subject = "", string Message = "", object attachArray = null) =>
             Project.Mails.Add(new SentMail { To = SendTo, From = string.IsNullOrEmpty(SendFrom) ? UserName : SendFrom, Subject = Subject, Body = Message, Attachments = attachArray });
-        public void SendMail(string SendTo, string SendFrom = "", string Subject = "", string Message = "", object attachArray = null, string bsFormat = "") =>
-            SendFramedMail(SendTo, SendFrom, Subject, Message, attachArray);
 
         // ---- helpers of the stand-in ----
 
@@ -162,7 +156,6 @@ namespace Mercury.TD.Client.Ota.QC9
         readonly AlmProject _p;
         internal ProjectProperties(AlmProject p) { _p = p; }
         public dynamic this[object Name] => AlmSite.Eq(Name?.ToString(), "VCS") ? (_p.VersionControl ? "Y" : "N") : "";
-        public bool IsParam(string Name) => AlmSite.Eq(Name, "VCS");
     }
 
     /// <summary>Template links: Item[domain, project] is 0 for a project linked to this template, else 2.</summary>
@@ -200,7 +193,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public void Close() { _category = null; _values = null; }
         public void Refresh(string Category) { if (AlmSite.Eq(Category, _category)) Open(Category); }
         public void DeleteCategory(string Category) { Store.Remove(Category); if (AlmSite.Eq(Category, _category)) _values.Clear(); }
-        public void DeleteValue(string Name) => _values?.Remove(Name);
         public List EnumItems => new List(_values?.Keys.Cast<object>() ?? Enumerable.Empty<object>());
     }
 }

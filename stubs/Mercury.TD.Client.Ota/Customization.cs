@@ -124,8 +124,6 @@ namespace Mercury.TD.Client.Ota.QC9
 
         public Indexer<string, List> Fields => new Indexer<string, List>(get_Fields, null);
         public List get_Fields(string TableName) => new List(Of(TableName).Select(r => (object)new CustomizationField(_p, r)));
-        public bool get_FieldExists(string TableName, string FieldName) => Of(TableName).Any(x => AlmSite.Eq(x.Str("SF_COLUMN_NAME"), FieldName));
-        public Indexer<string, string, bool> FieldExists => new Indexer<string, string, bool>(get_FieldExists);
 
         /// <summary>A new user field (PREFIX_USER_nn) on the table.</summary>
         public CustomizationField AddActiveField(string TableName) => Add(TableName, "char");
@@ -150,7 +148,6 @@ namespace Mercury.TD.Client.Ota.QC9
         bool Flag(string c) => R.Str(c) == "Y";
         void Flag(string c, bool v) => R[c] = v ? "Y" : "N";
 
-        public string TableName => R.Str("SF_TABLE_NAME");
         public string ColumnName => R.Str("SF_COLUMN_NAME");
         public string Name => ColumnName;
         public string UserLabel { get => R.Str("SF_USER_LABEL"); set => R["SF_USER_LABEL"] = value; }
@@ -208,7 +205,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public Indexer<int, CustomizationList> ListByCount => new Indexer<int, CustomizationList>(get_ListByCount, null);
         public CustomizationList get_ListByCount(int Count) => _p.Lists.Values.ElementAt(Count - 1);
         public CustomizationList AddList(string Name) => _p.AddList(Name);
-        public void RemoveList(string Name) => _p.Lists.Remove(Name);
     }
 
     public class CustomizationList
@@ -217,7 +213,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public string Name { get; set; }
         public CustomizationListNode RootNode { get; }
         public dynamic Find(object Val) => RootNode.Find(Val?.ToString());
-        public bool Deleted => false;
     }
 
     public class CustomizationListNode
@@ -228,7 +223,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public CustomizationListNode Father { get; }
         public List Children => new List(_children);
         public int ChildrenCount => _children.Count;
-        public bool CanAddChild => true;
         public dynamic get_Child(object Name) => _children.FirstOrDefault(c => AlmSite.Eq(c.Name, Name?.ToString()));
         public CustomizationListNode AddChild(object Node)
         {
@@ -260,7 +254,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public string Name => _u.Name;
         public string FullName { get => _u.FullName; set => _u.FullName = value; }
         public string Email { get => _u.Email; set => _u.Email = value; }
-        public string Phone { get; set; }
         [IndexerName("InGroup")]
         public bool this[string GroupName] { get => _p.Groups.Any(g => AlmSite.Eq(g.Name, GroupName) && g.Users.Contains(Name)); set { if (value) AddToGroup(GroupName); else RemoveFromGroup(GroupName); } }
         public List GroupsList() => new List(_p.Groups.Where(g => g.Users.Contains(Name)).Select(g => (object)new CustomizationUsersGroup(_p, g)));
@@ -284,7 +277,6 @@ namespace Mercury.TD.Client.Ota.QC9
         }
         public List Groups => new List(_p.Groups.Select(g => (object)new CustomizationUsersGroup(_p, g)));
         public int Count => _p.Groups.Count;
-        public CustomizationUsersGroup AddGroup(string Name) => new CustomizationUsersGroup(_p, _p.Group(Name));
 
         /// <summary>A new group with the rights (permissions, actions, module access) of another.</summary>
         public CustomizationUsersGroup AddGroupAsGroup(string Name, string FromName)
@@ -307,10 +299,8 @@ namespace Mercury.TD.Client.Ota.QC9
         internal CustomizationUsersGroup(AlmProject p, AlmGroup g) { _p = p; _g = g; }
         public int ID => _g.Id;
         public string Name { get => _g.Name; set => _g.Name = value; }
-        public bool Is_System => _g.Name == "TDAdmin";
         public List UsersList() => new List(_g.Users.Where(u => _p.Site.Users.ContainsKey(u)).Select(u => (object)new CustomizationUser(_p, _p.Site.Users[u])));
         public void AddUser(object User) => _g.Users.Add(User is CustomizationUser cu ? cu.Name : User.ToString());
-        public void RemoveUser(object User) => _g.Users.Remove(User is CustomizationUser cu ? cu.Name : User.ToString());
         public override string ToString() => Name;
     }
 
@@ -336,9 +326,6 @@ namespace Mercury.TD.Client.Ota.QC9
             if (!_p.Permissions.TryGetValue("RULES|" + k, out var r)) _p.Permissions["RULES|" + k] = r = new CustomizationTransitionRules();
             return (CustomizationTransitionRules)r;
         }, null);
-        public bool get_CanModifyItem(string EntityName, object Group) => CanModifyItem[EntityName, Group];
-        public int get_CanRemoveItem(string EntityName, object Group) => CanRemoveItem[EntityName, Group];
-        public int get_CanModifyField(string EntityName, object Field, object Group) => CanModifyField[EntityName, Field, Group];
 
         public sealed class Indexer2<T>
         {
@@ -395,7 +382,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public bool this[object Group] => Customization.Perm(_p, "ACTION|" + Name + "|" + ((Group as CustomizationUsersGroup)?.Name ?? Group?.ToString()), true);
         public void AddGroup(object Group) => _p.Permissions["ACTION|" + Name + "|" + ((Group as CustomizationUsersGroup)?.Name ?? Group?.ToString())] = true;
         public void RemoveGroup(object Group) => _p.Permissions["ACTION|" + Name + "|" + ((Group as CustomizationUsersGroup)?.Name ?? Group?.ToString())] = false;
-        public bool IsUserPermited(object User) => _p.Groups.Where(g => g.Users.Contains(User?.ToString())).Any(g => this[g.Name]);
     }
 
     /// <summary>The modules (by ID) and the groups that see each.</summary>

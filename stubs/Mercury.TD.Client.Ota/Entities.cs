@@ -118,8 +118,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public dynamic Id => ID;
         internal int IntId => Kinds.ToInt(ID);
         public virtual string Name { get => Kind.Name == null ? "" : GetField(Kind.Name)?.ToString() ?? ""; set => SetField(Kind.Name, value); }
-        public bool Modified => _pending.Count > 0;
-        public bool AutoPost { get; set; }
         /// <summary>Made by AddItem(null) and not posted yet: not in its table.</summary>
         public bool Virtual { get; internal set; }
 
@@ -146,7 +144,6 @@ namespace Mercury.TD.Client.Ota.QC9
 
         public virtual void Refresh() => _pending.Clear();
         public void Refresh(string category) => Refresh();
-        public void Undo() => _pending.Clear();
 
         // ---- locks (LOCKS rows) ----
         IEnumerable<Row> Locks() => P.Rows("LOCKS").Where(r => AlmSite.Eq(r.Str("LK_OBJECT_TYPE"), Table) && Kinds.Same(r.Get("LK_OBJECT_KEY"), ID));
@@ -226,7 +223,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public bool HasCoverage => P.Rows("REQ_COVER").Any(r => Kinds.Same(r.Get("RC_REQ_ID"), ID));
         public List GetCoverList(bool GetRecursive = false) => new List(P.Rows("REQ_COVER").Where(r => Kinds.Same(r.Get("RC_REQ_ID"), ID))
             .Select(r => Conn.Wrap(typeof(Test), P.Find("TEST", r.Get("RC_ENTITY_ID")))).Where(t => t != null));
-        public void AddCoverage(object Test, int Order = 0) => Coverage.Add(Conn, ID, Test);
         public void RemoveCoverage(object Test, bool Recursive = false, bool RemoveFromChildren = false) =>
             P.Rows("REQ_COVER").RemoveAll(r => Kinds.Same(r.Get("RC_REQ_ID"), ID) && Kinds.Same(r.Get("RC_ENTITY_ID"), Test));
         public void Move(int NewFatherId, int NewOrder) => Row["RQ_FATHER_ID"] = NewFatherId;
@@ -275,7 +271,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public string StepExpectedResult { get => this["DS_EXPECTED"]?.ToString() ?? ""; set => this["DS_EXPECTED"] = value; }
         public int Order { get => Kinds.ToInt(this["DS_STEP_ORDER"]); set => this["DS_STEP_ORDER"] = value; }
         public dynamic LinkTest { get => base.GetField("DS_LINK_TEST") == null ? null : Conn.Wrap(typeof(Test), P.Find("TEST", base.GetField("DS_LINK_TEST"))); set => this["DS_LINK_TEST"] = value; }
-        public dynamic ParentTest => Conn.Wrap(typeof(Test), P.Find("TEST", this["DS_TEST_ID"]));
     }
 
     public class TestConfig : Entity { public dynamic Test => Conn.Wrap(typeof(Test), P.Find("TEST", this["TSC_TEST_ID"])); }
@@ -296,8 +291,6 @@ namespace Mercury.TD.Client.Ota.QC9
             return Conn.Wrap(GetType(), P.AddRow(Table, new Row { [Kind.Name] = NodeName, [Kind.Parent] = ID }));
         }
         public List NewList() => new List(ChildRows(Table, Kind.Parent).Select(r => Conn.Wrap(GetType(), r)));
-        public dynamic FindChildNode(string ChildName) => NewList().Cast<Entity>().FirstOrDefault(e => AlmSite.Eq(e.Name, ChildName));
-        public void RemoveNode(object Node) => P.Rows(Table).Remove(P.Find(Table, Node));
     }
 
     public class SubjectNode : SysTreeNode { }
@@ -376,7 +369,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public string Summary { get => Name; set => Name = value; }
         public string DetectedBy { get => this["BG_DETECTED_BY"]?.ToString() ?? ""; set => this["BG_DETECTED_BY"] = value; }
         public string Status { get => this["BG_STATUS"]?.ToString() ?? ""; set => this["BG_STATUS"] = value; }
-        public string AssignedTo { get => this["BG_RESPONSIBLE"]?.ToString() ?? ""; set => this["BG_RESPONSIBLE"] = value; }
     }
 
     public class Component : Entity, ISupportAssetRelations3
@@ -424,8 +416,6 @@ namespace Mercury.TD.Client.Ota.QC9
     {
         public dynamic Parent => Conn.Wrap(typeof(ReleaseFolder), P.Find("RELEASE_FOLDERS", this["REL_PARENT_ID"]));
         public dynamic CycleFactory => new CycleFactory(Conn, new Row { ["RCYC_PARENT_ID"] = ID });
-        public DateTime StartDate { get => Convert.ToDateTime(this["REL_START_DATE"] ?? DateTime.Today); set => this["REL_START_DATE"] = value; }
-        public DateTime EndDate { get => Convert.ToDateTime(this["REL_END_DATE"] ?? DateTime.Today); set => this["REL_END_DATE"] = value; }
     }
 
     public class Cycle : Entity, ICycle { public dynamic Parent => Conn.Wrap(typeof(Release), P.Find("RELEASES", this["RCYC_PARENT_ID"])); }
@@ -454,8 +444,6 @@ namespace Mercury.TD.Client.Ota.QC9
     {
         public dynamic Requirement => Conn.Wrap(typeof(Req), P.Find("REQ", this["RC_REQ_ID"]));
         public dynamic TargetEntity => Conn.Wrap(typeof(Test), P.Find("TEST", this["RC_ENTITY_ID"]));
-        public dynamic CoveredEntity => TargetEntity;
-        public dynamic CoveringEntity => TargetEntity;
         internal static void Add(TDConnection c, object req, object test)
         {
             if (!c.Project.Rows("REQ_COVER").Any(r => Kinds.Same(r.Get("RC_REQ_ID"), req) && Kinds.Same(r.Get("RC_ENTITY_ID"), test)))
@@ -483,7 +471,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public new AttachmentName Name => new AttachmentName(this);
         internal string Stored => GetField("CR_REFERENCE")?.ToString() ?? "";
         public long FileSizeEx => System.IO.File.Exists(FileName) ? new System.IO.FileInfo(FileName).Length : 0;
-        public long FileSize => FileSizeEx;
         public DateTime LastModified => System.IO.File.Exists(FileName) ? System.IO.File.GetLastWriteTime(FileName) : DateTime.MinValue;
         public string ServerFileName => System.IO.Path.Combine(P.AttachFolder, Stored);
         public dynamic AttachmentStorage => new ExtendedStorage(this);
@@ -540,7 +527,6 @@ namespace Mercury.TD.Client.Ota.QC9
         readonly Attachment _a;
         internal ExtendedStorage(Attachment a) { _a = a; }
         public string ClientPath { get; set; }
-        public string ServerPath => _a.P.AttachFolder;
         public string LoadEx(string FSysFilter, bool synchronize, out List NonFatalErrors, out bool IsFatalErrorOccurred)
         {
             NonFatalErrors = new List(); IsFatalErrorOccurred = false;
@@ -585,7 +571,6 @@ namespace Mercury.TD.Client.Ota.QC9
         /// <summary>The checked-in versions: entities of the same kind holding the stored fields.</summary>
         public List Versions() => new List(E.P.Rows("VC_VERSIONS").Where(r => AlmSite.Eq(r.Str("VC_TABLE"), E.Table) && Kinds.Same(r["VC_ID"], E.ID))
             .Select(r => { var v = ((Entity)Activator.CreateInstance(E.GetType())).Init(E.Conn, E.Table, (Row)r["VC_DATA"]); v.Version = (int)r["VC_NUMBER"]; return v; }));
-        public List VersionsEx => Versions();
         public List VersionsEx2() => Versions();
         public void Refresh() { }
     }

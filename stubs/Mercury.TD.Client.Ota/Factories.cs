@@ -39,7 +39,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public void Add(object Item) => _items.Add(Item);
         public void Insert(int Pos, object Item) => _items.Insert(Pos - 1, Item);
         public void Remove(object Index) => _items.RemoveAt(Convert.ToInt32(Index) - 1);
-        public void Swap(int Pos1, int Pos2) { var t = _items[Pos1 - 1]; _items[Pos1 - 1] = _items[Pos2 - 1]; _items[Pos2 - 1] = t; }
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
@@ -68,7 +67,6 @@ namespace Mercury.TD.Client.Ota.QC9
         public Indexer<string, int> Order => new Indexer<string, int>(get_Order, set_Order);
         public int get_Order(string FieldName) => Orders.TryGetValue(FieldName, out var v) ? v : 0;
         public void set_Order(string FieldName, int pVal) => Orders[FieldName] = pVal;
-        public Indexer<string, short> OrderDirection => new Indexer<string, short>(get_OrderDirection, set_OrderDirection);
         public short get_OrderDirection(string FieldName) => Directions.TryGetValue(FieldName, out var v) ? v : (short)0;
         public void set_OrderDirection(string FieldName, short pVal) => Directions[FieldName] = pVal;
         public void Clear() { Conditions.Clear(); Orders.Clear(); Directions.Clear(); Cross.Clear(); }
@@ -493,7 +491,6 @@ namespace Mercury.TD.Client.Ota.QC9
         [IndexerName("Item")]
         public dynamic this[object key] => get_NodeByPath(key);
         public Indexer<object, dynamic> NodeByPath => new Indexer<object, dynamic>(get_NodeByPath, null);
-        public dynamic NodeById(int id) => get_NodeByPath(id);
         public dynamic get_NodeByPath(object Path)
         {
             if (Path is Entity e) return _c.Wrap(_type, e.Row, _table);

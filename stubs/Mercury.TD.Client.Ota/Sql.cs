@@ -15,13 +15,11 @@ namespace Mercury.TD.Client.Ota.QC9
         readonly TDConnection _c;
         internal Command(TDConnection c) { _c = c; }
         public string CommandText { get; set; }
-        public int AffectedRows { get; private set; }
 
         public Recordset Execute()
         {
             var q = new Sql(_c.Project, CommandText);
             var rs = q.Run();
-            AffectedRows = q.Affected;
             return rs;
         }
     }
@@ -34,14 +32,10 @@ namespace Mercury.TD.Client.Ota.QC9
         public int RecordCount => _rows.Count;
         public int ColCount => _cols.Count;
         public bool EOR => _pos >= _rows.Count;
-        public bool BOR => _pos < 0;
         public int Position { get => _pos; set => _pos = value; }
         public void First() => _pos = 0;
         public void Next() => _pos++;
-        public void Prev() => _pos--;
         public void Last() => _pos = _rows.Count - 1;
-        public string ColName(int Index) => _cols[Index];
-        public string get_ColName(int Index) => _cols[Index];
         /// <summary>[i] gives the name of column i (0-based).</summary>
         [System.Runtime.CompilerServices.IndexerName("Item")]
         public string this[int Index] => _cols[Index];

@@ -193,9 +193,6 @@ namespace Mercury.TD.Client.Ota.QC9
             foreach (var i in items) l.RootNode.AddChild(i);
             return l;
         }
-
-        public Row AddReqType(string name, bool directCoverage = true) =>
-            AddRow("REQ_TYPE", new Row { ["TPR_NAME"] = name, ["TPR_HAS_DIRECT_COVERAGE"] = directCoverage ? "Y" : "N", ["TPR_RISK_ANALYSIS_TYPE"] = 0 });
     }
 
     /// <summary>A short way for examples and tests to make a site with one project and a logged-in connection.</summary>

@@ -46,6 +46,5 @@ namespace Mercury.TD.Client.Ota.QC9
         public bool IsReadOnly { get; set; }
         public int ViewOrder { get; set; }
         public object List { get; set; }
-        public bool IsModified => _e.Modified;
     }
 }
