@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Mercury.TD.Client.Ota.QC9;
 using Telsatra.AgiliProve.ALM.Data;
+using Telsatra.AgiliProve.Core.API.Enums;
+using Telsatra.AgiliProve.Core.Ruleset;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -31,6 +34,32 @@ namespace AlmData.Tests
 
         static string NewReq(IAlmHelper h, string name) =>
             ((Req)((ReqFactory)h.otaTDConn.ReqFactory).AddItem(name)).ID.ToString();
+
+        /// <summary>What the data layer refuses: foreign fields and types, a check-in of nothing,
+        /// a project without ruleset, a required project parameter without value.</summary>
+        [Fact]
+        public void DataLayerRefusesWhatItCannotDo()
+        {
+            var h = NewHelper();
+            AlmSite.Current.Projects[0].VersionControl = true;
+            var req = h.AlmReqData;
+            req.AlmSetup(NewReq(h, "Login"));
+            Assert.Throws<ArgumentException>(() => req.SetFieldValue("TS_NAME", "x"));
+            Assert.Throws<ArgumentException>(() => req.Post("Test"));
+            Assert.ThrowsAny<Exception>(() => req.CheckIn("nothing out", false));
+            req.CheckOut("edit", false, out bool performed);
+            req.CheckOut("again", true, out performed);
+            Assert.False(performed);
+
+            Assert.Throws<InvalidOperationException>(() => h.LoadRulesetFromProject(new RulesetContext("ALM")));
+            var ctx = new RulesetContext("ALM");
+            ctx.SystemSetup(null, new Dictionary<string, string>(), new Dictionary<string, string>());
+            var owner = ctx.projectParamList.createNewParam("Owner");
+            owner.ParamType = ParamType.Text;
+            owner.DefaultValue = "";
+            owner.Required = true;
+            Assert.False(h.LoadProjectParameters(ctx, typeof(object)));
+        }
 
         [Fact]
         public void LockHoldsOtherSessionsOffUntilUnlocked()
