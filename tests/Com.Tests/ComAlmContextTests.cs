@@ -18,8 +18,12 @@ namespace Com.Tests
         [Fact]
         public void Initialize_OnASeededProject_AnswersFalseWithoutALicence()
         {
-            var server = AgiliProveServer.Program.Start(7391, new string[0]);
-            var conn = OtaSeed.CreateConnection(siteParameters: new Dictionary<string, string> { ["AGILIPROVE_LOCAL_ENGINE"] = "Y", ["AGILIPROVE_URL"] = "http://127.0.0.1:7391/api/" });
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = AgiliProveServer.Program.Start(port, new string[0]);
+            var conn = OtaSeed.CreateConnection(siteParameters: new Dictionary<string, string> { ["AGILIPROVE_LOCAL_ENGINE"] = "Y", ["AGILIPROVE_URL"] = $"http://127.0.0.1:{port}/api/" });
             dynamic ap = Activator.CreateInstance(Type.GetType("Telsatra.AgiliProve.ALM.COM.ALM_12_53.ComAlmContext, Telsatra.AgiliProve.ALM.COM.ALM_12_53"));
             bool ok = true;
             string shown;
