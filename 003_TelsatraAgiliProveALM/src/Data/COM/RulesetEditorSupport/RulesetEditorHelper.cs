@@ -105,6 +105,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM.RulesetEditorSupport
         {
             _logger.Trace("DoUploadFilesToProject::tdConn(" + tdConn.LogParam() + ")  selectedFiles(" + selectedFiles.LogParam() + ")  clearRootRequirementFiles(" + clearRootRequirementFiles.LogParam() + ")");
 
+            _almHelper = AlmHelperFactory.Get(tdConn);
             bool isVCEnabled = _almHelper.IsVersionControlEnabled();
 
             if (isVCEnabled)
