@@ -217,7 +217,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
 		public void FailedSignatureAttempt()
 		{
-			almSystemSupport.FailedSignatureAttempt(this.Id, this.EntityType, this.UserId);
+			almSystemSupport.FailedSignatureAttempt(this.EntityType, this.Id, this.UserId);
 		}
 		#endregion
 

@@ -43,7 +43,6 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                         strVal = dateTimeTm.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                         break;
                     case Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_REFERENCE:
-                    case Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_USER:
                         // Reads as "[id] name", with a space after the bracket; the list branches
                         // below omit that space.
                         var fldVal = $"[{fld.ID.ToString()}] {fld.ToString()}";
@@ -82,8 +81,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                         }
                         strVal = sbC.ToString();
                         break;
-                    // Any other type falls back to the COM object's own text. A failure is logged
-                    // with the field name and gives an empty string.
+                    // Any other type, user fields (their login name) among them, falls back to the
+                    // COM object's own text. A failure is logged with the field name and gives an
+                    // empty string.
                     default:
                         try
                         {
