@@ -160,11 +160,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             // Only the exact string "Y" turns coverage or last-run on; "y", "Yes" or an empty
             // value leave them off.
-            _doTestCoverage = _RulesetEntity.RulesetContext.GetVariable(testCoverageVariable, Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Local).Equals("Y") ? true : false;
-            _doLastRun = _RulesetEntity.RulesetContext.GetVariable(lastRunVariable, Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Local).Equals("Y") ? true : false;
+            _doTestCoverage = _RulesetEntity.RulesetContext.GetVariable(testCoverageVariable, Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Transaction).Equals("Y") ? true : false;
+            _doLastRun = _RulesetEntity.RulesetContext.GetVariable(lastRunVariable, Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Transaction).Equals("Y") ? true : false;
             // This is kept as text and matched against "Direct Links" and "All Links" for each
             // requirement; any other value adds no defects.
-            _doDefects = _RulesetEntity.RulesetContext.GetVariable(defectsVariable, Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Local);
+            _doDefects = _RulesetEntity.RulesetContext.GetVariable(defectsVariable, Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Transaction);
 
             DoReqInfo(wordReport, reqReportConfig, otaReq, stateMachine, 1);
 

@@ -86,55 +86,55 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 String sReportFormatVariable = GetParamValue(PARAM_ReportFormatVariable);
 
                 //Flag Check
-                if (RulesetEntity.RulesetContext.VariableExists(sIncludeTestCoverageVariable, RulesetVarType.Local)
-                    && RulesetEntity.RulesetContext.VariableExists(sIncludeMostRecentRunVariable, RulesetVarType.Local)
-                    && RulesetEntity.RulesetContext.VariableExists(sIncludeDefectsVariable, RulesetVarType.Local)
-                    && RulesetEntity.RulesetContext.VariableExists(sReportFormatVariable, RulesetVarType.Local))
+                if (RulesetEntity.RulesetContext.VariableExists(sIncludeTestCoverageVariable, RulesetVarType.Transaction)
+                    && RulesetEntity.RulesetContext.VariableExists(sIncludeMostRecentRunVariable, RulesetVarType.Transaction)
+                    && RulesetEntity.RulesetContext.VariableExists(sIncludeDefectsVariable, RulesetVarType.Transaction)
+                    && RulesetEntity.RulesetContext.VariableExists(sReportFormatVariable, RulesetVarType.Transaction))
                 {
                     //IncludeTest
                     RulesetEntity.RulesetContext.SetVariable(
                         sIncludeTestCoverageVariable,
-                        RulesetEntity.RulesetContext.GetVariable(sIncludeTestCoverageVariable, RulesetVarType.Local),
+                        RulesetEntity.RulesetContext.GetVariable(sIncludeTestCoverageVariable, RulesetVarType.Transaction),
                         RulesetVarType.Global);
 
                     //IncludeRun
                     RulesetEntity.RulesetContext.SetVariable(
                         sIncludeMostRecentRunVariable,
-                        RulesetEntity.RulesetContext.GetVariable(sIncludeMostRecentRunVariable, RulesetVarType.Local),
+                        RulesetEntity.RulesetContext.GetVariable(sIncludeMostRecentRunVariable, RulesetVarType.Transaction),
                         RulesetVarType.Global);
 
                     //IncludeDefects
                     RulesetEntity.RulesetContext.SetVariable(
                         sIncludeDefectsVariable,
-                        RulesetEntity.RulesetContext.GetVariable(sIncludeDefectsVariable, RulesetVarType.Local),
+                        RulesetEntity.RulesetContext.GetVariable(sIncludeDefectsVariable, RulesetVarType.Transaction),
                         RulesetVarType.Global);
 
                     //ReportFormat
                     RulesetEntity.RulesetContext.SetVariable(
                         sReportFormatVariable,
-                        RulesetEntity.RulesetContext.GetVariable(sReportFormatVariable, RulesetVarType.Local),
+                        RulesetEntity.RulesetContext.GetVariable(sReportFormatVariable, RulesetVarType.Transaction),
                         RulesetVarType.Global);
                 }
                 else
                 {
                     //IncludeTest
-                    RulesetEntity.RulesetContext.SetVariable(sIncludeTestCoverageVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeTestCoverageVariable, RulesetVarType.Global), RulesetVarType.Local);
+                    RulesetEntity.RulesetContext.SetVariable(sIncludeTestCoverageVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeTestCoverageVariable, RulesetVarType.Global), RulesetVarType.Transaction);
 
                     //IncludeRun
-                    RulesetEntity.RulesetContext.SetVariable(sIncludeMostRecentRunVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeMostRecentRunVariable, RulesetVarType.Global), RulesetVarType.Local);
+                    RulesetEntity.RulesetContext.SetVariable(sIncludeMostRecentRunVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeMostRecentRunVariable, RulesetVarType.Global), RulesetVarType.Transaction);
 
                     //IncludeDefects
-                    RulesetEntity.RulesetContext.SetVariable(sIncludeDefectsVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeDefectsVariable, RulesetVarType.Global), RulesetVarType.Local);
+                    RulesetEntity.RulesetContext.SetVariable(sIncludeDefectsVariable, RulesetEntity.RulesetContext.GetVariable(sIncludeDefectsVariable, RulesetVarType.Global), RulesetVarType.Transaction);
 
                     //ReportFormat
                     String strTemp = RulesetEntity.RulesetContext.GetVariable(sReportFormatVariable, RulesetVarType.Global);
                     // When nothing has been remembered yet, the report format defaults to "pdf".
                     strTemp = String.IsNullOrEmpty(strTemp) ? "pdf" : strTemp;
-                    RulesetEntity.RulesetContext.SetVariable(sReportFormatVariable, strTemp, RulesetVarType.Local);
+                    RulesetEntity.RulesetContext.SetVariable(sReportFormatVariable, strTemp, RulesetVarType.Transaction);
 
                     // Stops the step and asks the user for the values, using the UI Info text as
-                    // the prompt. The Local variables were seeded just before, so the UI can show
-                    // the last answers.
+                    // the prompt. The transaction variables, where the dialog reads and writes its
+                    // answers, were seeded just before, so the UI can show the last answers.
                     throw UIActionResponseException.CreateNeedsInfoUI(GetParamValue(PARAM_UIInfo), "", "");
                 }
             }

@@ -75,32 +75,33 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             var st_SingleFile = GetParamValue(PARAM_SingleFileVariable);
             // The single file variable is not part of this check, so its absence alone does not
             // trigger the prompt.
-            if (RulesetEntity.RulesetContext.VariableExists(st_IncludeRun, varType: RulesetVarType.Global) &&
-                RulesetEntity.RulesetContext.VariableExists(st_IncludeReq, varType: RulesetVarType.Global) &&
-                RulesetEntity.RulesetContext.VariableExists(st_IncludeDef, varType: RulesetVarType.Global) &&
-                RulesetEntity.RulesetContext.VariableExists(st_ReportFormat, varType: RulesetVarType.Global)) {
+            if (RulesetEntity.RulesetContext.VariableExists(st_IncludeRun, varType: RulesetVarType.Transaction) &&
+                RulesetEntity.RulesetContext.VariableExists(st_IncludeReq, varType: RulesetVarType.Transaction) &&
+                RulesetEntity.RulesetContext.VariableExists(st_IncludeDef, varType: RulesetVarType.Transaction) &&
+                RulesetEntity.RulesetContext.VariableExists(st_ReportFormat, varType: RulesetVarType.Transaction)) {
 
-                // When all globals exist, they are copied into scenario scope so later steps read
-                // the user's answers.
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeRun, RulesetEntity.RulesetContext.GetVariable(st_IncludeRun, varType: RulesetVarType.Global), varType : RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeReq, RulesetEntity.RulesetContext.GetVariable(st_IncludeReq, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeDef, RulesetEntity.RulesetContext.GetVariable(st_IncludeDef, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_ReportFormat, RulesetEntity.RulesetContext.GetVariable(st_ReportFormat, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_SingleFile, RulesetEntity.RulesetContext.GetVariable(st_SingleFile, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                // When all answers exist (the dialog writes them to transaction scope), they are
+                // copied into global scope, where the report reads them and the next prompt finds
+                // them.
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeRun, RulesetEntity.RulesetContext.GetVariable(st_IncludeRun, varType: RulesetVarType.Transaction), varType : RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeReq, RulesetEntity.RulesetContext.GetVariable(st_IncludeReq, varType: RulesetVarType.Transaction), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeDef, RulesetEntity.RulesetContext.GetVariable(st_IncludeDef, varType: RulesetVarType.Transaction), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_ReportFormat, RulesetEntity.RulesetContext.GetVariable(st_ReportFormat, varType: RulesetVarType.Transaction), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_SingleFile, RulesetEntity.RulesetContext.GetVariable(st_SingleFile, varType: RulesetVarType.Transaction), varType: RulesetVarType.Global);
 
             }
             else {
 
-                // Otherwise the scenario values are pushed to global scope to pre-fill the prompt,
-                // and the exception asks the UI for the missing info.
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeRun, RulesetEntity.RulesetContext.GetVariable(st_IncludeRun, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeReq, RulesetEntity.RulesetContext.GetVariable(st_IncludeReq, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_IncludeDef, RulesetEntity.RulesetContext.GetVariable(st_IncludeDef, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                // Otherwise the global values are pushed to transaction scope to pre-fill the
+                // prompt, and the exception asks the UI for the missing info.
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeRun, RulesetEntity.RulesetContext.GetVariable(st_IncludeRun, varType: RulesetVarType.Global), varType: RulesetVarType.Transaction);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeReq, RulesetEntity.RulesetContext.GetVariable(st_IncludeReq, varType: RulesetVarType.Global), varType: RulesetVarType.Transaction);
+                RulesetEntity.RulesetContext.SetVariable(st_IncludeDef, RulesetEntity.RulesetContext.GetVariable(st_IncludeDef, varType: RulesetVarType.Global), varType: RulesetVarType.Transaction);
                 var reportFormat = RulesetEntity.RulesetContext.GetVariable(st_ReportFormat, varType: RulesetVarType.Global);
                 // An empty format is seeded as "pdf", which matches the fallback in the OTA
                 // extension.
-                RulesetEntity.RulesetContext.SetVariable(st_ReportFormat, string.IsNullOrEmpty(reportFormat) ? "pdf" : reportFormat, varType: RulesetVarType.Global);
-                RulesetEntity.RulesetContext.SetVariable(st_SingleFile, RulesetEntity.RulesetContext.GetVariable(st_SingleFile, varType: RulesetVarType.Global), varType: RulesetVarType.Global);
+                RulesetEntity.RulesetContext.SetVariable(st_ReportFormat, string.IsNullOrEmpty(reportFormat) ? "pdf" : reportFormat, varType: RulesetVarType.Transaction);
+                RulesetEntity.RulesetContext.SetVariable(st_SingleFile, RulesetEntity.RulesetContext.GetVariable(st_SingleFile, varType: RulesetVarType.Global), varType: RulesetVarType.Transaction);
 
                 throw UIActionResponseException.CreateNeedsInfoUI(GetParamValue(PARAM_UIInfo), "", "");
             }
