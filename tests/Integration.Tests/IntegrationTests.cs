@@ -207,6 +207,50 @@ namespace Integration.Tests
             Assert.False(context.VerifyEntitySigHashAgainstALM("1", "Req", true, "", "", entity));
         }
 
+        [Fact]
+        public void ESignature_IsAskedAgainAfterAWrongPasswordAndStoredOnTheServer()
+        {
+            var conn = Project();
+            AlmSite.Current.Users["alex_alm"].Password = "s3cret";
+            var reqEngine = Session(conn).GetReqEngine();
+            dynamic req = conn.ReqFactory.AddItem("Sign-off page");
+            req.Post();
+
+            bool signed = false;
+            string shown = Dialogs.Closed(() => signed = reqEngine.Req_ActionCanExecute(new WorkflowFields(req), null, "Sign"),
+                Dialogs.Answer(new[] { "alex_alm", "wrong", "Approved" }, new[] { "alex_alm", "s3cret", "Approved" }));
+
+            Assert.True(signed);
+            Assert.Contains("Invalid credentials provided", shown);
+            string id = req.ID.ToString();
+            Assert.Equal("Approved", Assert.Single(AgiliProveServer.AlmIntegrationApi.Signatures, s => s.EntityName == "Sign-off page").Meaning);
+            Assert.Single(AgiliProveServer.AlmIntegrationApi.Lifecycle, l => l.Type == "Failed Signature" && l.EntityType == "Req" && l.EntityId == id);
+            Assert.Contains("Meaning: Approved", (string)req["RQ_REQ_COMMENT"]);
+        }
+
+        [Fact]
+        public void TestPlanReport_AsksOnceAndTheAnswersReachTheReport()
+        {
+            var conn = Project();
+            var context = Session(conn);
+            context.SetGlobalVariable("TestCfg", "{}");
+            var folder = (SubjectNode)((SubjectNode)((TreeManager)conn.TreeManager).TreeRoot("Subject")).AddNode("Log-in");
+            var test = (Test)((TestFactory)folder.TestFactory).AddItem("Login test");
+            var tests = (TSTestFactory)((TestSet)((TestSetFactory)conn.TestSetFactory).AddItem("Sprint 1")).TSTestFactory;
+            var run = (Run)((RunFactory)((TSTest)tests.AddItem(test.ID)).RunFactory).AddItem("Run 1");
+            run.Status = "Passed";
+            run.Post();
+            string report = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), $"Test_DEFAULT-Demo__{test.ID}_Login test.docx");
+            File.Delete(report);
+
+            string shown = Dialogs.Closed(() => context.GetTestPlanEngine().Test_ActionCanExecute(null, new WorkflowFields(test), null, null, null, null, "Report"),
+                Dialogs.Answer(new[] { "Y", "N", "N", "docx" }));
+
+            Assert.Single(shown.Split('\n'), l => l.StartsWith("Test report:"));
+            using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(report, false))
+                Assert.Contains("Run 1", doc.MainDocumentPart.Document.Body.InnerText);
+        }
+
         [Theory]
         [InlineData("http://127.0.0.1:1/api/", "Problem with AgiliProve Server Connection")]
         [InlineData(null, "Error in Integration Test")]
@@ -312,6 +356,20 @@ namespace Integration.Tests
             All(f).OfType<ComboBox>().First().SelectedItem = item;
             All(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
         };
+
+        /// <summary>Fills a rule dialog's inputs, in order, with the next answer and presses OK; closes any other box.</summary>
+        public static Action<Form> Answer(params string[][] answers)
+        {
+            var next = new Queue<string[]>(answers);
+            return f =>
+            {
+                if (f.GetType().Name != "DialogUI" || next.Count == 0) { f.Close(); return; }
+                var inputs = All(f).Where(c => c is TextBox || c is ComboBox).OrderBy(c => c.Top).ToList();
+                string[] answer = next.Dequeue();
+                for (int i = 0; i < answer.Length; i++) inputs[i].Text = answer[i];
+                All(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            };
+        }
 
         static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
     }
