@@ -301,6 +301,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 runSystemEntitySupport = new RunSystemEntitySupport(this);
                 defectSystemEntitySupport = new DefectSystemEntitySupport(this);
                 releaseSystemEntitySupport = new ReleaseSystemEntitySupport(this);
+                requirementSystemEntitySupport.FolderStructureSupport = new FolderStructureSupport(requirementSystemEntitySupport, otaTDConn);
+                resourceSystemEntitySupport.FolderStructureSupport = new FolderStructureSupport(resourceSystemEntitySupport, otaTDConn);
+                testSystemEntitySupport.FolderStructureSupport = new FolderStructureSupport(testSystemEntitySupport, otaTDConn);
+                componentSystemEntitySupport.FolderStructureSupport = new FolderStructureSupport(componentSystemEntitySupport, otaTDConn);
+                testSetSystemEntitySupport.FolderStructureSupport = new FolderStructureSupport(testSetSystemEntitySupport, otaTDConn);
 
 
                 SetupSystem(new Dictionary<string, string>());

@@ -98,7 +98,7 @@ namespace AgiliProveServer
             Route("GetFolderStructureNames", (c, q) => (200, FolderStructures.Keys.ToList()));
             Route("GetFolderStructure", (c, q) => FolderStructures.TryGetValue(q["name"] ?? "", out var paths)
                 ? (200, new { Name = q["name"], ParentFolder = Folder(paths[0].Split('/')[0], paths.Select(p => p.Split('/')).ToList(), 1) })
-                : (404, (object)$"No folder structure <{q["name"]}>"));
+                : (200, (object)null));
             Route("AuditProjectParams", (c, q) => Audit("AuditProjectParams", q, c));
             Route("AuditRunScript", (c, q) => Audit("AuditRunScript", q, c));
             Route("GetUserPreference", (c, q) => (200, Preferences.TryGetValue(PreferenceKey(q), out var value) ? value : null));

@@ -125,6 +125,9 @@ namespace Mercury.TD.Client.Ota.QC9
 
         internal Entity Wrap(string table, Row r) => Wrap(Kinds.Of(table)?.Type ?? typeof(Entity), r, table);
 
+        /// <summary>The row of an item made by AddItem(null) on this connection and not posted yet, by its ID.</summary>
+        internal Row VirtualRow(string table, object id) => _cache.Values.FirstOrDefault(e => e.Virtual && AlmSite.Eq(e.Table, table) && Kinds.Same(e.ID, id))?.Row;
+
         internal Row Audit(string action, string entityType, string entityId, string description) =>
             Project.AddRow("AUDIT_LOG", new Row { ["AU_ACTION"] = action, ["AU_ENTITY_TYPE"] = entityType, ["AU_ENTITY_ID"] = entityId, ["AU_USER"] = UserName,
                 ["AU_TIME"] = DateTime.Now, ["AU_DESCRIPTION"] = description, ["AU_SESSION_ID"] = ProjectSessionId });

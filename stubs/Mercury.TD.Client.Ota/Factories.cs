@@ -232,7 +232,7 @@ namespace Mercury.TD.Client.Ota.QC9
             get
             {
                 if (ItemKey is Entity e) return e;
-                var row = P.Find(Table, ItemKey);
+                var row = P.Find(Table, ItemKey) ?? Conn.VirtualRow(Table, ItemKey);
                 if (row == null) throw new COMException("Failed to get " + Table + " item " + ItemKey + ": item not found");
                 return Wrap(row);
             }

@@ -178,6 +178,45 @@ namespace Integration.Tests
         }
 
         [Fact]
+        public void FolderStructure_IsBuiltBesideTheRequirement()
+        {
+            AgiliProveServer.AlmIntegrationApi.FolderStructures["Design"] = new[] { "Design/Specs", "Design/Reviews/Open" };
+            var conn = Project();
+            var context = Session(conn);
+            dynamic product = conn.ReqFactory.AddItem("Product");
+            product.Post();
+            dynamic req = conn.ReqFactory.AddItem("Log-in page");
+            req.ParentId = product.ID;
+            req.Post();
+            context.SetGlobalVariable("Structure", "Design");
+
+            bool ok = false;
+            Dialogs.Closed(() => ok = context.GetReqEngine().Req_ActionCanExecute(new WorkflowFields(req), null, "Scaffold"));
+            var folders = conn.AlmProject.Rows("REQ").Where(r => r.Str("RQ_TYPE_ID") == "Folder").ToDictionary(r => r.Str("RQ_REQ_NAME"), r => r);
+
+            Assert.True(ok);
+            Assert.Equal(product.ID.ToString(), folders["Specs"].Str("RQ_FATHER_ID"));
+            Assert.Equal(product.ID.ToString(), folders["Reviews"].Str("RQ_FATHER_ID"));
+            Assert.Equal(folders["Reviews"].Str("RQ_REQ_ID"), folders["Open"].Str("RQ_FATHER_ID"));
+        }
+
+        [Fact]
+        public void FolderStructure_OfAnUnknownNameIsNotFound()
+        {
+            var conn = Project();
+            var context = Session(conn);
+            dynamic req = conn.ReqFactory.AddItem("Log-in page");
+            req.Post();
+            context.SetGlobalVariable("Structure", "Nowhere");
+
+            bool ok = true;
+            string shown = Dialogs.Closed(() => ok = context.GetReqEngine().Req_ActionCanExecute(new WorkflowFields(req), null, "Scaffold"));
+
+            Assert.False(ok);
+            Assert.Contains("Specified Folder Structure Not Found", shown);
+        }
+
+        [Fact]
         public void ScriptVariables_AreKeptPerScope()
         {
             var context = Session(Project());

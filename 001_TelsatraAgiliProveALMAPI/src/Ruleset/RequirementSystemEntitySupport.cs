@@ -603,9 +603,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         public override void CreateFolderStructure(IFolderStructure folderStructure)
         {
             _logger.Trace($"CreateFolderStructure::folderStructure({folderStructure.LogParam()})");
-            // RQ_PARENT_ID must hold an integer; int.Parse throws on an empty or non-numeric
+            // RQ_FATHER_ID must hold an integer; int.Parse throws on an empty or non-numeric
             // value, and no folder is created in that case.
-            int parentId = int.Parse(AlmReqData.GetFieldValue("RQ_PARENT_ID"));
+            int parentId = int.Parse(AlmReqData.GetFieldValue("RQ_FATHER_ID"));
             // The new folders go under the current requirement's parent, so they sit beside it
             // rather than beneath it.
             FolderStructureSupport.CreateFolderStructure(folderStructure, parentId, "Req");
