@@ -306,11 +306,12 @@ namespace Mercury.TD.Client.Ota.QC9
             {
                 var row = new Row(src); row.Remove(k.Id);
                 if (!string.IsNullOrEmpty(TargetID) && k.Parent != null) row[k.Parent] = Kinds.ToInt(TargetID);
-                if (k.Name != null && ScopeRows().Any(r => AlmSite.Eq(r.Str(k.Name), row.Str(k.Name)) && Kinds.Same(r.Get(k.Parent ?? k.Id), row.Get(k.Parent ?? k.Id))))
+                while (k.Name != null && ScopeRows().Any(r => AlmSite.Eq(r.Str(k.Name), row.Str(k.Name)) && Kinds.Same(r.Get(k.Parent ?? k.Id), row.Get(k.Parent ?? k.Id))))
                     row[k.Name] = row.Str(k.Name) + "_Copy";
                 P.AddRow(Table, row);
-                // A requirement copy that had to be renamed is reported as an error carrying the new name after a newline.
+                // A requirement or test copy that had to be renamed is reported as an error carrying the new name after a newline.
                 if (Table == "REQ" && row.Str(k.Name) != Convert.ToString(src[k.Name])) throw new COMException("A requirement with this name exists; the copy was renamed\n" + row.Str(k.Name), -2147219449);
+                if (Table == "TEST" && row.Str(k.Name) != Convert.ToString(src[k.Name])) throw new COMException("A test with this name exists; the copy was renamed\n" + row.Str(k.Name), -2147220449);
             }
         }
         public void PasteFromClipBoard(string ClipboardData, object TargetID, int mode = 0, int OrderID = -1) => PasteFromClipBoard(ClipboardData, TargetID?.ToString() ?? "", mode, OrderID);

@@ -217,6 +217,24 @@ namespace Integration.Tests
         }
 
         [Fact]
+        public void CloneTest_CopiesTheTestIntoItsFolder()
+        {
+            var conn = Project();
+            var context = Session(conn);
+            dynamic folder = ((TreeManager)conn.TreeManager).TreeRoot("Subject").AddNode("Log-in");
+            dynamic test = folder.TestFactory.AddItem("Enter user");
+            test.Post();
+
+            bool ok = false;
+            Dialogs.Closed(() => ok = context.GetTestPlanEngine().Test_ActionCanExecute(null, new WorkflowFields(test), null, null, null, null, "Clone"));
+            dynamic clone = conn.TestFactory[context.RulesetContext.GetVariable("CloneNewTestId", Telsatra.AgiliProve.Core.API.Enums.RulesetVarType.Local)];
+
+            Assert.True(ok);
+            Assert.Equal("Enter user_Copy", clone.Name);
+            Assert.Equal(test.FolderId, clone.FolderId);
+        }
+
+        [Fact]
         public void ScriptVariables_AreKeptPerScope()
         {
             var context = Session(Project());
