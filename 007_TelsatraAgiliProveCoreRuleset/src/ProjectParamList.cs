@@ -209,8 +209,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
             UID = DiffHelper.GetUIDFromXml(passEl, this);
 
-            // Loaded parameters are appended, so loading into a non-empty list keeps the existing
-            // ones; names are not checked for duplicates here.
+            // The list starts again from the XML on each load; names are not checked for duplicates here.
+            this.ParamList.Clear();
             foreach (var el in passEl.Elements())
             {
                 switch (el.Name.LocalName)

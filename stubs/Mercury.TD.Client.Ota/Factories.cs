@@ -307,6 +307,13 @@ namespace Mercury.TD.Client.Ota.QC9
                 while (k.Name != null && ScopeRows().Any(r => AlmSite.Eq(r.Str(k.Name), row.Str(k.Name)) && Kinds.Same(r.Get(k.Parent ?? k.Id), row.Get(k.Parent ?? k.Id))))
                     row[k.Name] = row.Str(k.Name) + "_Copy";
                 P.AddRow(Table, row);
+                // A test is pasted with its design steps, in their order.
+                if (Table == "TEST")
+                    foreach (var ds in P.Rows("DESSTEPS").Where(r => Kinds.Same(r.Get("DS_TEST_ID"), src[k.Id])).OrderBy(r => Kinds.ToInt(r.Get("DS_STEP_ORDER"))).ThenBy(r => Kinds.ToInt(r["DS_ID"])).ToList())
+                    {
+                        var step = new Row(ds) { ["DS_TEST_ID"] = row[k.Id] }; step.Remove("DS_ID");
+                        P.AddRow("DESSTEPS", step);
+                    }
                 // A requirement or test copy that had to be renamed is reported as an error carrying the new name after a newline.
                 if (Table == "REQ" && row.Str(k.Name) != Convert.ToString(src[k.Name])) throw new COMException("A requirement with this name exists; the copy was renamed\n" + row.Str(k.Name), -2147219449);
                 if (Table == "TEST" && row.Str(k.Name) != Convert.ToString(src[k.Name])) throw new COMException("A test with this name exists; the copy was renamed\n" + row.Str(k.Name), -2147220449);

@@ -274,6 +274,7 @@ namespace Integration.Tests
             dynamic folder = ((TreeManager)conn.TreeManager).TreeRoot("Subject").AddNode("Log-in");
             dynamic test = folder.TestFactory.AddItem("Enter user");
             test.Post();
+            foreach (var name in new[] { "Open page", "Submit" }) { dynamic step = test.DesignStepFactory.AddItem(null); step.StepName = name; step.Post(); }
 
             bool ok = false;
             Dialogs.Closed(() => ok = context.GetTestPlanEngine().Test_ActionCanExecute(null, new WorkflowFields(test), null, null, null, null, "Clone"));
@@ -282,6 +283,7 @@ namespace Integration.Tests
             Assert.True(ok);
             Assert.Equal("Enter user_Copy", clone.Name);
             Assert.Equal(test.FolderId, clone.FolderId);
+            Assert.Equal(new[] { "Open page", "Submit" }, ((System.Collections.IEnumerable)clone.DesignStepFactory.NewList("")).Cast<dynamic>().Select(s => (string)s.StepName));
         }
 
         [Fact]

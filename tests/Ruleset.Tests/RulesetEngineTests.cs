@@ -116,6 +116,18 @@ namespace Ruleset.Tests
         }
 
         [Fact]
+        public void ReloadingARulesetKeepsEachProjectParameterOnce()
+        {
+            var xml = RulesetHelper.LoadFile(Data("Ruleset.xml"));
+            xml.Root.Element("projectParamList").Add(XElement.Parse("<projectParam label=\"Lab\" varName=\"LabName\" paramType=\"Text\" defaultValue=\"\" required=\"False\" addlInfo=\"\" />"));
+            var ctx = new RulesetContext("ALM");
+            ctx.LoadXMLDoc(false, xml);
+            ctx.LoadXMLDoc(false, xml);
+
+            Assert.Equal(new[] { "SiteName", "LabName" }, ctx.projectParamList.ParamList.ConvertAll(p => p.VarName));
+        }
+
+        [Fact]
         public void CompareSeesTheChangedRuleOnly()
         {
             var before = Load();
