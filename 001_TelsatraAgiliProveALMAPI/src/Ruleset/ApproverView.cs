@@ -87,7 +87,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 if (StateMachine.Contains(sSearch, StringComparison.OrdinalIgnoreCase)) return (true);
                 if (CurrentPending.Contains(sSearch, StringComparison.OrdinalIgnoreCase)) return (true);
                 if (CurrentStatus.Contains(sSearch, StringComparison.OrdinalIgnoreCase)) return (true);
-                if (Comments.Contains(sSearch, StringComparison.OrdinalIgnoreCase)) return (true);
+                if (Comments != null && Comments.Contains(sSearch, StringComparison.OrdinalIgnoreCase)) return (true);
             }
 
             return (false);
@@ -158,13 +158,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         string sPendingGroup = approvalType.GetTextBetween(ApprovalSelection.GetTextBefore("#@#"), 
                             ApprovalSelection.GetTextAfter("#@#"));
-                        oFilterValues.Add(sPendingFieldName, "\"*" + sPendingGroup + "*\"");
+                        oFilterValues[sPendingFieldName] = "\"*" + sPendingGroup + "*\"";
                     }
                     else
                     {
                         if (CurrentPending.Length > 0)
                         {
-                            oFilterValues.Add(sPendingFieldName, "\"*" + CurrentPending + "*\"");
+                            oFilterValues[sPendingFieldName] = "\"*" + CurrentPending + "*\"";
                         }
                     }
                     break;
