@@ -268,7 +268,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // The switch compares the whole string and is case-sensitive, so "component" matches
             // no case.
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ComponentFolder":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentFolderNew");
@@ -282,6 +282,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 case "ComponentParam":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentParamNew");
                     break;
+                default:
+                    return;
             }
 
             // Consequences only; nothing is verified before a new item is created.
@@ -318,7 +320,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             IExecutableSupport consequences = null;
 
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ComponentFolder":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentFolderMoveTo");
@@ -332,6 +334,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 case "ComponentParam":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentParamMoveTo");
                     break;
+                default:
+                    return;
             }
 
             while (true)
@@ -367,7 +371,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             IExecutableSupport consequences = null;
 
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ComponentFolder":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentFolderCanPost");
@@ -381,6 +385,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 case "ComponentParam":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentParamCanPost");
                     break;
+                default:
+                    throw new ArgumentException("Unknown sub-entity type " + subEntityType, "subEntityType");
             }
 
             while (true)
@@ -431,7 +437,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             IExecutableSupport consequences = null;
 
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ComponentFolder":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentFolderAfterPost");
@@ -447,6 +453,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 case "ComponentParam":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentParamAfterPost");
                     break;
+                default:
+                    return;
             }
 
             while (true)
@@ -482,7 +490,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             IExecutableSupport consequences = null;
 
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ComponentFolder":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentFolderCanDelete");
@@ -496,6 +504,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 case "ComponentParam":
                     consequences = this.componentRulesetEntity.GetExecutableSupport("ComponentParamCanDelete");
                     break;
+                default:
+                    throw new ArgumentException("Unknown sub-entity type " + subEntityType, "subEntityType");
             }
 
             while (true)
