@@ -145,7 +145,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
             }
             // The last design step has no successor to check, so only its run-step statuses decide
             // whether it may be skipped.
-            if (stepsFailed)
+            if (desStepInfos.Count == 0)
+            {
+                // no design steps, nothing to mark
+            }
+            else if (stepsFailed)
                 desStepInfos[desStepInfos.Count - 1].AllowSkip = false;
             else
             {
@@ -174,11 +178,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
         /// <summary>
         /// Looks at the run step just past this design step's run steps. It must match the next
         /// design step by the base test and design-step id, or by the called test id. An index past
-        /// the end throws.
+        /// the end returns false.
         /// </summary>
         private bool VerifyCalledTest(List<RunStepInfo> runSteps, int idxRunStart, DesStepInfo desStepInfo, DesStepInfo desStepNext, int baseTestId)
         {
             int idxRunStop = idxRunStart + desStepInfo.RunStepCount;
+            if (idxRunStop >= runSteps.Count)
+                return false;
             RunStepInfo runStepEnd = runSteps[idxRunStop];
             if (desStepNext.StepType == EnumStepVerificationType.Step)
             {
@@ -200,12 +206,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
 
         /// <summary>
         /// Only "Passed" and "N/A" count as complete, compared case-sensitively. A count of 0
-        /// returns true.
+        /// returns true; a run step missing from the run returns false.
         /// </summary>
         private bool CheckRunSteps(List<RunStepInfo> runSteps, int idxRunStart, int count)
         {
             for (int i = 0; i < count; ++i)
             {
+                if (idxRunStart + i >= runSteps.Count)
+                    return false;
                 RunStepInfo runStepInfo = runSteps[idxRunStart + i];
                 if ((!runStepInfo.Status.Equals("Passed")) && (!runStepInfo.Status.Equals("N/A")))
                 {
