@@ -240,6 +240,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // pattern is repeated in MoveTo, CanPost, AfterPost and CanDelete.
             switch (subEntityType)
             {
+                case null:
                 case "Defect":
                     exec = defectRulesetEntity.GetExecutableSupport("DefectNew");
                     break;
@@ -276,6 +277,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             IExecutableSupport exec = null;
             switch (subEntityType)
             {
+                case null:
                 case "Defect":
                     exec = defectRulesetEntity.GetExecutableSupport("DefectMoveTo");
                     break;
@@ -312,6 +314,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             IExecutableSupport exec = null;
             switch (subEntityType)
             {
+                case null:
                 case "Defect":
                     exec = defectRulesetEntity.GetExecutableSupport("DefectCanPost");
                     break;
@@ -360,6 +363,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             IExecutableSupport exec = null;
             switch (subEntityType)
             {
+                case null:
                 case "Defect":
                     exec = defectRulesetEntity.GetExecutableSupport("DefectAfterPost");
                     break;
@@ -397,6 +401,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             IExecutableSupport exec = null;
             switch (subEntityType)
             {
+                case null:
                 case "Defect":
                     exec = defectRulesetEntity.GetExecutableSupport("DefectCanDelete");
                     break;
