@@ -225,6 +225,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
                     // Load Plug In from file
                     plugIn = new CPlugIn(this, plugInFile);
+                    AllPlugInsDictionary.Add(plugIn.DLLName, plugIn);
                 }
 
                 // Keyed by the DLLName of the instance, which for a new CPlugIn is the file name
