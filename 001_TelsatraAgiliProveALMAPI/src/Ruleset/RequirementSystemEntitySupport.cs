@@ -573,7 +573,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace($"GetAttachmentFileLocation::reqId({reqId.LogParam()})  attachmentName({attachmentName.LogParam()})");
 
-            return this.GetAttachmentFileLocation(reqId, attachmentName);
+            return this.AlmReqData.GetAttachmentFileLocation(reqId, attachmentName);
         }
 
         public List<IUIAction> GetUIActions(long? almId)
@@ -662,7 +662,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace($"GetAttachmentList::entityType({entityType.LogParam()})");
 
-            return this.GetAttachmentList(entityType);
+            return this.AlmReqData.GetAttachmentList(entityType);
         }
 
         public override int GetDefectCount(string entityType)
@@ -745,7 +745,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace($"DocumentCanMove::documentConfig({documentConfig.LogParam()})  docIdField({docIdField.LogParam()})  docTypeField({docTypeField.LogParam()})  targetId({targetId.LogParam()})");
 
-            return this.DocumentCanMove(documentConfig, docIdField, docTypeField, targetId, out errMsg);
+            return this.AlmReqData.DocumentCanMove(documentConfig, docIdField, docTypeField, targetId, out errMsg);
         }
 
         public bool DocumentValidChildType(string documentConfig, string docTypeField, string newType, out string errMsg)
