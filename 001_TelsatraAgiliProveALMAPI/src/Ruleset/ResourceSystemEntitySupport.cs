@@ -293,14 +293,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         }
 
         /// <summary>
-        /// Only ResourceFolder and Resource select a rule set; any other value, including null,
-        /// leaves executableSupport null.
+        /// Only ResourceFolder and Resource select a rule set; null stands for Resource, and any
+        /// other value leaves executableSupport null, so no rule runs.
         /// </summary>
         public override void New(string subEntityType = null)
         {
             _logger.Trace("New::subEntityType(" + Log4NetExtensions.LogParam(subEntityType) + ")");
             IExecutableSupport executableSupport = null;
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ResourceFolder":
                     executableSupport = this.resourceRulesetEntity.GetExecutableSupport("ResourceFolderNew");
@@ -309,6 +309,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     executableSupport = this.resourceRulesetEntity.GetExecutableSupport("ResourceNew");
                     break;
             }
+            if (executableSupport == null)
+                return;
             while (true)
             {
                 try
@@ -386,7 +388,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             _logger.Trace("CanPost::subEntityType(" + Log4NetExtensions.LogParam(subEntityType) + ")");
 
             IExecutableSupport executableSupport = null;
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ResourceFolder":
                     executableSupport = this.resourceRulesetEntity.GetExecutableSupport("ResourceFolderCanPost");
@@ -395,6 +397,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     executableSupport = this.resourceRulesetEntity.GetExecutableSupport("ResourceCanPost");
                     break;
             }
+            if (executableSupport == null)
+                return true;
             while (true)
             {
                 try
