@@ -224,7 +224,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
     IExecutableSupport executableSupport = null;
     // Only "Run" and "Step" select an executable; the sub-entity type decides which ruleset event
     // is fired.
-    switch (subEntityType)
+    switch (subEntityType ?? EntityType)
     {
       case "Run":
         executableSupport = runRulesetEntity.GetExecutableSupport("RunNew");
@@ -262,7 +262,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   {
     _logger.Trace("MoveTo::subEntityType(" + _logger.LogParam(subEntityType) + ")");
     IExecutableSupport executableSupport = null;
-    switch (subEntityType)
+    switch (subEntityType ?? EntityType)
     {
       case "Run":
         executableSupport = runRulesetEntity.GetExecutableSupport("RunMoveTo");
@@ -298,7 +298,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   {
     _logger.Trace("CanPost::subEntityType(" + _logger.LogParam(subEntityType) + ")");
     IExecutableSupport executableSupport = null;
-    switch (subEntityType)
+    switch (subEntityType ?? EntityType)
     {
       case "Run":
         executableSupport = runRulesetEntity.GetExecutableSupport("RunCanPost");
@@ -354,7 +354,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   {
     _logger.Trace("AfterPost::subEntityType(" + _logger.LogParam(subEntityType) + ")");
     IExecutableSupport executableSupport = null;
-    switch (subEntityType)
+    switch (subEntityType ?? EntityType)
     {
       case "Run":
         executableSupport = runRulesetEntity.GetExecutableSupport("RunAfterPost");
@@ -390,7 +390,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   {
     _logger.Trace("CanDelete::subEntityType(" + _logger.LogParam(subEntityType) + ")");
     IExecutableSupport executableSupport = null;
-    switch (subEntityType)
+    switch (subEntityType ?? EntityType)
     {
       case "Run":
         executableSupport = runRulesetEntity.GetExecutableSupport("RunCanDelete");
