@@ -288,7 +288,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // Only "TestLabFolder", "TestSet" and "TSTest" pick a ruleset executable. Each
             // sub-entity type is mapped to "<type>New" by name.
-            switch (subEntityType)
+            switch (subEntityType ?? "TestSet")
             {
                 case "TestLabFolder":
                     executableSupport = testSetRulesetEntity.GetExecutableSupport("TestLabFolderNew");
@@ -302,6 +302,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     executableSupport = testSetRulesetEntity.GetExecutableSupport("TSTestNew");
                     break;
             }
+
+            if (executableSupport == null) return;
 
             // Only consequences run for New, with no verifications. Success and Cancel both end
             // the call, and Retry reruns the consequences.
@@ -393,7 +395,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // The sub-entity type selects "<type>CanPost". The rule names must match what the
             // ruleset defines for the "TestSet" entity.
-            switch (subEntityType)
+            switch (subEntityType ?? "TestSet")
             {
                 case "TestLabFolder":
                     executableSupport = testSetRulesetEntity.GetExecutableSupport("TestLabFolderCanPost");
