@@ -181,7 +181,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
             else if (selectedNode.Tag is IQcActionList)
             {
                 UIHelper.SetDiffStatus((IDiff)selectedNode.Tag);
-                if (selectedNode.PrevNode != null) btnUp.Enabled = isEditable;
+                if (selectedNode.PrevNode != null && selectedNode.PrevNode.Tag != null) btnUp.Enabled = isEditable;
                 if (selectedNode.NextNode != null) btnDown.Enabled = isEditable;
                 btnRmvAction.Enabled = isEditable;
                 CtlQCActionEditor ed = new CtlQCActionEditor();
@@ -461,6 +461,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                 lstVerification.Remove(verification);
                 lstVerification.Insert(curIndex + 1, verification);
             }
+            else if (treeNode.Tag is ICondition)
+            {
+                ICondition condition = (ICondition)treeNode.Tag;
+                List<ICondition> lstCondition = (List<ICondition>)treeNode.Parent.Tag;
+                int curIndex = lstCondition.IndexOf(condition);
+                lstCondition.Remove(condition);
+                lstCondition.Insert(curIndex + 1, condition);
+            }
             else if (treeNode.Tag is IQcActionList)
             {
                 IQcActionList action = (IQcActionList)treeNode.Tag;
@@ -507,6 +515,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                 int curIndex = lstVerification.IndexOf(verification);
                 lstVerification.Remove(verification);
                 lstVerification.Insert(curIndex - 1, verification);
+            }
+            else if (treeNode.Tag is ICondition)
+            {
+                ICondition condition = (ICondition)treeNode.Tag;
+                List<ICondition> lstCondition = (List<ICondition>)treeNode.Parent.Tag;
+                int curIndex = lstCondition.IndexOf(condition);
+                lstCondition.Remove(condition);
+                lstCondition.Insert(curIndex - 1, condition);
             }
             else if (treeNode.Tag is IQcActionList)
             {
