@@ -112,10 +112,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
         private void btnAddManAction_Click(object sender, EventArgs e)
         {
             // A leading comma switches to list mode: the text is split at every comma and each
-            // piece is handled like a single typed name.
+            // non-empty piece is handled like a single typed name.
             if (txtAction.Text.StartsWith(","))
             {
-                string[] lst = txtAction.Text.Split(new char[] { ',' });
+                string[] lst = txtAction.Text.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach( string item in lst )
                 {
                     // A name already in the caller's list is skipped, so repeats add nothing; the
