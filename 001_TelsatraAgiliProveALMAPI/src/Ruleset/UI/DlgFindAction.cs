@@ -38,7 +38,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
 		{
 			// The search text is wrapped as .*text.* and matched case-insensitively, and the first
 			// match is selected on every keystroke. checkMatch uses this field in regex mode.
-			_objRegEx = new Regex(".*" + txtFind.Text + ".*", RegexOptions.IgnoreCase);
+			try
+			{
+				_objRegEx = new Regex(".*" + txtFind.Text + ".*", RegexOptions.IgnoreCase);
+			}
+			catch (ArgumentException)
+			{
+				// Not a complete pattern yet, so match the text literally.
+				_objRegEx = new Regex(".*" + Regex.Escape(txtFind.Text) + ".*", RegexOptions.IgnoreCase);
+			}
 			findFirst(txtFind.Text);
 		}
 
@@ -90,7 +98,6 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
 		private void btnFindNext_Click(object sender, EventArgs e)
 		{
 			string sText = txtFind.Text;
-			Regex objRegEx = new Regex(".*" + sText + ".*", RegexOptions.IgnoreCase);
 			// With nothing selected, SelectedIndices[0] throws and the catch makes the click do
 			// nothing.
 			try
@@ -132,7 +139,6 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
 		private void btnFindPrev_Click(object sender, EventArgs e)
 		{
 			string sText = txtFind.Text;
-			Regex objRegEx = new Regex(".*" + sText + ".*", RegexOptions.IgnoreCase);
 			try
 			{
 				//find the previous one that matches...
