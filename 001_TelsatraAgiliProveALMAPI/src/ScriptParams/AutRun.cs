@@ -845,8 +845,8 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             {
                 defectEntity.SetFieldValue(fieldName, newValue);
                 // Posted before RecoverStash, while still pointed at defectId. The entity name
-                // passed to Post is "Run".
-                defectEntity.Post("Run", false);
+                // passed to Post is "Defect".
+                defectEntity.Post("Defect", false);
                 defectEntity.RecoverStash();
                 return true;
             }
