@@ -539,7 +539,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
                 typeof(AP_Global));
 
             var diag = script.Compile();
-            if (diag.Length > 0)
+            if (diag.Any(d => d.Severity == DiagnosticSeverity.Error))
             {
                 foreach (var d in diag)
                 {
