@@ -61,9 +61,15 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
                 // The current test state is stashed so that loading testId does not replace it.
                 // The state is recovered after the query.
                 alm.AlmTestData.StashState();
-                alm.AlmTestData.AlmSetup(testId, false);
-                retValue = alm.AlmTestData.GetCoveredRequirementFields(fieldNames);
-                alm.AlmTestData.RecoverStash();
+                try
+                {
+                    alm.AlmTestData.AlmSetup(testId, false);
+                    retValue = alm.AlmTestData.GetCoveredRequirementFields(fieldNames);
+                }
+                finally
+                {
+                    alm.AlmTestData.RecoverStash();
+                }
             }
             catch (Exception)
             {
