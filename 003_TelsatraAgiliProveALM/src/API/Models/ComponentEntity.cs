@@ -106,9 +106,9 @@ namespace Telsatra.AgiliProve.ALM.API.Models
             // base.ToString() is the object default, which is the full type name, not the entity
             // Name or AlmId.
             sb.AppendLine("----- Component " + base.ToString());
-            // Fields is not created by the constructor, so it must be assigned before this runs.
+            // Fields is not created by the constructor; when it is null no field lines are written.
             // Only fields are written; steps, parameters and dependency links are left out.
-            foreach (var f in Fields)
+            foreach (var f in Fields ?? new List<IEntityField>())
             {
                 // Each field becomes one indented "Name::Value" line in list order, for example "
                 // Status::Open".
