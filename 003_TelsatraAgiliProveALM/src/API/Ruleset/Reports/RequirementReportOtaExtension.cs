@@ -135,9 +135,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     string sFieldName = _RulesetEntity.GetFieldName(fieldName);
 
                     // Find returns null when the schema for this type has no field with that ALM
-                    // name, and reading ALMUserLabel then throws; every extra field must exist in
-                    // the schema of each requirement type reached.
-                    string sLabel = _reqSES.GetSchema(sReqType).Find(m => m.ALMFldName.Equals(sFieldName)).ALMUserLabel;
+                    // name; the ALM field name is then used as the label.
+                    string sLabel = _reqSES.GetSchema(sReqType).Find(m => m.ALMFldName.Equals(sFieldName))?.ALMUserLabel ?? sFieldName;
                     otaTable.GetCell(i, 0).SetText(sLabel);
                     otaTable.GetCell(i, 0).Shading(this.shadeColor);
                     var otaFieldValue = otaReq[sFieldName] == null ? "" : otaReq[sFieldName].ToString();
