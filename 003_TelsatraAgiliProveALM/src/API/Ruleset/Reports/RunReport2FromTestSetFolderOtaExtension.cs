@@ -125,7 +125,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             if(this._SingleFile)
             {
-                string fileFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TestSet_" + this.otaTDConn.DomainName.CleanFileName() + "-" + this.otaTDConn.ProjectName.CleanFileName() + "__" + ((ISysTreeNode2)otaTestLabFolder).Name;
+                string fileFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TestSet_" + this.otaTDConn.DomainName.CleanFileName() + "-" + this.otaTDConn.ProjectName.CleanFileName() + "__" + ((ISysTreeNode2)otaTestLabFolder).Name.CleanFileName();
                 string fileName = fileFolder + "." + rptFormat;
                 // If the target file can't be deleted because it is locked, a numbered suffix is
                 // tried instead. For example, "X.pdf" becomes "X_1.pdf", then "X_2.pdf", until one
@@ -137,6 +137,14 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     {
                         System.IO.File.Delete(fileName);
                         
+                    }
+                    catch(System.IO.DirectoryNotFoundException)
+                    {
+                        throw;
+                    }
+                    catch(System.IO.PathTooLongException)
+                    {
+                        throw;
                     }
                     catch(System.IO.IOException)
                     {
@@ -163,7 +171,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             {
                 // A unique folder under My Documents is created for this run. DoTestLabFolder then
                 // creates nested subfolders beneath it.
-                this._BaseFolder = FolderFileHelper.GetUniqueFolder_MyDocuments(this.otaTDConn.DomainName.CleanFileName() + "_" + this.otaTDConn.ProjectName.CleanFileName() + "--TestSet-" + ((ISysTreeNode2)otaTestLabFolder).Name);
+                this._BaseFolder = FolderFileHelper.GetUniqueFolder_MyDocuments(this.otaTDConn.DomainName.CleanFileName() + "_" + this.otaTDConn.ProjectName.CleanFileName() + "--TestSet-" + ((ISysTreeNode2)otaTestLabFolder).Name.CleanFileName());
                 System.IO.Directory.CreateDirectory(this._BaseFolder);
 
                 // Walk the TestFolder tree and process each test set... 
