@@ -83,14 +83,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             int i = 0;
 
             // File.Delete does not throw when the file is missing, so the loop stops at the first
-            // name that is free or could be removed. An IOException, such as the file being open
-            // elsewhere, moves on to a numbered name: Run_d-p__42_x.pdf, then Run_d-p__42_x_1.pdf,
-            // _2 and so on. Other exceptions are not caught and end the call.
+            // name that is free or could be removed. An IOException other than a path that is too
+            // long, such as the file being open elsewhere, moves on to a numbered name:
+            // Run_d-p__42_x.pdf, then Run_d-p__42_x_1.pdf, _2 and so on. Other exceptions end the call.
             while (true)
             {
                 try
                 {
                     File.Delete(filename);
+                }
+                catch (PathTooLongException)
+                {
+                    throw;
                 }
                 catch (IOException)
                 {
