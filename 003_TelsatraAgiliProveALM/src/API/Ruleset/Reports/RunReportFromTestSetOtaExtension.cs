@@ -75,6 +75,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     File.Delete(rp_fn);
                     break;
                 }
+                catch (PathTooLongException)
+                {
+                    throw;
+                }
                 catch (IOException)
                 {
                     rp_dupe = rp_dupe + 1;
@@ -102,7 +106,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 almRunSystemEntitySupport = runALMSystemSupport,
                 rulesetEntity = run_rse,
                 lstHeaderLines = _ReportConsequence._lstHeaderLines,
-                lstFooterLines = _ReportConsequence._lstHeaderLines,
+                lstFooterLines = _ReportConsequence._lstFooterLines,
                 lstAddlRunFields = _ReportConsequence._lstAddlRunFields,
                 lstAddlStepFields = _ReportConsequence._lstAddlStepFields,
                 watermark = _ReportConsequence.GetParamValueBool("watermark"),
