@@ -102,7 +102,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 almRunSystemEntitySupport = almSystemEntitySupport.ALMSystemSupport.RunSystemEntitySupport,
                 rulesetEntity = rulesetEntity,
                 lstHeaderLines = _ReportConsequence._lstHeaderLines,
-                lstFooterLines = _ReportConsequence._lstHeaderLines,
+                lstFooterLines = _ReportConsequence._lstFooterLines,
                 lstAddlRunFields = _ReportConsequence._lstAddlRunFields,
                 lstAddlStepFields = _ReportConsequence._lstAddlStepFields,
                 watermark = _ReportConsequence.GetParamValueBool("watermark"),				
