@@ -100,7 +100,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
             else
             {
                 copyList = new List<string>();
-                copyList.AddRange(groupList.Where(o => !currentlySelected.Contains(o)).ToList());
+                copyList.AddRange(groupList.Where(o => !currentlySelected.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Contains(o)).ToList());
             }
 
             foreach (string group in copyList)
