@@ -121,8 +121,16 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
         // recovered in the ShowDialog finally block, so the caller gets its previous state back
         // even if the dialog throws.
         _almHelper.AlmRunData.StashState();
-        SetupNewRun();
-        UpdateRunInfo();
+        try
+        {
+          SetupNewRun();
+          UpdateRunInfo();
+        }
+        catch
+        {
+          _almHelper.AlmRunData.RecoverStash();
+          throw;
+        }
       }
 
 
