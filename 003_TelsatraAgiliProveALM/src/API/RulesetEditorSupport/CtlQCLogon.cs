@@ -50,6 +50,7 @@ namespace Telsatra.AgiliProve.ALM.API.RulesetEditorSupport
 					{
 						this.UserId = this._objTDConn.UserName;
 						this.Password = this._objTDConn.Password;
+						this._bConnected = true;
 						this.btnDisconnect.Enabled = true;
 						this.btnLogon.Enabled = false;
 						this.txtHost.Enabled = false;
@@ -315,6 +316,7 @@ namespace Telsatra.AgiliProve.ALM.API.RulesetEditorSupport
 			// sends its own project notices after this one.
 			QCLogonData objData = new QCLogonData();
 			objData._bLoggedIn = true;
+			this._bConnected = true;
 			objData._bProjectSelected = false;
 			this.OnCtlQCLogonDataUpdated(objData);
 			List visibleDomains = this._objTDConn.VisibleDomains;
@@ -450,6 +452,7 @@ namespace Telsatra.AgiliProve.ALM.API.RulesetEditorSupport
 			QCLogonData objData = new QCLogonData();
 			objData._bProjectSelected = false;
 			objData._bLoggedIn = false;
+			this._bConnected = false;
 			this.OnCtlQCLogonDataUpdated(objData);
 		}
 		
