@@ -218,10 +218,11 @@ namespace Telsatra.AgiliProve.ALM.API.RulesetEditorSupport
                             // Connect switches the single connection to each selected project in
                             // turn, so the save below always goes to the project just connected.
                             qcConn.Connect(domain, proj);
-                            // Only the result of the last project is kept; an earlier failure is
-                            // overwritten by a later success. An exception stops the loop, leaving
+                            // A failure for any project makes the result false, even when later
+                            // projects succeed. An exception stops the loop, leaving
                             // later projects unsaved.
-                            retVal = RulesetEditorHelper_COM.SaveRulesetToProject(rulesetContext, qcConn);
+                            if (!RulesetEditorHelper_COM.SaveRulesetToProject(rulesetContext, qcConn))
+                                retVal = false;
                         }
                         Cursor.Current = Cursors.Default;
                         // The count is the number of projects chosen, not the number saved
@@ -317,18 +318,23 @@ namespace Telsatra.AgiliProve.ALM.API.RulesetEditorSupport
                                 updatedFiles.Add(filename);
                         }
 
-                        // write files to project attachment
-                        RulesetEditorHelper_COM.DoUploadFilesToProject(qcConn, updatedFiles, isOverwrite);
-
-                        // delete temporary .dlls that were renamed
-                        foreach (var filename in updatedFiles)
+                        try
                         {
-                            // Renamed copies are the only entries not in the user's list, so this
-                            // removes just the temporary copies and never a selected file. If the
-                            // upload throws, this loop is skipped and the copies stay on disk.
-                            if (!selectedFiles.Contains(filename))
+                            // write files to project attachment
+                            RulesetEditorHelper_COM.DoUploadFilesToProject(qcConn, updatedFiles, isOverwrite);
+                        }
+                        finally
+                        {
+                            // delete temporary .dlls that were renamed
+                            foreach (var filename in updatedFiles)
                             {
-                                File.Delete(filename);
+                                // Renamed copies are the only entries not in the user's list, so this
+                                // removes just the temporary copies and never a selected file. This
+                                // runs even if the upload throws.
+                                if (!selectedFiles.Contains(filename))
+                                {
+                                    File.Delete(filename);
+                                }
                             }
                         }
                         
