@@ -117,7 +117,19 @@ namespace Telsatra.AgiliProve.ALM.API.RulesetEditorSupport
 
             // connect after user selects domain and project
             if (this.connectDomainProject)
-                tdConn.Connect(ctlLogon.Domain, ctlLogon.Project);
+            {
+                try
+                {
+                    tdConn.Connect(ctlLogon.Domain, ctlLogon.Project);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error("Connect to project failed", ex);
+                    this.Cursor = Cursors.Default;
+                    MessageBox.Show(this, ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+            }
 
             //Everything appears successful...
             //Store query values into Settings
