@@ -36,9 +36,10 @@ namespace Mercury.TD.Client.Ota.QC9
         public void First() => _pos = 0;
         public void Next() => _pos++;
         public void Last() => _pos = _rows.Count - 1;
-        /// <summary>[i] gives the name of column i (0-based).</summary>
+        /// <summary>[key] gives a field of the current record, as FieldValue does; ColName[i] the name of column i (0-based).</summary>
         [System.Runtime.CompilerServices.IndexerName("Item")]
-        public string this[int Index] => _cols[Index];
+        public dynamic this[object FieldKey] => get_FieldValue(FieldKey);
+        public Indexer<int, string> ColName => new Indexer<int, string>(i => _cols[i], null);
         public Indexer<object, dynamic> FieldValue => new Indexer<object, dynamic>(get_FieldValue, null);
 
         public dynamic get_FieldValue(object FieldKey)

@@ -44,7 +44,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             // FieldNames by index.
             for (int i = 0; i < otaRs.ColCount; i++)
             {
-                r.FieldNames.Add(otaRs[i]);
+                r.FieldNames.Add(otaRs.ColName[i]);
             }
 
             // The recordset is positioned on the first row before EOR is tested. An empty result
