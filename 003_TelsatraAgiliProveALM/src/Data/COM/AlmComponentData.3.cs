@@ -134,11 +134,14 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 }
             }
             
-            // When the paste did not raise that error, reportedName is still empty, so this branch
-            // always runs; LastIndexOf then returns -1 and Substring(-1) throws
-            // ArgumentOutOfRangeException. When a name was reported but does not begin with the
-            // source name, the source name is kept and only the "_Copy..." suffix is taken from
-            // it, e.g. "Login" with "Log_Copy_2" gives "Login_Copy_2".
+            // When the paste did not raise that error, no new name was reported, so any name that
+            // begins with the source name is looked up and the newest one is taken below. When a
+            // name was reported but does not begin with the source name, the source name is kept
+            // and only the "_Copy..." suffix is taken from it, e.g. "Login" with "Log_Copy_2"
+            // gives "Login_Copy_2".
+            if (reportedName.Length == 0)
+                reportedName = currentName + "*";
+
             if (!reportedName.StartsWith(currentName))
             {
                 int start = reportedName.LastIndexOf("_Copy");
@@ -147,10 +150,13 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             }
 
 
-            // The clone is looked up by exact name in the factory of the source component's
-            // folder; the quotes make the filter match the whole name as a literal.
+            // The clone is looked up by name in the factory of the source component's folder; the
+            // quotes make the filter match the whole name as a literal, and the newest id comes
+            // first, so a trailing "*" finds the copy rather than the source.
             TDFilter cFilter = (TDFilter)otaComponentFactory.Filter;
             ((ITDFilter2)cFilter)["CO_NAME"] = "\"" + reportedName + "\"";
+            cFilter.set_Order("CO_ID", 1);
+            cFilter.set_OrderDirection("CO_ID", 1);
 
             List cComponents = cFilter.NewList();
             try
