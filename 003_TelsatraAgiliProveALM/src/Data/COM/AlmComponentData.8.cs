@@ -42,7 +42,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     // string.
                     if (componentStepId.HasValue)
                     {
-                        Mercury.TD.Client.Ota.QC9.ComponentStepFactory componentStepFact = (Mercury.TD.Client.Ota.QC9.ComponentStepFactory)otaComponent.ComponentStepFactory;
+                        Mercury.TD.Client.Ota.QC9.ComponentStepFactory componentStepFact = (Mercury.TD.Client.Ota.QC9.ComponentStepFactory)cmp.ComponentStepFactory;
 
                         Mercury.TD.Client.Ota.QC9.ComponentStep cmpStp = (Mercury.TD.Client.Ota.QC9.ComponentStep)componentStepFact[componentStepId];
 
@@ -61,7 +61,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     // without one.
                     if (componentParamId.HasValue)
                     {
-                        Mercury.TD.Client.Ota.QC9.ComponentParamFactory componentParamFact = (Mercury.TD.Client.Ota.QC9.ComponentParamFactory)otaComponent.ComponentParamFactory;
+                        Mercury.TD.Client.Ota.QC9.ComponentParamFactory componentParamFact = (Mercury.TD.Client.Ota.QC9.ComponentParamFactory)cmp.ComponentParamFactory;
 
                         Mercury.TD.Client.Ota.QC9.ComponentParam cmpParm = (Mercury.TD.Client.Ota.QC9.ComponentParam)componentParamFact[componentParamId];
 
