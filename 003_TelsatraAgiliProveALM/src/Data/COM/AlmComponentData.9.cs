@@ -133,8 +133,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                             }
 
                             // Counters are reset before the mail call. If that call throws, the
-                            // next batch still starts empty of counts, but the already-appended
-                            // names stay in sb and go out with the next batch.
+                            // next batch still starts empty of counts, and the failed batch's
+                            // names are cleared from sb so they do not go out with the next batch.
                             stepsLeft -= sent;
                             sent = 0;
                             sep = String.Empty;
@@ -148,6 +148,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                         }
                         catch (System.Runtime.InteropServices.COMException e)
                         {
+                            sb.Clear();
                             // Each of these COM error codes gets the same message about a missing
                             // email address. Any other code reports its raw code and message. In
                             // both cases the loop goes on with the remaining batches.
