@@ -153,14 +153,13 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         
         /// <summary>
         /// Reports whether a component with this id exists. The id must parse as a long, or
-        /// long.Parse throws before any lookup happens. The factory item is cast to Test, so the
-        /// check depends on that cast succeeding.
+        /// long.Parse throws before any lookup happens. The factory item is cast to Component.
         /// </summary>
         public bool AlmEntityExists(string id)
         {
             _logger.Trace($"AlmEntityExists::id({Log4NetExtensions.LogParam(id)})");
             ComponentFactory componentFactory = (ComponentFactory)_almHelper.otaTDConn.ComponentFactory;
-            Test test = (Test)componentFactory[long.Parse(id)];
+            Component test = (Component)componentFactory[long.Parse(id)];
 
             bool res = true;
             // Indexing the factory does not by itself prove the record exists. Reading Name forces
