@@ -354,9 +354,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
       #endregion
 
-      // This unlock is unconditional, even for actions that never locked, and it needs a selected
-      // defect.
-      otaDefect.UnLockObject();
+      // This unlock is unconditional, even for actions that never locked, so locks taken by the
+      // action's consequences are released too; it skips when no defect is selected.
+      UnlockObject();
 
       return UIActionResponse;
 
@@ -953,6 +953,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
+              toList.Clear();
               // These COM error codes are reported as a missing email address on the user. Every
               // other code is passed on with its number and message. No exception escapes, and the
               // errors surface only as post-processing messages.
