@@ -36,7 +36,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                         break;
                     case Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_DATE:
                         var date = DateTime.Parse(fld.ToString());
-                        strVal = date.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
+                        strVal = date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                         break;
                     case Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_DATETIME:
                         var dateTimeTm = DateTime.Parse(fld.ToString());
