@@ -78,12 +78,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 string docIdString = _almHelper.GetFieldStringRepresentation(target[docIdField]);
                 string docId = GetFieldValue(docIdField);
                 // When the target's document id matches this requirement's, the move stays within
-                // one document and returns true at once. Messages collected above are dropped
+                // one document and returns at once. Messages collected above are kept
                 // here.
                 if (docIdString.Equals(docId))
                 {
-                    errMsg = "";
-                    return true;
+                    errMsg = sbErrMsg.ToString();
+                    return bStatus;
                 }
 
                 // Can't nest docs
@@ -105,7 +105,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 string docType = _almHelper.GetFieldStringRepresentation(target[docTypeField]);
                 // Selects the document type configuration whose name matches the target's
                 // document-type field value.
-                ReqDocumentType reqDocType = docconfig.DocTypes.Where(o => o.DocTypeName.Equals(docType)).First();
+                ReqDocumentType reqDocType = docconfig.DocTypes.Where(o => o.DocTypeName.Equals(docType)).FirstOrDefault();
                 if (reqDocType != null)
                 {
 
