@@ -71,7 +71,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 {
                     // fieldNames are used as given, without ruleset mapping. A duplicate name
                     // makes Add throw.
-                    row.Add(fieldName, und[fieldName].ToString());
+                    row.Add(fieldName, Convert.ToString((object)und[fieldName]));
                 }
                 returnVals.Add(defectID, row);
             }
