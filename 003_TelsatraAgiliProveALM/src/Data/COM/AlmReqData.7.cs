@@ -28,7 +28,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 			{
 				throw new InvalidOperationException("Not connected to a project");
 			}
-			if (parentAlmId == -1)
+			if (parentAlmId == null || parentAlmId == -1)
 			{
 				parentAlmId = 0;
 			}
