@@ -321,6 +321,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 						}
 						catch (System.Runtime.InteropServices.COMException e)
 						{
+							userNameList.Clear();
 							// These COM error codes are reported as a user with no email address;
 							// any other code is reported with its number and message.
 							int[] badUser = { -2147220457, -2147220455, -2147220094 };
