@@ -47,9 +47,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
                 pendingValue = (FieldValues[approvalPendingFieldName]).GetTextBetween("*", "*");
             }
 
-            // Offset of the first item of the requested page, counted from zero. For perPage 20
-            // and pageNumber 3 this is 40, so the first item read is item 41.
-            int index = perPage * (pageNumber - 1);
+            // Without a pending value, this is the offset of the first item of the requested page,
+            // counted from zero. For perPage 20 and pageNumber 3 this is 40, so the first item read
+            // is item 41. With a pending value, reading starts at zero and the matching items of
+            // earlier pages are skipped instead.
+            int index = pendingValue.Length > 0 ? 0 : perPage * (pageNumber - 1);
+            int skip = pendingValue.Length > 0 ? perPage * (pageNumber - 1) : 0;
             for (int i = 0; i < perPage && index < resources.Count; ++i) {
                 // The index is raised before it is read because OTA lists are indexed from 1, so
                 // an offset of 40 reads list entry 41.
@@ -70,6 +73,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
                         --i;
                         continue;
                     }
+                }
+
+                if (skip > 0) {
+                    --skip;
+                    --i;
+                    continue;
                 }
 
                 API.Interfaces.IApproverViewEntityItem item = new API.Models.ApproverViewEntityItem();
