@@ -220,11 +220,11 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 attachVal |= 0x01;
               }
               // The counters are reset before Mail is called, so a COMException on one batch still
-              // lets the next batch start from zero. The builder is cleared only on success, so
-              // the names of a failed batch stay in front of the next one.
+              // lets the next batch start from zero. The builder is cleared before Mail too, so
+              // the names of a failed batch are not carried into the next one.
               totalUsers = totalUsers - currentUsers; currentUsers = 0; sep = string.Empty;
-              ((IQCResource2)GetOtaResource()).Mail(sb.ToString(), ccUsers, attachVal, subject, comment);
-              sb.Clear();
+              string batchUsers = sb.ToString(); sb.Clear();
+              ((IQCResource2)GetOtaResource()).Mail(batchUsers, ccUsers, attachVal, subject, comment);
               // Clearing cc after the first batch that goes out keeps cc users from getting every
               // batch.
               ccUsers = string.Empty;
