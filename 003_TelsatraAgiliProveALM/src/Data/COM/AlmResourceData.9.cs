@@ -133,16 +133,16 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             TDFilter ordersTDFilter = (TDFilter)QCResourceFolderFactory.Filter;
             // The name prefix matches the original folder as well as its copy, so the ID ordering
             // below decides which folder comes first.
-            ordersTDFilter["CF_ITEM_NAME"] = "\"" + currentResourceFolderName + "*\"";
-            ordersTDFilter.set_Order("CF_ITEM_ID", 1);
-            ordersTDFilter.set_OrderDirection("CF_ITEM_ID", 1);
+            ordersTDFilter["RFO_NAME"] = "\"" + currentResourceFolderName + "*\"";
+            ordersTDFilter.set_Order("RFO_ID", 1);
+            ordersTDFilter.set_OrderDirection("RFO_ID", 1);
             List olist = ordersTDFilter.NewList();
 
             try
             {
                 // OTA lists are 1-based. The cast or the index throws when nothing matches, and
                 // that is reported as a missing clone.
-                TestLabFolder testSetFolder = (TestLabFolder)olist[1];
+                QCResourceFolder testSetFolder = (QCResourceFolder)olist[1];
 
                 return testSetFolder.ID.ToString();
             }
