@@ -199,8 +199,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                             }
                             // The counters and separator are reset before Mail is called, so a
                             // failed send still starts the next batch clean. Recipients are
-                            // cleared only after a send that succeeds, so after a failure the next
-                            // batch also carries the failed addresses.
+                            // cleared after the send, whether it succeeds or fails with a COM
+                            // error, so the next batch carries only its own addresses.
                             emailsLeft = emailsLeft - emailsSentInEmail;
                             emailsSentInEmail = 0;
                             toUsersSeperator = String.Empty;
@@ -212,6 +212,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                         }
                         catch (COMException ex)
                         {
+                            recipients.Clear();
                             switch (ex.ErrorCode)
                             {
                                 // These codes all mean an address is empty or invalid, which is
