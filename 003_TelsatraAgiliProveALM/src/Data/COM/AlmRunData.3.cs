@@ -70,9 +70,10 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             }
 
             // OTA lists are 1-based. Paging offsets into the unfiltered list, so with perPage 10
-            // and pageNumber 3 reading starts at item 21. Rows skipped by the pending-value check
-            // still advance the offset, so a page can come back short.
-            int recordCount = perPage * (pageNumber - 1);
+            // and pageNumber 3 reading starts at item 21. With a pending-value check, reading starts
+            // at item 1 and the matching rows of earlier pages are skipped instead.
+            int recordCount = approvalPendingFieldValue.Length > 0 ? 0 : perPage * (pageNumber - 1);
+            int matchesToSkip = approvalPendingFieldValue.Length > 0 ? perPage * (pageNumber - 1) : 0;
 
             int value = 0;
             while (value < perPage && recordCount < list.Count)
@@ -94,6 +95,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     {
                         continue;
                     }
+                }
+
+                if (matchesToSkip > 0)
+                {
+                    matchesToSkip--;
+                    continue;
                 }
 
                 // Only rows that pass the pending-value check count towards perPage.
