@@ -53,7 +53,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 					var linkedFields = new Dictionary<string, string>();
 					foreach (var fieldName in fieldNames)
 					{
-						linkedFields.Add(fieldName, defect[fieldName].ToString());
+						linkedFields.Add(fieldName, defect[fieldName]?.ToString() ?? "");
 					}
 
 					returnData.Add(key, linkedFields);
@@ -148,7 +148,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             }
             catch (Exception e)
             {
-                new AlmEntityNotAvailableException("Req", almId == null ? "" : almId.ToString(), e);
+                throw new AlmEntityNotAvailableException("Req", almId == null ? "" : almId.ToString(), e);
             }
 
             // results go here
