@@ -28,8 +28,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 ? runFactory.NewList("[force_refresh]")
                 : GetTDFilter(filterDefinitions).NewList();
 
-            // OTA lists are indexed from 1, so the loop runs from 1 through Count inclusive.
-            for (int i = 1; i <= runList.Count; i++)
+            // OTA lists are indexed from 1, so the loop runs from 1 through Count inclusive,
+            // stopping once recordLimit runs have been read.
+            for (int i = 1; i <= runList.Count && i <= recordLimit; i++)
             {
                 Run currRun = (Run)runList[i];
                 // The run's test instance is looked up for every run, even though only run fields
