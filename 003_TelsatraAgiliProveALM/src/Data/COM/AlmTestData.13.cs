@@ -194,8 +194,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                         allRecipCount -= recipientCount;
                         recipientCount = 0;
                         trackCommentPrefix = string.Empty;
-                        GetOtaTest().Mail(trackComment.ToString(), ccUsers, mailFlag, subject, comment);
+                        string batchRecipients = trackComment.ToString();
                         trackComment.Clear();
+                        GetOtaTest().Mail(batchRecipients, ccUsers, mailFlag, subject, comment);
                         // CC recipients are cleared after the first send attempt, even a failed
                         // one, so they receive at most one copy rather than one per batch.
                         ccUsers = string.Empty;
