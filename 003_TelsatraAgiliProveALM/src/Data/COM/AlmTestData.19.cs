@@ -58,6 +58,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             if (!sourceCloneName.StartsWith(testName))
             {
                 int position = sourceCloneName.LastIndexOf("_Copy");
+                if (position < 0)
+                {
+                    InvalidOperationException invalidOperationException = new InvalidOperationException("Could not find cloned test.");
+                    _logger.Error(invalidOperationException.Message, invalidOperationException);
+                    throw invalidOperationException;
+                }
                 sourceCloneName = testName + sourceCloneName.Substring(position);
             }
             TDFilter filter = (TDFilter)otaCloneTestFactory.Filter;
