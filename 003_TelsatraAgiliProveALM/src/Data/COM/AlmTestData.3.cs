@@ -102,6 +102,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 }
                 else
                 {
+                    this.isNewTestFolder = false;
+
                     // Get TestFolderFactory
                     TestFolderFactory otaTestFolderFactory = _almHelper.otaTDConn.TestFolderFactory;
 
