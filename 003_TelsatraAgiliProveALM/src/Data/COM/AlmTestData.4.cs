@@ -202,16 +202,17 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         approverType = FieldValues[approvalPendingFieldName].GetTextBetween("*", "*");
       }
 
-      // The page offset counts raw filter rows, including rows skipped below for another approver.
-      // With perPage 10 and pageNumber 2 the scan starts after row 10.
-      int folderTotalCnt = (perPage * (pageNumber - 1));
+      // The page offset counts matching rows only, so rows skipped below for another approver do
+      // not shift later pages. With perPage 10 and pageNumber 2 the first 10 matching rows are passed over.
+      int rowsToSkip = (perPage * (pageNumber - 1));
+      int folderTotalCnt = 0;
       int dataRowsReturned = 0;
       // The loop stops once perPage matching rows are collected or the list runs out. Skipped rows
       // do not count toward perPage.
       while (dataRowsReturned < perPage && folderTotalCnt < l.Count)
       {
-        // OTA lists are 1-based, so the counter is incremented before indexing. Offset 10 reads
-        // l[11] first.
+        // OTA lists are 1-based, so the counter is incremented before indexing. The first read is
+        // l[1].
         folderTotalCnt++;
         Mercury.TD.Client.Ota.QC9.Test t = l[folderTotalCnt];
         if (approverType.Length > 0)
@@ -225,6 +226,11 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             continue;
         }
 
+        if (rowsToSkip > 0)
+        {
+          rowsToSkip--;
+          continue;
+        }
         dataRowsReturned++;
         Telsatra.AgiliProve.ALM.API.Interfaces.IApproverViewEntityItem approverItem = new API.Models.ApproverViewEntityItem();
 
