@@ -52,7 +52,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     {
                         // Field names must be distinct, since adding a repeated key to the
                         // dictionary throws.
-                        bugFieldValues.Add(fieldName, bugObject[fieldName].ToString());
+                        bugFieldValues.Add(fieldName, bugObject[fieldName]?.ToString() ?? "");
                     }
 
                     returnData.Add(bugID, bugFieldValues);
