@@ -19,9 +19,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             _logger.Trace("GetConfigFields::fieldNames(" + fieldNames.LogParam() + ")");
             
             Dictionary<string, Dictionary<string, string>> configFields = new Dictionary<string, Dictionary<string, string>>();
-            // The config factory is cast to DesignStepFactory only to reach NewList; an empty
+            // The config factory is cast to IBaseFactory only to reach NewList; an empty
             // filter string lists every configuration.
-            DesignStepFactory configFactory = (DesignStepFactory)otaTest.TestConfigFactory;
+            IBaseFactory configFactory = (IBaseFactory)otaTest.TestConfigFactory;
             List testConfigFields = configFactory.NewList("");
 
             // OTA lists are 1-based, so the loop runs from 1 through Count inclusive.
