@@ -284,16 +284,16 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                             {
                                 formatMask = formatMask | MAIL_DATABASE;
                             }
-                            // The counters are reset before Mail is called, so a COMException
-                            // still leaves the next batch counting correctly. In that case sb is
-                            // not cleared, and the failed recipients are sent again together with
-                            // the next batch.
+                            // The counters and sb are reset before Mail is called, so a COMException
+                            // still leaves the next batch counting correctly and holding only its
+                            // own recipients.
                             totalRecipients -= entryCnt;
                             entryCnt = 0;
                             separator = String.Empty;
 
-                            ((IMailableEntity)GetOtaTestSet()).Mail(sb.ToString(), ccUsers, formatMask, subject, comment);
+                            string batchRecipients = sb.ToString();
                             sb.Clear();
+                            ((IMailableEntity)GetOtaTestSet()).Mail(batchRecipients, ccUsers, formatMask, subject, comment);
                             // CC recipients go only on the first batch that is sent, so they get
                             // one copy instead of one per batch.
                             ccUsers = string.Empty;
