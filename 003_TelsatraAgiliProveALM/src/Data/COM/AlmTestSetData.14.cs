@@ -63,6 +63,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             try
             {
                 TestLabFolder allTestSetEntities = (TestLabFolder)folderList[1];
+                if (allTestSetEntities.ID.ToString() == folderID)
+                    throw new InvalidOperationException("Only the original test set folder was found.");
                 return allTestSetEntities.ID.ToString();
             }
             catch (Exception ex)
