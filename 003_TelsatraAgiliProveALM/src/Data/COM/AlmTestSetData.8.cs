@@ -150,7 +150,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 otaTestSet.Refresh();
             } catch (Exception e)
             {
-                new AlmEntityNotAvailableException("Req", almId == null ? "" : almId.ToString(), e);
+                throw new AlmEntityNotAvailableException("Req", almId == null ? "" : almId.ToString(), e);
             }
             item = testSetEntityFactory.GetNew();
 
