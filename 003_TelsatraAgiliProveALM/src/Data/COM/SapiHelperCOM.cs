@@ -553,14 +553,21 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 			// Create a project copy with provided parameters
 			sapi.DisconnectProject(sourceDomain, sourceProjectName);
 			sapi.DeactivateProject(sourceDomain, sourceProjectName);
-			string ok = sapi.CreateProjectCopy2(targetDomain, newProjectName, createAsTemplate, PROJ_TYPE_STANDARD,
+			string ok;
+			try
+			{
+				ok = sapi.CreateProjectCopy2(targetDomain, newProjectName, createAsTemplate, PROJ_TYPE_STANDARD,
 					(int)dbType,
 					sourceDomain, sourceProjectName,
 					dbServer, dbAdminUser, dbAdminPassword,
 					oracleTableSpace, oracleTempTableSpace,
 					copyOptions,
 					createOptions);
-			sapi.ActivateProject(sourceDomain, sourceProjectName);
+			}
+			finally
+			{
+				sapi.ActivateProject(sourceDomain, sourceProjectName);
+			}
 
 			// Only a null result is treated as failure; checked after reactivating the source so
 			// it is reactivated either way.
@@ -887,9 +894,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 					catch {}
 					if (addedUserToGroup == false)
 					{
-						// Adds almUser here while the other steps use almUserId; both are the same
-						// only when API key mode is off.
-						AddUsersToGroup(templateDomain, templateName, "TDAdmin", almUser);
+						// Adds almUserId here, as the other steps do.
+						AddUsersToGroup(templateDomain, templateName, "TDAdmin", almUserId);
 						addedUserToTemplateAsAdmin		= true;
 						// The connection is reopened so it sees the new group membership.
 						tdConnection.Disconnect();
@@ -953,7 +959,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 				// only the TDAdmin group.
 				if (addedToTemplateProject)
 				{
-					RemoveUsersFromProject(templateDomain, templateName, almUser);
+					RemoveUsersFromProject(templateDomain, templateName, almUserId);
 				}
 				else if (addedUserToTemplateAsAdmin)
 				{
@@ -1057,7 +1063,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 					catch {}
 					if (addedUserToGroup == false)
 					{
-						AddUsersToGroup(templateDomain, templateName, "TDAdmin", almUser);
+						AddUsersToGroup(templateDomain, templateName, "TDAdmin", almUserId);
 						addedUserToTemplateAsAdmin		= true;
 						tdConnection.Disconnect();
 						tdConnection.Logout();
