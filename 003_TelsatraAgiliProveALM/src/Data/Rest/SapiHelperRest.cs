@@ -216,7 +216,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                     // membership is in effect for the reads below.
                     if (inTDAdmin == false)
                     {
-                        AddUsersToGroup(sourceDomain, sourceTemplate, "TDAdmin", siteAdminUser);
+                        AddUsersToGroup(sourceDomain, sourceTemplate, "TDAdmin", siteAdminUserId);
                         userAdded = true;
 
                         templateTdConn.Disconnect();
@@ -1120,8 +1120,8 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
 
         /// <summary>
         /// The source is deactivated for the copy and reactivated afterwards only if it was active
-        /// before, so an inactive source stays inactive. If creation throws, the reactivation is
-        /// skipped and the source is left deactivated.
+        /// before, so an inactive source stays inactive. The reactivation also runs if creation
+        /// throws.
         /// </summary>
         private void CreateProjectFromProject(string templateDomain, string templateName, string targetDomain, string projectName, SApiHelper.IAlmDBInfo almDb, string copyOptions, string oracleTableSpace = "", string oracleTempTableSpace = "")
         {
@@ -1133,9 +1133,14 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 var rslt = _restSApi.DeactivateProject(templateDomain, templateName).Result;
             }
 
-            var createRet = _restSApi.CreateProjectFromProject(templateDomain, templateName, targetDomain, projectName, almDb, copyOptions, oracleTableSpace, oracleTempTableSpace).Result;
-
-            if (wasTemplateActive) _ = _restSApi.ActivateProject(templateDomain, templateName).Result;
+            try
+            {
+                var createRet = _restSApi.CreateProjectFromProject(templateDomain, templateName, targetDomain, projectName, almDb, copyOptions, oracleTableSpace, oracleTempTableSpace).Result;
+            }
+            finally
+            {
+                if (wasTemplateActive) _ = _restSApi.ActivateProject(templateDomain, templateName).Result;
+            }
         }
 
         /// <summary>
