@@ -26,7 +26,14 @@ namespace Telsatra.AgiliProve.ALM.Data
          // independent of Connect.
          var siteAdmin = new SiteAdmin.SiteSession();
          siteAdmin.Connect(_sapiUrl, _sapiUid, _sapiPwd);
-         siteAdmin.ActivateProject(domain, project);
+         try
+         {
+            siteAdmin.ActivateProject(domain, project);
+         }
+         finally
+         {
+            siteAdmin.Disconnect();
+         }
       }
 
       /// <summary>
@@ -40,7 +47,14 @@ namespace Telsatra.AgiliProve.ALM.Data
          // connection.
          var siteAdmin = new SiteAdmin.SiteSession();
          siteAdmin.Connect(_sapiUrl, _sapiUid, _sapiPwd);
-         siteAdmin.DeactivateProject(domain, project);
+         try
+         {
+            siteAdmin.DeactivateProject(domain, project);
+         }
+         finally
+         {
+            siteAdmin.Disconnect();
+         }
       }
 
       #endregion
