@@ -431,9 +431,10 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
             {
                 Console.WriteLine($"        Modifying Req Type <{modifyReqType.OrigName}>...");
 
-                // GetCustomizationReqType returns null for an unknown name, and the first property
-                // set below would then throw and stop the whole update.
+                // GetCustomizationReqType returns null for an unknown name, and such an entry is
+                // skipped.
                 CustomizationReqType otaReqType = GetCustomizationReqType(otaRootTypes, modifyReqType.OrigName);
+                if (otaReqType == null) continue;
 
                 if (!String.IsNullOrEmpty(modifyReqType.NewName))
                 {
@@ -861,11 +862,10 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
                                         try
                                         {
                                             var otaTypedField = otaReqType.AddField(otaField.ColumnName);
-                                            // Here "*" is tested on the raw ReqTypesReqd string,
-                                            // so a null ReqTypesReqd throws for requirement types
-                                            // that are not in the list. Unlike modify, the flag is
-                                            // only ever set to true here, never cleared.
-                                            if (reqTypesReqd.Contains(otaReqType.Name) || addField.ReqTypesReqd.Equals("*"))
+                                            // Here "*" is tested on the raw ReqTypesReqd string.
+                                            // Unlike modify, the flag is only ever set to true
+                                            // here, never cleared.
+                                            if (reqTypesReqd.Contains(otaReqType.Name) || "*".Equals(addField.ReqTypesReqd))
                                             {
                                                 otaTypedField.IsRequired = true;
                                             }
@@ -873,7 +873,7 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
                                         catch
                                         {
                                             var otaTypedField = otaReqType[otaField.ColumnName];
-                                            if (reqTypesReqd.Contains(otaReqType.Name) || addField.ReqTypesReqd.Equals("*"))
+                                            if (reqTypesReqd.Contains(otaReqType.Name) || "*".Equals(addField.ReqTypesReqd))
                                             {
                                                 otaTypedField.IsRequired = true;
                                             }
