@@ -35,6 +35,7 @@ using Telsatra.Analyzer.Log;
 using Microsoft.CodeAnalysis.Scripting;
 using Mercury.TD.Client.Ota.QC9;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using AP_Global = Telsatra.AgiliProve.ALM.API.ScriptParams.AP_Global;
 using IVirtualFieldSupport = Telsatra.AgiliProve.ALM.API.Interfaces.IVirtualFieldSupport;
 
@@ -936,7 +937,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             
             var dialog = (IDialog)JsonConvert.DeserializeObject(uiActionResponse.AddlInfo, new JsonSerializerSettings
             {
-                TypeNameHandling = TypeNameHandling.Objects
+                TypeNameHandling = TypeNameHandling.Objects,
+                SerializationBinder = new DialogSerializationBinder()
             });
 
             // Replace Tokens
@@ -981,6 +983,20 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 return false;
             } //if
 
+        }
+
+        private sealed class DialogSerializationBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (assemblyName == null || typeName == null
+                    || !assemblyName.StartsWith("Telsatra.AgiliProve", StringComparison.Ordinal)
+                    || typeName.Contains("["))
+                {
+                    throw new JsonSerializationException($"Type not allowed in dialog data: {typeName}, {assemblyName}");
+                }
+                return base.BindToType(assemblyName, typeName);
+            }
         }
 
         public string SessionKey => otaTDConn.ProjectSessionId.ToString();
