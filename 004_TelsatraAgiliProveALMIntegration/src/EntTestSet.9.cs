@@ -97,7 +97,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // Only the count is removed after the run; the IDs stay set until the next reset.
                 TestSetRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
 
-                if (isFolder)
+                if (isFolder && !isNewTestSetDialog)
                 {
                     // Field collections are refreshed for the same entity kind whose fields were
                     // loaded above.
