@@ -9,11 +9,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Models
     public class FolderStructureJSON : IFolderStructure, IFolderStructureSimple
     {
         /// <summary>
-        /// Id has no setter and nothing assigns it, so deserialization leaves it null.
+        /// Id is set when the folder structure is deserialized.
         /// </summary>
         public string Id
         {
             get;
+            set;
         }
         public string Name { get; set; }
         public string CreatedBy { get; set; }
