@@ -18,7 +18,7 @@ namespace Telsatra.AgiliProve.Core.API.Converters {
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue,
                                         JsonSerializer serializer) {
-            return serializer.Deserialize<List<TImplementation>>(reader).ConvertAll(x => (TInterface)x);
+            return serializer.Deserialize<List<TImplementation>>(reader)?.ConvertAll(x => (TInterface)x);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {
