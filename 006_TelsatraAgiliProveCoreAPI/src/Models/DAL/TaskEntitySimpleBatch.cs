@@ -18,12 +18,11 @@ namespace Telsatra.AgiliProve.Core.API.Models.DAL
         }
 
         [JsonConstructor]
-        public TaskEntitySimpleBatch(int totalRecords, List<ITaskEntitySimple> auditRecords)
+        public TaskEntitySimpleBatch(int totalRecords, [JsonProperty("TaskEntities")] List<ITaskEntitySimple> auditRecords)
         {
             // The count is taken as int here even though the property is long.
             TotalRecords = totalRecords;
-            // Json fills this from "auditRecords", so the property name in serialized data must
-            // match that parameter name, not TaskEntities.
+            // Json fills this from "TaskEntities", the property name used in serialized data.
             TaskEntities = auditRecords.ConvertAll(o => o);
 
         }
