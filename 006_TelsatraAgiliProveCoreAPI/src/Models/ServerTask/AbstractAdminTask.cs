@@ -93,8 +93,12 @@ namespace Telsatra.AgiliProve.Core.API.Models.ServerTask
 
         protected TaskParam GetParam(string name)
         {
-            // Unlike the other accessors this does not build the map, so it throws if called
-            // before any of them.
+            // Like the other accessors this builds the map on first use.
+            if (dictParams == null)
+            {
+                initDictionary();
+            }
+
             return dictParams[name];
         }
         
