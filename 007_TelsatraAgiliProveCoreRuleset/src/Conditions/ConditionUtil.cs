@@ -21,10 +21,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
 
         /// <summary>
         /// Conditions from this assembly are added first, then the extra assemblies, then plug-in
-        /// conditions. Nothing is cleared beforehand, so a second call adds every entry again.
+        /// conditions. The available list is cleared beforehand, so a second call rebuilds it.
         /// </summary>
         public void ResetLists(List<Assembly> addlAssemblies, IPlugInManager plugInManager)
         {
+            AvailableConditions.Clear();
             Assembly asmCurrent = Assembly.GetExecutingAssembly();
             LoadFromAssembly(asmCurrent);
 
