@@ -49,10 +49,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions {
             List<String> userGroups = RulesetEntity.RulesetContext.SystemSupport.GetUserGroups(userName);
             String groupList = RulesetEntity.ParseTokens(GetParamValue(PARAM_GroupList));
             List<String> invalidGroupList = new List<string>();
+            String[] allowedGroups = groupList.Split(new char[] { ',', ';', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(g => g.Trim()).ToArray();
             foreach(String groupName in userGroups){
-                // This is a substring test on the whole list text, not a match on separate names,
-                // so a group named "Dev" passes when the list holds "DevOps".
-                if(!(groupList.Contains(groupName))) {
+                // Each listed name is matched whole, not as a substring of the list text,
+                // so a group named "Dev" does not pass when the list holds "DevOps".
+                if(!(allowedGroups.Contains(groupName))) {
                     invalidGroupList.Add(groupName);
                 }
             }
