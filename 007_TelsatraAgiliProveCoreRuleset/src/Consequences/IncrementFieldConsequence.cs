@@ -43,19 +43,20 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
 
         /// <summary>
         /// Only checks that the value parses, so that Commit's int.Parse calls do not fail; an
-        /// entity with no Id skips the check.
+        /// entity with no Id skips only the modify hook.
         /// </summary>
         public override void PreCommit()
         {
             String entId = RulesetEntity.SystemEntitySupport.Id;
+            string sFieldName = GetParamValue(PARAM_FieldName);
 
             if ((entId != null) && (entId.Length > 0))
             {
-                string sFieldName = GetParamValue(PARAM_FieldName);
                 // Called before reading the field, so the hook runs ahead of any change Commit
                 // makes.
                 RulesetEntity.SystemEntitySupport.PreFieldModifyHook(sFieldName);
-
+            }
+            {
                 string sValue = RulesetEntity.GetFieldValue(sFieldName);
 
                 int i = 0;
