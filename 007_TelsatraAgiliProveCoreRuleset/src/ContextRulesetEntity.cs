@@ -121,9 +121,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset {
                             sup.DoCompare(ces, recursive);
                         } else {
                             // If a support has no counterpart, this entity is marked different
-                            // while the other side is set to not different.
+                            // and the other side is marked different as well.
                             this.isDiff = true;
-                            this.compareObject.isDiff = false;
+                            this.compareObject.isDiff = true;
                         }
                     }
                 }
