@@ -104,9 +104,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 			_logger.Trace($"IsToStatus::selectedStatus({selectedStatus.LogParam()})");
 			string[] parallelPending = RulesetEntity.GetFieldValue(StateMachine.ParallelPendingField).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
-			// Uses Reason with no ToStatus fallback, so with an empty Reason any status beginning
-			// with the group prefix can match.
-			if (selectedStatus.StartsWith(Reason + RulesetEntity.RulesetContext.ParallelGroupPrefix))
+			// An empty Reason falls back to ToStatus, the same label GetNewStateList offers.
+			string reason = Reason;
+			if (reason.Length <= 0)
+				reason = ToStatus;
+			if (selectedStatus.StartsWith(reason + RulesetEntity.RulesetContext.ParallelGroupPrefix))
 			{
 				string grpName = selectedStatus.GetTextBetween(RulesetEntity.RulesetContext.ParallelGroupPrefix, RulesetEntity.RulesetContext.ParallelGroupSuffix);
 
