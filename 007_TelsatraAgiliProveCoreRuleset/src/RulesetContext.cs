@@ -451,23 +451,23 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                     if(localVariables.ContainsKey(token)) {
                          // Lookup precedence is local, then transaction, then global, then the
                          // built-in system tokens. A substituted value is itself expanded one
-                         // level deeper. currentDepth is incremented in place, so every later
-                         // token in the same string is also expanded at the raised depth.
-                         string tokenValueX = this.parseTokens(localVariables[token], ++currentDepth, depthAllowed);
+                         // level deeper. Every token in the same string is expanded at the same
+                         // depth.
+                         string tokenValueX = this.parseTokens(localVariables[token], currentDepth + 1, depthAllowed);
                         newValue = newValue.Substring(0, startPos) + tokenValueX + newValue.Substring(pos + 1);
                         // The new searchStart equals startPos plus the length of the inserted
                         // value, so scanning resumes just past the substituted text. For "a #x# b"
                         // with x = "hello", startPos is 2 and pos is 4, which gives (4 - 3) + 5 +
                         // 1 = 7.
                         searchStart = (pos - (token.Length + 2)) + tokenValueX.Length + 1;
-                    } else if(transactionParameters.ContainsKey(token)) {
-                        string tokenValueY = this.parseTokens(transactionParameters[token], ++currentDepth, depthAllowed);
+                    } else if(transactionParameters != null && transactionParameters.ContainsKey(token)) {
+                        string tokenValueY = this.parseTokens(transactionParameters[token], currentDepth + 1, depthAllowed);
                         newValue = newValue.Substring(0, startPos) + tokenValueY + newValue.Substring(pos + 1);
                         searchStart = (pos - (token.Length + 2)) + tokenValueY.Length + 1;
                     } else if(globalVariables.ContainsKey(token)) {
                         // Globals go through GetVariable so that "~~SCRIPT~~" values are evaluated
                         // before being substituted.
-                        string tokenValueZ = this.parseTokens(GetVariable(token, RulesetVarType.Global, ""), ++currentDepth, depthAllowed);
+                        string tokenValueZ = this.parseTokens(GetVariable(token, RulesetVarType.Global, ""), currentDepth + 1, depthAllowed);
                         newValue = newValue.Substring(0, startPos) + tokenValueZ + newValue.Substring(pos + 1);
                         searchStart = (pos - (token.Length + 2)) + tokenValueZ.Length + 1;
                     } else if (this.SystemToken(token, out tokenValue)) {
@@ -702,7 +702,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         this.MinimumEngineVersion = childEl.GetAttributeString("minimumEngineVersion");
                         this.MaximumEngineVersion = childEl.GetAttributeString("maximumEngineVersion");
                         int num = 3;
-                        int.TryParse(childEl.GetAttributeString("maximumBadESigAttempts"), out num);
+                        if (!int.TryParse(childEl.GetAttributeString("maximumBadESigAttempts"), out num))
+                        {
+                            num = 3;
+                        }
                         this.MaximumBadESigAttempts = num;
                         this.UID = DiffHelper.GetUIDFromXml(passEl, this);
                         ((IPersist) this.ContextEntity).DoLoadXML(childEl);
