@@ -238,6 +238,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         // object, its tokens are replaced, and it is serialized back, so only the
                         // returned string carries the substituted text.
                         var control = (IDialog)JsonConvert.DeserializeObject(result, new JsonSerializerSettings {TypeNameHandling = TypeNameHandling.Objects});
+                        if (control == null)
+                            return result;
 
                         foreach (var c in control.Controls)
                         {
@@ -567,12 +569,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         break;
                     case ParamEditorType.RULELIST:
                         XElement passRulesEl = passEl.Element(p.Name);
+                        if (passRulesEl == null)
+                            break;
                         // The loaded rules replace the list object itself, so any earlier
                         // reference to the old list no longer sees changes.
                         List<IRule> rules = new List<IRule>();
-                        // A missing child element throws here, because passEl.Element returns null
-                        // and is not checked in this case. The other list editors skip a missing
-                        // element.
+                        // A missing child element is skipped above, as the other list editors skip
+                        // a missing element.
                         foreach (XElement rulesEl in passRulesEl.Elements())
                         {
                             if (rulesEl.Name.LocalName.Equals("rule"))
