@@ -22,11 +22,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
 
 
         /// <summary>
-        /// Adds to the current lists without clearing them, so calling this again lists the same
-        /// types twice.
+        /// Clears the list of available checks and fills it again.
         /// </summary>
         public void ResetLists(List<Assembly> addlAssemblies, IPlugInManager plugInManager)
         {
+            AvailableVerifications.Clear();
             Assembly mainAssembly = Assembly.GetExecutingAssembly();
             LoadFromAssembly(mainAssembly);
 
