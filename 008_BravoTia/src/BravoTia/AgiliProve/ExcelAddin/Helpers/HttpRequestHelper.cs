@@ -23,8 +23,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
 
         public static string BaseURL = "http://127.0.0.1:7777/api/";
         /// <summary>
-        /// Value is passed as seconds to TimeSpan(0, 0, SocketTimeout), so 15000 means about 4
-        /// hours, not 15 seconds.
+        /// Value is read as milliseconds, so 15000 means 15 seconds.
         /// </summary>
         public static int SocketTimeout = 15000;
 
@@ -213,8 +212,8 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
         /// <returns>Ответ запроса</returns>
 		public static HttpResponseMessage SendRequest(HttpRequestMessage httpRequestMessage)        
         {
-            // SocketTimeout is read as seconds; see the field above.
-            return SendRequest(httpRequestMessage, new TimeSpan(0, 0, SocketTimeout));
+            // SocketTimeout is read as milliseconds; see the field above.
+            return SendRequest(httpRequestMessage, TimeSpan.FromMilliseconds(SocketTimeout));
         }
 
         /// <summary>
