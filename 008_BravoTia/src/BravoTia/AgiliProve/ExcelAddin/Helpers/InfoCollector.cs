@@ -102,8 +102,8 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
                     var rowStart = fieldLabelRow + 1;
                     // Skips empty rows below the label row until column 1 has a value. If column 1
                     // is empty in every row, this loop runs without limit. A non-string cell value
-                    // such as a number makes the cast fail at runtime.
-                    while (string.IsNullOrEmpty((xlWs.Cells[rowStart, 1] as Range).Value))
+                    // such as a number is read as its string form.
+                    while (string.IsNullOrEmpty(Convert.ToString((object)(xlWs.Cells[rowStart, 1] as Range).Value)))
                     {
                         rowStart++;
                     }
@@ -265,12 +265,14 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
                     var sheetEnd = xlWs.Cells.SpecialCells(XlCellType.xlCellTypeLastCell);
 
                     var rowStart = fieldLabelRow + 1;
-                    // Same row skip as in CollectReqData. Column 1 must hold a value on the first
-                    // data row, or the loop never ends.
-                    while (string.IsNullOrEmpty((xlWs.Cells[rowStart, 1] as Range).Value))
+                    // Same row skip as in CollectReqData, stopping at the last used row. A sheet
+                    // with no value in column 1 below the label row is skipped.
+                    while (rowStart <= sheetEnd.Row && string.IsNullOrEmpty(Convert.ToString((object)(xlWs.Cells[rowStart, 1] as Range).Value)))
                     {
                         rowStart++;
                     }
+
+                    if (rowStart > sheetEnd.Row) continue;
 
                     var sheetStart = xlWs.Cells[rowStart, 1] as Range;
                     Range sheetData = xlWs.Range[sheetStart, sheetEnd];
