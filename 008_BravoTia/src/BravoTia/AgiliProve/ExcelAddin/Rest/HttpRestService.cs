@@ -367,7 +367,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Rest
                 }
                 else
                 {
-                    ErrorMessage.AppendLine($"Invalid return status from Server: {response.StatusCode} : {response.ReasonPhrase}");
+                    ErrorMessage?.AppendLine($"Invalid return status from Server: {response.StatusCode} : {response.ReasonPhrase}");
                     return false;
                 }
             }
@@ -415,17 +415,17 @@ namespace BravoTia.AgiliProve.ExcelAddin.Rest
                     case HttpStatusCode.BadRequest:
                         var err = response.Content.ReadAsStringAsync().Result;
                         var errorModel = JsonConvert.DeserializeObject<ErrorModel>(err);
-                        ErrorMessage.AppendLine(errorModel.Message);
+                        ErrorMessage?.AppendLine(errorModel.Message);
                         foreach (var message in errorModel.AdditionalMessages)
                         {
-                            ErrorMessage.AppendLine("    " + message);
+                            ErrorMessage?.AppendLine("    " + message);
                         }
                         // Null means failure, with the reason in ErrorMessage. A successful call
                         // returns the ImportData sent back by the server, not the object passed
                         // in.
                         return null;
                     default:
-                        ErrorMessage.AppendLine($"Invalid return status from Server: {response.StatusCode} : {response.ReasonPhrase}");
+                        ErrorMessage?.AppendLine($"Invalid return status from Server: {response.StatusCode} : {response.ReasonPhrase}");
                         return null;
                 }
             }
@@ -481,7 +481,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Rest
                 }
                 // Unlike AnalyzeData, a 400 body is not parsed here. Only the status and reason
                 // phrase are reported.
-                ErrorMessage.AppendLine($"Invalid return status from Server: {response.StatusCode} : {response.ReasonPhrase}");
+                ErrorMessage?.AppendLine($"Invalid return status from Server: {response.StatusCode} : {response.ReasonPhrase}");
                 return null;
 
             }
@@ -524,7 +524,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.Rest
                 {
                     return JsonConvert.DeserializeObject<ImportData>(response.Content.ReadAsStringAsync().Result);
                 }
-                ErrorMessage.AppendLine($"Invalid return status from Server: {response.StatusCode} : {response.ReasonPhrase}");
+                ErrorMessage?.AppendLine($"Invalid return status from Server: {response.StatusCode} : {response.ReasonPhrase}");
                 return null;
 
             }
