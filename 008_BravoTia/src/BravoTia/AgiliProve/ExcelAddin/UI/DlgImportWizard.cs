@@ -284,6 +284,12 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
                                     MessageBox.Show(slfex.Message, "Error with Label Rows", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     return;
                                 }
+                                finally
+                                {
+                                    btnBack.Enabled = true;
+                                    btnNext.Enabled = true;
+                                    btnCancel.Enabled = true;
+                                }
                                 var test2 = JsonConvert.SerializeObject(AnalzyeData, Formatting.Indented, new JsonSerializerSettings
                                 {
                                     TypeNameHandling = TypeNameHandling.Auto
@@ -322,6 +328,12 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
                                 {
                                     MessageBox.Show(slfex.Message, "Error with Label Rows", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     return;
+                                }
+                                finally
+                                {
+                                    btnBack.Enabled = true;
+                                    btnNext.Enabled = true;
+                                    btnCancel.Enabled = true;
                                 }
                                 var test = JsonConvert.SerializeObject(AnalzyeData, Formatting.Indented, new JsonSerializerSettings
                                 {
