@@ -33,7 +33,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI {
             } else {
                 // A multi-cell range selection suggests range mode. A single cell, or a selection
                 // that is not a Range such as a chart, falls back to whole-sheet mode.
-                if ((iw.ExcelWindow.ActiveSheet as Worksheet).Application.Selection is Microsoft.Office.Interop.Excel.Range xlRange &&
+                if ((iw.ExcelWindow.ActiveSheet as Worksheet)?.Application.Selection is Microsoft.Office.Interop.Excel.Range xlRange &&
                     xlRange.Cells.Count > 1) {
                     cboType.SelectedIndex = 1;
                 } else {
