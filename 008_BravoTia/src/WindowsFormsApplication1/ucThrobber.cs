@@ -59,7 +59,7 @@ namespace WindowsFormsApplication1
                 end -= 360;
             }
 
-            e.Graphics.DrawArc(DrawPen, 10, 10, this.Width - 20, this.Height - 20, startAngle, end);
+            e.Graphics.DrawArc(DrawPen, 10, 10, this.Width - 20, this.Height - 20, startAngle, angleDiff);
 
             // Each repaint moves the arc 10 degrees, and the timer drives the repaints, so the
             // spin speed follows the timer interval.
