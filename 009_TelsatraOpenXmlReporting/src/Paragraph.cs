@@ -164,9 +164,13 @@ namespace Telsatra.OpenXmlReporting
 
         public Interfaces.IParagraph AddBookmark(string name)
         {
-            // The name doubles as the id; start and end sit next to each other, so the bookmark
+            // The id is the next free number in the document; start and end sit next to each other, so the bookmark
             // marks a point, not a range of text.
-            BookmarkStart bmStart = new BookmarkStart() { Name = name, Id = name };
+            DocumentFormat.OpenXml.OpenXmlElement root = _Para.Ancestors().LastOrDefault() ?? _Para;
+            int nextId = root.Descendants<BookmarkStart>()
+                .Select(b => { int v; return (b.Id != null && int.TryParse(b.Id.Value, out v)) ? v : -1; })
+                .DefaultIfEmpty(-1).Max() + 1;
+            BookmarkStart bmStart = new BookmarkStart() { Name = name, Id = nextId.ToString() };
             BookmarkEnd bmEnd = new BookmarkEnd() { Id = bmStart.Id };
 
             _Para.Append(bmStart);
@@ -185,10 +189,12 @@ namespace Telsatra.OpenXmlReporting
             // A null or empty style name leaves the paragraph unchanged.
             if (styleName != null && styleName.Length > 0)
             {
-                ParagraphProperties paraProperties = new ParagraphProperties();
+                if (WPPara.ParagraphProperties == null)
+                {
+                    WPPara.ParagraphProperties = new ParagraphProperties();
+                }
                 ParagraphStyleId paraStyle = new ParagraphStyleId() { Val = styleName };
-                paraProperties.Append(paraStyle);
-                WPPara.Append(paraProperties);
+                WPPara.ParagraphProperties.ParagraphStyleId = paraStyle;
             }
         }
 
