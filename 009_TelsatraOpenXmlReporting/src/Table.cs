@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Telsatra.CoreReporting.Interfaces;
 
@@ -40,7 +41,7 @@ namespace Telsatra.OpenXmlReporting
       // Width in twentieths of a point (1440 per inch) split evenly. Example: 6.5 inches over 4
       // columns gives 2340. A colCount of zero makes the float division produce infinity rather
       // than throw.
-      this._ColWidth = ((defaultWidthInches * 1440)/colCount).ToString();
+      this._ColWidth = ((int)Math.Round((defaultWidthInches * 1440)/colCount)).ToString(CultureInfo.InvariantCulture);
 
       _Rows = new List<TableRow>();
 
