@@ -86,12 +86,13 @@ namespace Telsatra.OpenXmlReporting
                 DocumentSettingsPart documentSettingsPart = mainDocumentPart1.AddNewPart<DocumentSettingsPart>();
                 // This Compatibility Setting is REQUIRED for Word 2007 To Make use of this library
                 documentSettingsPart.Settings = new Settings(
+                             new Compatibility(
                              new CompatibilitySetting()
                              {
                                  Name = CompatSettingNameValues.CompatibilityMode,
                                  Val = "14",
                                  Uri = "http://schemas.microsoft.com/office/word"
-                             });
+                             }));
             }
 
             //initial metadata
@@ -711,7 +712,7 @@ namespace Telsatra.OpenXmlReporting
         private void CreateWordDocumentUsingTemplateFile(string templatePath, string outputPath)
         {
             //create a copy of the template and open the copy 
-            System.IO.File.Copy(templatePath, outputPath);
+            System.IO.File.Copy(templatePath, outputPath, true);
             this._WPDocument = WordprocessingDocument.Open(outputPath, true);
 
             // Change the document type to Document from Template.
@@ -1357,6 +1358,8 @@ namespace Telsatra.OpenXmlReporting
                 // from a template, are deleted. Later calls add a further header part and another
                 // reference.
                 _WPDocument.MainDocumentPart.DeleteParts(_WPDocument.MainDocumentPart.GetPartsOfType<HeaderPart>());
+                foreach (HeaderReference oldHeaderReference in _Doc.Body.Descendants<HeaderReference>().ToList())
+                    oldHeaderReference.Remove();
             }
             _HeaderPart = _WPDocument.MainDocumentPart.AddNewPart<HeaderPart>();
             Header header1 = new Header() { MCAttributes = new MarkupCompatibilityAttributes() { Ignorable = "w14 w15 wp14" } };
@@ -1538,9 +1541,11 @@ namespace Telsatra.OpenXmlReporting
         /// <param name="maxWidth">Maximum image size in inches.Image default height will be proportionately scaled.  If not given default is the image's size</param>
         public void AddMainDocumentImage(IParagraph para, string filePath, double maxWidth = 0, bool force = false)
         {
-            // The file stream is handed on and not disposed here.
-            FileStream imageFileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-            AddMainDocumentImage(para, filePath, imageFileStream, maxWidth, force);
+            // The file stream is handed on and disposed once the image has been added.
+            using (FileStream imageFileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+            {
+                AddMainDocumentImage(para, filePath, imageFileStream, maxWidth, force);
+            }
         }
 
         /// <summary>Adds an image from a Stream to the document main content with maximum image size in inches.</summary>
@@ -1608,8 +1613,10 @@ namespace Telsatra.OpenXmlReporting
         /// <param name="maxWidth">Maximum image size in inches.Image default height will be proportionately scaled.  If not given default is the image's size</param>
         public void AddHeaderImage(IParagraph para, string filePath, double maxWidth = 0, bool force = false)
         {
-            FileStream imageFileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-            AddHeaderImage(para,filePath, imageFileStream, maxWidth, force);
+            using (FileStream imageFileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+            {
+                AddHeaderImage(para,filePath, imageFileStream, maxWidth, force);
+            }
         }
 
         /// <summary>Adds an image from a Stream to the header with maximum image size in inches.</summary>
@@ -1671,8 +1678,10 @@ namespace Telsatra.OpenXmlReporting
         /// <param name="maxWidth">Maximum image size in inches.Image default height will be proportionately scaled.  If not given default is the image's size</param>
         public void AddFooterImage(IParagraph para, string filePath, double maxWidth = 0, bool force = false)
         {
-            FileStream imageFileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-            AddFooterImage(para, filePath, imageFileStream, maxWidth, force);
+            using (FileStream imageFileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+            {
+                AddFooterImage(para, filePath, imageFileStream, maxWidth, force);
+            }
         }
 
         /// <summary>Adds an image from a Stream to the footer with maximum image size in inches.</summary>
