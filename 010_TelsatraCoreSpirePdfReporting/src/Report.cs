@@ -194,8 +194,9 @@ namespace Telsatra.CoreSpirePdfReporting
             }
 
             DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(bytes);
-            if (p2.Width > maxWidth)
-                p2.Width = (float)maxWidth;
+            var newWidth = maxWidth * 72;   // convert inches --> points
+            if (maxWidth > 0 && p2.Width > newWidth)
+                p2.SetScale((float)((newWidth / p2.Width) * 100));
         }
 
         public IParagraph AddFooterParagraph()
@@ -213,7 +214,7 @@ namespace Telsatra.CoreSpirePdfReporting
             DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(filePath);
             // Inches are converted to points here as in the other image methods.
             var newWidth = maxWidth * 72;   // convert inches --> points
-            if (p2.Width > newWidth) // only resize if required
+            if (maxWidth > 0 && p2.Width > newWidth) // only resize if required
             {
                 var scale = (newWidth / p2.Width) * 100;
                 p2.SetScale((float)scale);
@@ -231,7 +232,7 @@ namespace Telsatra.CoreSpirePdfReporting
             }
 
             DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(bytes);
-            if (p2.Width > newWidth) // only resize if required
+            if (maxWidth > 0 && p2.Width > newWidth) // only resize if required
             {
                 var scale = (newWidth / p2.Width) * 100;
                 p2.SetScale((float)scale);
