@@ -45,6 +45,7 @@ namespace Telsatra.CoreSpirePdfReporting
                 }
                 else
                 {
+                    _spTableRow.Cells[c].SetCellWidth(conFloat * 72, Spire.Doc.CellWidthType.Point);
                     var tc = new TableCell(this, _spTableRow.Cells[c]);
                     tc.Shading(System.Drawing.Color.White);
                     _cells.Add(tc);
