@@ -439,7 +439,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             _logger.Trace("AfterPost::subEntityType(" + Log4NetExtensions.LogParam(subEntityType) + ")");
 
             IExecutableSupport executableSupport = null;
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ResourceFolder":
                     executableSupport = this.resourceRulesetEntity.GetExecutableSupport("ResourceFolderAfterPost");
@@ -480,7 +480,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             _logger.Trace("CanDelete::subEntityType(" + Log4NetExtensions.LogParam(subEntityType) + ")");
 
             IExecutableSupport executableSupport = null;
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "ResourceFolder":
                     executableSupport = this.resourceRulesetEntity.GetExecutableSupport("ResourceFolderCanDelete");
