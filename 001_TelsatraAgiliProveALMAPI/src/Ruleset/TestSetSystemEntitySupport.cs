@@ -342,7 +342,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             IExecutableSupport executableSupport = null;
 
             // The same three sub-entity types map to their "<type>MoveTo" rule sets.
-            switch (subEntityType)
+            switch (subEntityType ?? "TestSet")
             {
                 case "TestLabFolder":
                     executableSupport = testSetRulesetEntity.GetExecutableSupport("TestLabFolderMoveTo");
@@ -457,7 +457,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // After a post, only consequences of "<type>AfterPost" run. There is no verification
             // step, because the data is already saved.
-            switch (subEntityType)
+            switch (subEntityType ?? "TestSet")
             {
                 case "TestLabFolder":
                     executableSupport = testSetRulesetEntity.GetExecutableSupport("TestLabFolderAfterPost");
@@ -508,7 +508,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             // The sub-entity type selects "<type>CanDelete". The pattern is the same as CanPost:
             // verify, then run consequences, with Cancel returning false.
-            switch (subEntityType)
+            switch (subEntityType ?? "TestSet")
             {
                 case "TestLabFolder":
                     executableSupport = testSetRulesetEntity.GetExecutableSupport("TestLabFolderCanDelete");
