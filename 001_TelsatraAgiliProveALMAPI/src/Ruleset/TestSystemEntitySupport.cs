@@ -273,7 +273,7 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace($"New::subEntityType({subEntityType.LogParam()})");
             IExecutableSupport e = null;
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "TestFolder":
                     e = testRulesetEntity.GetExecutableSupport("TestFolderNew");
@@ -390,7 +390,7 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace($"CanPost::subEntityType({subEntityType.LogParam()})");
             IExecutableSupport e = null;
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "TestFolder":
                     e = testRulesetEntity.GetExecutableSupport("TestFolderCanPost");
@@ -461,7 +461,7 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace($"AfterPost::subEntityType({subEntityType.LogParam()})");
             IExecutableSupport e = null;
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "TestFolder":
                     e = testRulesetEntity.GetExecutableSupport("TestFolderAfterPost");
@@ -517,7 +517,7 @@ namespace  Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace($"CanDelete::subEntityType({subEntityType.LogParam()})");
             IExecutableSupport e = null;
-            switch (subEntityType)
+            switch (subEntityType ?? EntityType)
             {
                 case "TestFolder":
                     e = testRulesetEntity.GetExecutableSupport("TestFolderCanDelete");
