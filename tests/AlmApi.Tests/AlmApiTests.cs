@@ -258,6 +258,21 @@ namespace AlmApi.Tests
             }
             alm.Sys.Verify(s => s.AuditRunScript(It.Is<Dictionary<string, string>>(d => d["Result"] == "LOG-IN" && d["Entities"].Contains("Requirment: "))));
         }
+
+        [Fact]
+        public void ScriptDebuggerRunsAScriptThatOnlyHasWarnings()
+        {
+            var alm = new Alm();
+            alm.Req.AlmOtaSetup(alm.NewReq("Log-in"));
+            using (var window = new ScriptDebug(alm.Ctx))
+            {
+                window.Show();
+                var editor = Ui<Form>.Field<CtlScriptEditor>(window, "ucScriptEditor");
+                Ui<Form>.Field<RadSyntaxEditor>(editor, "codeEditor").Document = new TextDocument("string Upper(string s) { int unused; return s.ToUpper(); }\nUpper(AP_Requirement.GetFieldValue(\"RQ_REQ_NAME\"))");
+                Ui<Form>.Field<Button>(editor, "btnRunScript").PerformClick();
+                Assert.Equal("LOG-IN", Ui<Form>.Field<TextBox>(editor, "txtResult").Text);
+            }
+        }
     }
 
     public class TraceAndRiskTests
