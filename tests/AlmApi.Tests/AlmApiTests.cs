@@ -10,6 +10,7 @@ using Moq;
 using Telsatra.AgiliProve.ALM.API;
 using Telsatra.AgiliProve.ALM.API.Helper;
 using Telsatra.AgiliProve.ALM.API.Interfaces;
+using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI;
@@ -272,6 +273,18 @@ namespace AlmApi.Tests
                 Ui<Form>.Field<Button>(editor, "btnRunScript").PerformClick();
                 Assert.Equal("LOG-IN", Ui<Form>.Field<TextBox>(editor, "txtResult").Text);
             }
+        }
+
+        [Fact]
+        public void ScriptSetsAFieldOfAnotherDefect()
+        {
+            var alm = new Alm();
+            var bug = (Bug)((BugFactory)alm.Conn.BugFactory).AddItem("Button does nothing");
+            bug.Post();
+            alm.Sys.SetupGet(s => s.DefectSystemEntitySupport).Returns((IDefectSystemEntitySupport)alm.Sys.Object.GetSystemEntitySupport("Defect"));
+
+            Assert.True(new AP_Global(alm.Sys.Object).AP_Defect.SetFieldValue(bug.ID.ToString(), "BG_SUMMARY", "Save button does nothing", true));
+            Assert.Equal("Save button does nothing", ((Bug)((BugFactory)alm.Conn.BugFactory)[bug.ID])["BG_SUMMARY"]);
         }
     }
 
