@@ -286,6 +286,23 @@ namespace AlmApi.Tests
             Assert.True(new AP_Global(alm.Sys.Object).AP_Defect.SetFieldValue(bug.ID.ToString(), "BG_SUMMARY", "Save button does nothing", true));
             Assert.Equal("Save button does nothing", ((Bug)((BugFactory)alm.Conn.BugFactory)[bug.ID])["BG_SUMMARY"]);
         }
+
+        [Fact]
+        public void AttachmentsOfARequirementAreListedAndLoaded()
+        {
+            var alm = new Alm();
+            string file = Path.Combine(Path.GetTempPath(), "spec-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "spec text");
+            string id = alm.NewReq("Log-in");
+            var att = (Attachment)((AttachmentFactory)((Req)((ReqFactory)alm.Conn.ReqFactory)[id]).Attachments).AddItem(DBNull.Value);
+            att.FileName = file;
+            att.Type = (int)tagTDAPI_ATTACH_TYPE.TDATT_FILE;
+            att.Post();
+            alm.Req.AlmOtaSetup(id);
+
+            Assert.Contains(Path.GetFileName(file), alm.Req.GetAttachmentList("Req"));
+            Assert.Equal("spec text", File.ReadAllText(alm.Req.GetAttachmentFileLocation(int.Parse(id), Path.GetFileName(file))));
+        }
     }
 
     public class TraceAndRiskTests
