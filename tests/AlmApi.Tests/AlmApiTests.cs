@@ -13,6 +13,7 @@ using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
+using Telsatra.AgiliProve.ALM.API.Ruleset.Conditions;
 using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI;
 using Telsatra.AgiliProve.ALM.API.ScriptParams;
 using Telsatra.AgiliProve.ALM.Data;
@@ -443,6 +444,26 @@ namespace AlmApi.Tests
             var alm = new Alm();
             Assert.False(alm.ReqEntity.ExecuteALMAction("Req", "Copy"));
             Assert.Equal("No requirement selected for clone.", alm.Message);
+        }
+
+        [Fact]
+        public void ReExecutionOfARunOfATestWithoutStepsFindsNothingToSkip()
+        {
+            var alm = new Alm();
+            var folder = (SubjectNode)((SubjectNode)((TreeManager)alm.Conn.TreeManager).TreeRoot("Subject")).AddNode("Smoke");
+            var test = (Mercury.TD.Client.Ota.QC9.Test)((TestFactory)folder.TestFactory).AddItem("Start-up");
+            var ts = (TestSet)((TestSetFactory)alm.Conn.TestSetFactory).AddItem("Sprint 1");
+            var tst = (TSTest)((TSTestFactory)ts.TSTestFactory).AddItem(test.ID);
+            var run = (Run)((RunFactory)tst.RunFactory).AddItem("Run 1");
+            run.Post();
+            var runs = (RunSystemEntitySupport)alm.Sys.Object.GetSystemEntitySupport("Run");
+            runs.AlmOtaSetup(run.ID.ToString());
+            var entity = new Mock<IRulesetEntity>();
+            entity.SetupGet(e => e.SystemEntitySupport).Returns(runs);
+            entity.SetupGet(e => e.RulesetContext).Returns(alm.Ctx);
+
+            Assert.True(new RunReExecutionVerifyTestCondition { RulesetEntity = entity.Object }.CheckCondition());
+            Assert.Equal("[]", alm.Ctx.GetVariable("RunReExecutionInfo", RulesetVarType.Transaction));
         }
     }
 }
