@@ -78,9 +78,9 @@ namespace Telsatra.AgiliProve.ALM.API.Models
             var sb = new StringBuilder();
             // base.ToString() gives the full type name from object, not the defect Name or AlmId.
             sb.AppendLine("----- Run " + base.ToString());
-            // Fields must be assigned before this runs, because the constructor does not create
-            // it. Attachments and links are not written.
-            foreach (var f in Fields)
+            // Fields is not created by the constructor; when it is null no field lines are written.
+            // Attachments and links are not written.
+            foreach (var f in Fields ?? new List<IEntityField>())
             {
                 // One indented "Name::Value" line per field, in list order.
                 sb.AppendLine(string.Format("   {0}::{1}", f.Name, f.Value));
