@@ -61,7 +61,7 @@ namespace Telsatra.AgiliProve.ALM.API.Models
         #region Public Methods
 
         /// <summary>
-        /// Fields must be set first, or the loop throws. base.ToString() gives the full type name,
+        /// A null Fields writes no field lines. base.ToString() gives the full type name,
         /// for example "----- Req Telsatra.AgiliProve.ALM.API.Models.ReqEntity", followed by one "
         /// Name::Value" line per field.
         /// </summary>
@@ -71,7 +71,7 @@ namespace Telsatra.AgiliProve.ALM.API.Models
 
 
             outString.AppendLine("----- Req " + base.ToString());
-            foreach (var f in Fields)
+            foreach (var f in Fields ?? new List<IEntityField>())
             {
                 outString.AppendLine(string.Format("   {0}::{1}", f.Name, f.Value));
             }
