@@ -54,7 +54,7 @@ namespace Telsatra.AgiliProve.ALM.API.Models
         #region Public Methods
 
         /// <summary>
-        /// Fields must be assigned before this is called. Output starts with "----- Test " and the
+        /// A null Fields writes no field lines. Output starts with "----- Test " and the
         /// full type name, then one "   Name::Value" line per field.
         /// </summary>
         public override string ToString()
@@ -63,7 +63,7 @@ namespace Telsatra.AgiliProve.ALM.API.Models
 
 
             outString.AppendLine("----- Test " + base.ToString());
-            foreach (var f in Fields)
+            foreach (var f in Fields ?? new List<IEntityField>())
             {
                 outString.AppendLine(string.Format("   {0}::{1}", f.Name, f.Value));
             }
