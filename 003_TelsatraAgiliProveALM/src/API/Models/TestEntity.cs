@@ -69,7 +69,7 @@ namespace Telsatra.AgiliProve.ALM.API.Models
         #region Public Methods
 
         /// <summary>
-        /// Fields must be assigned first, or the foreach throws. With two fields the output is
+        /// A null Fields writes no field lines. With two fields the output is
         /// three lines: "----- Test " plus the full type name, then "   Name::Value" twice.
         /// </summary>
         public override string ToString()
@@ -78,7 +78,7 @@ namespace Telsatra.AgiliProve.ALM.API.Models
 
 
             outString.AppendLine("----- Test " + base.ToString());
-            foreach (var f in Fields)
+            foreach (var f in Fields ?? new List<IEntityField>())
             {
                 outString.AppendLine(string.Format("   {0}::{1}", f.Name, f.Value));
             }
