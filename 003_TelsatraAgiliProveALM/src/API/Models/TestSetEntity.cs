@@ -49,7 +49,7 @@ namespace Telsatra.AgiliProve.ALM.API.Models
         #region Public Methods
 
         /// <summary>
-        /// Throws if Fields is null. The header reads "----- Test " followed by the full type name,
+        /// A null Fields writes no field lines. The header reads "----- Test " followed by the full type name,
         /// then one "   Name::Value" line per field.
         /// </summary>
         public override string ToString()
@@ -58,7 +58,7 @@ namespace Telsatra.AgiliProve.ALM.API.Models
 
 
             outString.AppendLine("----- Test " + base.ToString());
-            foreach (var f in Fields)
+            foreach (var f in Fields ?? new List<IEntityField>())
             {
                 outString.AppendLine(string.Format("   {0}::{1}", f.Name, f.Value));
             }
