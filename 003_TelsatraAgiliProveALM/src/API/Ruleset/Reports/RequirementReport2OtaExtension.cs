@@ -118,6 +118,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 {
                     File.Delete(resultFile);
                 }
+                catch (PathTooLongException)
+                {
+                    throw;
+                }
                 catch (IOException)
                 {
                     count++;
