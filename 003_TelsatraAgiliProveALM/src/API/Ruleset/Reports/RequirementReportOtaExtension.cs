@@ -90,6 +90,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     System.IO.File.Delete(sFN);
                     break;
                 }
+                catch (System.IO.PathTooLongException)
+                {
+                    throw;
+                }
                 catch (System.IO.IOException ioEx)
                 {
                     ++iFile;
