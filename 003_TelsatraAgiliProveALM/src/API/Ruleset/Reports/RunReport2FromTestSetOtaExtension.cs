@@ -98,9 +98,13 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 {
                     // File.Delete does not fail when the file is absent. An IOException, such as
                     // the file being open elsewhere, moves on to the next numbered name, e.g.
-                    // _1.pdf, then _2.pdf. The loop only ends when a delete succeeds, so a name
-                    // that always fails would keep it going.
+                    // _1.pdf, then _2.pdf. A path that is too long ends the call, since a longer
+                    // name would fail again.
                     File.Delete(outputFilename);
+                }
+                catch (PathTooLongException)
+                {
+                    throw;
                 }
                 catch (IOException)
                 {
