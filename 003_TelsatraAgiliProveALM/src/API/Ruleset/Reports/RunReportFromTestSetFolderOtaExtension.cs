@@ -116,6 +116,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 {
                     File.Delete(wordReportPathDocx);
                 }
+                catch (PathTooLongException)
+                {
+                    throw;
+                }
                 catch (IOException)
                 {
                     nameSrunt++;
