@@ -87,6 +87,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     File.Delete(fileName);
                     break;
                 }
+                catch (PathTooLongException)
+                {
+                    throw;
+                }
                 catch (IOException e)
                 {
                     fileIndex++;
