@@ -154,6 +154,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                         File.Delete(wordFile);
                         ret = true;
                     }
+                    catch (PathTooLongException)
+                    {
+                        throw;
+                    }
                     catch (IOException e)
                     {
                         cnt++;
