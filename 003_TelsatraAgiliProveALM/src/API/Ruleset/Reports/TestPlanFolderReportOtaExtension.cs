@@ -87,6 +87,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 {
                     System.IO.File.Delete(filePath);
                 }
+                catch (System.IO.PathTooLongException)
+                {
+                    throw;
+                }
                 catch (System.IO.IOException)
                 {
                     ind++;
