@@ -100,6 +100,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                     File.Delete(sFilePath);
                     break;
                 }
+                catch (PathTooLongException)
+                {
+                    throw;
+                }
                 catch (IOException)
                 {
                     iCount++;
