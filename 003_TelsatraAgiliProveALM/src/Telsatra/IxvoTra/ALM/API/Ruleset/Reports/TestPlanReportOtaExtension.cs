@@ -80,6 +80,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 				{
 					System.IO.File.Delete(reportName);
 				}
+				catch (System.IO.PathTooLongException)
+				{
+					throw;
+				}
 				catch (System.IO.IOException)
 				{
 					ctr++;
