@@ -101,9 +101,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
             TestLabFolder otaTestLabFolder = ((AlmTestSetData)_testsetSES.AlmTestSetData).GetOtaTestSetFolder();
 
-            // The report goes to the user's Documents folder, named from the cleaned domain and
-            // project names plus the folder name.
-            String wordReportPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TestSet_" + otaTDConn.DomainName.CleanFileName('-') + "-" + otaTDConn.ProjectName.CleanFileName('-') + "__" + ((ISysTreeNode2)otaTestLabFolder).Name;
+            // The report goes to the user's Documents folder, named from the cleaned domain,
+            // project and folder names.
+            String wordReportPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\TestSet_" + otaTDConn.DomainName.CleanFileName('-') + "-" + otaTDConn.ProjectName.CleanFileName('-') + "__" + ((ISysTreeNode2)otaTestLabFolder).Name.CleanFileName('-');
             String wordReportPathDocx = wordReportPath + ".docx";
             int nameSrunt = 0;
 
