@@ -404,7 +404,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                     inTDAdmin = templateCurUser["TDAdmin"];
                     if (inTDAdmin == false)
                     {
-                        AddUsersToGroup(sourceDomain, sourceTemplate, "TDAdmin", siteAdminUser);
+                        AddUsersToGroup(sourceDomain, sourceTemplate, "TDAdmin", siteAdminUserId);
                         userAdded = true;
 
                         templateTdConn.Disconnect();
@@ -588,7 +588,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                     inTDAdmin = templateCurUser["TDAdmin"];
                     if (inTDAdmin == false)
                     {
-                        AddUsersToGroup(sourceDomain, sourceTemplate, "TDAdmin", siteAdminUser);
+                        AddUsersToGroup(sourceDomain, sourceTemplate, "TDAdmin", siteAdminUserId);
                         userAdded = true;
 
                         templateTdConn.Disconnect();
