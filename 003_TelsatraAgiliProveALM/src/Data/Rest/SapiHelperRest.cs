@@ -1157,9 +1157,14 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 var rslt = _restSApi.DeactivateProject(templateDomain, templateName).Result;
             }
 
-            var createRet = _restSApi.CreateProjectFromTemplate(templateDomain, templateName, targetDomain, projectName, almDb, oracleTableSpace, oracleTempTableSpace, LinkToTemplate).Result;
-
-            if (wasTemplateActive) _ = _restSApi.ActivateProject(templateDomain, templateName).Result;
+            try
+            {
+                var createRet = _restSApi.CreateProjectFromTemplate(templateDomain, templateName, targetDomain, projectName, almDb, oracleTableSpace, oracleTempTableSpace, LinkToTemplate).Result;
+            }
+            finally
+            {
+                if (wasTemplateActive) _ = _restSApi.ActivateProject(templateDomain, templateName).Result;
+            }
         }
 
         /// <summary>
@@ -1176,9 +1181,14 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 var rslt = _restSApi.DeactivateProject(sourceDomain, sourceTemplate).Result;
             }
 
-            var createRet = _restSApi.CreateTemplateFromTemplate(sourceDomain, sourceTemplate, targetDomain, projectName, almDb, oracleTableSpace, oracleTempTableSpace).Result;
-
-            if (wasTemplateActive) _ = _restSApi.ActivateProject(sourceDomain, sourceTemplate).Result;
+            try
+            {
+                var createRet = _restSApi.CreateTemplateFromTemplate(sourceDomain, sourceTemplate, targetDomain, projectName, almDb, oracleTableSpace, oracleTempTableSpace).Result;
+            }
+            finally
+            {
+                if (wasTemplateActive) _ = _restSApi.ActivateProject(sourceDomain, sourceTemplate).Result;
+            }
         }
 
         private Dictionary<string, string> GetAllSettings(Settings settings, string categoryName)
