@@ -951,9 +951,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
 				if (updateFunction != null)
 					updateFunction($"Create AgiliProve Project :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
-				// Records the new project by the PUID read through the target connection; this
-				// passes almUser where the other two flows pass almUserId.
-				dbHelper.CreateAlmProjectAgiliProveDB(GetProjectPUID(otaTDConn), targetDomain, projectName, almUser);
+				// Records the new project by the PUID read through the target connection, with
+				// almUserId as the other two flows do.
+				dbHelper.CreateAlmProjectAgiliProveDB(GetProjectPUID(otaTDConn), targetDomain, projectName, almUserId);
 
 				// Undoes the template access granted above: whole membership if added, otherwise
 				// only the TDAdmin group.
