@@ -360,6 +360,29 @@ namespace AlmApi003.Tests
         }
 
         [Fact]
+        public void RunReportsWriteTheirOwnFooterLines()
+        {
+            var alm = new Alm();
+            var run = alm.SeedRun();
+            alm.H.AlmTestSetData.AlmSetup(run.TestSetID.ToString());
+            var lines = System.Xml.Linq.XElement.Parse("<consequence><HeaderLines><HeaderFooterLine Left='Run Report' Center='' Right='' /></HeaderLines>"
+                + "<FooterLines><HeaderFooterLine Left='Confidential' Center='' Right='' /></FooterLines></consequence>");
+            foreach (var (consequence, extension, support) in new (string, string, object)[] {
+                ("RunReportConsequence", "Reports.RunReportOtaExtension", alm.Run.Object),
+                ("RunReportFromTestSetConsequence", "Reports.RunReportFromTestSetOtaExtension", alm.TestSet.Object) })
+            {
+                var csq = Alm.Make<AbstractConsequence>("Telsatra.AgiliProve.ALM.API.Ruleset.Reports." + consequence);
+                csq.DoLoadXML(lines);
+                string word = (string)alm.Ext(extension, support).RunMethod(new object[] { csq });
+                using (var doc = WordprocessingDocument.Open(word, false))
+                {
+                    Assert.Equal("Run Report", doc.MainDocumentPart.HeaderParts.Single().Header.InnerText.Trim());
+                    Assert.Equal("Confidential", doc.MainDocumentPart.FooterParts.Single().Footer.InnerText.Trim());
+                }
+            }
+        }
+
+        [Fact]
         public void ReportIsRefusedOutsideTheIntegrationClient()
         {
             var alm = new Alm();
