@@ -383,6 +383,18 @@ namespace AlmApi003.Tests
         }
 
         [Fact]
+        public void RunReportShowsTheDateOfADateField()
+        {
+            var alm = new Alm();
+            alm.SeedRun();
+            alm.Ctx.SetVariable("RunCfg", "{\"RunAddlFields\":[\"RN_EXECUTION_DATE\"]}", RulesetVarType.Global);
+            var csq = Alm.Make<AbstractConsequence>("Telsatra.AgiliProve.ALM.API.Ruleset.Reports.RunReport2Consequence");
+            csq.SetParamValue("reportConfig", "#RunCfg#");
+            string text = PdfText((string)alm.Ext("Reports.RunReport2OtaExtension", alm.Run.Object).RunMethod(new object[] { csq }));
+            Assert.Contains("Exec Date" + DateTime.Today.ToString("yyyy-MM-dd"), text);
+        }
+
+        [Fact]
         public void ReportIsRefusedOutsideTheIntegrationClient()
         {
             var alm = new Alm();
