@@ -407,6 +407,19 @@ namespace AlmApi003.Tests
         }
     }
 
+    public class ScriptDataTests
+    {
+        [Fact]
+        public void RunSqlNamesTheColumnsOfItsResult()
+        {
+            var alm = new Alm();
+            ((ReqFactory)alm.Conn.ReqFactory).AddItem("Login");
+            var rs = alm.H.AddlAlmHelpers.RunSql("SELECT RQ_REQ_ID, RQ_REQ_NAME FROM REQ WHERE RQ_REQ_NAME = 'Login'");
+            Assert.Equal(new[] { "RQ_REQ_ID", "RQ_REQ_NAME" }, rs.FieldNames);
+            Assert.Equal("Login", rs.Rows.Single().Values[1]);
+        }
+    }
+
     public class DialogTests
     {
         [Fact]
