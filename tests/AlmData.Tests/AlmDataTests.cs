@@ -61,6 +61,21 @@ namespace AlmData.Tests
             Assert.False(h.LoadProjectParameters(ctx, typeof(object)));
         }
 
+        /// <summary>A component is found by id, and its clone is a new component beside it.</summary>
+        [Fact]
+        public void ComponentIsFoundAndClonedBesideItself()
+        {
+            var h = NewHelper();
+            var folder = (ComponentFolder)((ComponentFolderFactory)h.otaTDConn.ComponentFolderFactory)[1];
+            string id = ((Component)((ComponentFactory)folder.ComponentFactory).AddItem("Login")).ID.ToString();
+            Assert.True(h.AlmComponentData.AlmEntityExists(id));
+
+            h.AlmComponentData.AlmSetup(id);
+            string cloneId = h.AlmComponentData.Clone("Component");
+            Assert.NotEqual(id, cloneId);
+            Assert.StartsWith("Login_Copy", ((Component)((ComponentFactory)h.otaTDConn.ComponentFactory)[cloneId]).Name);
+        }
+
         [Fact]
         public void LockHoldsOtherSessionsOffUntilUnlocked()
         {
