@@ -76,6 +76,20 @@ namespace AlmData.Tests
             Assert.StartsWith("Login_Copy", ((Component)((ComponentFactory)h.otaTDConn.ComponentFactory)[cloneId]).Name);
         }
 
+        /// <summary>A resource folder's clone is a new folder beside it.</summary>
+        [Fact]
+        public void ResourceFolderIsClonedBesideItself()
+        {
+            var h = NewHelper();
+            var root = (QCResourceFolder)((QCResourceFolderFactory)h.otaTDConn.QCResourceFolderFactory)[1];
+            string id = ((QCResourceFolder)((QCResourceFolderFactory)root.QCResourceFolderFactory).AddItem("Scripts")).ID.ToString();
+
+            h.AlmResourceData.AlmResourceFolderSetup(id);
+            string cloneId = h.AlmResourceData.Clone("ResourceFolder");
+            Assert.NotEqual(id, cloneId);
+            Assert.StartsWith("Scripts_Copy", ((QCResourceFolder)((QCResourceFolderFactory)h.otaTDConn.QCResourceFolderFactory)[cloneId]).Name);
+        }
+
         [Fact]
         public void LockHoldsOtherSessionsOffUntilUnlocked()
         {
