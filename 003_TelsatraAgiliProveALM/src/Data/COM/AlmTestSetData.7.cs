@@ -59,7 +59,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 {
                     // Each requested field is read from the defect and stored under the same name;
                     // a repeated name in fieldNames makes Add throw.
-                    dicDefectFields.Add(fieldName, otaDefect[fieldName].ToString());
+                    dicDefectFields.Add(fieldName, otaDefect[fieldName]?.ToString() ?? "");
                 }
                 result.Add(otaDefectId, dicDefectFields);
             }
