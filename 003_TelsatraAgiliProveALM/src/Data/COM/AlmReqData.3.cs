@@ -97,16 +97,18 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 // is dropped by the approver check.
                 approver = FieldValues[approvalPendingFieldName].GetTextBetween("*","*");
             }
-            // Page numbers are 1-based: perPage 20 and pageNumber 3 start j at 40. The window
-            // counts list positions, so rows skipped by the approver check shift later pages.
-            int j = perPage * (pageNumber - 1);
+            // Page numbers are 1-based: perPage 20 and pageNumber 3 start j at 40. With an
+            // approver, j starts at 0 and the first 40 matching rows are skipped instead, so rows
+            // dropped by the approver check do not shift later pages.
+            int j = approver.Length > 0 ? 0 : perPage * (pageNumber - 1);
+            int skip = approver.Length > 0 ? perPage * (pageNumber - 1) : 0;
             // i counts only rows that pass the approver check, so the loop stops after perPage
             // matches or when the list runs out. A page can be short, and zero or negative perPage
             // returns an empty list.
             for (int i = 0; (i < perPage) && (j < QC_Lists.Count);)
             {
-                // j is raised before indexing because the server list is 1-based; the first row
-                // read is position perPage * (pageNumber - 1) + 1.
+                // j is raised before indexing because the server list is 1-based; without an
+                // approver the first row read is position perPage * (pageNumber - 1) + 1.
                 j++;
                 Mercury.TD.Client.Ota.QC9.Req QC_Req = (Mercury.TD.Client.Ota.QC9.Req )QC_Lists[j];
                 if (approver.Length>0)
@@ -119,6 +121,11 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                     {
                         continue;
                     }
+                }
+                if (skip > 0)
+                {
+                    skip--;
+                    continue;
                 }
                 i++;
                 IApproverViewEntityItem aveToAdd = new ApproverViewEntityItem();
