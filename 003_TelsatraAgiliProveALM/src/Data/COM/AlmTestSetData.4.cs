@@ -72,9 +72,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             }
 
             // Skips the items of earlier pages: with perPage 10 and pageNumber 3 the scan starts
-            // after item 20. A pageNumber of 0 or less gives a negative start, and the loop then
-            // reads from the first item on.
-            int listCounter = perPage * (pageNumber - 1);
+            // after item 20. With a pending approver the scan starts at the first item and the
+            // first 20 matching items are skipped instead, so rejected items do not shift later
+            // pages. A pageNumber of 0 or less gives a negative start, and the loop then reads
+            // from the first item on.
+            int listCounter = approvalStatusUserName.Length > 0 ? 0 : perPage * (pageNumber - 1);
+            int skipCounter = approvalStatusUserName.Length > 0 ? perPage * (pageNumber - 1) : 0;
             int pageCounter = 0;
             while (pageCounter < perPage && listCounter < oList.Count)
             {
@@ -96,6 +99,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
                     if (!approveListArr.Contains(approvalStatusUserName))
                         continue;
+                }
+
+                if (skipCounter > 0)
+                {
+                    skipCounter--;
+                    continue;
                 }
 
                 pageCounter++;
