@@ -399,13 +399,14 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
       }
 
       // Page numbers start at 1, so with perPage 10 and pageNumber 3 the scan starts after the
-      // first 20 rows. Rows skipped by the user match do not count toward the page, so the pages
-      // are over filtered rows only as far as the start offset allows.
-      int index = perPage * (pageNumber - 1);
+      // first 20 rows. With a user, the scan starts at the first row and the first 20 matching
+      // rows are skipped instead, so the pages are over filtered rows only.
+      int index = user.Length > 0 ? 0 : perPage * (pageNumber - 1);
+      int skip = user.Length > 0 ? perPage * (pageNumber - 1) : 0;
       var recordCount = 0;
 
-      // The OTA list is 1-based, so index is incremented before it is read. The first row read is
-      // perPage*(pageNumber-1)+1.
+      // The OTA list is 1-based, so index is incremented before it is read. Without a user, the
+      // first row read is perPage*(pageNumber-1)+1.
       while (recordCount < perPage && index < defects.Count)
       {
         index++;
@@ -424,6 +425,12 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
           {
             continue;
           }
+        }
+
+        if (skip > 0)
+        {
+          skip--;
+          continue;
         }
 
         recordCount++;
