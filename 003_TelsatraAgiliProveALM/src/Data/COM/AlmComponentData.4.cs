@@ -212,8 +212,11 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 userName = FieldValues[approvalPendingFieldName].GetTextBetween("*", "*");
             }
 
-            // Offset here takes into account the jump of 1 for the row numbers
-            int offset = (perPage * (pageNumber - 1));
+            // Offset here takes into account the jump of 1 for the row numbers. With a user name,
+            // the scan starts at the first row and the matching rows of earlier pages are skipped
+            // instead, so rows rejected by the user check do not shift later pages.
+            int offset = userName.Length > 0 ? 0 : (perPage * (pageNumber - 1));
+            int skip = userName.Length > 0 ? (perPage * (pageNumber - 1)) : 0;
 
             int j = 0;
             // Items rejected by the user check still advance offset but not j. A page may
@@ -239,6 +242,11 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                         // This isn't in our approval list, skip it
                         continue;
                     }
+                }
+                if (skip > 0)
+                {
+                    skip--;
+                    continue;
                 }
                 // Only items that pass the user check count toward the page size.
                 j += 1;
