@@ -90,6 +90,27 @@ namespace AlmData.Tests
             Assert.StartsWith("Scripts_Copy", ((QCResourceFolder)((QCResourceFolderFactory)h.otaTDConn.QCResourceFolderFactory)[cloneId]).Name);
         }
 
+        /// <summary>An approver's second page starts after the first page's last match, even
+        /// when the first page passed over a resource pending for someone else.</summary>
+        [Fact]
+        public void ApproverPagesDoNotRepeatResources()
+        {
+            var h = NewHelper();
+            var root = (QCResourceFolder)((QCResourceFolderFactory)h.otaTDConn.QCResourceFolderFactory)[1];
+            foreach (var (name, pending) in new[] { ("A", "bob"), ("B", "bobby"), ("C", "bob"), ("D", "bob") })
+            {
+                dynamic r = ((QCResourceFactory)root.QCResourceFactory).AddItem(name);
+                r["RSC_DESCRIPTION"] = pending;
+                r.Post();
+            }
+            var filter = new Dictionary<string, string> { ["RSC_DESCRIPTION"] = "*bob*" };
+            var fields = new List<string> { "RSC_NAME" };
+            var page1 = h.AlmResourceData.GetApproverList(fields, "RSC_DESCRIPTION", "", filter, 2, 1, "Show");
+            var page2 = h.AlmResourceData.GetApproverList(fields, "RSC_DESCRIPTION", "", filter, 2, 2, "Show");
+            Assert.Equal(new[] { "A", "C" }, page1.ConvertAll(i => i.Name));
+            Assert.Equal(new[] { "D" }, page2.ConvertAll(i => i.Name));
+        }
+
         [Fact]
         public void LockHoldsOtherSessionsOffUntilUnlocked()
         {
