@@ -28,10 +28,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         private List<IConsequenceTypeInfo> PlugInConsequences = new List<IConsequenceTypeInfo>();
 
         /// <summary>
-        /// Adds to the lists without clearing them, so calling this twice lists each type twice.
+        /// Clears the list of available types and fills it again.
         /// </summary>
         public void ResetLists(List<Assembly> addlAssemblies, IPlugInManager plugInManager)
         {
+            AvailableConsequences.Clear();
             //This assembly
             Assembly baseAssembly = Assembly.GetExecutingAssembly();
 
