@@ -464,10 +464,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                             this.RulesetEntity.RulesetContext.ConsequenceUtil.LoadList((List<IConsequence>)p.extData, csqListEl, RulesetEntity);
                         break;
                     case ParamEditorType.RULELIST:
-                        // Unlike consequence lists, a missing element here throws a
-                        // NullReferenceException on Elements(). Child elements other than <rule>
-                        // are skipped.
+                        // As with consequence lists, a missing element is skipped. Child elements
+                        // other than <rule> are skipped.
                         XElement eRules = passEl.Element(p.Name);
+                        if (eRules == null)
+                            break;
                         List<IRule> _rules = new List<IRule>();
                         foreach( XElement eRule in eRules.Elements() )
                         {
