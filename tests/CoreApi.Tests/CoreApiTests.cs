@@ -65,5 +65,13 @@ namespace CoreApi.Tests
             Assert.IsType<Shape>(holder.Main);
             Assert.Equal("m", holder.Main.Name);
         }
+
+        [Fact]
+        public void ANullListStaysNull()
+        {
+            var holder = JsonConvert.DeserializeObject<Holder>("{\"Shapes\":null,\"Main\":{\"Name\":\"m\"}}");
+            Assert.Null(holder.Shapes);
+            Assert.Equal("m", holder.Main.Name);
+        }
     }
 }
