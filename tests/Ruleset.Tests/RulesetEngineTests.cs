@@ -163,5 +163,23 @@ namespace Ruleset.Tests
             entity.Verify(e => e.SetFieldValue("STATUS", "Review"));
             Assert.Equal("Draft to Review", globals["Moved"]);
         }
+
+        [Fact]
+        public void ParallelTransitionWithoutAReasonCanBeChosenAsOffered()
+        {
+            var ctx = Load();
+            var sm = new StateMachine(ctx.ContextEntity);
+            sm.DoLoadXML(XElement.Parse(
+                "<stateMachine name=\"Approval\" statusField=\"STATUS\" supportsParallel=\"True\" parallelPendingField=\"PENDING\" parallelAppliedField=\"APPLIED\" noTransitionTitle=\"\" noTransitionMessage=\"\" uid=\"A1\">" +
+                "<transition fromStatus=\"Review\" uid=\"A1T1\"><parallelToState toStatus=\"Approved\" reason=\"\" limitGroup=\"\" clearAppliedStatus=\"True\" uid=\"A1T1S1\">" +
+                "<rules><rule name=\"Always\" value=\"True\" uid=\"A1T1S1R1\" /></rules></parallelToState></transition></stateMachine>"));
+            ctx.ContextEntity.AddStateMachine(sm.Name, sm);
+            entity.Setup(e => e.GetFieldValue("STATUS")).Returns("Review");
+            entity.Setup(e => e.GetFieldValue("PENDING")).Returns("Admins");
+            entity.Setup(e => e.IsInGroup("Admins")).Returns(true);
+
+            Assert.Equal(new[] { "Approved - (Admins)" }, ctx.ContextEntity.GetAvailableTransitions("Approval"));
+            Assert.True(sm.VerifyTransitionAllowed("Review", "Approved - (Admins)"));
+        }
     }
 }
