@@ -8,6 +8,7 @@ using Telsatra.AgiliProve.Core.API.Exceptions;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.Ruleset;
+using Telsatra.AgiliProve.Core.Ruleset.Conditions;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -180,6 +181,24 @@ namespace Ruleset.Tests
 
             Assert.Equal(new[] { "Approved - (Admins)" }, ctx.ContextEntity.GetAvailableTransitions("Approval"));
             Assert.True(sm.VerifyTransitionAllowed("Review", "Approved - (Admins)"));
+        }
+
+        [Fact]
+        public void OnlyMemberOfGroupsMatchesWholeGroupNames()
+        {
+            var ctx = Load();
+            var userGroups = new List<string> { "Dev" };
+            Mock.Get(ctx.SystemSupport).Setup(s => s.GetUserGroups("u1")).Returns(userGroups);
+            var condition = new OnlyMemberOfGroupsCondition { RulesetEntity = ctx.ContextEntity };
+            condition.SetParamValue(OnlyMemberOfGroupsCondition.PARAM_UserName, "u1");
+            condition.SetParamValue(OnlyMemberOfGroupsCondition.PARAM_InvalidGroupVariable, "BadGroups");
+
+            condition.SetParamValue(OnlyMemberOfGroupsCondition.PARAM_GroupList, "DevOps, QA");
+            Assert.False(condition.CheckCondition());
+            Assert.Equal("Dev", ctx.GetVariable("BadGroups", RulesetVarType.Local));
+
+            condition.SetParamValue(OnlyMemberOfGroupsCondition.PARAM_GroupList, "DevOps, Dev");
+            Assert.True(condition.CheckCondition());
         }
     }
 }
