@@ -200,5 +200,16 @@ namespace Ruleset.Tests
             condition.SetParamValue(OnlyMemberOfGroupsCondition.PARAM_GroupList, "DevOps, Dev");
             Assert.True(condition.CheckCondition());
         }
+
+        [Fact]
+        public void AContextWithoutABadESigLimitKeepsTheDefaultOfThree()
+        {
+            var xml = RulesetHelper.LoadFile(Data("Ruleset.xml"));
+            xml.Root.Element("context").Attribute("maximumBadESigAttempts").Remove();
+            var ctx = new RulesetContext("ALM");
+            ctx.LoadXMLDoc(false, xml);
+
+            Assert.Equal(3, ctx.MaximumBadESigAttempts);
+        }
     }
 }
