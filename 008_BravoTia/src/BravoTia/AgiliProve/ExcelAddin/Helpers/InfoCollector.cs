@@ -100,13 +100,15 @@ namespace BravoTia.AgiliProve.ExcelAddin.Helpers
                     var sheetEnd = xlWs.Cells.SpecialCells(XlCellType.xlCellTypeLastCell);
 
                     var rowStart = fieldLabelRow + 1;
-                    // Skips empty rows below the label row until column 1 has a value. If column 1
-                    // is empty in every row, this loop runs without limit. A non-string cell value
-                    // such as a number is read as its string form.
-                    while (string.IsNullOrEmpty(Convert.ToString((object)(xlWs.Cells[rowStart, 1] as Range).Value)))
+                    // Skips empty rows below the label row until column 1 has a value, stopping at
+                    // the last used row. A sheet with no value in column 1 below the label row is
+                    // skipped. A non-string cell value such as a number is read as its string form.
+                    while (rowStart <= sheetEnd.Row && string.IsNullOrEmpty(Convert.ToString((object)(xlWs.Cells[rowStart, 1] as Range).Value)))
                     {
                         rowStart++;
                     }
+
+                    if (rowStart > sheetEnd.Row) continue;
 
                     var sheetStart = xlWs.Cells[rowStart, 1] as Range;
                     Range sheetData = xlWs.Range[sheetStart, sheetEnd];
