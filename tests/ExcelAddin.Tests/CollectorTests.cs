@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using BravoTia.AgiliProve.ExcelAddin;
 using BravoTia.AgiliProve.ExcelAddin.Helpers;
@@ -30,6 +31,22 @@ namespace ExcelAddin.Tests
             Assert.Equal(new[] { "Open", "Sign in" }, data.Items[0].SubEntities.Select(s => s.Fields["Step Name"]));
             Assert.Equal("Log in", data.Items[0].CoverageFields["Name"]);
             Assert.Empty(data.Items[1].SubEntities);
+        }
+
+        [Fact]
+        public void ASelectedSheetWithOnlyTheLabelRowIsSkipped()
+        {
+            var tests = Sheets.Make(excel, "Tests", new[] { "Test Name" }, new[] { "Login" });
+            var reqs = Sheets.Make(excel, "Reqs", new[] { "Name" }, new[] { "A" });
+
+            var collect = Task.Run(() => new[]
+            {
+                InfoCollector.CollectTestInfo(Sheets.Window(excel, null, tests, Sheets.Make(excel, "More", new[] { "Test Name" })), SelectionType.Sheet, 1, true, info),
+                InfoCollector.CollectReqInfo(Sheets.Window(excel, null, reqs, Sheets.Make(excel, "More", new[] { "Name" })), SelectionType.Sheet, 1, true, info),
+            });
+
+            Assert.True(collect.Wait(30000), "The collection never ended");
+            Assert.All(collect.Result, data => Assert.Equal(new[] { 2 }, data.Items.Select(i => i.ExcelRow)));
         }
 
         [Fact]
