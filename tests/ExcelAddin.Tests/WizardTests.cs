@@ -96,6 +96,26 @@ namespace ExcelAddin.Tests
         }
 
         [Fact]
+        public void ASheetRejectedForItsLabelsCanBeMendedAndImportedWithoutLeavingTheWizard()
+        {
+            Server.Fresh();
+            var excel = new Excel.Application();
+            var sheet = Sheets.Make(excel, "Reqs", new[] { "Name", "Name*" }, new[] { "A", "a" });
+            var window = Sheets.Window(excel, null, sheet);
+            List<string> analysed = null;
+
+            var driver = Driver.Run(() => new DlgImportWizard(window).Start(), Driver.SignIn().Concat(new (string, Action<Form>)[]
+            {
+                Driver.ImportRequirements(false),
+                ("ucImportType", w => { sheet.Set(1, 2, "Description"); Driver.Click(w, "btnNext"); }),
+                ("ucAnalyzeResults", w => analysed = Driver.Rows(w)),
+            }).ToArray());
+
+            Assert.StartsWith("Error with Selected Data: ", driver.Messages.Single());
+            Assert.Equal(new[] { "[Reqs] 2 |Will attempt to insert Requirement" }, analysed);
+        }
+
+        [Fact]
         public void ABadServerUrlKeepsTheWizardOnTheConnectPage()
         {
             var excel = new Excel.Application();
