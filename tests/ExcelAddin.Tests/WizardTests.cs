@@ -116,6 +116,22 @@ namespace ExcelAddin.Tests
         }
 
         [Fact]
+        public void BackFromTheImportTypeAfterTheServerForgotTheSessionReturnsToTheProjectChoice()
+        {
+            Server.Fresh();
+            var excel = new Excel.Application();
+            var window = Sheets.Window(excel, null, Sheets.Make(excel, "Reqs", new[] { "Name" }, new[] { "A" }));
+            string page = null;
+
+            Driver.Run(() => new DlgImportWizard(window).Start(), Driver.SignIn().Concat(new (string, Action<Form>)[]
+            {
+                ("ucImportType", w => { Server.Fresh(); Driver.Click(w, "btnBack"); page = Driver.Page(w); }),
+            }).ToArray());
+
+            Assert.Equal("ucDomainProject", page);
+        }
+
+        [Fact]
         public void ABadServerUrlKeepsTheWizardOnTheConnectPage()
         {
             var excel = new Excel.Application();
