@@ -254,6 +254,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 				}
 				else
 				{
+					this.isNewTestLabFolder = false;
 					TestLabFolderFactory testLabFolderFactory = (TestLabFolderFactory)this._almHelper.otaTDConn.TestLabFolderFactory;
 					this.otaTestLabFolder = (TestLabFolder)testLabFolderFactory[testLabFolderId];
 					// With doRefresh the folder is reloaded from the server after the lookup.
