@@ -174,6 +174,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 }
                 else
                 {
+                    isNewResourceFolder = false;
                     QCResourceFolderFactory resourceFolderFactory = _almHelper.otaTDConn.QCResourceFolderFactory;
                     // Unlike AlmSetup, the folder is always fetched again from the factory, even
                     // when the same id is already loaded.
