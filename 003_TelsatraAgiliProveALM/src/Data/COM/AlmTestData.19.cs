@@ -130,6 +130,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             try
             {
                 TestFolder clone = (TestFolder)allClones[1];
+                if (clone.ID.ToString() == testFolderId)
+                    throw new InvalidOperationException("Only the original test folder was found.");
                 return clone.ID.ToString();
             }
             catch (Exception ex1)
