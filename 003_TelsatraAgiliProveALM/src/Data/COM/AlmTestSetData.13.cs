@@ -296,6 +296,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 // OTA lists are 1-based; an empty result fails on this index and is reported as a
                 // missing clone.
                 TestSet tstest = (TestSet)list[1];
+                if (tstest.ID.ToString() == otaTestSet.ID.ToString())
+                    throw new InvalidOperationException("Only the original test set was found.");
                 string newTestSetName = tstest.ID.ToString();
                 return newTestSetName;
             }
