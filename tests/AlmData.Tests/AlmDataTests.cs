@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Mercury.TD.Client.Ota.QC9;
+using Telsatra.AgiliProve.ALM.API.Interfaces;
 using Telsatra.AgiliProve.ALM.Data;
 using Telsatra.AgiliProve.Core.API.Enums;
 using Telsatra.AgiliProve.Core.Ruleset;
@@ -177,6 +179,19 @@ namespace AlmData.Tests
             Assert.Equal("Status Change", item.Type);
             Assert.Equal("From \"\" To \"Approved\"", item.Description);
             Assert.Empty(h.GetAlmLifecycleItems("Req", NewReq(h, "Untouched"), "RQ_REQ_STATUS", null));
+        }
+
+        [Fact]
+        public void TestConfigurationsAreListed()
+        {
+            var h = NewHelper();
+            dynamic test = h.otaTDConn.TestFactory.AddItem("Log in");
+            dynamic config = test.TestConfigFactory.AddItem("Chrome");
+            h.AlmTestData.AlmSetup(test.ID.ToString());
+
+            var configs = h.AlmTestData.GetConfigFields(new List<string> { "TSC_NAME" });
+
+            Assert.Equal("Chrome", configs[config.ID.ToString()]["TSC_NAME"]);
         }
     }
 }
