@@ -193,5 +193,32 @@ namespace AlmData.Tests
 
             Assert.Equal("Chrome", configs[config.ID.ToString()]["TSC_NAME"]);
         }
+
+        /// <summary>A linked defect whose field is empty reads as empty text, from a run, a test
+        /// and a test set alike.</summary>
+        [Fact]
+        public void LinkedDefectWithAnEmptyFieldIsRead()
+        {
+            var h = NewHelper();
+            dynamic bug = h.otaTDConn.BugFactory.AddItem("Crash");
+            string bugId = bug.ID.ToString();
+            var fields = new List<string> { "BG_SUMMARY", "BG_SEVERITY" };
+            var expected = new Dictionary<string, string> { ["BG_SUMMARY"] = "Crash", ["BG_SEVERITY"] = "" };
+
+            dynamic run = h.otaTDConn.RunFactory.AddItem("Run 1");
+            run.BugLinkFactory.AddItem(bug.ID);
+            h.AlmRunData.AlmSetup(run.ID.ToString());
+            Assert.Equal(expected, h.AlmRunData.GetLinkedDefectFields(fields, false)[bugId]);
+
+            dynamic test = h.otaTDConn.TestFactory.AddItem("Log in");
+            test.BugLinkFactory.AddItem(bug.ID);
+            h.AlmTestData.AlmSetup(test.ID.ToString());
+            Assert.Equal(expected, h.AlmTestData.GetLinkedDefectFields(fields, false)[bugId]);
+
+            dynamic testSet = h.otaTDConn.TestSetFactory.AddItem("Sprint 1");
+            testSet.BugLinkFactory.AddItem(bug.ID);
+            h.AlmTestSetData.AlmSetup(testSet.ID.ToString());
+            Assert.Equal(expected, h.AlmTestSetData.GetLinkedDefectFields(fields, false)[bugId]);
+        }
     }
 }
