@@ -220,5 +220,45 @@ namespace AlmData.Tests
             h.AlmTestSetData.AlmSetup(testSet.ID.ToString());
             Assert.Equal(expected, h.AlmTestSetData.GetLinkedDefectFields(fields, false)[bugId]);
         }
+
+        /// <summary>Approver pages count only the rows pending for the approver, so a row shows on
+        /// one page only: runs, tests, test sets and requirements alike.</summary>
+        [Fact]
+        public void ApproverPagesRepeatNoRow()
+        {
+            var h = NewHelper();
+            // Rows 1 and 4 wait for "QA Lead": the filter "*QA*" finds them, the approver check skips them.
+            var pending = new[] { "QA Lead", "QA", "QA", "QA Lead", "QA" };
+            var fields = new List<string>();
+            string[] Pages(string pendingField, Func<Dictionary<string, string>, int, List<IApproverViewEntityItem>> page)
+            {
+                var filter = new Dictionary<string, string> { [pendingField] = "\"*QA*\"" };
+                return page(filter, 1).Concat(page(filter, 2)).Select(item => item.Name).OrderBy(name => name).ToArray();
+            }
+            void Seed(dynamic factory, string pendingField)
+            {
+                for (int i = 0; i < pending.Length; i++)
+                {
+                    dynamic item = factory.AddItem("n" + (i + 1));
+                    item[pendingField] = pending[i];
+                    item.Post();
+                }
+            }
+            var expected = new[] { "n2", "n3", "n5" };
+
+            Seed(h.otaTDConn.RunFactory, "RN_USER_01");
+            Assert.Equal(expected, Pages("RN_USER_01", (filter, p) => h.AlmRunData.GetApproverList(fields, "RN_USER_01", "RN_STATUS", filter, 2, p, "Approve")));
+
+            dynamic folder = ((TreeManager)h.otaTDConn.TreeManager).TreeRoot("Subject").AddNode("Plan");
+            Seed(folder.TestFactory, "TS_USER_01");
+            h.AlmTestData.AlmTestFolderSetup(folder.NodeID.ToString());
+            Assert.Equal(expected, Pages("TS_USER_01", (filter, p) => h.AlmTestData.GetApproverList(fields, "TS_USER_01", "TS_STATUS", filter, 2, p, "Approve")));
+
+            Seed(h.otaTDConn.TestSetFactory, "CY_USER_01");
+            Assert.Equal(expected, Pages("CY_USER_01", (filter, p) => h.AlmTestSetData.GetApproverList(fields, "CY_USER_01", "CY_STATUS", filter, 2, p, "Approve")));
+
+            Seed(h.otaTDConn.ReqFactory, "RQ_USER_01");
+            Assert.Equal(expected, Pages("RQ_USER_01", (filter, p) => h.AlmReqData.GetApproverList(fields, "RQ_USER_01", "RQ_REQ_STATUS", filter, 2, p, "Approve")));
+        }
     }
 }
