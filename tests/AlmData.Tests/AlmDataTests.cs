@@ -260,5 +260,27 @@ namespace AlmData.Tests
             Seed(h.otaTDConn.ReqFactory, "RQ_USER_01");
             Assert.Equal(expected, Pages("RQ_USER_01", (filter, p) => h.AlmReqData.GetApproverList(fields, "RQ_USER_01", "RQ_REQ_STATUS", filter, 2, p, "Approve")));
         }
+
+        /// <summary>A folder loaded after a new one reads its own fields: test plan, test lab and
+        /// resource folders alike.</summary>
+        [Fact]
+        public void FolderLoadedAfterANewOneReadsItsOwnFields()
+        {
+            var h = NewHelper();
+            dynamic testFolder = ((TreeManager)h.otaTDConn.TreeManager).TreeRoot("Subject").AddNode("Plan");
+            h.AlmTestData.AlmTestFolderSetup("");
+            h.AlmTestData.AlmTestFolderSetup(testFolder.NodeID.ToString());
+            Assert.Equal("Plan", h.AlmTestData.GetFieldValue("AL_DESCRIPTION"));
+
+            dynamic labFolder = h.otaTDConn.TestLabFolderFactory.AddItem("Sprints");
+            h.AlmTestSetData.AlmTestLabFolderSetup("");
+            h.AlmTestSetData.AlmTestLabFolderSetup(labFolder.ID.ToString());
+            Assert.Equal("Sprints", h.AlmTestSetData.GetFieldValue("CF_ITEM_NAME"));
+
+            dynamic resourceFolder = h.otaTDConn.QCResourceFolderFactory.AddItem("Scripts");
+            h.AlmResourceData.AlmResourceFolderSetup("");
+            h.AlmResourceData.AlmResourceFolderSetup(resourceFolder.ID.ToString());
+            Assert.Equal("Scripts", h.AlmResourceData.GetFieldValue("RFO_NAME"));
+        }
     }
 }
