@@ -65,6 +65,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 }
                 else
                 {
+                    isNewComponentFolder = false;
                     var ComponentFolderFactory = (ComponentFolderFactory)_almHelper.otaTDConn.ComponentFolderFactory;
 
                     otaComponentFolder = (ComponentFolder)ComponentFolderFactory[componentFolderId];
