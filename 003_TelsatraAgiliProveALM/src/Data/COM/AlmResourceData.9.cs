@@ -143,6 +143,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
                 // OTA lists are 1-based. The cast or the index throws when nothing matches, and
                 // that is reported as a missing clone.
                 QCResourceFolder testSetFolder = (QCResourceFolder)olist[1];
+                if (testSetFolder.ID.ToString() == currentResourceFolderId)
+                    throw new InvalidOperationException("Only the original resource folder was found.");
 
                 return testSetFolder.ID.ToString();
             }
