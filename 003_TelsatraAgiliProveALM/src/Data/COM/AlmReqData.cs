@@ -171,10 +171,16 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
             // The name from the error message may not begin with the source name, so it is rebuilt
             // as the source name plus the text from the last "_Copy" onward. If "_Copy" is absent,
-            // LastIndexOf gives -1 and Substring throws ArgumentOutOfRangeException.
+            // the copy is reported as not found.
             if (!clonedReqName.StartsWith(origReqName))
             {
                 int copyNameInd = clonedReqName.LastIndexOf("_Copy");
+                if (copyNameInd < 0)
+                {
+                    InvalidOperationException ex = new InvalidOperationException("Could not find cloned requirement.");
+                    _logger.Error(ex.Message, ex);
+                    throw ex;
+                }
                 clonedReqName = origReqName + clonedReqName.Substring(copyNameInd);
             }
             
