@@ -693,7 +693,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         oDefectList = defectFilter.NewList();
       }
 
-      for (int i = 1; i <= oDefectList.Count; i++)
+      for (int i = 1; i <= oDefectList.Count && i <= recordLimit; i++)
       {
         Bug oDefect = (Bug)oDefectList[i];
 
