@@ -28,7 +28,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
         /// </summary>
         private void InitializeComponent()
         {
-            this.ucThrobber1 = new WindowsFormsApplication1.ucThrobber();
+            this.ucThrobber1 = new ucThrobber();
             this.label1 = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
@@ -65,7 +65,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
 
         #endregion
 
-        private WindowsFormsApplication1.ucThrobber ucThrobber1;
+        private ucThrobber ucThrobber1;
         private System.Windows.Forms.Label label1;
 
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using WindowsFormsApplication1;
 using BravoTia.AgiliProve.ExcelAddin.UI;
 using BravoTia.AgiliProve.ExcelAddin;
 using log4net;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Linq;
-using WindowsFormsApplication1;
 using BravoTia.AgiliProve.ExcelAddin.UI;
 using BravoTia.AgiliProve.ExcelAddin;
 using log4net;

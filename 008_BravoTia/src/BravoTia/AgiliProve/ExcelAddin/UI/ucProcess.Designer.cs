@@ -11,7 +11,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI {
 
         private void InitializeComponent() {
             this.label1 = new System.Windows.Forms.Label();
-            this.ucThrobber1 = new WindowsFormsApplication1.ucThrobber();
+            this.ucThrobber1 = new ucThrobber();
             this.SuspendLayout();
             // 
             // label1
@@ -45,6 +45,6 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI {
         }
 
         private System.Windows.Forms.Label label1;
-        private WindowsFormsApplication1.ucThrobber ucThrobber1;
+        private ucThrobber ucThrobber1;
     }
 }

@@ -1,4 +1,4 @@
-namespace WindowsFormsApplication1
+namespace BravoTia.AgiliProve.ExcelAddin.UI
 {
     partial class ucThrobber
     {

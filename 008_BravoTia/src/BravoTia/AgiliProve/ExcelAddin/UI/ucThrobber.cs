@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace WindowsFormsApplication1
+namespace BravoTia.AgiliProve.ExcelAddin.UI
 {
     [AnalyzeLogging]
     public partial class ucThrobber : UserControl
