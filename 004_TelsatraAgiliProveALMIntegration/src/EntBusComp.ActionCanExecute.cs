@@ -59,20 +59,20 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // dialog, goes through component setup.
                 if (isFolder && !isNewComponentDialog)
                 {
-                    string entType;
-                    SetupComponentFolderFields(ComponentFolder_Fields, out entType);
-                    almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(entType, false);
+                    string componentFolderId;
+                    SetupComponentFolderFields(ComponentFolder_Fields, out componentFolderId);
+                    almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
                 }
                 else
                 {
-                    string entType;
-                    string envParmCheck;
-                    string customizationCheck;
+                    string componentId;
+                    string componentStepId;
+                    string componentParamId;
                     SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields,
-                        out entType, out envParmCheck, out customizationCheck);
+                        out componentId, out componentStepId, out componentParamId);
 
-                    almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(entType, envParmCheck,
-                        customizationCheck, false);
+                    almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId,
+                        componentParamId, false);
                 }
 
                 // Local variables left over from an earlier action are cleared before this
