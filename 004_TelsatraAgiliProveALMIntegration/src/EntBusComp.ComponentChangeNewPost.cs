@@ -30,11 +30,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
           try
          {
-            SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string Component_Name, out string Component_Param, out string Component_Description);
+            SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
 
             // The rules context is loaded with the values taken from the screen fields before any
             // rule runs; without this step the rules would see the previous component's values.
-            almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(Component_Name, Component_Param, Component_Description, false);
+            almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
             // Local variables are cleared after the component setup and before the rules run, so
             // values left over from an earlier event on this shared context never leak into this
@@ -70,9 +70,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
          try
          {
-            SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string Component_Name, out string Component_Param, out string Component_Description);
+            SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
 
-            almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(Component_Name, Component_Param, Component_Description, false);
+            almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
             ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
 
@@ -102,9 +102,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
          try
          {
-            SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string Component_Name, out string Component_Param, out string Component_Description);
+            SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
 
-            almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(Component_Name, Component_Param, Component_Description, false);
+            almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
             ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
 
