@@ -37,15 +37,15 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             try
             {
                 //Setup the collections, which will pull data from collections that were passed in correctly to the entity under the proper local variable name
-                string entitiesWithFieldValueIssues;
-                string fieldsWithValueIssues;
-                string entitiesWithRuntimeIssues;
+                string componentId;
+                string componentStepId;
+                string componentParamId;
                 // The folder fields are only logged here; the rules for a component see just the
                 // component, step and parameter collections.
-                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out entitiesWithFieldValueIssues, out fieldsWithValueIssues, out entitiesWithRuntimeIssues);
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
 
                 //Setup 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(entitiesWithFieldValueIssues, fieldsWithValueIssues, entitiesWithRuntimeIssues, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
                 // Local variables are cleared after setup and before the rule runs, so values left
                 // from an earlier event never leak into this check.
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -90,13 +90,13 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             try
             {
                 //Setup the collections, which will pull data from collections that were passed in correctly to the entity under the proper local variable name
-                string entitiesWithFieldValueIssues;
-                string fieldsWithValueIssues;
-                string entitiesWithRuntimeIssues;
-                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out entitiesWithFieldValueIssues, out fieldsWithValueIssues, out entitiesWithRuntimeIssues);
+                string componentId;
+                string componentStepId;
+                string componentParamId;
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
 
                 //Setup 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(entitiesWithFieldValueIssues, fieldsWithValueIssues, entitiesWithRuntimeIssues, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 // Any write-back happens only when the rule finishes without throwing; if it
@@ -190,13 +190,13 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 isFolder = true;
                 
                 //Setup the collections, which will pull data from collections that were passed in correctly to the entity under the proper local variable name
-                string entitiesWithFieldValueIssues;
+                string componentFolderId;
                 // Only the folder collection is loaded; the component, step and parameter field
                 // sets passed in are only logged.
-                SetupComponentFolderFields(ComponentFolder_Fields, out entitiesWithFieldValueIssues);
+                SetupComponentFolderFields(ComponentFolder_Fields, out componentFolderId);
 
                 //Setup 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(entitiesWithFieldValueIssues, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 almContext.ComponentSystemEntitySupport.MoveTo("ComponentFolder");
