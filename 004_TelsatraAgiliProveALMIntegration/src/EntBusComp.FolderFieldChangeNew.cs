@@ -59,14 +59,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                string OTA_Output_ComponentFolder_Fields = null;
+                string componentFolderId = null;
                 // The folder's field collection is turned into the string form that the entity
                 // support setup expects. This must happen before setup.
-                SetupComponentFolderFields(ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
+                SetupComponentFolderFields(ComponentFolder_Fields, out componentFolderId);
 
                 // The entity support must point at this folder before the rules run, otherwise the
                 // check would use the context left by the previous event.
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(OTA_Output_ComponentFolder_Fields, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
 
                 // Local rule variables are cleared for each event so values from an earlier event
                 // cannot affect this one.
@@ -105,12 +105,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string OTA_Output_ComponentFolder_Fields = null;
+                string componentFolderId = null;
                 // Same ordering as the check: build the folder fields, set up the context, then
                 // reset the rules before firing FieldChange.
-                SetupComponentFolderFields(ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
+                SetupComponentFolderFields(ComponentFolder_Fields, out componentFolderId);
 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(OTA_Output_ComponentFolder_Fields, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
 
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 (almContext.ComponentSystemEntitySupport).FieldChange(fieldName);
@@ -141,11 +141,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string OTA_Output_ComponentFolder_Fields = null;
-                SetupComponentFolderFields(ComponentFolder_Fields, out OTA_Output_ComponentFolder_Fields);
+                string componentFolderId = null;
+                SetupComponentFolderFields(ComponentFolder_Fields, out componentFolderId);
 
                 // Setup Component System Context for ComponentFolder
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(OTA_Output_ComponentFolder_Fields, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
 
                 // Reset rules engine
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
