@@ -28,9 +28,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             {
                 // The record id comes only from this out parameter, so this call has to run before
                 // the folder setup that consumes it.
-                SetupComponentFolderFields(ComponentFolder_Fields, out string recordId);
+                SetupComponentFolderFields(ComponentFolder_Fields, out string componentFolderId);
 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(recordId, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
                 // Local rule variables are cleared only after the folder record is set up, so
                 // rules start without values left from an earlier event.
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -72,9 +72,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                SetupComponentFolderFields(ComponentFolder_Fields, out string recordId);
+                SetupComponentFolderFields(ComponentFolder_Fields, out string componentFolderId);
 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(recordId, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 var result = almContext.ComponentSystemEntitySupport.CanDelete("ComponentFolder");
@@ -108,9 +108,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                SetupComponentFolderFields(ComponentFolder_Fields, out string recordId);
+                SetupComponentFolderFields(ComponentFolder_Fields, out string componentFolderId);
 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(recordId, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 // After a save the rules run for their effects only; no result is checked.
                 almContext.ComponentSystemEntitySupport.AfterPost("ComponentFolder");
