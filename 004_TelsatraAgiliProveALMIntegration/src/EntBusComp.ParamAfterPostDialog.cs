@@ -29,9 +29,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             {
                 // The three out values feed the component setup on the next line, so the fields
                 // have to be read first.
-                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string SubjectPath, out string ParentEntitySubjectPath, out string ShortName);
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
                 // Update the AlmOtaComponent entity with the new field values.
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(SubjectPath, ParentEntitySubjectPath, ShortName, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
                 // Resetting Local Variables
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 // Ruleset Support for Generalized Support for AfterPost event for Component Folder, Component, Test, Test Folder, Test Instance, Cycle, Block, Run Step, Defect, Search Entity Defects
@@ -85,16 +85,16 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // belong to a different entity than the one set up here.
                 if (isFolder && !isNewComponentDialog)
                 {
-                    SetupComponentFolderFields(ComponentFolder_Fields, out string objPath);
-                    almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(objPath, false);
+                    SetupComponentFolderFields(ComponentFolder_Fields, out string componentFolderId);
+                    almContext.ComponentSystemEntitySupport.AlmOtaComponentFolderSetup(componentFolderId, false);
                 }
                 else
                 {
                     // In this branch ComponentFolder_Fields is not read; only the component, step
                     // and parameter fields are loaded.
-                    SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string SubjectPath, out string ParentEntitySubjectPath, out string ShortName);
+                    SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
                     // Update the AlmOtaComponent entity with the new field values.
-                    almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(SubjectPath, ParentEntitySubjectPath, ShortName, false);
+                    almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
                 }
                 // Resetting Local Variables
                 almContext.RulesetContext.ResetLocalVariables();
