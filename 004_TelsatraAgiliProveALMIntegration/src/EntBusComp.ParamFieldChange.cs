@@ -43,8 +43,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // The order matters: the component is set up from the incoming fields and local
                 // rule variables are cleared before the rules are asked, so no state from an
                 // earlier call leaks in.
-                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string folder_name, out string comp_description, out string status);
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(folder_name, comp_description, status, false);
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 var canChange = almContext.ComponentSystemEntitySupport.FieldCanChange(fieldName, newValue);
                 // The collections are refreshed only when the check itself did not throw; on
@@ -77,8 +77,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string folder_name, out string comp_description, out string status);
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(folder_name, comp_description, status, false);
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 almContext.ComponentSystemEntitySupport.FieldChange(fieldName);
                 UpdateComponentFieldsCollections("ComponentParam");
