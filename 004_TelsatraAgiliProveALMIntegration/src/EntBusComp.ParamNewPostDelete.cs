@@ -18,7 +18,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
     {
         /// <summary>
         /// Handles a request to create a component parameter. The three entity methods here run the
-        /// same steps in the same order: log, derive paths, set up the entity, reset rule
+        /// same steps in the same order: log, read the ids, set up the entity, reset rule
         /// variables, act, refresh collections, post-process. A change to one should be mirrored in
         /// the others.
         /// </summary>
@@ -38,16 +38,16 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     ObjectExtensions.LogFields(ComponentParam_Fields)));
             try
             {
-                string Component_FolderIdentifier_XPath;
-                string Component_Identifier_XPath;
-                string ComponentStep_Identifier_XPath;
-                // ComponentFolder_Fields is logged but not passed here; the folder path comes from
-                // the other field sets through the first out value.
-                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out Component_FolderIdentifier_XPath, out Component_Identifier_XPath, out ComponentStep_Identifier_XPath);
-		            // The entity support must be pointed at the current folder, component and step
+                string componentId;
+                string componentStepId;
+                string componentParamId;
+                // ComponentFolder_Fields is logged but not passed here; the component, step and
+                // parameter ids are read from the other field sets.
+                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
+		            // The entity support must be pointed at the current component, step and parameter
 		            // before any rule or entity call below, or those calls would act on whatever
 		            // was set up last.
-		            this.almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(Component_FolderIdentifier_XPath, Component_Identifier_XPath, ComponentStep_Identifier_XPath, false);
+		            this.almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
                 // Rule-local variables are cleared after setup and before the entity call, so
                 // rules fired by this request do not see values left over from an earlier request.
@@ -93,11 +93,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     ObjectExtensions.LogFields(ComponentParam_Fields)));
             try
             {
-                string Component_FolderIdentifier_XPath;
-                string Component_Identifier_XPath;
-                string ComponentStep_Identifier_XPath;
-                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out Component_FolderIdentifier_XPath, out Component_Identifier_XPath, out ComponentStep_Identifier_XPath);
-		            this.almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(Component_FolderIdentifier_XPath, Component_Identifier_XPath, ComponentStep_Identifier_XPath, false);
+                string componentId;
+                string componentStepId;
+                string componentParamId;
+                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
+		            this.almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
                 this.ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 // The result is stored first because the collection refresh and post-processing
@@ -141,11 +141,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     ObjectExtensions.LogFields(ComponentParam_Fields)));
             try
             {
-                string Component_FolderIdentifier_XPath;
-                string Component_Identifier_XPath;
-                string ComponentStep_Identifier_XPath;
-                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out Component_FolderIdentifier_XPath, out Component_Identifier_XPath, out ComponentStep_Identifier_XPath);
-		            this.almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(Component_FolderIdentifier_XPath, Component_Identifier_XPath, ComponentStep_Identifier_XPath, false);
+                string componentId;
+                string componentStepId;
+                string componentParamId;
+                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
+		            this.almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
                 this.ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
                 // The result is held until the refresh and post-processing have run.
