@@ -27,12 +27,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                               logger.Trace(message);
 			try
 			{
-				string appObjectName = null, tslObjectName = null, fieldsObject = null;;
+				string componentId = null, componentStepId = null, componentParamId = null;;
 				// The out values feed the setup call below, so this must run first for every
 				// event.
-				SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out appObjectName, out tslObjectName, out fieldsObject);
+				SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
 
-				almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(appObjectName, tslObjectName, fieldsObject, false);
+				almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 				// Local variables are cleared after the component setup and before the rules run,
 				// so values from an earlier event do not leak into this one.
 				ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -65,10 +65,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                               logger.Trace(message);
 			try
 			{
-				string appObjectName = null, tslObjectName = null, fieldsObject = null;;
-				SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out appObjectName, out tslObjectName, out fieldsObject);
+				string componentId = null, componentStepId = null, componentParamId = null;;
+				SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
 
-				almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(appObjectName, tslObjectName, fieldsObject, false);
+				almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 				ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
 				almContext.ComponentSystemEntitySupport.New( "ComponentStep" );
 				UpdateComponentFieldsCollections("ComponentStep");
@@ -91,10 +91,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                               logger.Trace(message);
 			try
 			{
-				string appObjectName = null, tslObjectName = null, fieldsObject = null;;
-				SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out appObjectName, out tslObjectName, out fieldsObject);
+				string componentId = null, componentStepId = null, componentParamId = null;;
+				SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
 
-				almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(appObjectName, tslObjectName, fieldsObject, false);
+				almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 				ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
 				// The result is kept but not returned until the collections and post-processing
 				// have run.
