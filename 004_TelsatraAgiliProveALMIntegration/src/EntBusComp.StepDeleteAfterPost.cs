@@ -37,11 +37,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                // Setup must run first: it yields the step, parameter and iteration names that
+                // Setup must run first: it yields the component, step and parameter ids that
                 // AlmOtaComponentSetup needs, so the rules see the current component, step and
                 // parameter rather than those of an earlier event.
-                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string stepName, out string paramName, out string iterationName);
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(stepName, paramName, iterationName, false);
+                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
 
                 // Local variables are cleared after setup and before the rules run, so values one
@@ -81,8 +81,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string stepName, out string paramName, out string iterationName);
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(stepName, paramName, iterationName, false);
+                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
 
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -113,8 +113,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // Only this handler clears isFolder before setup; the step handlers leave it as a
                 // previous call set it.
                 isFolder = false;
-                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string stepName, out string paramName, out string iterationName);
-                ((IComponentSystemEntitySupport)ComponentRulesetEntity.SystemEntitySupport).AlmOtaComponentSetup(stepName, paramName, iterationName, false);
+                this.SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out string componentId, out string componentStepId, out string componentParamId);
+                ((IComponentSystemEntitySupport)ComponentRulesetEntity.SystemEntitySupport).AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
 
                 // Clears the same ruleset context the step handlers clear, reached here through
