@@ -29,12 +29,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // the fields are loaded.
                 isFolder = false;
 
-                string sFieldName = null;
-                string sValue = null;
-                string sComments = null;
-                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out sFieldName, out sValue, out sComments);
+                string componentId = null;
+                string componentStepId = null;
+                string componentParamId = null;
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
 
-                ((IComponentSystemEntitySupport)ComponentRulesetEntity.SystemEntitySupport).AlmOtaComponentSetup(sFieldName, sValue, sComments, false);
+                ((IComponentSystemEntitySupport)ComponentRulesetEntity.SystemEntitySupport).AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
                 // Local variables are reset after the component setup and before the rule runs, so
                 // values left over from an earlier rule run do not leak into this one.
@@ -89,12 +89,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                string sFieldName = null;
-                string sValue = null;
-                string sComments = null;
-                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out sFieldName, out sValue, out sComments);
+                string componentId = null;
+                string componentStepId = null;
+                string componentParamId = null;
+                SetupComponentFields(Component_Fields, ComponentStep_Fields, ComponentParam_Fields, out componentId, out componentStepId, out componentParamId);
 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(sFieldName, sValue, sComments, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
                 ComponentRulesetEntity.RulesetContext.ResetLocalVariables();
 
