@@ -91,20 +91,20 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // The selection is marked as a component, not a folder, before any setup runs.
                 isFolder = false;
 
-                string ComponentId = null;
-                string ComponentName = null;
-                string ComponentVersion = null;
+                string componentId = null;
+                string componentStepId = null;
+                string componentParamId = null;
 
-                // This reads the id, name and version from the incoming field collections. They
-                // identify the component for the setup call that follows.
+                // This reads the component, step and parameter ids from the incoming field
+                // collections. They identify the component for the setup call that follows.
                 SetupComponentFields(Component_Fields,
                                      ComponentStep_Fields,
                                      ComponentParam_Fields,
-                                     out ComponentId,
-                                     out ComponentName,
-                                     out ComponentVersion);
+                                     out componentId,
+                                     out componentStepId,
+                                     out componentParamId);
 
-                ((IComponentSystemEntitySupport)ComponentRulesetEntity.SystemEntitySupport).AlmOtaComponentSetup(ComponentId, ComponentName, ComponentVersion, false);
+                ((IComponentSystemEntitySupport)ComponentRulesetEntity.SystemEntitySupport).AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
                 // Stale local variables are cleared after setup so that the MoveTo rules start
                 // from a clean state.
@@ -181,18 +181,18 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                         throw new Exception("UnHandledType");
                     }
                 }
-                string ComponentId;
-                string ComponentName;
-                string ComponentVersion;
+                string componentId;
+                string componentStepId;
+                string componentParamId;
 
                 SetupComponentFields(Component_Fields,
                                      ComponentStep_Fields,
                                      ComponentParam_Fields,
-                                     out ComponentId,
-                                     out ComponentName,
-                                     out ComponentVersion);
+                                     out componentId,
+                                     out componentStepId,
+                                     out componentParamId);
 
-                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(ComponentId, ComponentName, ComponentVersion, false);
+                almContext.ComponentSystemEntitySupport.AlmOtaComponentSetup(componentId, componentStepId, componentParamId, false);
 
                 // Version-control checkout is skipped when the field being changed is
                 // CO_FOLDER_ID, so a folder reassignment is validated without reserving the
