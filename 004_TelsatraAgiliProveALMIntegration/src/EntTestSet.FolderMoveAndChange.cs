@@ -36,12 +36,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // entity as a folder, not a test set. Only MoveTo sets it; the two field handlers
                 // leave it as it was.
                 isFolder = true;
-                string pathLocalPath = null;
-                // The folder path comes from the field collection and must be known before the
+                string testSetFolderId = null;
+                // The folder id comes from the field collection and must be known before the
                 // folder setup below runs.
-                SetupTestLabFolderFields(TestLabFolder_Fields, out pathLocalPath);
+                SetupTestLabFolderFields(TestLabFolder_Fields, out testSetFolderId);
 
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestLabFolderSetup(pathLocalPath, false);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestLabFolderSetup(testSetFolderId, false);
                 // Local rule variables are cleared after the folder setup and before the rule
                 // engine runs, so values left from the previous entity cannot affect this verdict.
                 // The same order is kept in all three handlers.
@@ -105,9 +105,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                string pathLocalPath = null;
-                SetupTestLabFolderFields(TestLabFolder_Fields, out pathLocalPath);
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestLabFolderSetup(pathLocalPath, false);
+                string testSetFolderId = null;
+                SetupTestLabFolderFields(TestLabFolder_Fields, out testSetFolderId);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestLabFolderSetup(testSetFolderId, false);
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 var retvalue = almContext.TestSetSystemEntitySupport.FieldCanChange(fieldName, newValue);
@@ -137,10 +137,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string pathLocalPath = null;
-                SetupTestLabFolderFields(TestLabFolder_Fields, out pathLocalPath);
+                string testSetFolderId = null;
+                SetupTestLabFolderFields(TestLabFolder_Fields, out testSetFolderId);
 
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestLabFolderSetup(pathLocalPath, false);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestLabFolderSetup(testSetFolderId, false);
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 almContext.TestSetSystemEntitySupport.FieldChange(fieldName);
