@@ -23,12 +23,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("TestLabFolder_New::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", TestLabFolder_Fields.LogFields(), TestSet_Fields.LogFields(), TSTest_Fields.LogFields()));
             try
             {
-                string setupTestLabFolderFields = null;
-                // Loads the folder's field values into the string passed to the ruleset setup.
+                string testSetFolderId = null;
+                // Loads the folder's fields and reads the folder id passed to the ruleset setup.
                 // This must happen before the ruleset event runs, so the rules see the current
                 // folder and not the previous one.
-                SetupTestLabFolderFields(TestLabFolder_Fields, out setupTestLabFolderFields);
-                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
+                SetupTestLabFolderFields(TestLabFolder_Fields, out testSetFolderId);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(testSetFolderId, false);
                 // Clears local rule variables left over from an earlier event. Rules that read
                 // them would otherwise see values from another folder or event.
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -57,9 +57,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("TestLabFolder_CanPost::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", TestLabFolder_Fields.LogFields(), TestSet_Fields.LogFields(), TSTest_Fields.LogFields()));
             try
             {
-                string setupTestLabFolderFields = null;
-                SetupTestLabFolderFields(TestLabFolder_Fields, out setupTestLabFolderFields);
-                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
+                string testSetFolderId = null;
+                SetupTestLabFolderFields(TestLabFolder_Fields, out testSetFolderId);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(testSetFolderId, false);
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
                 bool testLabFolder_CanPost = almContext.TestSetSystemEntitySupport.CanPost("TestLabFolder");
                 UpdateTestLabFieldsCollections("TestLabFolder");
@@ -89,9 +89,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("TestLabFolder_CanDelete::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", TestLabFolder_Fields.LogFields(), TestSet_Fields.LogFields(), TSTest_Fields.LogFields()));
             try
             {
-                string setupTestLabFolderFields = null;
-                SetupTestLabFolderFields(TestLabFolder_Fields, out setupTestLabFolderFields);
-                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
+                string testSetFolderId = null;
+                SetupTestLabFolderFields(TestLabFolder_Fields, out testSetFolderId);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(testSetFolderId, false);
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
                 bool testLabFolder_CanDelete = almContext.TestSetSystemEntitySupport.CanDelete("TestLabFolder");
                 UpdateTestLabFieldsCollections("TestLabFolder");
@@ -117,9 +117,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("TestLabFolder_AfterPost::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", TestLabFolder_Fields.LogFields(), TestSet_Fields.LogFields(), TSTest_Fields.LogFields()));
             try
             {
-                string setupTestLabFolderFields = null;
-                SetupTestLabFolderFields(TestLabFolder_Fields, out setupTestLabFolderFields);
-                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(setupTestLabFolderFields, false);
+                string testSetFolderId = null;
+                SetupTestLabFolderFields(TestLabFolder_Fields, out testSetFolderId);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(testSetFolderId, false);
                 TestSetRulesetEntity.RulesetContext.ResetLocalVariables();
                 almContext.TestSetSystemEntitySupport.AfterPost("TestLabFolder");
                 UpdateTestLabFieldsCollections("TestLabFolder");
