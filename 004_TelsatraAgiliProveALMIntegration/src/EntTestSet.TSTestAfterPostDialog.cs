@@ -38,10 +38,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string xmlLabFolder = null;
-                string xmlTestSet = null;
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out xmlLabFolder, out xmlTestSet);
-                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(xmlLabFolder, xmlTestSet);
+                string testSetId = null;
+                string tsTestId = null;
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(testSetId, tsTestId);
 
                 // Local variables are cleared after the field data is loaded and before the
                 // AfterPost rules run, so each event starts without leftover values.
@@ -100,16 +100,16 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // collected even if a folder is selected.
                 if (isFolder && !isNewTestSetDialog)
                 {
-                    string xmlLabFolder = null;
-                    SetupTestLabFolderFields(TestLabFolder_Fields, out xmlLabFolder);
-                    almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(xmlLabFolder);
+                    string testSetFolderId = null;
+                    SetupTestLabFolderFields(TestLabFolder_Fields, out testSetFolderId);
+                    almContext.TestSetSystemEntitySupport.AlmOtaTestLabFolderSetup(testSetFolderId);
                 }
                 else
                 {
-                    string xmlLabFolder = null;
-                    string xmlTestSet = null;
-                    SetupTestSetFields(TestSet_Fields, TSTest_Fields, out xmlLabFolder, out xmlTestSet);
-                    almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(xmlLabFolder, xmlTestSet);
+                    string testSetId = null;
+                    string tsTestId = null;
+                    SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
+                    almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(testSetId, tsTestId);
                 }
 
                 // Local variables are cleared before the rules run, so values left over from an
