@@ -30,13 +30,13 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string TestSetName = null;
-                string TestSetPath = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                // Each event reloads the test set name and path from the passed fields, because
-                // the same instance serves events from different test sets.
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out TestSetName, out TestSetPath);
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TestSetName, TestSetPath, false);
+                // Each event reloads the test set and test instance ids from the passed fields,
+                // because the same instance serves events from different test sets.
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 // Local variables are reset after the test set is set up and before the rules run,
                 // so values left by the previous event never leak into this one.
@@ -92,12 +92,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                string TestSetName = null;
-                string TestSetPath = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out TestSetName, out TestSetPath);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
 
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TestSetName, TestSetPath, false);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
                 almContext.RulesetContext.ResetLocalVariables();
 
                 var result = (almContext.TestSetSystemEntitySupport).FieldCanChange(fieldName, newValue);
@@ -136,12 +136,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string TestSetName = null;
-                string TestSetPath = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out TestSetName, out TestSetPath);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
 
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TestSetName, TestSetPath, false);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 almContext.RulesetContext.ResetLocalVariables();
 
