@@ -25,10 +25,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("TSTest_New::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", (object)ObjectExtensions.LogFields(TestLabFolder_Fields), (object)ObjectExtensions.LogFields(TestSet_Fields), (object)ObjectExtensions.LogFields(TSTest_Fields)));
             try
             {
-                // The test set and test fields must be loaded and the keys derived before the
-                // setup call below, which uses these keys.
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out string TSTest_Key, out string TSTest_ExternalKey);
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TSTest_Key, TSTest_ExternalKey, false);
+                // The test set and test fields must be loaded and the ids read before the
+                // setup call below, which uses these ids.
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out string testSetId, out string tsTestId);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 // Local ruleset variables are cleared after the setup and before the rules run, so
                 // values from an earlier event do not carry over into this one.
@@ -59,8 +59,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("TSTest_CanPost::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", (object)ObjectExtensions.LogFields(TestLabFolder_Fields), (object)ObjectExtensions.LogFields(TestSet_Fields), (object)ObjectExtensions.LogFields(TSTest_Fields)));
             try
             {
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out string TSTest_Key, out string TSTest_ExternalKey);
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TSTest_Key, TSTest_ExternalKey, false);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out string testSetId, out string tsTestId);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 almContext.RulesetContext.ResetLocalVariables();
 
@@ -95,8 +95,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("TSTest_CanDelete::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", (object)ObjectExtensions.LogFields(TestLabFolder_Fields), (object)ObjectExtensions.LogFields(TestSet_Fields), (object)ObjectExtensions.LogFields(TSTest_Fields)));
             try
             {
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out string TSTest_Key, out string TSTest_ExternalKey);
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TSTest_Key, TSTest_ExternalKey, false);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out string testSetId, out string tsTestId);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 almContext.RulesetContext.ResetLocalVariables();
 
