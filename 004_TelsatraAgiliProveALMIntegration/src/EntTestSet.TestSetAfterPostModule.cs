@@ -32,12 +32,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(String.Format("TestSet_AfterPost::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", (object)ObjectExtensions.LogFields(TestLabFolder_Fields), (object)ObjectExtensions.LogFields(TestSet_Fields), (object)ObjectExtensions.LogFields(TSTest_Fields)));
             try
             {
-                String AlmOtaDomainName = null;
-                String AlmOtaProjectName = null;
-                // This must run first because it yields the domain and project names that the
-                // test-set setup on the next line needs.
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out AlmOtaDomainName, out AlmOtaProjectName);
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(AlmOtaDomainName, AlmOtaProjectName, false);
+                String testSetId = null;
+                String tsTestId = null;
+                // This must run first because it yields the test set and test instance ids
+                // that the test-set setup on the next line needs.
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
                 
                 almContext.RulesetContext.ResetLocalVariables();
                 almContext.TestSetSystemEntitySupport.AfterPost("TestSet");
@@ -107,12 +107,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(String.Format("TestSet_CanAddTests::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})  TestIds({3})", new object[] { ObjectExtensions.LogFields(TestLabFolder_Fields), ObjectExtensions.LogFields(TestSet_Fields), ObjectExtensions.LogFields(TSTest_Fields), TestIds.LogParam() }));
             try
             {
-                String AlmOtaDomainName = null;
-                String AlmOtaProjectName = null;
-                // This has the same setup order as after-post: fields and names first, then the
+                String testSetId = null;
+                String tsTestId = null;
+                // This has the same setup order as after-post: fields and ids first, then the
                 // test-set setup, then the rules.
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out AlmOtaDomainName, out AlmOtaProjectName);
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(AlmOtaDomainName, AlmOtaProjectName, false);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 almContext.RulesetContext.ResetLocalVariables();
                 // This is set after the reset, so the rules read the ids passed to this call
@@ -149,10 +149,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(String.Format("TestSet_CanRemoveTests::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})  TSTestIds({3})", new object[] { ObjectExtensions.LogFields(TestLabFolder_Fields), ObjectExtensions.LogFields(TestSet_Fields), ObjectExtensions.LogFields(TSTest_Fields), TSTestIds.LogParam() }));
             try
             {
-                String AlmOtaDomainName = null;
-                String AlmOtaProjectName = null;
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out AlmOtaDomainName, out AlmOtaProjectName);
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(AlmOtaDomainName, AlmOtaProjectName, false);
+                String testSetId = null;
+                String tsTestId = null;
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 almContext.RulesetContext.ResetLocalVariables();
                 // The variable name differs from the add case, so rules for removal read
