@@ -23,14 +23,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string TestPath = null;
-                string TestId = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                // Path and id must be loaded first, because the rules entity is prepared from them
+                // The ids must be loaded first, because the rules entity is prepared from them
                 // on the next line.
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out TestPath, out TestId);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
 
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TestPath, TestId, false);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 // Local rule variables are cleared before each event, so values from an earlier
                 // hook do not carry into this run.
@@ -67,12 +67,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string TestPath = null;
-                string TestId = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out TestPath, out TestId);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
 
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TestPath, TestId, false);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 almContext.RulesetContext.ResetLocalVariables();
 
@@ -109,12 +109,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string TestPath = null;
-                string TestId = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out TestPath, out TestId);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
 
-                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(TestPath, TestId, false);
+                ((ITestSetSystemEntitySupport)TestSetRulesetEntity.SystemEntitySupport).AlmOtaTestSetSetup(testSetId, tsTestId, false);
 
                 almContext.RulesetContext.ResetLocalVariables();
 
