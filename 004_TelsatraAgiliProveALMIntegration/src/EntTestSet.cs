@@ -73,13 +73,13 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // before the rules run.
                 isFolder = false;
 
-                string tsPath = null;
-                string tsName = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out tsPath, out tsName);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
 
                 // The third argument is always false in these three events.
-                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(testSetId, tsTestId, false);
                 this.almContext.RulesetContext.ResetLocalVariables();
 
                 // The move rule is applied to the "TestSet" entity, and the collections are
@@ -160,14 +160,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                string tsPath = null;
-                string tsName = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out tsPath, out tsName);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
 
-                // The test set is set up again on every event from the path and name just read, so
+                // The test set is set up again on every event from the ids just read, so
                 // the rules see the entity the host passed in, not one left from an earlier event.
-                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(testSetId, tsTestId, false);
                 // Local ruleset variables are cleared after setup and before the rule call, so
                 // values from a previous event do not leak into this one.
                 this.almContext.RulesetContext.ResetLocalVariables();
@@ -218,12 +218,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string tsPath = null;
-                string tsName = null;
+                string testSetId = null;
+                string tsTestId = null;
 
-                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out tsPath, out tsName);
+                SetupTestSetFields(TestSet_Fields, TSTest_Fields, out testSetId, out tsTestId);
 
-                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(tsPath, tsName, false);
+                almContext.TestSetSystemEntitySupport.AlmOtaTestSetSetup(testSetId, tsTestId, false);
                 this.almContext.RulesetContext.ResetLocalVariables();
 
                 // FieldChange runs after the change has been made, so unlike FieldCanChange it
