@@ -60,12 +60,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         [FieldsParameter("TestLabFolder_Fields,TestSet_Fields,TSTest_Fields")]
         public void TestSet_MoveTo(dynamic TestLabFolder_Fields, dynamic TestSet_Fields, dynamic TSTest_Fields)
         {
-            ILog _logger = EntTestSet._logger;
-            string format = "TestSet_MoveTo::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})";
-            object obj = ObjectExtensions.LogFields(TestLabFolder_Fields);
-            object obj2 = ObjectExtensions.LogFields(TestSet_Fields);
-            object arg = ObjectExtensions.LogFields(TSTest_Fields);
-            _logger.Trace(string.Format(format, obj, obj2, arg));
+            _logger.Trace(string.Format("TestSet_MoveTo::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})", (object)ObjectExtensions.LogFields(TestLabFolder_Fields), (object)ObjectExtensions.LogFields(TestSet_Fields), (object)ObjectExtensions.LogFields(TSTest_Fields)));
 
             try
             {
@@ -119,13 +114,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         public bool TestSet_FieldCanChange(dynamic TestLabFolder_Fields, dynamic TestSet_Fields, dynamic TSTest_Fields,
             string fieldName, dynamic newDynamicValue)
         {
-            ILog _logger = EntTestSet._logger;
-            string format = "TestSet_FieldCanChange::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})  fieldName({3})  newDynamicValue(newDynamicValue-dynamic)";
-            object obj = ObjectExtensions.LogFields(TestLabFolder_Fields);
-            object obj2 = ObjectExtensions.LogFields(TestSet_Fields);
-            object obj3 = ObjectExtensions.LogFields(TSTest_Fields);
-            object obj4 = Log4NetExtensions.LogParam(fieldName);
-            _logger.Trace(string.Format(format, obj, obj2, obj3, obj4));
+            _logger.Trace(string.Format("TestSet_FieldCanChange::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})  fieldName({3})  newDynamicValue(newDynamicValue-dynamic)", (object)ObjectExtensions.LogFields(TestLabFolder_Fields), (object)ObjectExtensions.LogFields(TestSet_Fields), (object)ObjectExtensions.LogFields(TSTest_Fields), Log4NetExtensions.LogParam(fieldName)));
 
             // Set before the try so the catch blocks can put the converted value in the error
             // message; it stays empty if conversion never ran.
@@ -208,13 +197,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         public void TestSet_FieldChange(dynamic TestLabFolder_Fields, dynamic TestSet_Fields, dynamic TSTest_Fields,
             string fieldName)
         {
-            ILog _logger = EntTestSet._logger;
-            string format = "TestSet_FieldChange::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})  fieldName({3})";
-            object obj = ObjectExtensions.LogFields(TestLabFolder_Fields);
-            object obj2 = ObjectExtensions.LogFields(TestSet_Fields);
-            object obj3 = ObjectExtensions.LogFields(TSTest_Fields);
-            object obj4 = Log4NetExtensions.LogParam(fieldName);
-            _logger.Trace(string.Format(format, obj, obj2, obj3, obj4));
+            _logger.Trace(string.Format("TestSet_FieldChange::TestLabFolder_Fields({0})  TestSet_Fields({1})  TSTest_Fields({2})  fieldName({3})", (object)ObjectExtensions.LogFields(TestLabFolder_Fields), (object)ObjectExtensions.LogFields(TestSet_Fields), (object)ObjectExtensions.LogFields(TSTest_Fields), Log4NetExtensions.LogParam(fieldName)));
 
             try
             {
