@@ -28,13 +28,13 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // A design step is never a folder, and this flag travels into AlmOtaTestSetup
                 // below.
                 this.isFolder = false;
-                string name = null;
-                string script = null, args = null, input = null;
-                // SetupTestFields fills name, script, args and input from the current test data,
-                // which must happen before the rules engine is set up with them.
-                this.SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out name, out script, out args, out input);
+                string testId = null;
+                string designStepId = null, testConfigId = null, testParamId = null;
+                // SetupTestFields fills testId, designStepId, testConfigId and testParamId from the
+                // current test data, which must happen before the rules engine is set up with them.
+                this.SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                ((ITestSystemEntitySupport)this.TestRulesetEntity.SystemEntitySupport).AlmOtaTestSetup(name, script, args, input, this.isFolder);
+                ((ITestSystemEntitySupport)this.TestRulesetEntity.SystemEntitySupport).AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, this.isFolder);
                 // Local rule variables are cleared so that values left over from an earlier event
                 // cannot leak into this run.
                 this.almContext.RulesetContext.ResetLocalVariables();
@@ -96,11 +96,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                string name = null;
-                string script = null, args = null, input = null;
-                this.SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out name, out script, out args, out input);
+                string testId = null;
+                string designStepId = null, testConfigId = null, testParamId = null;
+                this.SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(name, script, args, input, false);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 this.TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 // This is the rules engine's verdict; it is returned only after the refresh and
