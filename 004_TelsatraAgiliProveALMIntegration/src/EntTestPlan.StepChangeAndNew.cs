@@ -25,14 +25,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string testName = null;
-                string path = null;
-                string OTAProject = null;
-                string OTATemplate = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
 
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testName, out path, out OTAProject, out OTATemplate);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testName, path, OTAProject, OTATemplate);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId);
 
                 // Local rule variables are cleared after the test context is loaded and before
                 // rules run, so values from an earlier event do not leak into this one.
@@ -77,14 +77,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string testName = null;
-                string path = null;
-                string OTAProject = null;
-                string OTATemplate = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
 
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testName, out path, out OTAProject, out OTATemplate);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testName, path, OTAProject, OTATemplate);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId);
 
                 this.TestRulesetEntity.RulesetContext.ResetLocalVariables();
 
