@@ -32,14 +32,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string RecordName;
-                string RecordType;
-                string RecordID;
-                string UpdaterModule;
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out RecordName, out RecordType, out RecordID, out UpdaterModule);
+                string testId;
+                string designStepId;
+                string testConfigId;
+                string testParamId;
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
                 // The test record must be prepared from the incoming fields before the rules run,
                 // because CanPost evaluates against that record.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(RecordName, RecordType, RecordID, UpdaterModule, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // Local rule variables are cleared before each evaluation so that values from an
                 // earlier hook call cannot change this result.
@@ -80,12 +80,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string RecordName;
-                string RecordType;
-                string RecordID;
-                string UpdaterModule;
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out RecordName, out RecordType, out RecordID, out UpdaterModule);
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(RecordName, RecordType, RecordID, UpdaterModule, false);
+                string testId;
+                string designStepId;
+                string testConfigId;
+                string testParamId;
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 bool retVal = almContext.TestSystemEntitySupport.CanDelete("DesginStep");
