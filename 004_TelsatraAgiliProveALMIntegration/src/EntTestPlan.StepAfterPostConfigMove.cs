@@ -36,18 +36,18 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             // is reported as an unexpected error. Neither is rethrown.
             try
             {
-                string testFolderPath = null;
-                string testName = null;
-                string designStepName = null;
-                string refDesignStep = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
 
                 // The four out values come only from SetupTestFields; they stay null if it does
                 // not assign them, and the setup call below receives them as they are.
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields,
-                    out testFolderPath, out testName, out designStepName, out refDesignStep);
+                    out testId, out designStepId, out testConfigId, out testParamId);
 
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testFolderPath,
-                    testName, designStepName, refDesignStep, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId,
+                    designStepId, testConfigId, testParamId, false);
 
                 // Rule state from any earlier event is cleared after the test record is prepared
                 // and before the change is forwarded, so rules run on this event's values only.
@@ -92,20 +92,20 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string testFolderPath = null;
-                string testName = null;
-                string designStepName = null;
-                string refDesignStep = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
 
                 // Resets the folder flag so this event is handled as a test configuration, not a
                 // folder, even if an earlier event on this instance set it.
                 isFolder = false;
 
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields,
-                    out testFolderPath, out testName, out designStepName, out refDesignStep);
+                    out testId, out designStepId, out testConfigId, out testParamId);
 
-                ((ITestSystemEntitySupport)TestRulesetEntity.SystemEntitySupport).AlmOtaTestSetup(testFolderPath,
-                    testName, designStepName, refDesignStep, false);
+                ((ITestSystemEntitySupport)TestRulesetEntity.SystemEntitySupport).AlmOtaTestSetup(testId,
+                    designStepId, testConfigId, testParamId, false);
 
                 // Rule state is cleared after setup and before MoveTo forwards the change, as in
                 // DesignStep_AfterPost.
