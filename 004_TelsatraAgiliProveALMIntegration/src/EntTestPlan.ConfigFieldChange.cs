@@ -63,16 +63,17 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                string TestFolder_Path = null;
-                string Test_Name = null;
-                string DesignStep = null;
-                string TestSet_Path = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
                 // setup model
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out TestFolder_Path, out Test_Name, out DesignStep, out TestSet_Path);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                // The context must be loaded from the current folder, test, step and set before
-                // the rules run, otherwise they evaluate against the previously loaded entity.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(TestFolder_Path, Test_Name, DesignStep, TestSet_Path, false);
+                // The context must be loaded from the current test, design step, configuration and
+                // parameter before the rules run, otherwise they evaluate against the previously
+                // loaded entity.
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // Local ruleset variables are cleared so values left by an earlier rule run do not
                 // leak into this one.
@@ -118,16 +119,16 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string TestFolder_Path = null;
-                string Test_Name = null;
-                string DesignStep = null;
-                string TestSet_Path = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
 
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out TestFolder_Path, out Test_Name, out DesignStep, out TestSet_Path);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
                 // Same order as in the can-change hook: load the context, then clear the locals,
                 // then run the rule.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(TestFolder_Path, Test_Name, DesignStep, TestSet_Path, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
 
