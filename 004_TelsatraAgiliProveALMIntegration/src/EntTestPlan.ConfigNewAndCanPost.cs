@@ -25,18 +25,18 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service {
                 $@"{nameof(TestConfiguration_New)}::TestFolder_Fields({ObjectExtensions.LogFields(TestFolder_Fields)})  Test_Fields({ObjectExtensions.LogFields(Test_Fields)})  DesignStep_Fields({ObjectExtensions.LogFields(DesignStep_Fields)})  TestConfig_Fields({ObjectExtensions.LogFields(TestConfig_Fields)})  TestParam_Fields({ObjectExtensions.LogFields(TestParam_Fields)})");
 
             try {
-                string ret_Test_XML = null;
-                string ret_DesignStep_XML = null;
-                string ret_TestConfig_XML = null;
-                string ret_TestParam_XML = null;
-                // Each call builds fresh XML strings from the incoming field sets, so the rules
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
+                // Each call reads the ids afresh from the incoming field sets, so the rules
                 // always start from the values of this event.
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields,
-                    out ret_Test_XML, out ret_DesignStep_XML, out ret_TestConfig_XML, out ret_TestParam_XML);
+                    out testId, out designStepId, out testConfigId, out testParamId);
 
-                // Loads the field XML into the rules context; the business rules below only see
-                // fields loaded here.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(ret_Test_XML, ret_DesignStep_XML, ret_TestConfig_XML, ret_TestParam_XML);
+                // Selects the test, step, configuration and parameter by these ids; the business
+                // rules below only see the entities selected here.
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId);
 
                 // Local variables are cleared after loading and before the rules run, so none
                 // carry over from an earlier event.
@@ -66,15 +66,15 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service {
                 $@"{nameof(TestConfiguration_CanPost)}::TestFolder_Fields({ObjectExtensions.LogFields(TestFolder_Fields)})  Test_Fields({ObjectExtensions.LogFields(Test_Fields)})  DesignStep_Fields({ObjectExtensions.LogFields(DesignStep_Fields)})  TestConfig_Fields({ObjectExtensions.LogFields(TestConfig_Fields)})  TestParam_Fields({ObjectExtensions.LogFields(TestParam_Fields)})");
 
             try {
-                string ret_Test_XML = null;
-                string ret_DesignStep_XML = null;
-                string ret_TestConfig_XML = null;
-                string ret_TestParam_XML = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields,
-                    out ret_Test_XML, out ret_DesignStep_XML, out ret_TestConfig_XML, out ret_TestParam_XML);
+                    out testId, out designStepId, out testConfigId, out testParamId);
 
                 // Same loading as TestConfiguration_New except for the final false argument.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(ret_Test_XML, ret_DesignStep_XML, ret_TestConfig_XML, ret_TestParam_XML, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 bool retVal = almContext.TestSystemEntitySupport.CanPost("TestConfiguration");
