@@ -26,13 +26,13 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             {
                 // Marks this event as not a folder event before the context is set up.
                 isFolder = false;
-                string testpath = null;
-                string designStepPath = null;
-                string testConfigPath = null;
-                string testParamPath = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
 
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testpath, out designStepPath, out testConfigPath, out testParamPath);
-                ((ITestSystemEntitySupport)TestRulesetEntity.SystemEntitySupport).AlmOtaTestSetup(testpath, designStepPath, testConfigPath, testParamPath, false);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
+                ((ITestSystemEntitySupport)TestRulesetEntity.SystemEntitySupport).AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
                 // Cleared before MoveTo runs, so rule variables start empty for each record that
                 // is opened.
                 almContext.RulesetContext.ResetLocalVariables();
@@ -96,15 +96,15 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                string testpath = null;
-                string designStepPath = null;
-                string testConfigPath = null;
-                string testParamPath = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
 
                 // The test context is rebuilt from the incoming records on every call, so the
                 // rules see the state of this event and not one left by an earlier event.
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testpath, out designStepPath, out testConfigPath, out testParamPath);
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testpath, designStepPath, testConfigPath, testParamPath, false);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
                 // Local variables are cleared after setup and before the rules run, so values from
                 // an earlier evaluation cannot leak into this one.
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
