@@ -47,17 +47,17 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service {
                 // These values are filled only by SetupTestFields through out parameters. The
                 // folder node is not passed to it, so only the test, design step, config and param
                 // nodes decide the context.
-                string ParamName;
-                string TestConfigName;
-                string DesignStepOrder;
-                string TestName;
+                string testParamId;
+                string testConfigId;
+                string designStepId;
+                string testId;
 
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields,
-                    out TestName, out DesignStepOrder, out TestConfigName, out ParamName);
+                    out testId, out designStepId, out testConfigId, out testParamId);
 
                 // Setup Test fields
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(TestName, DesignStepOrder,
-                    TestConfigName, ParamName);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId,
+                    testConfigId, testParamId);
 
                 // Reset local variables at the end of service or UI Action (Execution finished)
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -101,17 +101,17 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service {
             // post-process.
             try {
 
-                string ParamName;
-                string TestConfigName;
-                string DesignStepOrder;
-                string TestName;
+                string testParamId;
+                string testConfigId;
+                string designStepId;
+                string testId;
 
                 SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields,
-                    out TestName, out DesignStepOrder, out TestConfigName, out ParamName);
+                    out testId, out designStepId, out testConfigId, out testParamId);
 
                 // Setup Test fields
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(TestName, DesignStepOrder,
-                    TestConfigName, ParamName);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId,
+                    testConfigId, testParamId);
 
                 // Reset local variables at the end of service or UI Action (Execution finished)
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
