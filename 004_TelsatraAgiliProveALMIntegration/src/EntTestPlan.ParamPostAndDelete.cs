@@ -42,23 +42,23 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                                         }));
             try
             {
-                var Details = "";
-                var Direction = "";
-                var CollectionPath = "";
-                var ElementPath = "";
+                var testId = "";
+                var designStepId = "";
+                var testConfigId = "";
+                var testParamId = "";
                 // TestFolder_Fields is logged but not passed on; only the test, design step,
                 // configuration and parameter records shape the setup.
                 SetupTestFields(Test_Fields,
                                 DesignStep_Fields,
                                 TestConfig_Fields,
                                 TestParam_Fields,
-                                out Details,
-                                out Direction,
-                                out CollectionPath,
-                                out ElementPath);
+                                out testId,
+                                out designStepId,
+                                out testConfigId,
+                                out testParamId);
                 // The four values from SetupTestFields must be applied before the rules run, since
                 // CanPost evaluates against this setup.
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(Details, Direction, CollectionPath, ElementPath);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId);
 
                 // Clears local variables left by an earlier rule run so they cannot leak into this
                 // decision.
@@ -110,19 +110,19 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                                         }));
             try
             {
-                var Details = "";
-                var Direction = "";
-                var CollectionPath = "";
-                var ElementPath = "";
+                var testId = "";
+                var designStepId = "";
+                var testConfigId = "";
+                var testParamId = "";
                 SetupTestFields(Test_Fields,
                                 DesignStep_Fields,
                                 TestConfig_Fields,
                                 TestParam_Fields,
-                                out Details,
-                                out Direction,
-                                out CollectionPath,
-                                out ElementPath);
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(Details, Direction, CollectionPath, ElementPath);
+                                out testId,
+                                out designStepId,
+                                out testConfigId,
+                                out testParamId);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId);
 
                 // Clears local variables from an earlier rule run before the delete rules run.
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
