@@ -19,14 +19,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace($"TestParams_AfterPost::TestFolder_Fields({ObjectExtensions.LogFields(TestFolder_Fields)})  Test_Fields({ObjectExtensions.LogFields(Test_Fields)})  DesignStep_Fields({ObjectExtensions.LogFields(DesignStep_Fields)})  TestConfig_Fields({ObjectExtensions.LogFields(TestConfig_Fields)})  TestParam_Fields({ObjectExtensions.LogFields(TestParam_Fields)})");
             try
             {
-                string targetRelease = null;
-                string targetCycle = null;
-                string linkTestTestFolder = null;
-                string linkDesignStepTest = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
                 // SetupTestFields fills these four values from the field collections. They are
                 // passed unchanged into the test setup on the next line.
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out targetRelease, out targetCycle, out linkTestTestFolder, out linkDesignStepTest);
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(targetRelease, targetCycle, linkTestTestFolder, linkDesignStepTest, false);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
                 // This resets local variables through TestRulesetEntity's context, while DialogBox
                 // uses almContext's. Local variables are cleared after the context is built and
                 // before the after-post rules run.
@@ -73,18 +73,18 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 if (isFolder && !isNewTestDialog)
                 {
                     //target folder, dont save
-                    string linkedParent = null;
-                    SetupTestFolderFields(TestFolder_Fields, out linkedParent);
-                    almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(linkedParent, false);
+                    string testFolderId = null;
+                    SetupTestFolderFields(TestFolder_Fields, out testFolderId);
+                    almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderId, false);
                 }
                 else
                 {
-                    string targetRelease = null;
-                    string targetCycle = null;
-                    string linkTestTestFolder = null;
-                    string linkDesignStepTest = null;
-                    SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out targetRelease, out targetCycle, out linkTestTestFolder, out linkDesignStepTest);
-                    almContext.TestSystemEntitySupport.AlmOtaTestSetup(targetRelease, targetCycle, linkTestTestFolder, linkDesignStepTest, false);
+                    string testId = null;
+                    string designStepId = null;
+                    string testConfigId = null;
+                    string testParamId = null;
+                    SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
+                    almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
                 }
                 almContext.RulesetContext.ResetLocalVariables();
                 almContext.TestSystemEntitySupport.DialogBox(name, isOpen);
