@@ -23,10 +23,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             try
             {
                 //Update the state of AgiliProve from ALM. Dialog might be started.
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string AgiliProveFolderPath, out string AgiliProveTestId, out string testStep, out string AgiliProveTestTestParam);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string testId, out string designStepId, out string testConfigId, out string testParamId);
                 // Setup must run first, with doRefresh false, because the rules below
                 // read the test context it loads from these field sets.
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(AgiliProveFolderPath, AgiliProveTestId, testStep, AgiliProveTestTestParam, false);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // Clear the ruleset's local variables before running rules, so values left by an
                 // earlier event are not carried into this one.
@@ -62,8 +62,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string AgiliProveFolderPath, out string AgiliProveTestId, out string testStep, out string AgiliProveTestTestParam);
-                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(AgiliProveFolderPath, AgiliProveTestId, testStep, AgiliProveTestTestParam, false);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string testId, out string designStepId, out string testConfigId, out string testParamId);
+                this.almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // Reset before the rules run, as in Test_FieldChange.
                 this.TestRulesetEntity.RulesetContext.ResetLocalVariables();
