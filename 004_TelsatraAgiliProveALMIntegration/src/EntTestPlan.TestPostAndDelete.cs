@@ -32,20 +32,20 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             try
             {
                 #region Local Variables
-                string NodoArrivo = null;
-                string AddrLogBase = null;
-                string IndLogOverWritten = null;
-                string LogicalAddressing = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
                 #endregion
 
                 // The out values come only from the incoming field sets. TestFolder_Fields is
                 // logged but not passed on.
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out NodoArrivo, out AddrLogBase, out IndLogOverWritten, out LogicalAddressing);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                // Loads the addressing data into the support object before the rule engine is
-                // reset and queried, so CanPost works on this test's values. The final false is
+                // Selects the test and its step, configuration and parameter before the rule engine
+                // is reset and queried, so CanPost works on this test's values. The final false is
                 // passed on both the save and delete paths.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(NodoArrivo, AddrLogBase, IndLogOverWritten, LogicalAddressing, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // FULLY MANAGED BY RULESET ENTITY 
 
@@ -90,22 +90,22 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             try
             {
                 #region Local Variables
-                string NodoArrivo = null;
-                string AddrLogBase = null;
-                string IndLogOverWritten = null;
-                string LogicalAddressing = null;
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
                 #endregion
 
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out NodoArrivo, out AddrLogBase, out IndLogOverWritten, out LogicalAddressing);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(NodoArrivo, AddrLogBase, IndLogOverWritten, LogicalAddressing, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // FULLY MANAGED BY RULESET ENTITY 
 
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 #region Query Target System
 
-                // Works on the addressing data prepared just above and on freshly reset ruleset
+                // Works on the test selected just above and on freshly reset ruleset
                 // locals.
                 bool retVal = almContext.TestSystemEntitySupport.CanDelete("Test");
 
