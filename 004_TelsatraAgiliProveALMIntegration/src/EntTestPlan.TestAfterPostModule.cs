@@ -30,16 +30,16 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("Test_AfterPost::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})", TestFolder_Fields.LogFields(), Test_Fields.LogFields(), DesignStep_Fields.LogFields(), TestConfig_Fields.LogFields(), TestParam_Fields.LogFields()));
             try
             {
-                string moduleFolder; 
-                string moduleName;
-                string designStepName;
-                string parameterList;
+                string testId; 
+                string designStepId;
+                string testConfigId;
+                string testParamId;
 
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out moduleFolder, out moduleName, out designStepName, out parameterList);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
                 // The context is set up from the values SetupTestFields just produced, so the two
                 // calls must stay in this order.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(moduleFolder, moduleName, designStepName, parameterList, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // Local ruleset variables are cleared before the after-post rules run, so values
                 // left by an earlier event are not seen.
@@ -128,14 +128,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace(string.Format("Test_CanAddComponentsToTest::TestFolder_Fields({0})  Test_Fields({1})  DesignStep_Fields({2})  TestConfig_Fields({3})  TestParam_Fields({4})", TestFolder_Fields.LogFields(), Test_Fields.LogFields(), DesignStep_Fields.LogFields(), TestConfig_Fields.LogFields(), TestParam_Fields.LogFields()));
             try
             {
-                string moduleFolder;
-                string moduleName;
-                string designStepName;
-                string parameterList;
+                string testId;
+                string designStepId;
+                string testConfigId;
+                string testParamId;
 
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out moduleFolder, out moduleName, out designStepName, out parameterList);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(moduleFolder, moduleName, designStepName, parameterList, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
                 this.TestRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 bool retVal = almContext.TestSystemEntitySupport.CanAddComponentsToTest();
