@@ -31,8 +31,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service {
             {
                 // Setup must run before the ruleset reset and the check, since both rely on the
                 // test context it builds from the incoming fields.
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string nodeName, out string testPath, out string testAction, out string parentId);
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(nodeName, testPath, testAction, parentId, false);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string testId, out string designStepId, out string testConfigId, out string testParamId);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // Local rule variables are cleared after setup and before the check, so values
                 // left by an earlier call cannot affect this result.
@@ -70,10 +70,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service {
             _logger.Trace($"Test_CanAddFlowsToTest::TestFolder_Fields({TestFolder_Fields.LogFields()})  Test_Fields({Test_Fields.LogFields()})  DesignStep_Fields({DesignStep_Fields.LogFields()})  TestConfig_Fields({TestConfig_Fields.LogFields()})  TestParam_Fields({TestParam_Fields.LogFields()})");
             try
             {
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string nodeName, out string testPath, out string testAction, out string parentId);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string testId, out string designStepId, out string testConfigId, out string testParamId);
                 // Same sequence as the removal check; keep the two methods in step when changing
                 // the order.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(nodeName, testPath, testAction, parentId, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
                 
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
 
