@@ -18,10 +18,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service {
         public bool Test_CanRemoveFlowsFromTest(object TestFolder_Fields, object Test_Fields, object DesignStep_Fields, object TestConfig_Fields, object TestParam_Fields) {
             _logger.Trace($"Test_CanRemoveFlowsFromTest::TestFolder_Fields({TestFolder_Fields.LogFields()})  Test_Fields({Test_Fields.LogFields()})  DesignStep_Fields({DesignStep_Fields.LogFields()})  TestConfig_Fields({TestConfig_Fields.LogFields()})  TestParam_Fields({TestParam_Fields.LogFields()})");
             try {
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string alcTestsetItemToRead, out string testFilterConditionToUse, out string parametersValuesToPass, out string parametersIdToPass);
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out string testId, out string designStepId, out string testConfigId, out string testParamId);
                 // The false flag is passed the same way in TestFolder_MoveTo; setup must run
                 // before the ruleset reset and the query so they see this test's context.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(alcTestsetItemToRead, testFilterConditionToUse, parametersValuesToPass, parametersIdToPass, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
                 // Local ruleset variables are cleared after setup and before the query, so values
                 // left by an earlier call do not leak into this one.
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -62,8 +62,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service {
                 isFolder = true;
                 // Only the folder fields drive this step; Test_Fields and the rest are logged but
                 // not read here.
-                SetupTestFolderFields(TestFolder_Fields, out string parentFolder);
-                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(parentFolder, false);
+                SetupTestFolderFields(TestFolder_Fields, out string testFolderId);
+                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderId, false);
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 // The entity type string must match the one passed to UpdateTestFieldsCollections
                 // on the next line.
