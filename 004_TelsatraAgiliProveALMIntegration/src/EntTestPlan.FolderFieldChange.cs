@@ -54,12 +54,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                     }
                 }
 
-                String TestPath = null;
-                SetupTestFolderFields(TestFolder_Fields, out TestPath);
+                String testFolderId = null;
+                SetupTestFolderFields(TestFolder_Fields, out testFolderId);
 
-                // The folder path from SetupTestFolderFields must be set before the rule engine
+                // The folder id from SetupTestFolderFields must be set before the rule engine
                 // runs, so rules see the folder being edited.
-                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(TestPath);
+                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderId);
 
                 // Local variables are cleared before each evaluation so values left by an earlier
                 // rule run do not leak into this one.
@@ -100,10 +100,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                String TestPath = null;
-                SetupTestFolderFields(TestFolder_Fields, out TestPath);
+                String testFolderId = null;
+                SetupTestFolderFields(TestFolder_Fields, out testFolderId);
 
-                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(TestPath);
+                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderId);
 
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
 
