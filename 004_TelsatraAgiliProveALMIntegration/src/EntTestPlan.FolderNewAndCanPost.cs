@@ -25,10 +25,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
              TestParam_Fields.LogFields()));
          try
          {
-            SetupTestFolderFields(TestFolder_Fields, out var _TestFolderPath);
-            // The folder path must exist before the rule step runs. It comes from
+            SetupTestFolderFields(TestFolder_Fields, out var testFolderId);
+            // The folder id must be set before the rule step runs. It comes from
             // SetupTestFolderFields, so this call has to stay after it.
-            almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(_TestFolderPath, false);
+            almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderId, false);
             // Clears rule variables left over from an earlier event, so the New rule step starts
             // from empty local state.
             TestRulesetEntity.RulesetContext.ResetLocalVariables();
@@ -66,8 +66,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
              TestParam_Fields.LogFields()));
             try
             {
-                SetupTestFolderFields(TestFolder_Fields, out var _TestFolderPath);
-                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(_TestFolderPath, false);
+                SetupTestFolderFields(TestFolder_Fields, out var testFolderId);
+                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderId, false);
                 this.TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 // The result is held rather than returned at once, so that the field refresh and
                 // post-processing still run after a CanPost check.
