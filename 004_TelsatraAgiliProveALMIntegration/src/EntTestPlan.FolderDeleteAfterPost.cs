@@ -30,11 +30,11 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string testFolderFullName = null;
-                SetupTestFolderFields(TestFolder_Fields, out testFolderFullName);
-                // The folder setup must come after SetupTestFolderFields, which supplies the full
-                // name through its out parameter; null is only the starting value.
-                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderFullName, false);
+                string testFolderId = null;
+                SetupTestFolderFields(TestFolder_Fields, out testFolderId);
+                // The folder setup must come after SetupTestFolderFields, which supplies the folder
+                // id through its out parameter; null is only the starting value.
+                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderId, false);
                 // Some rules cache can exist. We reset the cache into Ruleset because otherwise the information in Ruleset's log could be not updated
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 // The verdict is captured here but returned only after the field collections are
@@ -68,9 +68,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
             try
             {
-                string testFolderFullName = null;
-                SetupTestFolderFields(TestFolder_Fields, out testFolderFullName);
-                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderFullName, false);
+                string testFolderId = null;
+                SetupTestFolderFields(TestFolder_Fields, out testFolderId);
+                almContext.TestSystemEntitySupport.AlmOtaTestFolderSetup(testFolderId, false);
                 // Some rules cache can exist. We reset the cache into Ruleset because otherwise the information in Ruleset's log could be not updated
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 // Unlike CanDelete, this has no result to hand back, so both catch blocks only
