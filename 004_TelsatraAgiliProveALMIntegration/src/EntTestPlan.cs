@@ -69,14 +69,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // is cleared first.
                 isFolder = false;
                 // set up our QC context
-                string testFolderPath = null;
-                string testSetFolderPath = null;
-                string testSubject = null;
-                string testName = null;
-                // Test_Fields and the related collections give the folder path, test-set folder
-                // path, subject and name that the OTA test context is prepared with.
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testFolderPath, out testSetFolderPath, out testSubject, out testName);
-                ((ITestSystemEntitySupport)TestRulesetEntity.SystemEntitySupport).AlmOtaTestSetup(testFolderPath, testSetFolderPath, testSubject, testName, false);
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
+                // Test_Fields and the related collections give the test, design step,
+                // configuration and parameter ids that the OTA test context is prepared with.
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
+                ((ITestSystemEntitySupport)TestRulesetEntity.SystemEntitySupport).AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
                 // Reset happens after the test context is set up and before MoveTo, so the move
                 // rules start with no leftover local variables.
                 almContext.RulesetContext.ResetLocalVariables();
@@ -157,12 +157,12 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 }
 
                 // set up our QC context
-                string testFolderPath = null;
-                string testSetFolderPath = null;
-                string testSubject = null;
-                string testName = null;
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testFolderPath, out testSetFolderPath, out testSubject, out testName);
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testFolderPath, testSetFolderPath, testSubject, testName, false);
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // Checkout is skipped when the field is TS_SUBJECT, so changing a test's folder
                 // never checks it out. Every other field on a version-controlled test is checked
