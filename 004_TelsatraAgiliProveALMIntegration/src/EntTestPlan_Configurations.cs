@@ -32,16 +32,16 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // The four values start as null and are filled by SetupTestFields from the test,
                 // design step, configuration and parameter fields; TestFolder_Fields is only
                 // logged, never passed on.
-                string InComponent = null;
-                string InRelease = null;
-                string InApplication = null;
-                string InCycle = null;
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out InComponent, out InRelease, out InApplication, out InCycle);
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                // The context is set up for the component, release, application and cycle before
+                // The context is set up for the test, design step, configuration and parameter before
                 // the rules run, so the rules see this test rather than whatever the last hook
                 // left behind.
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(InComponent, InRelease, InApplication, InCycle, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 // Local variables are cleared before every rule run so values set by an earlier
                 // event cannot leak into this one.
@@ -90,13 +90,13 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             {
                 // Same sequence as TestConfiguration_CanDelete: setup, reset, rules, refresh,
                 // post-processing; only the rule entry point differs.
-                string InComponent = null;
-                string InRelease = null;
-                string InApplication = null;
-                string InCycle = null;
-                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out InComponent, out InRelease, out InApplication, out InCycle);
+                string testId = null;
+                string designStepId = null;
+                string testConfigId = null;
+                string testParamId = null;
+                SetupTestFields(Test_Fields, DesignStep_Fields, TestConfig_Fields, TestParam_Fields, out testId, out designStepId, out testConfigId, out testParamId);
 
-                almContext.TestSystemEntitySupport.AlmOtaTestSetup(InComponent, InRelease, InApplication, InCycle, false);
+                almContext.TestSystemEntitySupport.AlmOtaTestSetup(testId, designStepId, testConfigId, testParamId, false);
 
                 TestRulesetEntity.RulesetContext.ResetLocalVariables();
                 // Runs after the configuration is already committed, so the rules here cannot stop
