@@ -167,10 +167,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // Checkout is skipped when the field is TS_SUBJECT, so changing a test's folder
                 // never checks it out. Every other field on a version-controlled test is checked
                 // out first, and alreadyCheckedOut is passed as out only to satisfy the call.
-                if (((ISystemEntitySupportLockable)almContext.TestSystemEntitySupport).IsVersionControl() && !fieldName.Equals("TS_SUBJECT"))
+                if (almContext.TestSystemEntitySupport.IsVersionControl() && !fieldName.Equals("TS_SUBJECT"))
                 {
                     bool alreadyCheckedOut = false;
-                    ((ISystemEntitySupportLockable)almContext.TestSystemEntitySupport).CheckOut("", true, out alreadyCheckedOut);
+                    almContext.TestSystemEntitySupport.CheckOut("", true, out alreadyCheckedOut);
                 }
                 // Local rule variables are cleared before FieldCanChange runs, so values set by an
                 // earlier event do not leak into this evaluation.
