@@ -44,7 +44,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 {
                     try
                     {
-                        string_value = (string)(newDynamicValue.ToString());
+                        string_value = newDynamicValue.ToString();
                     }
                     catch
                     {
