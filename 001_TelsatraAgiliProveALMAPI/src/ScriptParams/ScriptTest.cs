@@ -51,13 +51,13 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             ITestSystemEntitySupport testSystemEntitySupport = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport;
             // Filled by CheckOut with whether the test ended up checked out; that value is
             // returned to the script.
-            bool await = false;
-            ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckOut(comment, true, out await);
+            bool testCheckedOut = false;
+            ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckOut(comment, true, out testCheckedOut);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.CheckOut(comment) = {0}", (object)await));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.CheckOut(comment) = {0}", (object)testCheckedOut));
             }
-            return await;
+            return testCheckedOut;
         }
 
         public bool CheckOut(string testId, string comment)
@@ -257,12 +257,12 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
         public bool IsCheckedOut()
         {
             ITestSystemEntitySupport testSystemEntitySupport = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport;
-            bool flag = testSystemEntitySupport.IsCheckedOut();
+            bool isCheckedOut = testSystemEntitySupport.IsCheckedOut();
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.IsCheckedOut() = {0}", (object)flag));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.IsCheckedOut() = {0}", (object)isCheckedOut));
             }
-            return flag;
+            return isCheckedOut;
         }
 
         public bool IsCheckedOut(string testId)
@@ -270,13 +270,13 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             ITestSystemEntitySupport testSystemEntitySupport = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport;
             testSystemEntitySupport.StashState();
             testSystemEntitySupport.AlmOtaSetup(testId, false);
-            bool flag = testSystemEntitySupport.IsCheckedOut();
+            bool isCheckedOut = testSystemEntitySupport.IsCheckedOut();
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.IsCheckedOut() = {0}", (object)flag));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.IsCheckedOut() = {0}", (object)isCheckedOut));
             }
             testSystemEntitySupport.RecoverStash();
-            return flag;
+            return isCheckedOut;
         }
 
         public void MoveToFolder(string testId, string folderId)
@@ -327,17 +327,17 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             // the step and RecoverStash is what puts the current test back.
             atss.StashState();
             almTestData.AlmTestStepSetup(stepId, false);
-            bool flag = false;
+            bool changed = false;
             if (force || atss.FieldCanChange(fieldName, newValue))
             {
                 atss.SetFieldValue(fieldName, newValue);
-                flag = true;
+                changed = true;
             }
             // The step is posted whether or not the value was changed, so a refused change still
             // triggers a post of the step record.
             atss.Post("DesginStep", false);
             atss.RecoverStash();
-            return flag;
+            return changed;
         }
 
         public bool SetFieldValue(
@@ -351,9 +351,9 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             testSystemEntitySupport.StashState();
             // Version control is read before AlmOtaSetup, so the decision to check out comes from
             // the entity loaded at entry, not from testId.
-            bool flag = testSystemEntitySupport.IsVersionControl();
+            bool isVersionControlled = testSystemEntitySupport.IsVersionControl();
             string testCheckoutComment = "#ScriptVersionControlComment#";
-            if (flag)
+            if (isVersionControlled)
                 testCheckoutComment = testSystemEntitySupport.RulesetContext.ParseTokens("#ScriptVersionControlComment#");
             testSystemEntitySupport.AlmOtaSetup(testId, false);
             // On refusal the stash is recovered before returning; skipping it would leave the
@@ -363,7 +363,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
                 testSystemEntitySupport.RecoverStash();
                 return false;
             }
-            if (flag)
+            if (isVersionControlled)
                 ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckOut(testCheckoutComment, true, out testCheckedOut);
             testSystemEntitySupport.SetFieldValue(fieldName, newValue);
             // Post before check-in so the changed field is saved in the version that gets checked
@@ -371,7 +371,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             testSystemEntitySupport.Post("Test", false);
             // Check in only when this call itself did the check-out, so a test already checked out
             // by someone else is not checked in here.
-            if (flag & testCheckedOut)
+            if (isVersionControlled & testCheckedOut)
                 ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckIn(testCheckoutComment, true);
             testSystemEntitySupport.RecoverStash();
             return true;
@@ -388,9 +388,9 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             ITestSystemEntitySupport testSystemEntitySupport = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport;
             IAlmTestData almTestData = ((TestSystemEntitySupport)testSystemEntitySupport).AlmTestData;
             testSystemEntitySupport.StashState();
-            bool flag = testSystemEntitySupport.IsVersionControl();
+            bool isVersionControlled = testSystemEntitySupport.IsVersionControl();
             string testCheckoutComment = "#ScriptVersionControlComment#";
-            if (flag)
+            if (isVersionControlled)
                 testCheckoutComment = testSystemEntitySupport.RulesetContext.ParseTokens("#ScriptVersionControlComment#");
             almTestData.AlmTestSetup(testId, stepId, null, null, false);
             // The check is made after AlmTestSetup so FieldCanChange sees the step record for
@@ -400,13 +400,13 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
                 testSystemEntitySupport.RecoverStash();
                 return false;
             }
-            if (flag)
+            if (isVersionControlled)
                 ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckOut(testCheckoutComment, true, out testCheckedOut);
             testSystemEntitySupport.SetFieldValue(fieldName, newValue);
             // Same sequence as the test-level overload, but the step record is posted instead of
             // the test.
             testSystemEntitySupport.Post("DesginStep", false);
-            if (flag & testCheckedOut)
+            if (isVersionControlled & testCheckedOut)
                 ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckIn(testCheckoutComment, true);
             testSystemEntitySupport.RecoverStash();
             return true;
