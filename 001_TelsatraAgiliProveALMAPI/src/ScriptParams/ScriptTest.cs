@@ -24,7 +24,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             // Checking in a test that is not checked out is skipped, so calling this twice is
             // harmless.
             if (testSystemEntitySupport.IsCheckedOut())
-                ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckIn(comment, true);
+                testSystemEntitySupport.CheckIn(comment, true);
             if (!this._AP_Global._autoLog)
                 return;
             this._AP_Global.AP_Helper.LogData("AL:  Test.CheckIn()");
@@ -38,7 +38,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             testSystemEntitySupport.StashState();
             testSystemEntitySupport.AlmOtaSetup(testId, false);
             if (testSystemEntitySupport.IsCheckedOut())
-                ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckIn(comment, true);
+                testSystemEntitySupport.CheckIn(comment, true);
             if (this._AP_Global._autoLog)
             {
                 this._AP_Global.AP_Helper.LogData("AL:  Test.CheckIn()");
@@ -52,7 +52,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             // Filled by CheckOut with whether the test ended up checked out; that value is
             // returned to the script.
             bool testCheckedOut = false;
-            ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckOut(comment, true, out testCheckedOut);
+            testSystemEntitySupport.CheckOut(comment, true, out testCheckedOut);
             if (this._AP_Global._autoLog)
             {
                 this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.CheckOut(comment) = {0}", (object)testCheckedOut));
@@ -66,7 +66,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             testSystemEntitySupport.StashState();
             testSystemEntitySupport.AlmOtaSetup(testId, false);
             bool testCheckedOut = false;
-            ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckOut(comment, true, out testCheckedOut);
+            testSystemEntitySupport.CheckOut(comment, true, out testCheckedOut);
             if (this._AP_Global._autoLog)
             {
                 this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.CheckOut(comment) = {0}", (object)testCheckedOut));
@@ -364,7 +364,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
                 return false;
             }
             if (isVersionControlled)
-                ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckOut(testCheckoutComment, true, out testCheckedOut);
+                testSystemEntitySupport.CheckOut(testCheckoutComment, true, out testCheckedOut);
             testSystemEntitySupport.SetFieldValue(fieldName, newValue);
             // Post before check-in so the changed field is saved in the version that gets checked
             // in.
@@ -372,7 +372,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             // Check in only when this call itself did the check-out, so a test already checked out
             // by someone else is not checked in here.
             if (isVersionControlled & testCheckedOut)
-                ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckIn(testCheckoutComment, true);
+                testSystemEntitySupport.CheckIn(testCheckoutComment, true);
             testSystemEntitySupport.RecoverStash();
             return true;
         }
@@ -401,13 +401,13 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
                 return false;
             }
             if (isVersionControlled)
-                ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckOut(testCheckoutComment, true, out testCheckedOut);
+                testSystemEntitySupport.CheckOut(testCheckoutComment, true, out testCheckedOut);
             testSystemEntitySupport.SetFieldValue(fieldName, newValue);
             // Same sequence as the test-level overload, but the step record is posted instead of
             // the test.
             testSystemEntitySupport.Post("DesginStep", false);
             if (isVersionControlled & testCheckedOut)
-                ((ISystemEntitySupportLockable)testSystemEntitySupport).CheckIn(testCheckoutComment, true);
+                testSystemEntitySupport.CheckIn(testCheckoutComment, true);
             testSystemEntitySupport.RecoverStash();
             return true;
         }
@@ -415,7 +415,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
         public void UndoCheckOut()
         {
             ITestSystemEntitySupport testSystemEntitySupport = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport;
-            ((ISystemEntitySupportLockable)testSystemEntitySupport).UndoCheckOut(true);
+            testSystemEntitySupport.UndoCheckOut(true);
             if (!this._AP_Global._autoLog)
                 return;
             this._AP_Global.AP_Helper.LogData("AL:  Test.UndoCheckOut()");
@@ -426,7 +426,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             ITestSystemEntitySupport testSystemEntitySupport = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport;
             testSystemEntitySupport.StashState();
             testSystemEntitySupport.AlmOtaSetup(testId, false);
-            ((ISystemEntitySupportLockable)testSystemEntitySupport).UndoCheckOut(true);
+            testSystemEntitySupport.UndoCheckOut(true);
             if (this._AP_Global._autoLog)
             {
                 this._AP_Global.AP_Helper.LogData("AL:  Test.UndoCheckOut()");
