@@ -55,7 +55,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             testSystemEntitySupport.CheckOut(comment, true, out testCheckedOut);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.CheckOut(comment) = {0}", (object)testCheckedOut));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.CheckOut(comment) = {0}", testCheckedOut));
             }
             return testCheckedOut;
         }
@@ -69,7 +69,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             testSystemEntitySupport.CheckOut(comment, true, out testCheckedOut);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.CheckOut(comment) = {0}", (object)testCheckedOut));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.CheckOut(comment) = {0}", testCheckedOut));
             }
             testSystemEntitySupport.RecoverStash();
             return testCheckedOut;
@@ -96,7 +96,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> containingTestSetFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetContainingTestSetFields(fieldNames);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetContainingTestSetFields(# of Fields: {0}) = # of Test Sets: {1}", (object)fieldNames.Count, (object)containingTestSetFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetContainingTestSetFields(# of Fields: {0}) = # of Test Sets: {1}", fieldNames.Count, containingTestSetFields.Count));
             }
             return containingTestSetFields;
         }
@@ -106,7 +106,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> requirementFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetCoveredRequirementFields(fieldNames);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetCoveredRequirementFields(# of Fields: {0}) = # of Reqs: {1}", (object)fieldNames.Count, (object)requirementFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetCoveredRequirementFields(# of Fields: {0}) = # of Reqs: {1}", fieldNames.Count, requirementFields.Count));
             }
             return requirementFields;
         }
@@ -126,7 +126,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> linkedDefectFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetLinkedDefectFields(fieldNames, directOnly);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetLinkedDefectFields(# of Fields: {0}, directOnly: {1}) = # of Defects: {2}", (object)fieldNames.Count, (object)directOnly.ToString(), (object)linkedDefectFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetLinkedDefectFields(# of Fields: {0}, directOnly: {1}) = # of Defects: {2}", fieldNames.Count, directOnly.ToString(), linkedDefectFields.Count));
             }
             return linkedDefectFields;
         }
@@ -136,7 +136,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> parentFolderFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetParentFolderFields(fieldNames);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetParentFolderFields(# of Fields: {0}) = # of Folders: {1}", (object)fieldNames.Count, (object)parentFolderFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetParentFolderFields(# of Fields: {0}) = # of Folders: {1}", fieldNames.Count, parentFolderFields.Count));
             }
             return parentFolderFields;
         }
@@ -151,7 +151,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> parentFolderFields = testSystemEntitySupport.GetParentFolderFields(fieldNames);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetParentFolderFields(# of Fields: {0}) = # of Folders: {1}", (object)fieldNames.Count, (object)parentFolderFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetParentFolderFields(# of Fields: {0}) = # of Folders: {1}", fieldNames.Count, parentFolderFields.Count));
             }
             testSystemEntitySupport.RecoverStash();
             return parentFolderFields;
@@ -167,7 +167,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> childFolderFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetChildFolderFields(fieldNames, depth);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetChildFolderFields(# of Fields: {0}) = # of Test Folders: {1}", (object)fieldNames.Count, (object)childFolderFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetChildFolderFields(# of Fields: {0}) = # of Test Folders: {1}", fieldNames.Count, childFolderFields.Count));
             }
             return childFolderFields;
         }
@@ -185,7 +185,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> childFolderFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetChildFolderFields(fieldNames, depth);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetChildFolderFields(# of Fields: {0}) = # of Test Folders: {1}", (object)fieldNames.Count, (object)childFolderFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetChildFolderFields(# of Fields: {0}) = # of Test Folders: {1}", fieldNames.Count, childFolderFields.Count));
             }
             testSystemEntitySupport.RecoverStash();
             return childFolderFields;
@@ -198,7 +198,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> childTestFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetChildTestFields(fieldNames, depth);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetChildTestFields(# of Fields: {0}) = # of Tests: {1}", (object)fieldNames.Count, (object)childTestFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetChildTestFields(# of Fields: {0}) = # of Tests: {1}", fieldNames.Count, childTestFields.Count));
             }
             return childTestFields;
         }
@@ -209,7 +209,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> stepFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetStepFields(fieldNames);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetStepFields(# of Fields: {0}) = # of Steps: {1}", (object)fieldNames.Count, (object)stepFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetStepFields(# of Fields: {0}) = # of Steps: {1}", fieldNames.Count, stepFields.Count));
             }
             return stepFields;
         }
@@ -220,7 +220,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, Dictionary<string, string>> configFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetConfigFields(fieldNames);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetConfigFields(# of Fields: {0}) = # of Configs: {1}", (object)fieldNames.Count, (object)configFields.Count));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetConfigFields(# of Fields: {0}) = # of Configs: {1}", fieldNames.Count, configFields.Count));
             }
             return configFields;
         }
@@ -234,7 +234,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, string> testFields = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetTestFields(int.Parse(testId), fieldNames);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetTestFields(# of Fields: {0}) for Test {1}", (object)fieldNames.Count, (object)testId));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetTestFields(# of Fields: {0}) for Test {1}", fieldNames.Count, testId));
             }
             return testFields;
         }
@@ -249,7 +249,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             Dictionary<string, string> fieldsForVersion = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.GetTestFieldsForVersion(int.Parse(testId), int.Parse(version), fieldNames);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetTestFieldsForVersion(# of Fields: {0}) for Test {1}:{2}", (object)fieldNames.Count, (object)testId, (object)version));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.GetTestFieldsForVersion(# of Fields: {0}) for Test {1}:{2}", fieldNames.Count, testId, version));
             }
             return fieldsForVersion;
         }
@@ -260,7 +260,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             bool isCheckedOut = testSystemEntitySupport.IsCheckedOut();
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.IsCheckedOut() = {0}", (object)isCheckedOut));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.IsCheckedOut() = {0}", isCheckedOut));
             }
             return isCheckedOut;
         }
@@ -273,7 +273,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             bool isCheckedOut = testSystemEntitySupport.IsCheckedOut();
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.IsCheckedOut() = {0}", (object)isCheckedOut));
+                this._AP_Global.AP_Helper.LogData(string.Format("AL:  Test.IsCheckedOut() = {0}", isCheckedOut));
             }
             testSystemEntitySupport.RecoverStash();
             return isCheckedOut;
