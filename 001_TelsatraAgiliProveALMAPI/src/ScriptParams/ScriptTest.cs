@@ -439,13 +439,12 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
           bool activeSigsOnly,
           string ignoreMeanings)
         {
-            // Result is kept as 1 or 0 and turned back into a bool for logging and return.
-            int num = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.HasSignature(userName, activeSigsOnly, ignoreMeanings) ? 1 : 0;
+            bool hasSignature = this._AP_Global._ALMSystemSupport.TestSystemEntitySupport.HasSignature(userName, activeSigsOnly, ignoreMeanings);
             if (this._AP_Global._autoLog)
             {
-                this._AP_Global.AP_Helper.LogData("AL:  Test.UserHasSignature(\"" + userName + "\", " + activeSigsOnly.ToString() + ", \"" + ignoreMeanings + "\") = " + ((num != 0).ToString() ?? ""));
+                this._AP_Global.AP_Helper.LogData("AL:  Test.UserHasSignature(\"" + userName + "\", " + activeSigsOnly.ToString() + ", \"" + ignoreMeanings + "\") = " + hasSignature.ToString());
             }
-            return num != 0;
+            return hasSignature;
         }
 
         /// <summary>
