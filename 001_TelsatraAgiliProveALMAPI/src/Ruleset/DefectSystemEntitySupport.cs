@@ -99,7 +99,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // Locking and check-in/out calls all go through the data layer's
             // ISystemEntitySupportLockable implementation. The cast throws if the data object does
             // not implement that interface.
-            return ((ISystemEntitySupportLockable)AlmDefectData).IsLocked();
+            return AlmDefectData.IsLocked();
         }
 
         public override void PreFieldModifyHook(string fieldName)
@@ -531,70 +531,70 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         public bool IsVersionControl()
         {
             _logger.Trace("IsVersionControl::");
-            return ((ISystemEntitySupportLockable)AlmDefectData).IsVersionControl();
+            return AlmDefectData.IsVersionControl();
         }
 
         public bool IsCheckedOut()
         {
             _logger.Trace("IsCheckedOut::");
-            return ((ISystemEntitySupportLockable)AlmDefectData).IsCheckedOut();
+            return AlmDefectData.IsCheckedOut();
         }
 
         public string GetCheckedOutByUser()
         {
             _logger.Trace("GetCheckedOutByUser::");
-            return ((ISystemEntitySupportLockable)AlmDefectData).GetCheckedOutByUser();
+            return AlmDefectData.GetCheckedOutByUser();
         }
 
         public void CheckIn(string comment, bool allowAlreadyCheckedIn)
         {
             _logger.Trace("CheckIn::comment(" + Log4NetExtensions.LogParam(comment) + ")  allowAlreadyCheckedIn(" + Log4NetExtensions.LogParam(allowAlreadyCheckedIn) + ")");
-            ((ISystemEntitySupportLockable)AlmDefectData).CheckIn(comment, allowAlreadyCheckedIn);
+            AlmDefectData.CheckIn(comment, allowAlreadyCheckedIn);
         }
 
         public void CheckOut(string comment, bool allowAlreadyCheckedOut, out bool checkOutPerformed)
         {
             _logger.Trace("CheckOut::comment(" + Log4NetExtensions.LogParam(comment) + ")  allowAlreadyCheckedOut(" + Log4NetExtensions.LogParam(allowAlreadyCheckedOut) + ")");
-            ((ISystemEntitySupportLockable)AlmDefectData).CheckOut(comment, allowAlreadyCheckedOut, out checkOutPerformed);
+            AlmDefectData.CheckOut(comment, allowAlreadyCheckedOut, out checkOutPerformed);
         }
 
         public void UndoCheckOut(bool allowAlreadyCheckedIn)
         {
             _logger.Trace("UndoCheckOut::allowAlreadyCheckedIn(" + Log4NetExtensions.LogParam(allowAlreadyCheckedIn) + ")");
-            ((ISystemEntitySupportLockable)AlmDefectData).UndoCheckOut(allowAlreadyCheckedIn);
+            AlmDefectData.UndoCheckOut(allowAlreadyCheckedIn);
         }
 
         public void LockObject()
         {
             _logger.Trace("LockObject::");
-            ((ISystemEntitySupportLockable)AlmDefectData).LockObject();
+            AlmDefectData.LockObject();
         }
 
         public void UnlockObject()
         {
             _logger.Trace("UnlockObject::");
-            ((ISystemEntitySupportLockable)AlmDefectData).UnlockObject();
+            AlmDefectData.UnlockObject();
         }
 
         // OTA Specific
         public void AddHardLock()
         {
             _logger.Trace("AddHardLock::");
-            ((ISystemEntitySupportLockable)AlmDefectData).AddHardLock();
+            AlmDefectData.AddHardLock();
         }
 
         // OTA Specific
         public void RemoveHardLock()
         {
             _logger.Trace("RemoveHardLock::");
-            ((ISystemEntitySupportLockable)AlmDefectData).RemoveHardLock();
+            AlmDefectData.RemoveHardLock();
         }
 
         // OTA Specific
         public bool IsHardLocked()
         {
             _logger.Trace("IsHardLocked::");
-            return ((ISystemEntitySupportLockable)AlmDefectData).IsHardLocked();
+            return AlmDefectData.IsHardLocked();
         }
 
         public void AlmOtaDefectSetup(string defectId, bool doRefresh = false)

@@ -136,7 +136,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // The lock and check-in/out methods cast the data layer to
             // ISystemEntitySupportLockable; if it does not implement that interface the cast
             // throws InvalidCastException.
-            return ((ISystemEntitySupportLockable)AlmReqData).IsLocked();
+            return AlmReqData.IsLocked();
         }
 
         /// <summary>
@@ -479,49 +479,49 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         public bool IsVersionControl()
         {
             _logger.Trace($"IsVersionControl::");
-            return ((ISystemEntitySupportLockable)AlmReqData).IsVersionControl();
+            return AlmReqData.IsVersionControl();
         }
 
         public bool IsCheckedOut()
         {
             _logger.Trace($"IsCheckedOut::");
-            return ((ISystemEntitySupportLockable)AlmReqData).IsCheckedOut();
+            return AlmReqData.IsCheckedOut();
         }
 
         public string GetCheckedOutByUser()
         {
             _logger.Trace($"GetCheckedOutByUser::");
-            return ((ISystemEntitySupportLockable)AlmReqData).GetCheckedOutByUser();
+            return AlmReqData.GetCheckedOutByUser();
         }
 
         public void CheckIn(string comment, bool allowAlreadyCheckedIn)
         {
             _logger.Trace($"CheckIn::comment({comment.LogParam()})  allowAlreadyCheckedIn({allowAlreadyCheckedIn.LogParam()})");
-            ((ISystemEntitySupportLockable)AlmReqData).CheckIn(comment, allowAlreadyCheckedIn);
+            AlmReqData.CheckIn(comment, allowAlreadyCheckedIn);
         }
 
         public void CheckOut(string comment, bool allowAlreadyCheckedOut, out bool checkOutPerformed)
         {
             _logger.Trace($"CheckOut::comment({comment.LogParam()})  allowAlreadyCheckedOut({allowAlreadyCheckedOut.LogParam()})");
-            ((ISystemEntitySupportLockable)AlmReqData).CheckOut(comment, allowAlreadyCheckedOut, out checkOutPerformed);
+            AlmReqData.CheckOut(comment, allowAlreadyCheckedOut, out checkOutPerformed);
         }
 
         public void UndoCheckOut(bool allowAlreadyCheckedIn)
         {
             _logger.Trace($"UndoCheckOut::allowAlreadyCheckedIn({allowAlreadyCheckedIn.LogParam()})");
-            ((ISystemEntitySupportLockable)AlmReqData).UndoCheckOut(allowAlreadyCheckedIn);
+            AlmReqData.UndoCheckOut(allowAlreadyCheckedIn);
         }
 
         public void LockObject()
         {
             _logger.Trace($"LockObject::");
-            ((ISystemEntitySupportLockable)AlmReqData).LockObject();
+            AlmReqData.LockObject();
         }
 
         public void UnlockObject()
         {
             _logger.Trace($"UnlockObject::");
-            ((ISystemEntitySupportLockable)AlmReqData).UnlockObject();
+            AlmReqData.UnlockObject();
         }
 
         public int ChildCount()

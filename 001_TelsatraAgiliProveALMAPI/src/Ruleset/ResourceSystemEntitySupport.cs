@@ -153,28 +153,28 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace("IsLocked::");
 
-            return ((ISystemEntitySupportLockable)AlmResourceData).IsLocked();
+            return AlmResourceData.IsLocked();
         }
 
         public void AddHardLock()
         {
             _logger.Trace("AddHardLock::");
 
-            ((ISystemEntitySupportLockable)AlmResourceData).AddHardLock();
+            AlmResourceData.AddHardLock();
         }
 
         public void RemoveHardLock()
         {
             _logger.Trace("RemoveHardLock::");
 
-            ((ISystemEntitySupportLockable)AlmResourceData).RemoveHardLock();
+            AlmResourceData.RemoveHardLock();
         }
 
         public bool IsHardLocked()
         {
             _logger.Trace("IsHardLocked::");
 
-            return ((ISystemEntitySupportLockable)AlmResourceData).IsHardLocked();
+            return AlmResourceData.IsHardLocked();
         }
 
         public override void PreFieldModifyHook(string fieldName)
@@ -546,7 +546,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     if (resourceRulesetEntity.GetActionByName(UIActionName).EntityExclusive)
                     {
-                        ((ISystemEntitySupportLockable)AlmResourceData).LockObject();
+                        AlmResourceData.LockObject();
                     }
                 }
 
@@ -724,28 +724,28 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace("IsVersionControl::");
 
-            return ((ISystemEntitySupportLockable)AlmResourceData).IsVersionControl();
+            return AlmResourceData.IsVersionControl();
         }
 
         public bool IsCheckedOut()
         {
             _logger.Trace("IsCheckedOut::");
 
-            return ((ISystemEntitySupportLockable)AlmResourceData).IsCheckedOut();
+            return AlmResourceData.IsCheckedOut();
         }
 
         public string GetCheckedOutByUser()
         {
             _logger.Trace("GetCheckedOutByUser::");
 
-            return ((ISystemEntitySupportLockable)AlmResourceData).GetCheckedOutByUser();
+            return AlmResourceData.GetCheckedOutByUser();
         }
 
         public void CheckIn(string comment, bool allowAlreadyCheckedIn)
         {
             _logger.Trace("CheckIn::comment(" + Log4NetExtensions.LogParam(comment) + ")  allowAlreadyCheckedIn(" + Log4NetExtensions.LogParam(allowAlreadyCheckedIn) + ")");
 
-            ((ISystemEntitySupportLockable)AlmResourceData).CheckIn(comment, allowAlreadyCheckedIn);
+            AlmResourceData.CheckIn(comment, allowAlreadyCheckedIn);
         }
 
         /// <summary>
@@ -756,20 +756,20 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             _logger.Trace("CheckOut::comment(" + Log4NetExtensions.LogParam(comment) + ")  allowAlreadyCheckedOut(" + Log4NetExtensions.LogParam(allowAlreadyCheckedOut) + ")");
 
-            ((ISystemEntitySupportLockable)AlmResourceData).CheckOut(comment, allowAlreadyCheckedOut, out checkOutPerformed);
+            AlmResourceData.CheckOut(comment, allowAlreadyCheckedOut, out checkOutPerformed);
         }
 
         public void UndoCheckOut(bool allowAlreadyCheckedIn)
         {
             _logger.Trace("UndoCheckOut::allowAlreadyCheckedIn(" + Log4NetExtensions.LogParam(allowAlreadyCheckedIn) + ")");
 
-            ((ISystemEntitySupportLockable)AlmResourceData).UndoCheckOut(allowAlreadyCheckedIn);
+            AlmResourceData.UndoCheckOut(allowAlreadyCheckedIn);
         }
         public void LockObject()
         {
             _logger.Trace("LockObject::");
 
-            ((ISystemEntitySupportLockable)AlmResourceData).LockObject();
+            AlmResourceData.LockObject();
         }
 
         public void UnlockObject()

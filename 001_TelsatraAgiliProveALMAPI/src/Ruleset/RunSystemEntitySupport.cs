@@ -87,17 +87,17 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
     _logger.Trace("IsLocked::");
     // Lock state belongs to the run data object, which must implement ISystemEntitySupportLockable
     // or this cast throws.
-    return ((ISystemEntitySupportLockable)AlmRunData).IsLocked();
+    return AlmRunData.IsLocked();
   }
   public void AddHardLock()
   {
     _logger.Trace("AddHardLock::");
-    ((ISystemEntitySupportLockable)AlmRunData).AddHardLock();
+    AlmRunData.AddHardLock();
   }
   public void RemoveHardLock()
   {
     _logger.Trace("RemoveHardLock::");
-    ((ISystemEntitySupportLockable)AlmRunData).RemoveHardLock();
+    AlmRunData.RemoveHardLock();
   }
 
   /// <summary>
@@ -106,7 +106,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   public bool IsHardLocked()
   {
     _logger.Trace("IsHardLocked::");
-    return ((ISystemEntitySupportLockable)AlmRunData).IsHardLocked();
+    return AlmRunData.IsHardLocked();
   }
 
   /// <summary>
@@ -552,7 +552,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   public bool IsVersionControl()
   {
     _logger.Trace("IsVersionControl::");
-    return ((ISystemEntitySupportLockable)AlmRunData).IsVersionControl();
+    return AlmRunData.IsVersionControl();
   }
 
   /// <summary>
@@ -564,19 +564,19 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   public bool IsCheckedOut()
   {
     _logger.Trace("IsCheckedOut::");
-    return ((ISystemEntitySupportLockable)AlmRunData).IsCheckedOut();
+    return AlmRunData.IsCheckedOut();
   }
 
   public string GetCheckedOutByUser()
   {
     _logger.Trace("GetCheckedOutByUser::");
-    return ((ISystemEntitySupportLockable)AlmRunData).GetCheckedOutByUser();
+    return AlmRunData.GetCheckedOutByUser();
   }
 
   public void CheckIn(string comment, bool allowAlreadyCheckedIn)
   {
     _logger.Trace("CheckIn::comment(" + _logger.LogParam(comment) + ")  allowAlreadyCheckedIn(" + _logger.LogParam(allowAlreadyCheckedIn) + ")");
-    ((ISystemEntitySupportLockable)AlmRunData).CheckIn(comment, allowAlreadyCheckedIn);
+    AlmRunData.CheckIn(comment, allowAlreadyCheckedIn);
   }
 
   /// <summary>
@@ -586,13 +586,13 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   public void CheckOut(string comment, bool allowAlreadyCheckedOut, out bool checkOutPerformed)
   {
     _logger.Trace("CheckOut::comment(" + _logger.LogParam(comment) + ")  allowAlreadyCheckedOut(" + _logger.LogParam(allowAlreadyCheckedOut) + ")");
-    ((ISystemEntitySupportLockable)AlmRunData).CheckOut(comment, allowAlreadyCheckedOut, out checkOutPerformed);
+    AlmRunData.CheckOut(comment, allowAlreadyCheckedOut, out checkOutPerformed);
   }
 
   public void UndoCheckOut(bool allowAlreadyCheckedIn)
   {
     _logger.Trace("UndoCheckOut::allowAlreadyCheckedIn(" + _logger.LogParam(allowAlreadyCheckedIn) + ")");
-    ((ISystemEntitySupportLockable)AlmRunData).UndoCheckOut(allowAlreadyCheckedIn);
+    AlmRunData.UndoCheckOut(allowAlreadyCheckedIn);
   }
 
   /// <summary>
@@ -601,7 +601,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   public void LockObject()
   {
     _logger.Trace("LockObject::");
-    ((ISystemEntitySupportLockable)AlmRunData).LockObject();
+    AlmRunData.LockObject();
   }
 
   /// <summary>
@@ -610,7 +610,7 @@ public class RunSystemEntitySupport : AbstractALMSystemEntitySupport, IRunSystem
   public void UnlockObject()
   {
     _logger.Trace("UnlockObject::");
-    ((ISystemEntitySupportLockable)AlmRunData).UnlockObject();
+    AlmRunData.UnlockObject();
   }
 
   /// <summary>
