@@ -221,7 +221,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 switch (element.Name.LocalName)
                 {
                     case "qcActions":
-                        ((IPersist)QcActions).DoLoadXML(element);
+                        QcActions.DoLoadXML(element);
                         break;
                 }
             }
@@ -231,7 +231,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             base.DoSaveXML(writer, excludeUID);
 
-            ((IPersist)QcActions).DoSaveXML(writer, excludeUID);
+            QcActions.DoSaveXML(writer, excludeUID);
         }
 
         #endregion
@@ -282,7 +282,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 // Doing a full compare, so compare all of our children pieces
                 if (recursive)
                 {
-                    ((IDiff)QcActions).DoCompare(compareObject.QcActions, recursive);
+                    QcActions.DoCompare(compareObject.QcActions, recursive);
                     HelpBaseCompare(compareObject, recursive);
                 }
             }
@@ -296,7 +296,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             if (recursive)
             {
-                ((IDiff)QcActions).GenerateDiffHash(recursive);
+                QcActions.GenerateDiffHash(recursive);
             }
         }
 
@@ -316,7 +316,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 return DiffType.DIFFERENT;
             else if (base.GetDiffType() != DiffType.SAME)
                 return DiffType.CHILD_DIFF;
-            else if (((IDiff)QcActions).GetDiffType() != DiffType.SAME)
+            else if (QcActions.GetDiffType() != DiffType.SAME)
                 return DiffType.CHILD_DIFF;
             else
                 return DiffType.SAME;
@@ -341,7 +341,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // to the no-compare-object path.
             base.ClearCompareObject();
             compareObject = null;
-            ((IDiff)QcActions).ClearCompareObject();
+            QcActions.ClearCompareObject();
         }
 
         #endregion

@@ -243,7 +243,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 switch (el.Name.LocalName)
                 {
                     case "qcActions":
-                        ((IPersist)this.QcActions).DoLoadXML(el);
+                        this.QcActions.DoLoadXML(el);
                         break;
                 }
             }
@@ -255,7 +255,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // order.
             base.DoSaveXML(writer, excludeUID);
 
-            ((IPersist)this.QcActions).DoSaveXML(writer, excludeUID);
+            this.QcActions.DoSaveXML(writer, excludeUID);
         }
 
         #endregion
@@ -304,7 +304,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 // shallow compare leaves their diff state unchanged.
                 if (recursive)
                 {
-                    ((IDiff)this.QcActions).DoCompare(compare.QcActions, recursive);
+                    this.QcActions.DoCompare(compare.QcActions, recursive);
 
                     HelpBaseCompare(compare, recursive);
                 }
@@ -323,7 +323,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             base.GenerateDiffHash(recursive);
             if (recursive)
             {
-                ((IDiff)this.QcActions).GenerateDiffHash(recursive);
+                this.QcActions.GenerateDiffHash(recursive);
             }
         }
 
@@ -345,7 +345,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             if (IsDiff || !HasCompareObject()) return DiffType.DIFFERENT;
             // Return CHILD_DIFF if any differences in sub items 
             else if (base.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
-            else if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            else if (this.QcActions.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
             else return DiffType.SAME;
         }
 
@@ -370,7 +370,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             base.ClearCompareObject();
             compareObject = null;
-            ((IDiff)this.QcActions).ClearCompareObject();
+            this.QcActions.ClearCompareObject();
         }
         #endregion
     }

@@ -266,7 +266,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 switch (el.Name.LocalName)
                 {
                     case "qcActions" :
-                        ((IPersist)QcActions).DoLoadXML(el);
+                        QcActions.DoLoadXML(el);
                         break;
                 }
                 
@@ -276,7 +276,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         public override void DoSaveXML(XmlWriter writer, bool excludeUID)
         {
             base.DoSaveXML(writer, excludeUID);
-            ((IPersist)QcActions).DoSaveXML(writer, excludeUID);
+            QcActions.DoSaveXML(writer, excludeUID);
         }
         #endregion
 
@@ -320,7 +320,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     isDiff = false;
                 if (recursive)
                 {
-                    ((IDiff)QcActions).DoCompare(myCompare.QcActions, recursive);
+                    QcActions.DoCompare(myCompare.QcActions, recursive);
                     // Child actions and base-class state are compared only when recursive is true,
                     // so a flat compare checks this entity's own hash alone.
                     HelpBaseCompare(myCompare, recursive);  //Need to call my base class diff code
@@ -337,7 +337,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             base.GenerateDiffHash(recursive); // generates this objects DiffHash
             if (recursive)
             {
-                ((IDiff)QcActions).GenerateDiffHash(recursive);
+                QcActions.GenerateDiffHash(recursive);
             }
         }
 
@@ -361,7 +361,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 return Core.API.Enums.DiffType.CHILD_DIFF;
             }
 
-            if (((IDiff)this.QcActions).GetDiffType() != Core.API.Enums.DiffType.SAME)
+            if (this.QcActions.GetDiffType() != Core.API.Enums.DiffType.SAME)
             {
                 return Core.API.Enums.DiffType.CHILD_DIFF;
             }
@@ -388,7 +388,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
             // Clears the base, this entity and its actions together, so a later DoCompare(null)
             // counts as a difference until a new object is passed.
             compareObject = null;
-            ((IDiff)QcActions).ClearCompareObject();
+            QcActions.ClearCompareObject();
         }
         #endregion
     }

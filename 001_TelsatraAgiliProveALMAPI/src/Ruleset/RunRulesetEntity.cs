@@ -330,7 +330,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 if (base.GetDiffType() != DiffType.SAME)
                     return DiffType.CHILD_DIFF;
 
-                if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME)
+                if (this.QcActions.GetDiffType() != DiffType.SAME)
                     return DiffType.CHILD_DIFF;
 
                 return DiffType.SAME;

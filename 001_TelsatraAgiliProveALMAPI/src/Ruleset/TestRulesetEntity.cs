@@ -436,7 +436,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
                 if (recursive)
                 {
-                    ((IDiff)this.QcActions).DoCompare((object)inputObj.QcActions, recursive);
+                    this.QcActions.DoCompare((object)inputObj.QcActions, recursive);
           
                     this.HelpBaseCompare(inputObj, recursive);
                 }
@@ -456,7 +456,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             if (recursive)
             {
-                ((IDiff)this.QcActions).GenerateDiffHash(recursive);
+                this.QcActions.GenerateDiffHash(recursive);
             }
         }
 
@@ -475,7 +475,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 return DiffType.DIFFERENT;
 
             if (base.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
-            if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            if (this.QcActions.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
 
             return DiffType.SAME;
         }
@@ -498,7 +498,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             base.ClearCompareObject();
             compareObject = null;
-            ((IDiff)this.QcActions).ClearCompareObject();
+            this.QcActions.ClearCompareObject();
         }
 
         #endregion

@@ -356,7 +356,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
                 if (recursive)
                 {
-                    ((IDiff)this.QcActions).DoCompare((object)inputObj.QcActions, recursive);
+                    this.QcActions.DoCompare((object)inputObj.QcActions, recursive);
 
                     this.HelpBaseCompare(inputObj, recursive);
                 }
@@ -373,7 +373,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             if (recursive)
             {
-                ((IDiff)this.QcActions).GenerateDiffHash(recursive);
+                this.QcActions.GenerateDiffHash(recursive);
             }
         }
 
@@ -392,7 +392,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 return DiffType.DIFFERENT;
 
             if (base.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
-            if (((IDiff)this.QcActions).GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
+            if (this.QcActions.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
 
             return DiffType.SAME;
         }
@@ -411,7 +411,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             base.ClearCompareObject();
             compareObject = null;
-            ((IDiff)this.QcActions).ClearCompareObject();
+            this.QcActions.ClearCompareObject();
         }
 
 
