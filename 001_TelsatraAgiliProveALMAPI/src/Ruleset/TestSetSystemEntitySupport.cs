@@ -107,22 +107,19 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         public override string GetFieldValue(System.String fieldName)
         {
             _logger.Trace("GetFieldValue::fieldName(" + Log4NetExtensions.LogParam(fieldName) + ")");
-            string fieldValue = AlmTestSetData.GetFieldValue(fieldName);
-            return fieldValue;
+            return AlmTestSetData.GetFieldValue(fieldName);
         }
 
         public override string GetFieldValue(System.String fieldName, IALMSchemaField schemaField)
         {
             _logger.Trace("GetFieldValue::fieldName(" + Log4NetExtensions.LogParam(fieldName) + ")  schemaField(" + Log4NetExtensions.LogParam(schemaField) + ")");
-            string fieldValue = AlmTestSetData.GetFieldValue(fieldName, schemaField);
-            return fieldValue;
+            return AlmTestSetData.GetFieldValue(fieldName, schemaField);
         }
 
         public override string GetEntityId(System.String subEntityType)
         {
             _logger.Trace("GetEntityId::subEntityType(" + Log4NetExtensions.LogParam(subEntityType) + ")");
-            string id = AlmTestSetData.GetEntityId(subEntityType);
-            return id;
+            return AlmTestSetData.GetEntityId(subEntityType);
         }
 
         public override bool IsLocked()
