@@ -26,8 +26,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
     {
         public bool HasOtaExtensionType(string name)
         {
-            foreach (OtaExtensionUtil.OtaExtensionTypeInfo sdlb in otaExtensionTypeInfos)
-                if (sdlb.Name.Equals(name))
+            foreach (OtaExtensionUtil.OtaExtensionTypeInfo extensionInfo in otaExtensionTypeInfos)
+                if (extensionInfo.Name.Equals(name))
                     return true;
 
             return false;
@@ -35,9 +35,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
         public Type GetOtaExtensionType(string name)
         {
-            foreach (OtaExtensionUtil.OtaExtensionTypeInfo sdlb in otaExtensionTypeInfos)
-                if (sdlb.Name.Equals(name))
-                    return sdlb.t;
+            foreach (OtaExtensionUtil.OtaExtensionTypeInfo extensionInfo in otaExtensionTypeInfos)
+                if (extensionInfo.Name.Equals(name))
+                    return extensionInfo.t;
 
             return null;
         }
@@ -227,23 +227,23 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     plugInContent = (IPlugInContent) Activator.CreateInstance(t);
                 }else if (typeof(IDataExtension).IsAssignableFrom(t))
                 {
-                    OtaExtensionUtil.OtaExtensionTypeInfo sdlb = new OtaExtensionUtil.OtaExtensionTypeInfo();
+                    OtaExtensionUtil.OtaExtensionTypeInfo extensionInfo = new OtaExtensionUtil.OtaExtensionTypeInfo();
                     // Unlike conditions, data extensions are kept even without SHORT_DESC, keyed
                     // by full type name.
-                    sdlb.plugIn = DLLName;
+                    extensionInfo.plugIn = DLLName;
                     FieldInfo fi1 = t.GetField("SHORT_DESC");
                     if (fi1 != null)
                     {
-                        sdlb.SHORT_DESC = (string)fi1.GetValue(null);
-                        sdlb.t = t;
+                        extensionInfo.SHORT_DESC = (string)fi1.GetValue(null);
+                        extensionInfo.t = t;
                     }
                     FieldInfo fi2 = t.GetField("LONG_DESC");
                     if (fi2 != null)
-                        sdlb.LONG_DESC = (string)fi2.GetValue(null);
+                        extensionInfo.LONG_DESC = (string)fi2.GetValue(null);
 
-                    sdlb.Name = t.FullName;
-                    sdlb.t = t;
-                    otaExtensionTypeInfos.Add(sdlb);
+                    extensionInfo.Name = t.FullName;
+                    extensionInfo.t = t;
+                    otaExtensionTypeInfos.Add(extensionInfo);
                 }
             }
         }

@@ -96,27 +96,27 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                         if (typeof(IDataExtension).IsAssignableFrom(t))
                         {
                             Console.WriteLine(t.FullName);
-                            OtaExtensionTypeInfo sdlb = new OtaExtensionTypeInfo();
-                            sdlb.plugIn = fileName;
+                            OtaExtensionTypeInfo extensionInfo = new OtaExtensionTypeInfo();
+                            extensionInfo.plugIn = fileName;
                             FieldInfo fi1 = t.GetField("SHORT_DESC");
                             if (fi1 != null)
                             {
                                 // SHORT_DESC and LONG_DESC are read as static fields, so GetValue
                                 // takes null; a field of a type other than string throws on the
                                 // cast.
-                                sdlb.SHORT_DESC = (string)fi1.GetValue(null);
-                                sdlb.t = t;
+                                extensionInfo.SHORT_DESC = (string)fi1.GetValue(null);
+                                extensionInfo.t = t;
                             }
                             FieldInfo fi2 = t.GetField("LONG_DESC");
                             if (fi2 != null)
-                                sdlb.LONG_DESC = (string)fi2.GetValue(null);
+                                extensionInfo.LONG_DESC = (string)fi2.GetValue(null);
 
                             // t is set again here, so an entry exists even when the type has no
                             // SHORT_DESC field.
-                            sdlb.Name = t.FullName;
-                            sdlb.t = t;
-                            AvailableOtaExtensions.Add(sdlb);
-                            PlugInOtaExtensions.Add(sdlb);
+                            extensionInfo.Name = t.FullName;
+                            extensionInfo.t = t;
+                            AvailableOtaExtensions.Add(extensionInfo);
+                            PlugInOtaExtensions.Add(extensionInfo);
                         }
                 }
                 catch (BadImageFormatException)

@@ -336,23 +336,23 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     foreach (Type t in assembly.GetTypes())
                         if (typeof(IDataExtension).IsAssignableFrom(t))
                         {
-                            OtaExtensionUtil.OtaExtensionTypeInfo sdlb = new OtaExtensionUtil.OtaExtensionTypeInfo();
+                            OtaExtensionUtil.OtaExtensionTypeInfo extensionInfo = new OtaExtensionUtil.OtaExtensionTypeInfo();
                             // Unlike plug-in files, the assembly full name is stored here, so
                             // these entries do not match a DLLName.
-                            sdlb.plugIn = assembly.FullName;
+                            extensionInfo.plugIn = assembly.FullName;
                             FieldInfo fi1 = t.GetField("SHORT_DESC");
                             if (fi1 != null)
                             {
-                                sdlb.SHORT_DESC = (string)fi1.GetValue(null);
-                                sdlb.t = t;
+                                extensionInfo.SHORT_DESC = (string)fi1.GetValue(null);
+                                extensionInfo.t = t;
                             }
                             FieldInfo fi2 = t.GetField("LONG_DESC");
                             if (fi2 != null)
-                                sdlb.LONG_DESC = (string)fi2.GetValue(null);
+                                extensionInfo.LONG_DESC = (string)fi2.GetValue(null);
 
-                            sdlb.Name = t.FullName;
-                            sdlb.t = t;
-                            otaExtensionTypeInfos.Add(sdlb);
+                            extensionInfo.Name = t.FullName;
+                            extensionInfo.t = t;
+                            otaExtensionTypeInfos.Add(extensionInfo);
                         }
                 }
         }
@@ -361,9 +361,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
         {
             // Types from directly loaded assemblies take precedence over those found in plug-in
             // files; null when nothing matches.
-            foreach (var sdlb in otaExtensionTypeInfos)
-                if (sdlb.Name.Equals(name))
-                    return sdlb.t;
+            foreach (var extensionInfo in otaExtensionTypeInfos)
+                if (extensionInfo.Name.Equals(name))
+                    return extensionInfo.t;
 
 
             foreach (CPlugIn plugIn in AllPlugInsDictionary.Values)
