@@ -139,20 +139,20 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     ConditionTypeInfo cti = new ConditionTypeInfo();
                     cti.VERSION = "Not Implemented";
                     cti.plugIn = "Not Implemented";
-                    FieldInfo fi1 = t.GetField("SHORT_DESC");
+                    FieldInfo shortDescField = t.GetField("SHORT_DESC");
                     // Types without a SHORT_DESC field are left out of the lists altogether.
-                    if (fi1 != null)
+                    if (shortDescField != null)
                     {
-                        cti.SHORT_DESC = (string)fi1.GetValue(null);
+                        cti.SHORT_DESC = (string)shortDescField.GetValue(null);
                         cti.t = t;
                         
-                        FieldInfo fi2 = t.GetField("LONG_DESC");
-                        if (fi2 != null)
-                            cti.LONG_DESC = (string)fi2.GetValue(null);
+                        FieldInfo longDescField = t.GetField("LONG_DESC");
+                        if (longDescField != null)
+                            cti.LONG_DESC = (string)longDescField.GetValue(null);
                         
-                        FieldInfo fi3 = t.GetField("OBSOLETE");
+                        FieldInfo obsoleteField = t.GetField("OBSOLETE");
                         // Only the presence of an OBSOLETE field counts; its value is never read.
-                        if (fi3 != null)
+                        if (obsoleteField != null)
                             cti.OBSOLETE = true;
 
                         var minfo = t.GetMethod("IsModuleEnabled");
@@ -170,18 +170,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     ConsequenceTypeInfo cti = new ConsequenceTypeInfo();
                     cti.VERSION = "Not Implemented";
                     cti.plugIn = "Not Implemented";
-                    FieldInfo fi1 = t.GetField("SHORT_DESC");
-                    if (fi1 != null)
+                    FieldInfo shortDescField = t.GetField("SHORT_DESC");
+                    if (shortDescField != null)
                     {
-                        cti.SHORT_DESC = (string)fi1.GetValue(null);
+                        cti.SHORT_DESC = (string)shortDescField.GetValue(null);
                         cti.t = t;
 
-                        FieldInfo fi2 = t.GetField("LONG_DESC");
-                        if (fi2 != null)
-                            cti.LONG_DESC = (string)fi2.GetValue(null);
+                        FieldInfo longDescField = t.GetField("LONG_DESC");
+                        if (longDescField != null)
+                            cti.LONG_DESC = (string)longDescField.GetValue(null);
 
-                        FieldInfo fi3 = t.GetField("OBSOLETE");
-                        if (fi3 != null)
+                        FieldInfo obsoleteField = t.GetField("OBSOLETE");
+                        if (obsoleteField != null)
                             cti.OBSOLETE = true;
 
                         var minfo = t.GetMethod("IsModuleEnabled");
@@ -197,18 +197,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     VerificationTypeInfo cti = new VerificationTypeInfo();
                     cti.VERSION = "Not Implemented";
                     cti.plugIn = "Not Implemented";
-                    FieldInfo fi1 = t.GetField("SHORT_DESC");
-                    if (fi1 != null)
+                    FieldInfo shortDescField = t.GetField("SHORT_DESC");
+                    if (shortDescField != null)
                     {
-                        cti.SHORT_DESC = (string)fi1.GetValue(null);
+                        cti.SHORT_DESC = (string)shortDescField.GetValue(null);
                         cti.t = t;
 
-                        FieldInfo fi2 = t.GetField("LONG_DESC");
-                        if (fi2 != null)
-                            cti.LONG_DESC = (string)fi2.GetValue(null);
+                        FieldInfo longDescField = t.GetField("LONG_DESC");
+                        if (longDescField != null)
+                            cti.LONG_DESC = (string)longDescField.GetValue(null);
                         
-                        FieldInfo fi3 = t.GetField("OBSOLETE");
-                        if (fi3 != null)
+                        FieldInfo obsoleteField = t.GetField("OBSOLETE");
+                        if (obsoleteField != null)
                             cti.OBSOLETE = true;
 
                         var minfo = t.GetMethod("IsModuleEnabled");
@@ -231,15 +231,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     // Unlike conditions, data extensions are kept even without SHORT_DESC, keyed
                     // by full type name.
                     extensionInfo.plugIn = DLLName;
-                    FieldInfo fi1 = t.GetField("SHORT_DESC");
-                    if (fi1 != null)
+                    FieldInfo shortDescField = t.GetField("SHORT_DESC");
+                    if (shortDescField != null)
                     {
-                        extensionInfo.SHORT_DESC = (string)fi1.GetValue(null);
+                        extensionInfo.SHORT_DESC = (string)shortDescField.GetValue(null);
                         extensionInfo.t = t;
                     }
-                    FieldInfo fi2 = t.GetField("LONG_DESC");
-                    if (fi2 != null)
-                        extensionInfo.LONG_DESC = (string)fi2.GetValue(null);
+                    FieldInfo longDescField = t.GetField("LONG_DESC");
+                    if (longDescField != null)
+                        extensionInfo.LONG_DESC = (string)longDescField.GetValue(null);
 
                     extensionInfo.Name = t.FullName;
                     extensionInfo.t = t;

@@ -98,18 +98,18 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             Console.WriteLine(t.FullName);
                             OtaExtensionTypeInfo extensionInfo = new OtaExtensionTypeInfo();
                             extensionInfo.plugIn = fileName;
-                            FieldInfo fi1 = t.GetField("SHORT_DESC");
-                            if (fi1 != null)
+                            FieldInfo shortDescField = t.GetField("SHORT_DESC");
+                            if (shortDescField != null)
                             {
                                 // SHORT_DESC and LONG_DESC are read as static fields, so GetValue
                                 // takes null; a field of a type other than string throws on the
                                 // cast.
-                                extensionInfo.SHORT_DESC = (string)fi1.GetValue(null);
+                                extensionInfo.SHORT_DESC = (string)shortDescField.GetValue(null);
                                 extensionInfo.t = t;
                             }
-                            FieldInfo fi2 = t.GetField("LONG_DESC");
-                            if (fi2 != null)
-                                extensionInfo.LONG_DESC = (string)fi2.GetValue(null);
+                            FieldInfo longDescField = t.GetField("LONG_DESC");
+                            if (longDescField != null)
+                                extensionInfo.LONG_DESC = (string)longDescField.GetValue(null);
 
                             // t is set again here, so an entry exists even when the type has no
                             // SHORT_DESC field.

@@ -340,15 +340,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             // Unlike plug-in files, the assembly full name is stored here, so
                             // these entries do not match a DLLName.
                             extensionInfo.plugIn = assembly.FullName;
-                            FieldInfo fi1 = t.GetField("SHORT_DESC");
-                            if (fi1 != null)
+                            FieldInfo shortDescField = t.GetField("SHORT_DESC");
+                            if (shortDescField != null)
                             {
-                                extensionInfo.SHORT_DESC = (string)fi1.GetValue(null);
+                                extensionInfo.SHORT_DESC = (string)shortDescField.GetValue(null);
                                 extensionInfo.t = t;
                             }
-                            FieldInfo fi2 = t.GetField("LONG_DESC");
-                            if (fi2 != null)
-                                extensionInfo.LONG_DESC = (string)fi2.GetValue(null);
+                            FieldInfo longDescField = t.GetField("LONG_DESC");
+                            if (longDescField != null)
+                                extensionInfo.LONG_DESC = (string)longDescField.GetValue(null);
 
                             extensionInfo.Name = t.FullName;
                             extensionInfo.t = t;
