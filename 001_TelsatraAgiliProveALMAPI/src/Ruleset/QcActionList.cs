@@ -265,12 +265,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     // failure message and the action is stopped.
                     if (!(rulesetEntity.SystemEntitySupport is ISystemEntitySupportLockable))
                     {
-                        UIActionResponseException uiActionResponseException1 = UIActionResponseException.CreateFailedShowMessage(
+                        UIActionResponseException uiException = UIActionResponseException.CreateFailedShowMessage(
                             "Failed to Lock Entity",
                             "Entity type [" + rulesetEntity.SystemEntitySupport.EntityType + "] does not support locking.",
                             "",
                             "");
-                        throw uiActionResponseException1;
+                        throw uiException;
 
                     }
                     ISystemEntitySupportLockable systemEntitySupportLockable = (ISystemEntitySupportLockable)rulesetEntity.SystemEntitySupport;

@@ -57,9 +57,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
             }
             catch (Exception e)
             {
-                UIActionResponseException DHPUIException = UIActionResponseException.CreateFailedShowMessage("Lock Requirement Failed", "Failed to Lock Requirement", "", e.Message, e);
-                _logger.Warn(DHPUIException.Message, DHPUIException);
-                throw DHPUIException;
+                UIActionResponseException uiException = UIActionResponseException.CreateFailedShowMessage("Lock Requirement Failed", "Failed to Lock Requirement", "", e.Message, e);
+                _logger.Warn(uiException.Message, uiException);
+                throw uiException;
             }
         }
 

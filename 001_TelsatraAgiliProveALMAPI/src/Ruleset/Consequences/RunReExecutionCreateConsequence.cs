@@ -64,8 +64,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences
 
             if(!runSysSupport.IsEntitySelected("Run"))
             {
-                UIActionResponseException DHPUIException = UIActionResponseException.CreateFailedShowMessage("Run Creation Failed", "No run selected for re-execution.", "", "", null);
-                throw DHPUIException;
+                UIActionResponseException uiException = UIActionResponseException.CreateFailedShowMessage("Run Creation Failed", "No run selected for re-execution.", "", "", null);
+                throw uiException;
             }
         }
 
