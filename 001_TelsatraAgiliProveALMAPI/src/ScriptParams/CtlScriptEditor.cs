@@ -37,7 +37,7 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
 
         private bool _byVarName = true;
 
-        private CustomSyntaxEditorInputBehavior _customSyntaxEditorInputBehvior;
+        private CustomSyntaxEditorInputBehavior _customSyntaxEditorInputBehavior;
 
         private Dictionary<string, string> _autoCompleteText = new Dictionary<string, string>();
 
@@ -436,8 +436,8 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
             CSharpFoldingTagger foldingTagger = new CSharpFoldingTagger(this.codeEditor.SyntaxEditorElement);
             this.codeEditor.TaggersRegistry.RegisterTagger<FoldingRegionTag>(foldingTagger);
 
-            this._customSyntaxEditorInputBehvior = new CustomSyntaxEditorInputBehavior(this.codeEditor.SyntaxEditorElement);
-            this.codeEditor.InputHandler = this._customSyntaxEditorInputBehvior;
+            this._customSyntaxEditorInputBehavior = new CustomSyntaxEditorInputBehavior(this.codeEditor.SyntaxEditorElement);
+            this.codeEditor.InputHandler = this._customSyntaxEditorInputBehavior;
 
             this.codeEditor.AllowShowFocusCues = true;
 
