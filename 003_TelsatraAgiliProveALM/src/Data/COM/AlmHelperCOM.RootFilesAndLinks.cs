@@ -255,7 +255,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             List reqAttachments = GetRequirementAttachments(reqRootFolder);
             foreach (Attachment attachment in reqAttachments)
             {
-                string fileName = GetPlainFileName(attachment[1]);
+                string fileName = GetPlainFileName(attachment[(int)OTA_ATTACH_NAME_TYPE.ORIGINAL_NAME]);
                 string fullPath = filePath + fileName;
                 // Deleting first lets the rename in DownloadFile succeed when the same file was
                 // downloaded before.
@@ -289,9 +289,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
             List otaList = null;
             // LoadEx writes the file under its storage name. It is then renamed to the real name,
             // so both names must be plain.
-            string StorageFileName = GetPlainFileName(otaAttachment[0]); //0 -> storage file name, 1 -> actual filename
+            string StorageFileName = GetPlainFileName(otaAttachment[(int)OTA_ATTACH_NAME_TYPE.REPOSITORY_NAME]);
             bool FileNotFound = false;
-            string RealFileName = GetPlainFileName(otaAttachment[1]); //0 -> storage file name, 1 -> actual file
+            string RealFileName = GetPlainFileName(otaAttachment[(int)OTA_ATTACH_NAME_TYPE.ORIGINAL_NAME]);
             string StorageTypePath = otaStorage.LoadEx(StorageFileName, true, out otaList, out FileNotFound);
             // Removes any partial file left under the storage name before reporting the failure.
             if (FileNotFound)
