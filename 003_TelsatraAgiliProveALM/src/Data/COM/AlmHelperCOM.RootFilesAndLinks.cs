@@ -197,9 +197,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         private List GetRequirementAttachments(Req otaReq)
         {
             _logger.Trace(nameof(GetRequirementAttachments) + "::" + nameof(otaReq) + "(" + otaReq.LogParam() + ")");
-            var otaAttrachmentFactory = (AttachmentFactory)otaReq.Attachments;
+            var otaAttachmentFactory = (AttachmentFactory)otaReq.Attachments;
             // An empty filter returns all attachments of the requirement.
-            List otaAttachmentList = otaAttrachmentFactory.NewList("");
+            List otaAttachmentList = otaAttachmentFactory.NewList("");
             return otaAttachmentList;
         }
 
@@ -309,13 +309,13 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         {
             _logger.Trace(nameof(ClearRootRequirementAttachments) + "::");
             Req reqRootFolder = GetRootRequirementReference();
-            var otaAttrachmentFactory = (AttachmentFactory)reqRootFolder.Attachments;
+            var otaAttachmentFactory = (AttachmentFactory)reqRootFolder.Attachments;
             // The attachment list is fetched once, before anything is removed. Each item in it is
             // then removed through the factory.
             List reqAttachments = GetRequirementAttachments(reqRootFolder);
             foreach (Attachment otaAttachment in reqAttachments)
             {
-                otaAttrachmentFactory.RemoveItem(otaAttachment);
+                otaAttachmentFactory.RemoveItem(otaAttachment);
             }
         }
 
@@ -323,14 +323,14 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         {
             _logger.Trace(nameof(UploadFileToRootRequirement) + "::" + nameof(fileName) + "(" + fileName.LogParam() + ")");
             Req reqRootFolder = GetRootRequirementReference();
-            var otaAttrachmentFactory = (AttachmentFactory)reqRootFolder.Attachments;
+            var otaAttachmentFactory = (AttachmentFactory)reqRootFolder.Attachments;
             // AddItem with DBNull creates a new attachment. Nothing is stored on the server until
             // Post is called.
-            var otaReqAttrachment = (Attachment)otaAttrachmentFactory.AddItem(DBNull.Value);
-            otaReqAttrachment.FileName = fileName;
+            var otaReqAttachment = (Attachment)otaAttachmentFactory.AddItem(DBNull.Value);
+            otaReqAttachment.FileName = fileName;
             // Marks the attachment as a file, so FileName is read as a local file to upload.
-            otaReqAttrachment.Type = (int)tagTDAPI_ATTACH_TYPE.TDATT_FILE;
-            otaReqAttrachment.Post();
+            otaReqAttachment.Type = (int)tagTDAPI_ATTACH_TYPE.TDATT_FILE;
+            otaReqAttachment.Post();
         }
 
         private Dictionary<string, string> GetAllSettings(Settings settings, string categoryName)
