@@ -37,7 +37,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 		private Dictionary<string, string> _baseFilter = new Dictionary<string, string>();
 		private Dictionary<string, string> _filter = new Dictionary<string, string>();
 		private Dictionary<string, string> _transVars = new Dictionary<string, string>();
-		private object _setectedItem = null;
+		private object _selectedItem = null;
 		private List<TableField> _tableFields = new List<TableField>();
 		private IModelFactory<IALMSchemaField> _schemaFieldFactory = null;
 		private List<IALMSchemaField> _schema = null;
@@ -79,7 +79,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 				case "Req":
 					var oReq = ((AlmReqData)_almHelper.AlmReqData).GetOtaReq();
 					_filter.Add("RQ_FATHER_NAME", "^" + oReq.Path + "^");
-					_setectedItem = oReq;
+					_selectedItem = oReq;
 					_excludeFields = new List<string>() { "RQ_REQ_ID", "RQ_REQ_NAME" };
 					var reqFldList = almSystemSupport.GetUserProjectPreference("AV-REQ-FIELDS");
 					if (string.IsNullOrEmpty(reqFldList))
@@ -112,7 +112,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 					{
 						var oRes = ((AlmResourceData)resData).GetOtaResourceFolder();
 						_filter.Add("RSC_FOLDER_NAME", "^" + oRes.Path + "^");
-						_setectedItem = oRes;
+						_selectedItem = oRes;
 						_excludeFields = new List<string>() { "RSC_ID", "RSC_NAME" };
 						var resFldList = almSystemSupport.GetUserProjectPreference("AV-RESOURCE-FIELDS");
 						if (string.IsNullOrEmpty(resFldList))
@@ -142,7 +142,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 					{
 						var oComp = compData.GetOtaComponentFolder();
 						_filter.Add("CO_FOLDER_ID", "^" + oComp.Path + "^");
-						_setectedItem = oComp;
+						_selectedItem = oComp;
 						_excludeFields = new List<string>() { "CO_ID", "CO_NAME" };
 						var compFldList = almSystemSupport.GetUserProjectPreference("AV-COMPONENT-FIELDS");
 						if (string.IsNullOrEmpty(compFldList))
@@ -179,7 +179,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 
 						var oTest = testData.GetOtaTestFolder();
 						_filter.Add("TS_SUBJECT", "^" + oTest.Path + "^");
-						_setectedItem = oTest;
+						_selectedItem = oTest;
 						_excludeFields = new List<string>() { "TS_TEST_ID", "TS_NAME" };
 						var tstFldList = almSystemSupport.GetUserProjectPreference("AV-TEST-FIELDS");
 						if (string.IsNullOrEmpty(tstFldList))
@@ -215,7 +215,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 
 						var oTstSet = tstSetData.GetOtaTestSetFolder();
 						_filter.Add("CY_FOLDER_ID", "^" + oTstSet.Path + "^");
-						_setectedItem = oTstSet;
+						_selectedItem = oTstSet;
 						_excludeFields = new List<string>() { "CY_CYCLE_ID", "CY_CYCLE" };
 						var run_tstSetFldList = almSystemSupport.GetUserProjectPreference("AV-TESTSET-FIELDS");
 						if (string.IsNullOrEmpty(run_tstSetFldList))
@@ -238,7 +238,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 						var oTest = tstSetData.GetOtaTestSet();
 
 						_filter.Add("RN_CYCLE_ID", oTest.ID.ToString());
-						_setectedItem = oTest;
+						_selectedItem = oTest;
 						_almModule = "Run";
 						_rulesetEntity = (AbstractRulesetEntity)_rulesetContext.GetRulesetEntity("Run");
 						_excludeFields = new List<string>() { "RN_RUN_ID", "RN_RUN_NAME" };
@@ -260,7 +260,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 					// Defects add no filter entry, so _baseFilter stays empty and only user
 					// filters narrow the list.
 					var oDef = defData.GetOtaDefect();
-					_setectedItem = oDef;
+					_selectedItem = oDef;
 					
 					_almModule = "Defect";
 					_excludeFields = new List<string>() { "BG_BUG_ID", "BG_SUMMARY" };
@@ -343,30 +343,30 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 			switch (_almModule)
 			{
 				case "Req":
-					((AlmReqData)_almHelper.AlmReqData).AlmOtaSetup((Req)_setectedItem);
+					((AlmReqData)_almHelper.AlmReqData).AlmOtaSetup((Req)_selectedItem);
 					break;
 				case "Resource":
-					var resFldFId = ((QCResourceFolder)_setectedItem)["RFO_ID"].ToString();
+					var resFldFId = ((QCResourceFolder)_selectedItem)["RFO_ID"].ToString();
 					((AlmResourceData)_almHelper.AlmResourceData).AlmResourceFolderSetup(resFldFId);
 					break;
 				case "Component":
-					var compFldFId = ((ComponentFolder)_setectedItem)["FC_ID"].ToString();
+					var compFldFId = ((ComponentFolder)_selectedItem)["FC_ID"].ToString();
 					((AlmComponentData)_almHelper.AlmComponentData).AlmComponentFolderSetup(compFldFId);
 					break;
 				case "Test":
-					var tstPlanFldFId = ((TestFolder)_setectedItem)["AL_ITEM_ID"].ToString();
+					var tstPlanFldFId = ((TestFolder)_selectedItem)["AL_ITEM_ID"].ToString();
 					((AlmTestData)_almHelper.AlmTestData).AlmTestFolderSetup(tstPlanFldFId);
 					break;
 				case "TestSet":
-					var tstLabFldFId = ((TestLabFolder)_setectedItem)["CF_ITEM_ID"].ToString();
+					var tstLabFldFId = ((TestLabFolder)_selectedItem)["CF_ITEM_ID"].ToString();
 					((AlmTestSetData)_almHelper.AlmTestSetData).AlmTestLabFolderSetup(tstLabFldFId);
 					break;
 				case "Run":
-					var tstSetId = ((TestSet)_setectedItem).ID.ToString();
+					var tstSetId = ((TestSet)_selectedItem).ID.ToString();
 					((AlmTestSetData)_almHelper.AlmTestSetData).AlmSetup(tstSetId);
 					break;
 				case "Defect":
-					var defId = ((Bug)_setectedItem).ID.ToString();
+					var defId = ((Bug)_selectedItem).ID.ToString();
 					((AlmDefectData)_almHelper.AlmDefectData).AlmSetup(defId);
 					break;
 			}
