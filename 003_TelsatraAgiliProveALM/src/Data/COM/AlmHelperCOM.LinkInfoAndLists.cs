@@ -86,13 +86,13 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         /// Copies only the direct children of the list's root node into field.Options; deeper nodes
         /// are not walked. A field with no list leaves Options unchanged.
         /// </summary>
-        private void TryGetList(Customization otaCustomization, CustomizationField otaCusotmizationField, Telsatra.AgiliProve.ALM.API.Interfaces.IOtaField field)
+        private void TryGetList(Customization otaCustomization, CustomizationField otaCustomizationField, Telsatra.AgiliProve.ALM.API.Interfaces.IOtaField field)
         {
-            _logger.Trace($"TryGetList::otaCustomization({otaCustomization.LogParam()})  otaCusotmizationField({otaCusotmizationField.LogParam()})  field({field.LogParam()})");
+            _logger.Trace($"TryGetList::otaCustomization({otaCustomization.LogParam()})  otaCustomizationField({otaCustomizationField.LogParam()})  field({field.LogParam()})");
 
-            if (otaCusotmizationField.List != null)
+            if (otaCustomizationField.List != null)
             {
-                var customizationList = (CustomizationList)otaCusotmizationField.List;
+                var customizationList = (CustomizationList)otaCustomizationField.List;
                 var rootNode = (CustomizationListNode)customizationList.RootNode;
                 var children = rootNode.Children;
                 // OTA collections are 1-based, so the index runs from 1 to Count inclusive.
