@@ -142,15 +142,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             #endregion
 
             //we want to generate requirement table information
-            string reportConigAsketName = this._ReportConsequence.GetParamValue("reportConfig");
+            string reportConfigVarName = this._ReportConsequence.GetParamValue("reportConfig");
 
             // A config name given as "#name#" is reduced to the text between the markers before
             // the variable lookup, so both forms find the same ruleset variable.
-            if (reportConigAsketName.StartsWith("#") &&
-                reportConigAsketName.EndsWith("#"))
-                reportConigAsketName = StringExtensions.GetTextBetween(reportConigAsketName, "#", "#");
+            if (reportConfigVarName.StartsWith("#") &&
+                reportConfigVarName.EndsWith("#"))
+                reportConfigVarName = StringExtensions.GetTextBetween(reportConfigVarName, "#", "#");
 
-            string reportConfigString = almSystemEntitySupport.RulesetContext.GetVariable(reportConigAsketName);
+            string reportConfigString = almSystemEntitySupport.RulesetContext.GetVariable(reportConfigVarName);
 
             // The JSON lists the extra requirement fields to print; a missing variable or
             // malformed JSON surfaces here, before any page content is written.
