@@ -1433,19 +1433,19 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 			dynamic customization = tdConnection.Customization;
 			customization.Load();
 			dynamic fields = customization.Fields;
-			dynamic tsCounrtyField = fields["TEST", "TS_TYPE"];
+			dynamic tsTypeField = fields["TEST", "TS_TYPE"];
 			// The TS_TYPE history flag is flipped, committed, then restored and committed again,
 			// so two customization commits happen while the field ends with its original value.
-			bool orgHistoryFlag = tsCounrtyField.IsHistory;
+			bool orgHistoryFlag = tsTypeField.IsHistory;
 			if (orgHistoryFlag)
-				tsCounrtyField.IsHistory = false;
+				tsTypeField.IsHistory = false;
 			else
-				tsCounrtyField.IsHistory = true;
+				tsTypeField.IsHistory = true;
 			customization.Commit();
 			customization.Load();
 			// Restores the value read before the toggle; the reload in between does not change
 			// which value is written back.
-			tsCounrtyField.IsHistory = orgHistoryFlag;
+			tsTypeField.IsHistory = orgHistoryFlag;
 			customization.Commit();
 			customization.Load();
 		}
