@@ -96,7 +96,7 @@ namespace Com.Tests
             write(file);
             dynamic attachment = conn.ReqFactory[0].Attachments.AddItem(DBNull.Value);
             attachment.FileName = file;
-            attachment.Type = 1;
+            attachment.Type = (int)tagTDAPI_ATTACH_TYPE.TDATT_FILE;
             attachment.Post();
         }
     }

@@ -1463,7 +1463,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             AttachmentFactory attachFactory = reqTemplate.Attachments;
             Attachment attach = attachFactory.AddItem(DBNull.Value);
             attach.FileName = fileName;
-            attach.Type = 1;
+            attach.Type = (int)tagTDAPI_ATTACH_TYPE.TDATT_FILE;
             attach.Post();
         }
 

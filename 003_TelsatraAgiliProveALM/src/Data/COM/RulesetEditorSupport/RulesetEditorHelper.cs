@@ -225,7 +225,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM.RulesetEditorSupport
 
             _tdAttachment.FileName = fileName;
 
-            _tdAttachment.Type = 1;
+            _tdAttachment.Type = (int)tagTDAPI_ATTACH_TYPE.TDATT_FILE;
             _tdAttachment.Post();
         }
         #endregion

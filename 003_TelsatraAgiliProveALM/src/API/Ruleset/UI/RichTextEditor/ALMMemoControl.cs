@@ -531,8 +531,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI.RichTextEditor
 
                 Attachment nOtaAttachment = _otaAttachmentFactory.AddItem(DBNull.Value);
                 nOtaAttachment.FileName = literalPath;
-                // Type 1 marks the attachment as a file.
-                nOtaAttachment.Type = 1;
+                // TDATT_FILE marks the attachment as a file.
+                nOtaAttachment.Type = (int)tagTDAPI_ATTACH_TYPE.TDATT_FILE;
 
                 nOtaAttachment.Post();
                 nOtaAttachment.Refresh();
