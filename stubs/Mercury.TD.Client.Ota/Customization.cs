@@ -28,7 +28,6 @@ namespace Mercury.TD.Client.Ota.QC9
 
     public enum TDOlePropertyTypes { ptNUMBER = 0, ptSTRING = 3, ptMEMO = 4, ptDATE = 5, ptTIME = 6, ptLIST = 7, ptUSERS = 8 }
     public enum tagTDAPI_ATTACH_TYPE { TDATT_FILE = 1, TDATT_INTERNET = 2 }
-    public enum eAttachmentType { atFILE = 1, atURL = 2 }
     public enum eAttachmentInfo { FILE_NAME = 0, FILE_SIZE = 1, FILE_DATE = 2 }
 
     /// <summary>Attachment fields by name: the name less its first three letters is the field key.</summary>

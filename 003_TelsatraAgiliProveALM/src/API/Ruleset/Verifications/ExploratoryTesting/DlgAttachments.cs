@@ -162,7 +162,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.ExploratoryTesting
             Mercury.TD.Client.Ota.QC9.Attachment attach = af.AddItem(DBNull.Value);
 
             attach.FileName = fileName;
-            attach.Type = Mercury.TD.Client.Ota.QC9.eAttachmentType.atFILE;
+            attach.Type = (int)Mercury.TD.Client.Ota.QC9.tagTDAPI_ATTACH_TYPE.TDATT_FILE;
             attach.Post();
 
             // this is needed to refresh
