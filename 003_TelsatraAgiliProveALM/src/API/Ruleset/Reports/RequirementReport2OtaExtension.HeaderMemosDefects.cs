@@ -252,9 +252,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                                     string reportLabel = almSchemaField.ALMUserLabel;
                                     string RecordformatedValue = GetFieldValue(almSchemaField, otaDefect);
 
-                                    // Fields of type 4 go through the memo path with force set, so
+                                    // TDTYPE_MEMO fields go through the memo path with force set, so
                                     // they always take two rows even when empty.
-                                    if (almSchemaField.ALMType == 4)
+                                    if (almSchemaField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_MEMO)
                                     {
                                         r += AddMemoToTable(wordReport, tbl, reportLabel, RecordformatedValue, r, true, attachPath);
                                     }

@@ -243,9 +243,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                 if (schemaField == null)
                     continue;
 
-                // ALM type 4 fields are memo text and go through the memo path with the
+                // TDTYPE_MEMO fields are memo text and go through the memo path with the
                 // requirement's attachment prefix instead of a plain value cell.
-                if (schemaField.ALMType == 4)
+                if (schemaField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_MEMO)
                 {
                     string memoValue = GetFieldValue(schemaField, otaReq);
                     iRow += AddMemoToTable(wordReport, sumTable, schemaField.ALMUserLabel, memoValue, iRow, true, reqAttchPath);

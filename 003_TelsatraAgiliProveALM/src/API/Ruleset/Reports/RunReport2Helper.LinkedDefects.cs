@@ -68,9 +68,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                             string label = fld.ALMUserLabel;
                             string fldValue = GetFieldValue(fld, Defect);
 
-                            // Fields with ALM type 4 are written through AddMemoToTable, which
+                            // TDTYPE_MEMO fields are written through AddMemoToTable, which
                             // returns how many rows it used, so idx advances by that count.
-                            if (fld.ALMType == 4)
+                            if (fld.ALMType == Constants.TDFIELD_TYPE.TDTYPE_MEMO)
                             {
                                 idx += AddMemoToTable(wordReport, table, label, fldValue, idx, true, eVT_AttachmentLocation);
                             }

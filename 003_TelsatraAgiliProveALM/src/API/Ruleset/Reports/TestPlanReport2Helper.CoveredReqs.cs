@@ -78,7 +78,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                                 string fLabel = sf.ALMUserLabel;
                                 string fValue = GetFieldValue(sf, req);
                                 // Valid Schema Field Name
-                                if (sf.ALMType == 4)
+                                if (sf.ALMType == Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_MEMO)
                                 {
                                     // Rich content takes the bare attachment path, while other
                                     // memo fields take the "REQ_<id>_" prefix.

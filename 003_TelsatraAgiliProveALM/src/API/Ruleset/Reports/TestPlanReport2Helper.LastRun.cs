@@ -87,10 +87,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 						runTable.GetCell(runNextRow, 1).SetText("<< Unknown Field >>", null);
 						runNextRow++;
 					}
-					else if (runSchemaEntry.ALMType == 4)
+					else if (runSchemaEntry.ALMType == Constants.TDFIELD_TYPE.TDTYPE_MEMO)
 					{
 						string fcm = GetFieldValue(runSchemaEntry, otaRun);
-						// Memo fields (ALM type 4) go through AddMemoToTable, which returns how
+						// Memo fields (TDTYPE_MEMO) go through AddMemoToTable, which returns how
 						// many rows it used. The row cursor advances by that count so later fields
 						// do not overwrite them.
 						runNextRow += AddMemoToTable(wordReport, runTable, runSchemaEntry.ALMUserLabel, fcm, runNextRow, true, runAttachFiles);

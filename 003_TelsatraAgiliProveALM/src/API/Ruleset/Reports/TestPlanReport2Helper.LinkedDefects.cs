@@ -84,9 +84,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
                             string fieldValue = GetFieldValue(field, linkedDefect);
 
                             // Special case for Attachments so we can add a Hyperlink
-                            if (field.ALMType == 4)
+                            if (field.ALMType == Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_MEMO)
                             {
-                                // ALMType 4 is treated as the attachments field so it can carry a
+                                // TDTYPE_MEMO is treated as the attachments field so it can carry a
                                 // hyperlink to attchmentPath. AddMemoToTable returns how many rows
                                 // it used, so row moves on by that count, not by one.
                                 row += AddMemoToTable(wordReport, linkedDefectTable, fieldUserLabel, fieldValue, row, true, attchmentPath);

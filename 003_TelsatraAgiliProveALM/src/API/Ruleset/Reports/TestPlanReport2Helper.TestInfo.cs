@@ -115,9 +115,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
 
                 switch (xSchField.ALMType)
                 {
-                    // Type 4 fields go through the memo path, which may use several rows. All
+                    // TDTYPE_MEMO fields go through the memo path, which may use several rows. All
                     // other types take exactly one label and value row.
-                    case 4:
+                    case Constants.TDFIELD_TYPE.TDTYPE_MEMO:
                         xRow += this.AddMemoToTable(wordReport, tab, xSchField.ALMUserLabel, GetFieldValue(xSchField, otaTest), xRow, true, xAttachPath);
                         break;
                     default:
