@@ -45,9 +45,9 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
                     newField.IsRequired  = field.IsRequired;
                     newField.IsMultiValue = field.IsMultiValue;
 
-                    // Type 7 is taken as a list field here; only then are the list name and verify
+                    // TDTYPE_LIST is taken as a list field here; only then are the list name and verify
                     // flag copied, so other fields keep the factory defaults.
-                    if (newField.ALMType == 7) {
+                    if (newField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_LIST) {
                         // ListType
                         CustomizationList custList = (CustomizationList) field.List;
                         if (custList != null)
@@ -141,7 +141,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM {
                         newField.IsRequired  = typedField.IsRequired;
                         newField.IsMultiValue = field.IsMultiValue;
 
-                        if (newField.ALMType == 7) {
+                        if (newField.ALMType == Constants.TDFIELD_TYPE.TDTYPE_LIST) {
                             // ListType
                             CustomizationList custList = (CustomizationList) field.List;
                             if (custList != null)
