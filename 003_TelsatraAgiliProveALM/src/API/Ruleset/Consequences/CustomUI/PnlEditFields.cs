@@ -109,10 +109,10 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
             // or multi. Unknown types fall back to a text box.
             switch (fld.almSchemaField.ALMType)
             {
-                case 4: //Memo
+                case Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_MEMO:
                     AddUIFieldMemo(fieldInfo, value);
                     break;
-                case 7: //List
+                case Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_LIST:
                     {
                         string[] items;
                         // Some list names are routed to release or cycle pickers, with
@@ -147,7 +147,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
                         }
                         break;
                     }
-                case 8:
+                case Mercury.TD.Client.Ota.QC9.Constants.TDFIELD_TYPE.TDTYPE_USER:
                     {
                         List<AlmUserInfo> users = _almHelper.GetProjectUsers();
                         string valuetDef = "";
