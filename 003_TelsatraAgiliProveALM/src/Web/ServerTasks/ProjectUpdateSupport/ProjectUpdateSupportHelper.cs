@@ -694,9 +694,9 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
 
 
                     //LIST:
-                    if (otaField.Type == 3 && !String.IsNullOrEmpty(modifyField.List))
+                    if (otaField.Type == Constants.TDFIELD_TYPE.TDTYPE_STRING && !String.IsNullOrEmpty(modifyField.List))
                     {
-                        otaField.Type = 7;
+                        otaField.Type = Constants.TDFIELD_TYPE.TDTYPE_LIST;
                         otaField.List = otaRootList[modifyField.List];
 
                         if (!String.IsNullOrEmpty(modifyField.ListVerify))
@@ -712,7 +712,7 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
                             }
                         }
                     }
-                    else if (otaField.Type == 7)
+                    else if (otaField.Type == Constants.TDFIELD_TYPE.TDTYPE_LIST)
                     {
                         if (!String.IsNullOrEmpty(modifyField.List))
                         {
@@ -795,22 +795,22 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
                             }
 
                             // A named list takes precedence over UserList. With neither set, the
-                            // field is a plain type 3 field.
+                            // field is a plain TDTYPE_STRING field.
                             if (!String.IsNullOrEmpty(addField.List))
                             {
                                 otaField.List = otaRootList[addField.List];
-                                otaField.Type = 7;
+                                otaField.Type = Constants.TDFIELD_TYPE.TDTYPE_LIST;
                                 otaField.IsVerify = addField.ListVerify.Equals("Y");
                                 otaField.IsMultiValue = addField.ListMultiple.Equals("Y");
                             }
                             else if (!String.IsNullOrEmpty(addField.UserList) && addField.UserList.ToUpper().Equals("Y"))
                             {
-                                otaField.Type = 8;
+                                otaField.Type = Constants.TDFIELD_TYPE.TDTYPE_USER;
                                 otaField.IsVerify = addField.ListVerify.Equals("Y");
                             }
                             else
                             {
-                                otaField.Type = 3;
+                                otaField.Type = Constants.TDFIELD_TYPE.TDTYPE_STRING;
                             }
 
                             if (!String.IsNullOrEmpty(addField.Reqd))
@@ -992,7 +992,7 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
                             otaField.FieldSize = 255;
                             otaField.IsHistory = true;
                             otaField.IsSearchable = addField.Search.Equals("Y");
-                            otaField.Type = 5;
+                            otaField.Type = Constants.TDFIELD_TYPE.TDTYPE_DATE;
                             if (!String.IsNullOrEmpty(addField.History))
                             {
                                 Console.WriteLine($"Add Field {addField.UserLabel} History : {addField.History}");
@@ -1083,7 +1083,7 @@ namespace Telsatra.AgiliProve.ALM.Web.ServerTasks.ProjectUpdateSupport
                             otaField.FieldSize = -1;
                             otaField.IsHistory = true;
                             otaField.IsSearchable = addField.Search.Equals("Y");
-                            otaField.Type = 4;
+                            otaField.Type = Constants.TDFIELD_TYPE.TDTYPE_MEMO;
                             if (!String.IsNullOrEmpty(addField.History))
                             {
                                 Console.WriteLine($"Add Field {addField.UserLabel} History : {addField.History}");
