@@ -26,48 +26,41 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         private bool CheckReqBugLink(Link otaLink)
         {
             _logger.Trace(nameof(CheckReqBugLink) + "::" + nameof(otaLink) + "(" + otaLink.LogParam() + ")");
-            bool blnIsReqLink = otaLink.LinkedByEntity is Req;
-            return blnIsReqLink;
+            return otaLink.LinkedByEntity is Req;
         }
         private bool CheckBugBugLink(Link otaLink)
         {
             _logger.Trace(nameof(CheckBugBugLink) + "::" + nameof(otaLink) + "(" + otaLink.LogParam() + ")");
-            bool blnIsBugLink = otaLink.LinkedByEntity is Bug;
-            return blnIsBugLink;
+            return otaLink.LinkedByEntity is Bug;
         }
         private bool CheckRunBugLink(Link otaLink)
         {
             _logger.Trace(nameof(CheckRunBugLink) + "::" + nameof(otaLink) + "(" + otaLink.LogParam() + ")");
-            bool blnIsRunLink = otaLink.LinkedByEntity is Run;
-            return blnIsRunLink;
+            return otaLink.LinkedByEntity is Run;
         }
 
         private bool CheckStepBugLink(Link otaLink)
         {
             _logger.Trace(nameof(CheckStepBugLink) + "::" + nameof(otaLink) + "(" + otaLink.LogParam() + ")");
-            bool blnIsStepLink = otaLink.LinkedByEntity is Step;
-            return blnIsStepLink;
+            return otaLink.LinkedByEntity is Step;
         }
 
         private bool CheckTestBugLink(Link otaLink)
         {
             _logger.Trace(nameof(CheckTestBugLink) + "::" + nameof(otaLink) + "(" + otaLink.LogParam() + ")");
-            bool blnIsTestLink = otaLink.LinkedByEntity is Test;
-            return blnIsTestLink;
+            return otaLink.LinkedByEntity is Test;
         }
 
         private bool CheckTestCyclBugLink(Link otaLink)
         {
             _logger.Trace(nameof(CheckTestCyclBugLink) + "::" + nameof(otaLink) + "(" + otaLink.LogParam() + ")");
-            bool blnIsTestCyclLink = otaLink.LinkedByEntity is TSTest;
-            return blnIsTestCyclLink;
+            return otaLink.LinkedByEntity is TSTest;
         }
 
         private bool CheckTestSetBugLink(Link otaLink)
         {
             _logger.Trace(nameof(CheckTestSetBugLink) + "::" + nameof(otaLink) + "(" + otaLink.LogParam() + ")");
-            bool blnIsTestSetLink = otaLink.LinkedByEntity is TestSet;
-            return blnIsTestSetLink;
+            return otaLink.LinkedByEntity is TestSet;
         }
 
         #endregion
