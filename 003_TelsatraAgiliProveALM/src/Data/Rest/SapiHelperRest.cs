@@ -64,21 +64,21 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
         {
             Log4NetExtensions.Trace(_logger, $"ActivateProject::domain({Log4NetExtensions.LogParam(domain)})  project({Log4NetExtensions.LogParam(project)})");
 
-            var rslt = _restSApi.ActivateProject(domain, project).Result;
+            _ = _restSApi.ActivateProject(domain, project).Result;
         }
 
         public void AddUsersToGroup(string domainName, string projectName, string groupName, string userNames)
         {
             Log4NetExtensions.Trace(_logger, $"AddUsersToGroup::domainName({Log4NetExtensions.LogParam(domainName)})  projectName({Log4NetExtensions.LogParam(projectName)})  groupName({Log4NetExtensions.LogParam(groupName)})  userNames({Log4NetExtensions.LogParam(userNames)})");
 
-            var rslt = _restSApi.AddUsersToGroup(domainName, projectName, groupName, userNames).Result;
+            _ = _restSApi.AddUsersToGroup(domainName, projectName, groupName, userNames).Result;
         }
 
         public void AddUsersToProject(string domainName, string projectName, string userNames)
         {
             Log4NetExtensions.Trace(_logger, $"AddUsersToProject::domainName({Log4NetExtensions.LogParam(domainName)})  projectName({Log4NetExtensions.LogParam(projectName)})  userNames({Log4NetExtensions.LogParam(userNames)})");
 
-            var rslt = _restSApi.AddUsersToProject(domainName, projectName, userNames).Result;
+            _ = _restSApi.AddUsersToProject(domainName, projectName, userNames).Result;
         }
 
         public void Connect()
@@ -93,21 +93,21 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
         {
             Log4NetExtensions.Trace(_logger, $"DeactivateProject::domain({Log4NetExtensions.LogParam(domain)})  project({Log4NetExtensions.LogParam(project)})");
 
-            var rslt = _restSApi.DeactivateProject(domain, project).Result;
+            _ = _restSApi.DeactivateProject(domain, project).Result;
         }
 
         public void DeleteProject(string saUser, string saPassword, string domainName, string projectName)
         {
             Log4NetExtensions.Trace(_logger, $"DeleteProject::saUser({Log4NetExtensions.LogParam(saUser)})  saPassword(***)  domainName({Log4NetExtensions.LogParam(domainName)})  projectName({Log4NetExtensions.LogParam(projectName)})");
 
-            var rslt = _restSApi.DeleteProject(domainName, projectName).Result;
+            _ = _restSApi.DeleteProject(domainName, projectName).Result;
         }
 
         public void Disconnect()
         {
             Log4NetExtensions.Trace(_logger, $"Disconnect::");
 
-            var rslt = _restSApi.DoDisconnect(true).Result;
+            _ = _restSApi.DoDisconnect(true).Result;
         }
 
         public void Dispose()
@@ -166,8 +166,8 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 // whether or not this succeeded.
                 try
                 {
-                    var rslt = _restSApi.DeactivateProject(targetDomain, projectName).Result;
-                    rslt = _restSApi.DisableVersionControl(targetDomain, projectName).Result;
+                    _ = _restSApi.DeactivateProject(targetDomain, projectName).Result;
+                    _ = _restSApi.DisableVersionControl(targetDomain, projectName).Result;
                 }
                 catch (Exception e)
                 {
@@ -175,7 +175,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
 
                 if (updateFunction != null)
                     updateFunction($"Activate Project :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
-                var rslt2 = _restSApi.ActivateProject(targetDomain, projectName).Result;
+                _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
 
                 bool userAdded = false;
                 bool userJoinedProj = false;
@@ -278,15 +278,15 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                         if (updateFunction != null)
                             updateFunction($"Adding version control :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
 
-                        var rslt3 = _restSApi.DeactivateProject(targetDomain, projectName).Result;
-                        rslt3 = _restSApi.EnableVersionControl(targetDomain, projectName).Result;
+                        _ = _restSApi.DeactivateProject(targetDomain, projectName).Result;
+                        _ = _restSApi.EnableVersionControl(targetDomain, projectName).Result;
                     }
                 }
                 catch(Exception e)
                 {
                 }
                 finally {
-                    var rslt4 = _restSApi.ActivateProject(targetDomain, projectName).Result;
+                    _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
                 }
 
                 // Undoes the temporary source rights. Cleanup runs only on success; if an earlier
@@ -361,8 +361,8 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                     updateFunction($"Disabling Version Control :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
                 try
                 {
-                    var rslt = _restSApi.DeactivateProject(targetDomain, projectName).Result;
-                    rslt = _restSApi.DisableVersionControl(targetDomain, projectName).Result;
+                    _ = _restSApi.DeactivateProject(targetDomain, projectName).Result;
+                    _ = _restSApi.DisableVersionControl(targetDomain, projectName).Result;
                 }
                 catch (Exception e)
                 {
@@ -370,7 +370,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
 
                 if (updateFunction != null)
                     updateFunction($"Activate Project :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
-                var rslt2 = _restSApi.ActivateProject(targetDomain, projectName).Result;
+                _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
 
                 bool userAdded = false;
                 bool userJoinedProj = false;
@@ -467,15 +467,15 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                         if (updateFunction != null)
                             updateFunction($"Adding version control :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
 
-                        var rslt3 = _restSApi.DeactivateProject(targetDomain, projectName).Result;
-                        rslt3 = _restSApi.EnableVersionControl(targetDomain, projectName).Result;
+                        _ = _restSApi.DeactivateProject(targetDomain, projectName).Result;
+                        _ = _restSApi.EnableVersionControl(targetDomain, projectName).Result;
                     }
                 }
                 catch(Exception e)
                 {
                 } 
                 finally {
-                    var rslt4 = _restSApi.ActivateProject(targetDomain, projectName).Result;
+                    _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
                 }
 
                 if (userJoinedProj == true)
@@ -544,8 +544,8 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                     updateFunction($"Disabling Version Control :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
                 try
                 {
-                    var rslt = _restSApi.DeactivateProject(targetDomain, projectName).Result;
-                    rslt = _restSApi.DisableVersionControl(targetDomain, projectName).Result;
+                    _ = _restSApi.DeactivateProject(targetDomain, projectName).Result;
+                    _ = _restSApi.DisableVersionControl(targetDomain, projectName).Result;
                 }
                 catch (Exception e)
                 {
@@ -553,7 +553,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
 
                 if (updateFunction != null)
                     updateFunction($"Activate Project :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
-                var rslt2 = _restSApi.ActivateProject(targetDomain, projectName).Result;
+                _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
 
                 bool userAdded = false;
                 bool userJoinedProj = false;
@@ -641,15 +641,15 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                         if (updateFunction != null)
                             updateFunction($"Adding version control :: {projectCreationParams.TargetDomain}/{projectCreationParams.ProjectName}");
 
-                        var rslt3 = _restSApi.DeactivateProject(targetDomain, projectName).Result;
-                        rslt3 = _restSApi.EnableVersionControl(targetDomain, projectName).Result;
+                        _ = _restSApi.DeactivateProject(targetDomain, projectName).Result;
+                        _ = _restSApi.EnableVersionControl(targetDomain, projectName).Result;
                     }
                 }
                 catch(Exception e)
                 {
                 } 
                 finally {
-                    var rslt4 = _restSApi.ActivateProject(targetDomain, projectName).Result;
+                    _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
                 }
 
                 if (userJoinedProj == true)
@@ -701,7 +701,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             string siteAdminPassword = creds.Item2;
             string siteAdminUserId = creds.Item3;
 
-            var rsltBool = _restSApi.ImportTemplate(domainName, projectName, almDBInfo, tableSpace, tempTableSpace, projectType, 
+            _ = _restSApi.ImportTemplate(domainName, projectName, almDBInfo, tableSpace, tempTableSpace, projectType, 
                                                     QCPFile).Result;
             // The PUID comes over REST here because no OTA session to the new project exists.
             var projPUID = GetProjectPUID(domainName, projectName);
@@ -893,7 +893,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
         {
             Log4NetExtensions.Trace(_logger, $"RemoveUsersFromProject::domainName({Log4NetExtensions.LogParam(domainName)})  projectName({Log4NetExtensions.LogParam(projectName)})  userNames({Log4NetExtensions.LogParam(userNames)})");
 
-            var rslt = _restSApi.RemoveUsers(domainName, projectName, userNames).Result;
+            _ = _restSApi.RemoveUsers(domainName, projectName, userNames).Result;
         }
 
         /// <summary>
@@ -1130,7 +1130,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             bool wasTemplateActive = _restSApi.IsProjectActive(templateDomain, templateName).Result;
             if (wasTemplateActive)
             {
-                var rslt = _restSApi.DeactivateProject(templateDomain, templateName).Result;
+                _ = _restSApi.DeactivateProject(templateDomain, templateName).Result;
             }
 
             try
@@ -1154,7 +1154,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             bool wasTemplateActive = _restSApi.IsProjectActive(templateDomain, templateName).Result;
             if (wasTemplateActive)
             {
-                var rslt = _restSApi.DeactivateProject(templateDomain, templateName).Result;
+                _ = _restSApi.DeactivateProject(templateDomain, templateName).Result;
             }
 
             try
@@ -1178,7 +1178,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
             bool wasTemplateActive = _restSApi.IsProjectActive(sourceDomain, sourceTemplate).Result;
             if (wasTemplateActive)
             {
-                var rslt = _restSApi.DeactivateProject(sourceDomain, sourceTemplate).Result;
+                _ = _restSApi.DeactivateProject(sourceDomain, sourceTemplate).Result;
             }
 
             try
