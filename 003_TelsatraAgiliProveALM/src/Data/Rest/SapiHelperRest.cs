@@ -697,8 +697,6 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
 
 
             var creds = GetSiteAdminCreds();
-            string siteAdminUserName = creds.Item1;
-            string siteAdminPassword = creds.Item2;
             string siteAdminUserId = creds.Item3;
 
             _ = _restSApi.ImportTemplate(domainName, projectName, almDBInfo, tableSpace, tempTableSpace, projectType, 
