@@ -33,53 +33,53 @@ namespace Telsatra.AgiliProve.ALM.API.Models
                     // the reference stored below is the one that was locked.
                     _almHelper.AlmReqData.AlmSetup(entityId, false);
                     _almHelper.AlmReqData.LockObject();
-                    TransactionLock tl1 = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmReqData)_almHelper.AlmReqData).GetOtaReq() };
-                    _TransactionLocks.Add(tl1);
-                    return tl1;
+                    TransactionLock reqLock = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmReqData)_almHelper.AlmReqData).GetOtaReq() };
+                    _TransactionLocks.Add(reqLock);
+                    return reqLock;
                 case "Resource":
                     _almHelper.AlmResourceData.AlmSetup(entityId, false);
                     _almHelper.AlmResourceData.LockObject();
-                    TransactionLock tl2 = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmResourceData)_almHelper.AlmResourceData).GetOtaResource() };
-                    _TransactionLocks.Add(tl2);
-                    return tl2;
+                    TransactionLock resourceLock = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmResourceData)_almHelper.AlmResourceData).GetOtaResource() };
+                    _TransactionLocks.Add(resourceLock);
+                    return resourceLock;
                 case "Component":
                     _almHelper.AlmComponentData.AlmSetup(entityId, false);
                     _almHelper.AlmComponentData.LockObject();
-                    TransactionLock tl3 = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmComponentData)_almHelper.AlmComponentData).GetOtaComponent() };
-                    _TransactionLocks.Add(tl3);
-                    return tl3;
+                    TransactionLock componentLock = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmComponentData)_almHelper.AlmComponentData).GetOtaComponent() };
+                    _TransactionLocks.Add(componentLock);
+                    return componentLock;
                 case "Test":
                     _almHelper.AlmTestData.AlmSetup(entityId, false);
                     _almHelper.AlmTestData.LockObject();
-                    TransactionLock tl4 = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmTestData)_almHelper.AlmTestData).GetOtaTest() };
-                    _TransactionLocks.Add(tl4);
-                    return tl4;
+                    TransactionLock testLock = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmTestData)_almHelper.AlmTestData).GetOtaTest() };
+                    _TransactionLocks.Add(testLock);
+                    return testLock;
                 case "TestSet":
                     _almHelper.AlmTestSetData.AlmSetup(entityId, false);
                     _almHelper.AlmTestSetData.LockObject();
-                    TransactionLock tl5 = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmTestSetData)_almHelper.AlmTestSetData).GetOtaTestSet() };
-                    _TransactionLocks.Add(tl5);
-                    return tl5;
+                    TransactionLock testSetLock = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmTestSetData)_almHelper.AlmTestSetData).GetOtaTestSet() };
+                    _TransactionLocks.Add(testSetLock);
+                    return testSetLock;
                 case "TSTest":
                     // Test-set instances are loaded through the test-set helper with their own
                     // setup call, not AlmSetup.
                     _almHelper.AlmTestSetData.AlmTSTestSetup(entityId, false);
                     _almHelper.AlmTestSetData.LockObject();
-                    TransactionLock tl6 = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmTestSetData)_almHelper.AlmTestSetData).GetOtaTSTest() };
-                    _TransactionLocks.Add(tl6);
-                    return tl6;
+                    TransactionLock tsTestLock = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmTestSetData)_almHelper.AlmTestSetData).GetOtaTSTest() };
+                    _TransactionLocks.Add(tsTestLock);
+                    return tsTestLock;
                 case "Run":
                     _almHelper.AlmRunData.AlmSetup(entityId, false);
                     _almHelper.AlmRunData.LockObject();
-                    TransactionLock tl7 = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmRunData)_almHelper.AlmRunData).GetOtaRun() };
-                    _TransactionLocks.Add(tl7);
-                    return tl7;
+                    TransactionLock runLock = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmRunData)_almHelper.AlmRunData).GetOtaRun() };
+                    _TransactionLocks.Add(runLock);
+                    return runLock;
                 case "Defect":
                     _almHelper.AlmDefectData.AlmSetup(entityId, false);
                     _almHelper.AlmDefectData.LockObject();
-                    TransactionLock tl8 = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmDefectData)_almHelper.AlmDefectData).GetOtaDefect() };
-                    _TransactionLocks.Add(tl8);
-                    return tl8;
+                    TransactionLock defectLock = new TransactionLock() { Key = key, EntityType = entityType, EntityId = entityId, objRef = ((AlmDefectData)_almHelper.AlmDefectData).GetOtaDefect() };
+                    _TransactionLocks.Add(defectLock);
+                    return defectLock;
                 default:
                     throw new ArgumentException("GetTransactionLock::  Entity Type " + entityType + " is not currently supported");
             }
