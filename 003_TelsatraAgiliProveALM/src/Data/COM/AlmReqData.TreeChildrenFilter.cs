@@ -32,13 +32,13 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 			{
 				parentAlmId = 0;
 			}
-			List<IReqTreeItem> list = new List<IReqTreeItem> { };
+			List<IReqTreeItem> treeItems = new List<IReqTreeItem> { };
 			ReqFactory reqFactory = (ReqFactory)_almHelper.otaTDConn.ReqFactory;
 			TestFactory testFactory = (TestFactory)_almHelper.otaTDConn.TestFactory;
 			Req req = reqFactory[parentAlmId];
 			TDFilter tDFilter = reqFactory.Filter;
-			TDFilter tDFilter2 = testFactory.Filter;
-			bool flag = false;
+			TDFilter testFilter = testFactory.Filter;
+			bool hasTestCrossFilter = false;
 			// Keys with "->" are cross filters; only the "REQ-Test" prefix is used, and other
 			// prefixed keys are dropped without notice.
 			foreach (string key in filter.Keys)
@@ -51,8 +51,8 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 					}
 					catch (Exception ex)
 					{
-						AlmFilterException ex2 = new AlmFilterException(ex.Message);
-						throw ex2;
+						AlmFilterException filterException = new AlmFilterException(ex.Message);
+						throw filterException;
 					}
 				}
 				else
@@ -62,68 +62,68 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 					string text = filter[key];
 					if (textBefore == "REQ-Test")
 					{
-						flag = true;
-						tDFilter2[textAfter] = text;
+						hasTestCrossFilter = true;
+						testFilter[textAfter] = text;
 					}
 				}
 			}
 			// Noted before the loop because RQ_FATHER_NAME in tDFilter is overwritten for each
 			// child below.
-			bool flag2 = filter.ContainsKey("RQ_FATHER_NAME");
-			if (flag)
+			bool hasFatherNameFilter = filter.ContainsKey("RQ_FATHER_NAME");
+			if (hasTestCrossFilter)
 			{
-				tDFilter.SetXFilter("REQ-Test", true, tDFilter2.Text);
+				tDFilter.SetXFilter("REQ-Test", true, testFilter.Text);
 			}
 			List filteredChildrenList = reqFactory.GetFilteredChildrenList((int)parentAlmId, tDFilter);
-			List<int> list2 = new List<int> { };
+			List<int> matchingChildIds = new List<int> { };
 			foreach (Req item in filteredChildrenList)
 			{
-				list2.Add(item.ID);
+				matchingChildIds.Add(item.ID);
 			}
 			List childrenList = reqFactory.GetChildrenList((int)parentAlmId);
 			// The OTA list is 1-based, so i runs from 1 to Count inclusive.
 			for (int i = 1; i <= childrenList.Count; i++)
 			{
-				Req req2 = (Req)childrenList[i];
-				bool flag3 = false;
-				if (list2.Contains(req2.ID))
+				Req childReq = (Req)childrenList[i];
+				bool include = false;
+				if (matchingChildIds.Contains(childReq.ID))
 				{
-					flag3 = true;
+					include = true;
 				}
 				else
 				{
 					// A non-matching child is kept only when a matching requirement exists under
 					// its path; childless ones are skipped.
-					if (req2.Count > 0)
+					if (childReq.Count > 0)
 					{
-						if (flag2)
+						if (hasFatherNameFilter)
 						{
 							// Combines the caller's own father-name condition with the child's
 							// path, e.g. "(A) AND ^Root\Child^".
-							tDFilter["RQ_FATHER_NAME"] = "(" + filter["RQ_FATHER_NAME"] + ") AND ^" + req2.Path + "^";
+							tDFilter["RQ_FATHER_NAME"] = "(" + filter["RQ_FATHER_NAME"] + ") AND ^" + childReq.Path + "^";
 						}
 						else
 						{
-							tDFilter["RQ_FATHER_NAME"] = "^" + req2.Path + "^";
+							tDFilter["RQ_FATHER_NAME"] = "^" + childReq.Path + "^";
 						}
 						List list3 = tDFilter.NewList();
 						if (list3.Count > 0)
 						{
-							flag3 = true;
+							include = true;
 						}
 					}
 				}
-				if (flag3)
+				if (include)
 				{
 					IReqTreeItem reqTreeItem = new ReqTreeItem();
-					reqTreeItem.Id = (req2.ID);
+					reqTreeItem.Id = (childReq.ID);
 					reqTreeItem.ParentId = (int)parentAlmId;
-					reqTreeItem.ChildCount = (req2.Count);
-					reqTreeItem.Type = req2.TypeId;
+					reqTreeItem.ChildCount = (childReq.Count);
+					reqTreeItem.Type = childReq.TypeId;
 					if (_almHelper.IsVersionControlEnabled())
 					{
 						// Ver stays 0 when the field is null or not an integer.
-						object obj = req2["RQ_VC_VERSION_NUMBER"];
+						object obj = childReq["RQ_VC_VERSION_NUMBER"];
 						reqTreeItem.Ver = 0;
 						if (obj != null)
 						{
@@ -132,14 +132,14 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 							reqTreeItem.Ver = result;
 						}
 					}
-					reqTreeItem.Name = (req2.Name);
-					reqTreeItem.Path = (req2.Path);
-					reqTreeItem.InternalPath = (req2["RQ_REQ_PATH"].ToString());
-					reqTreeItem.Type = req2.TypeId;
-					list.Add(reqTreeItem);
+					reqTreeItem.Name = (childReq.Name);
+					reqTreeItem.Path = (childReq.Path);
+					reqTreeItem.InternalPath = (childReq["RQ_REQ_PATH"].ToString());
+					reqTreeItem.Type = childReq.TypeId;
+					treeItems.Add(reqTreeItem);
 				}
 			}
-			return list;
+			return treeItems;
 		}
 	}
 }
