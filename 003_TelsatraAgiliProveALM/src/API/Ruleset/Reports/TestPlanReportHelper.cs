@@ -452,8 +452,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
             // A null field value becomes "" so callers can read Length without a null check.
             dynamic tmp = otaTest[fieldName];
             if (tmp == null) tmp = "";
-            string fld = (string)tmp.ToString();
-            return fld;
+            return tmp.ToString();
         }
 
         // return field value as a  string, convert null to empty string
@@ -461,8 +460,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Reports
         {
             dynamic tmp = otaDesStep[fieldName];
             if (tmp == null) tmp = "";
-            string fld = (string)tmp.ToString();
-            return fld;
+            return tmp.ToString();
         }
     }
 }
