@@ -174,7 +174,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         /// </summary>
         public AlmTestData(AlmHelperCOM almHelper)
         {
-            Log4NetExtensions.Trace(_logger, "<constructor>AlmTestData::almHelper(" + Log4NetExtensions.LogParam((object)almHelper) + ")");
+            Log4NetExtensions.Trace(_logger, "<constructor>AlmTestData::almHelper(" + Log4NetExtensions.LogParam(almHelper) + ")");
 
             // The helper is stored as given, with no null check, so later server calls depend on
             // the caller passing a live one.
@@ -189,7 +189,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
         }
         public void AddReqCoverage(string id)
         {
-            Log4NetExtensions.Trace(_logger, "AddReqCoverage::id(" + Log4NetExtensions.LogParam((object)id) + ")");
+            Log4NetExtensions.Trace(_logger, "AddReqCoverage::id(" + Log4NetExtensions.LogParam(id) + ")");
 
             // Uses the current test, so a test must be selected first (see IsTestSelected); with
             // none, this throws a null reference. The -4 and false are passed straight to the OTA
