@@ -16,7 +16,7 @@ using Xunit;
 namespace Ruleset.Tests
 {
     /// <summary>
-    /// The ruleset engine as a library (job 17): Data/Ruleset.xml is loaded the way the ALM plug-in
+    /// The ruleset engine as a library: Data/Ruleset.xml is loaded the way the ALM plug-in
     /// loads a project's ruleset; the host's session and entity are Moq mocks.
     /// </summary>
     public class RulesetEngineTests

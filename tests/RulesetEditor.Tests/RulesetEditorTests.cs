@@ -16,7 +16,7 @@ using Xunit;
 namespace RulesetEditor.Tests
 {
     /// <summary>
-    /// Job 13: the engine starts the editor over its ruleset context (as TestMessageFilter does on
+    /// The engine starts the editor over its ruleset context (as TestMessageFilter does on
     /// Ctrl+Shift+Z); an edit applied in the window comes back through the update callback.
     /// </summary>
     public class RulesetEditorTests : IUpdateRulesetContext
