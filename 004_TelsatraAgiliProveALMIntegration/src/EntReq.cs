@@ -76,14 +76,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // the form that raised the current event.
                 this.Req_Fields = Req_Fields;
 
-                ((IRequirementSystemEntitySupport)((AbstractRulesetEntity)RequirementRulesetEntity).SystemEntitySupport).AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
+                ((IRequirementSystemEntitySupport)RequirementRulesetEntity.SystemEntitySupport).AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
                 // The order matters in every handler. The OTA setup for the current requirement ID
                 // comes first, then the local ruleset variables are reset, so that the rules do
                 // not see values left over from an earlier event.
                 almContext.RulesetContext.ResetLocalVariables();
 
 
-                ((ISystemEntitySupport)almContext.RequirementSystemEntitySupport).MoveTo("Req");
+                almContext.RequirementSystemEntitySupport.MoveTo("Req");
 
                 // After the rules run, the form's fields are refreshed from the ruleset entity.
                 // This includes any extra hidden fields set through UpdateFieldUiInformation.
@@ -167,16 +167,16 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 // Under version control the requirement is checked out before the rules run, so
                 // that a change they allow can be saved. A change to RQ_FATHER_ID never triggers
                 // the checkout.
-                if (((ISystemEntitySupportLockable)almContext.RequirementSystemEntitySupport).IsVersionControl() && !fieldName.Equals("RQ_FATHER_ID"))
+                if (almContext.RequirementSystemEntitySupport.IsVersionControl() && !fieldName.Equals("RQ_FATHER_ID"))
                 {
                     bool suspectFlagMsgShow = false;
-                    ((ISystemEntitySupportLockable)almContext.RequirementSystemEntitySupport).CheckOut("", true, out suspectFlagMsgShow);
+                    almContext.RequirementSystemEntitySupport.CheckOut("", true, out suspectFlagMsgShow);
                 }
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
                 // The rules decide whether the change is accepted. The form is still refreshed
                 // before the decision is returned.
-                bool changeRequest = ((ISystemEntitySupport)almContext.RequirementSystemEntitySupport).FieldCanChange(fieldName , newStringValue);
+                bool changeRequest = almContext.RequirementSystemEntitySupport.FieldCanChange(fieldName , newStringValue);
 
                 AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);
                 Helpers.IntegrationHelper.DoPostProcessing(almContext);
@@ -207,8 +207,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
-                ((ISystemEntitySupport)almContext.RequirementSystemEntitySupport).FieldChange(fieldName);
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
+                almContext.RequirementSystemEntitySupport.FieldChange(fieldName);
 
 
                 AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);
@@ -236,8 +236,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
-                ((ISystemEntitySupport)almContext.RequirementSystemEntitySupport).New("Req");
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
+                almContext.RequirementSystemEntitySupport.New("Req");
 
                 AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);
                 Helpers.IntegrationHelper.DoPostProcessing(almContext);
@@ -263,10 +263,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
                 // False blocks the save. Errors also return false, so a failing rule never lets a
                 // save through.
-                bool canPost = ((ISystemEntitySupport)almContext.RequirementSystemEntitySupport).CanPost("Req");
+                bool canPost = almContext.RequirementSystemEntitySupport.CanPost("Req");
 
                 AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);
 
@@ -297,8 +297,8 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
-                ((ISystemEntitySupport)almContext.RequirementSystemEntitySupport).AfterPost("Req");
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
+                almContext.RequirementSystemEntitySupport.AfterPost("Req");
 
                 AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);
                 Helpers.IntegrationHelper.DoPostProcessing(almContext);
@@ -324,7 +324,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace("EnterModule::");
             try
             {
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
                 almContext.RequirementSystemEntitySupport.EnterModule();
 
                 Helpers.IntegrationHelper.DoPostProcessing(almContext);
@@ -346,7 +346,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             _logger.Trace("ExitModule::");
             try
             {
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
                 almContext.RequirementSystemEntitySupport.ExitModule();
 
                 Helpers.IntegrationHelper.DoPostProcessing(almContext);
@@ -384,7 +384,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""), false);
                 almContext.RulesetContext.ResetLocalVariables();
 
-                ((IALMSystemEntitySupport)almContext.RequirementSystemEntitySupport).DialogBox(name, isOpen);
+                almContext.RequirementSystemEntitySupport.DialogBox(name, isOpen);
 
                AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);
 
@@ -429,13 +429,13 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 this.Req_Fields = Req_Fields;
 
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""), false);
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 // The selection count and IDs exist only as temporary variables for this single
                 // action run. When nothing is selected in the tree, neither variable is set.
                 if (ActiveTreeSelection != null)
                 {
-                    ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.SetVariable("ActiveSelectionCount", ActiveTreeSelection.Count.ToString(), RulesetVarType.Local);
+                    RequirementRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount", ActiveTreeSelection.Count.ToString(), RulesetVarType.Local);
 
                     var sbReqId = new System.Text.StringBuilder();
                     String reqIdComma = "";
@@ -448,14 +448,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                         sbReqId.Append(idItem.ID);
                         reqIdComma = ",";
                     }
-                    ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.SetVariable("ActiveSelectionIds", sbReqId.ToString(), RulesetVarType.Local);
+                    RequirementRulesetEntity.RulesetContext.SetVariable("ActiveSelectionIds", sbReqId.ToString(), RulesetVarType.Local);
                 }
 
                 // The ruleset entity is looked up by name here rather than taken from this
                 // instance's own field.
                 bool actionCanExecute = ((RequirementRulesetEntity)almContext.RulesetContext.GetRulesetEntity("Req")).ExecuteALMAction("Req", actionName);
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
+                RequirementRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
 
 
                 AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);
@@ -496,9 +496,9 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
                 // False blocks the deletion. Errors are treated the same way.
-                bool canDelete = ((ISystemEntitySupport)almContext.RequirementSystemEntitySupport).CanDelete("Req");
+                bool canDelete = almContext.RequirementSystemEntitySupport.CanDelete("Req");
 
                 AlmIntegrationHelper.UpdateUI_FieldsCollection(RequirementRulesetEntity, this.Req_Fields, addlHideFields);
                 Helpers.IntegrationHelper.DoPostProcessing(almContext);
@@ -529,7 +529,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 // The trace IDs and direction are passed to the rules exactly as the client sends
                 // them.
@@ -563,7 +563,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
                 almContext.RequirementSystemEntitySupport.AlmOtaSetup(AlmIntegrationHelper.GetCollectionFieldValue(Req_Fields, "RQ_REQ_ID", ""));
 
-                ((AbstractRulesetEntity)RequirementRulesetEntity).RulesetContext.ResetLocalVariables();
+                RequirementRulesetEntity.RulesetContext.ResetLocalVariables();
 
                 bool canDeleteReqTraces = almContext.RequirementSystemEntitySupport.CanDeleteReqTraces(reqId, traceReqIds, direction);
 

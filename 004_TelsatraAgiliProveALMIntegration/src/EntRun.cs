@@ -68,7 +68,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         almContext.RunSystemEntitySupport.MoveTo("Run");
@@ -124,7 +124,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         bool result = almContext.RunSystemEntitySupport.FieldCanChange(fieldName, newValue);
@@ -162,7 +162,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         almContext.RunSystemEntitySupport.FieldChange(fieldName);
@@ -192,7 +192,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         almContext.RunSystemEntitySupport.New("Run");
@@ -222,7 +222,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         bool result= almContext.RunSystemEntitySupport.CanPost("Run");
@@ -259,7 +259,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         bool result = almContext.RunSystemEntitySupport.CanDelete("Run");
@@ -296,7 +296,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         almContext.RunSystemEntitySupport.AfterPost("Run");
@@ -320,7 +320,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
       try
       {
-        ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.ResetLocalVariables();
+        RunRulesetEntity.RulesetContext.ResetLocalVariables();
         almContext.RunSystemEntitySupport.EnterModule();
 
         IntegrationHelper.DoPostProcessing(almContext);
@@ -341,7 +341,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
 
       try
       {
-        ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.ResetLocalVariables();
+        RunRulesetEntity.RulesetContext.ResetLocalVariables();
         almContext.RunSystemEntitySupport.ExitModule();
 
         IntegrationHelper.DoPostProcessing(almContext);
@@ -369,7 +369,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         almContext.RunSystemEntitySupport.MoveTo("Step");
@@ -424,7 +424,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         bool result = almContext.RunSystemEntitySupport.FieldCanChange(fieldName, newValue);
@@ -460,7 +460,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         almContext.RunSystemEntitySupport.FieldChange(fieldName);
@@ -490,7 +490,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         almContext.RunSystemEntitySupport.New("Step");
@@ -520,7 +520,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         bool result = almContext.RunSystemEntitySupport.CanPost("Step");
@@ -556,7 +556,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         bool result = almContext.RunSystemEntitySupport.CanDelete("Step");
@@ -592,7 +592,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
         almContext.RunSystemEntitySupport.AfterPost("Step");
@@ -632,10 +632,10 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
         // Processes
-        ((IALMSystemEntitySupport)almContext.RunSystemEntitySupport).DialogBox(name, isOpen);
+        almContext.RunSystemEntitySupport.DialogBox(name, isOpen);
 
         // Unlike the other handlers, this one does not call DoPostProcessing after the dialog
         // event.
@@ -687,7 +687,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
         this.SetupRunFields(Run_Fields, RunStep_Fields, out runId, out RunStepId);
 
         // Reset local vars
-        ((IRunSystemEntitySupport)((AbstractRulesetEntity)RunRulesetEntity).SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
+        ((IRunSystemEntitySupport)RunRulesetEntity.SystemEntitySupport).AlmOtaRunSetup(runId, RunStepId, false);
         almContext.RulesetContext.ResetLocalVariables();
 
         // Handle Active Selection
@@ -709,14 +709,14 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
             }
           }
 
-          ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.SetVariable("ActiveSelectionIds", activeIds.ToString(), RulesetVarType.Local);
-          ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.SetVariable("ActiveSelectionCount", count.ToString(), RulesetVarType.Local);
+          RunRulesetEntity.RulesetContext.SetVariable("ActiveSelectionIds", activeIds.ToString(), RulesetVarType.Local);
+          RunRulesetEntity.RulesetContext.SetVariable("ActiveSelectionCount", count.ToString(), RulesetVarType.Local);
         }
 
         // Processes
         bool result = ((Telsatra.AgiliProve.ALM.API.Ruleset.RunRulesetEntity)almContext.RulesetContext.GetRulesetEntity("Run")).ExecuteALMAction("Run", actionName);
 
-        ((AbstractRulesetEntity)RunRulesetEntity).RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
+        RunRulesetEntity.RulesetContext.RemoveVariable("ActiveSelectionCount", RulesetVarType.Local);
 
         this.UpdateRunFieldsCollections("Run");
         IntegrationHelper.DoPostProcessing(almContext);
