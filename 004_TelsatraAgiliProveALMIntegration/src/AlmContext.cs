@@ -315,38 +315,38 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 AlmHelper.LoadProjectParameters(rulesetContext, typeof(AP_Global));
 
                 entReq = new EntReq(this,(RequirementRulesetEntity)RulesetContext.GetRulesetEntity("Req"));
-                ((IALMSystemEntitySupport)entReq.RequirementRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entReq as IVirtualFieldSupport;
-                AlmHelper.AlmReqData.VirtualFieldSupport = entReq as IVirtualFieldSupport;
+                ((IALMSystemEntitySupport)entReq.RequirementRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entReq;
+                AlmHelper.AlmReqData.VirtualFieldSupport = entReq;
                 requirementSystemEntitySupport.AlmReqData.RulesetContext = rulesetContext;
 
                 entResource = new EntResource(this,(ResourceRulesetEntity)RulesetContext.GetRulesetEntity("Resource"));
-                ((IALMSystemEntitySupport)entResource.ResourceRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entResource as IVirtualFieldSupport;
-                AlmHelper.AlmResourceData.VirtualFieldSupport = entResource as IVirtualFieldSupport;
+                ((IALMSystemEntitySupport)entResource.ResourceRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entResource;
+                AlmHelper.AlmResourceData.VirtualFieldSupport = entResource;
                 resourceSystemEntitySupport.AlmResourceData.RulesetContext = rulesetContext;
 
                 entTestPlan = new EntTestPlan(this,(TestRulesetEntity)RulesetContext.GetRulesetEntity("Test"));
-                ((IALMSystemEntitySupport)entTestPlan.TestRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entTestPlan as IVirtualFieldSupport;
-                AlmHelper.AlmTestData.VirtualFieldSupport = entTestPlan as IVirtualFieldSupport;
+                ((IALMSystemEntitySupport)entTestPlan.TestRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entTestPlan;
+                AlmHelper.AlmTestData.VirtualFieldSupport = entTestPlan;
                 testSystemEntitySupport.AlmTestData.RulesetContext = rulesetContext;
 
                 entBusComp = new EntBusComp(this,(ComponentRulesetEntity)RulesetContext.GetRulesetEntity("Component"));
-                ((IALMSystemEntitySupport)entBusComp.ComponentRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entBusComp as IVirtualFieldSupport;
-                AlmHelper.AlmComponentData.VirtualFieldSupport = entBusComp as IVirtualFieldSupport;
+                ((IALMSystemEntitySupport)entBusComp.ComponentRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entBusComp;
+                AlmHelper.AlmComponentData.VirtualFieldSupport = entBusComp;
                 componentSystemEntitySupport.AlmComponentData.RulesetContext = rulesetContext;
 
                 entTestSet = new EntTestSet(this,(TestSetRulesetEntity)RulesetContext.GetRulesetEntity("TestSet"));
-                ((IALMSystemEntitySupport)entTestSet.TestSetRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entTestSet as IVirtualFieldSupport;
-                AlmHelper.AlmTestSetData.VirtualFieldSupport = entTestSet as IVirtualFieldSupport;
+                ((IALMSystemEntitySupport)entTestSet.TestSetRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entTestSet;
+                AlmHelper.AlmTestSetData.VirtualFieldSupport = entTestSet;
                 testSetSystemEntitySupport.AlmTestSetData.RulesetContext = rulesetContext;
 
                 entRun = new EntRun(this,(RunRulesetEntity)RulesetContext.GetRulesetEntity("Run"));
-                ((IALMSystemEntitySupport)entRun.RunRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entRun as IVirtualFieldSupport;
-                AlmHelper.AlmRunData.VirtualFieldSupport = entRun as IVirtualFieldSupport;
+                ((IALMSystemEntitySupport)entRun.RunRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entRun;
+                AlmHelper.AlmRunData.VirtualFieldSupport = entRun;
                 runSystemEntitySupport.AlmRunData.RulesetContext = rulesetContext;
 
                 entDefect = new EntDefect(this,(DefectRulesetEntity)RulesetContext.GetRulesetEntity("Defect"));
-                ((IALMSystemEntitySupport)entDefect.DefectRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entDefect as IVirtualFieldSupport;
-                AlmHelper.AlmDefectData.VirtualFieldSupport = entDefect as IVirtualFieldSupport;
+                ((IALMSystemEntitySupport)entDefect.DefectRulesetEntity.SystemEntitySupport).VirtualFieldSupport = entDefect;
+                AlmHelper.AlmDefectData.VirtualFieldSupport = entDefect;
                 defectSystemEntitySupport.AlmDefectData.RulesetContext = rulesetContext;
 
                 releaseSystemEntitySupport.AlmReleaseData.RulesetContext = rulesetContext;
