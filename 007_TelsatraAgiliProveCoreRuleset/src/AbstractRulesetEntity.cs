@@ -402,10 +402,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         // Clearing before loading makes the XML content replace what an existing
                         // support held instead of adding to it.
                         sup.Clear();
-                        ((IPersist)sup).DoLoadXML(el);
+                        sup.DoLoadXML(el);
                         break;
                     case "fieldMapping":
-                        ((IPersist)this.FieldMapping).DoLoadXML(el);
+                        this.FieldMapping.DoLoadXML(el);
                         break;
                     case "stateList":
                         DoLoadXML_stateList(el);
@@ -463,11 +463,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             {
                 writer.WriteStartElement("executableSupport");
                 writer.WriteAttributeString("name", support.Name);
-                ((IPersist)support).DoSaveXML(writer, excludeUID);
+                support.DoSaveXML(writer, excludeUID);
                 writer.WriteEndElement(); // ExecutableSupport
             }
 
-            ((IPersist)FieldMapping).DoSaveXML(writer, excludeUID);
+            FieldMapping.DoSaveXML(writer, excludeUID);
 
             writer.WriteStartElement("stateList");
             foreach (String item in stateList)
@@ -481,14 +481,14 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             writer.WriteStartElement("stateMachines");
             foreach (IStateMachine machine in stateMachines)
             {
-                ((IPersist)machine).DoSaveXML(writer, excludeUID);
+                machine.DoSaveXML(writer, excludeUID);
             }
             writer.WriteEndElement(); // stateMachines
 
             writer.WriteStartElement("actions");
             foreach (IAction action in ActionList)
             {
-                ((IPersist)action).DoSaveXML(writer, excludeUID);
+                action.DoSaveXML(writer, excludeUID);
             }
             writer.WriteEndElement(); // actions
         }
@@ -508,11 +508,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                 {
                     // Children are paired by UID, not by name, so a renamed child still matches
                     // its counterpart.
-                    IExecutableSupport compTo = compareTo.executableSupports.Values.FirstOrDefault(m => ((IDiff)m).UID.Equals(((IDiff)exsupp).UID));
+                    IExecutableSupport compTo = compareTo.executableSupports.Values.FirstOrDefault(m => m.UID.Equals(exsupp.UID));
 
                     if (compTo != null)
                     {
-                        ((IDiff)exsupp).DoCompare(compTo, recursive);
+                        exsupp.DoCompare(compTo, recursive);
                     }
                     else
                     {
@@ -521,13 +521,13 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         hasExtraValues = true;
                     }
                 }
-                ((IDiff)FieldMapping).DoCompare(compareTo.FieldMapping, recursive);
+                FieldMapping.DoCompare(compareTo.FieldMapping, recursive);
                 foreach (IStateMachine sm in stateMachines)
                 {
-                    IStateMachine compTo = compareTo.stateMachines.FirstOrDefault(m => ((IDiff)m).UID.Equals(((IDiff)sm).UID));
+                    IStateMachine compTo = compareTo.stateMachines.FirstOrDefault(m => m.UID.Equals(sm.UID));
                     if (compTo != null)
                     {
-                        ((IDiff)sm).DoCompare(compTo, recursive);
+                        sm.DoCompare(compTo, recursive);
                     }
                     else
                     {
@@ -536,10 +536,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                 }
                 foreach (IAction action in ActionList)
                 {
-                    IAction compTo = compareTo.ActionList.FirstOrDefault(m => ((IDiff)m).UID.Equals(((IDiff)action).UID));
+                    IAction compTo = compareTo.ActionList.FirstOrDefault(m => m.UID.Equals(action.UID));
                     if (compTo != null)
                     {
-                        ((IDiff)action).DoCompare(compTo, recursive);
+                        action.DoCompare(compTo, recursive);
                     }
                     else 
                     {
@@ -591,16 +591,16 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             {
                 foreach (IExecutableSupport o in this.executableSupports.Values)
                 {
-                    ((IDiff)o).GenerateDiffHash(recursive);
+                    o.GenerateDiffHash(recursive);
                 }
-                ((IDiff)this.FieldMapping).GenerateDiffHash(recursive);
+                this.FieldMapping.GenerateDiffHash(recursive);
                 foreach (IStateMachine sm in this.stateMachines)
                 {
-                    ((IDiff)sm).GenerateDiffHash(recursive);
+                    sm.GenerateDiffHash(recursive);
                 }
                 foreach (IAction action in this.ActionList)
                 {
-                    ((IDiff)action).GenerateDiffHash(recursive);
+                    action.GenerateDiffHash(recursive);
                 }
             }
         }
@@ -615,19 +615,19 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                 return DiffType.DIFFERENT;
             foreach (IExecutableSupport o in this.executableSupports.Values)
             {
-                if (((IDiff)o).GetDiffType() != DiffType.SAME)
+                if (o.GetDiffType() != DiffType.SAME)
                     return DiffType.CHILD_DIFF;
             }
-            if (((IDiff)this.FieldMapping).GetDiffType() != DiffType.SAME)
+            if (this.FieldMapping.GetDiffType() != DiffType.SAME)
                 return DiffType.CHILD_DIFF;
             foreach (IStateMachine sm in this.stateMachines)
             {
-                if (((IDiff)sm).GetDiffType() != DiffType.SAME)
+                if (sm.GetDiffType() != DiffType.SAME)
                     return DiffType.CHILD_DIFF;
             }
             foreach (IAction action in this.ActionList)
             {
-                if (((IDiff)action).GetDiffType() != DiffType.SAME)
+                if (action.GetDiffType() != DiffType.SAME)
                     return DiffType.CHILD_DIFF;
             }
             // SAME is reached only when the entity and every child report SAME.
@@ -639,16 +639,16 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             _logger.Trace("ClearCompareObject::");
             foreach (IExecutableSupport o in this.executableSupports.Values)
             {
-                ((IDiff)o).ClearCompareObject();
+                o.ClearCompareObject();
             }
-            ((IDiff)this.FieldMapping).ClearCompareObject();
+            this.FieldMapping.ClearCompareObject();
             foreach (IStateMachine sm in this.stateMachines)
             {
-                ((IDiff)sm).ClearCompareObject();
+                sm.ClearCompareObject();
             }
             foreach (IAction action in this.ActionList)
             {
-                ((IDiff)action).ClearCompareObject();
+                action.ClearCompareObject();
             }
         }
 
@@ -665,17 +665,17 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                 IExecutableSupport exsup = GetExecutableSupport(name);
                 // Each item is listed with an MD5 of its persisted form, so two documentation
                 // outputs can be compared line by line to spot changed items.
-                tw.WriteLine("         " + exsup.Name + " : "+ SimpleDocumentationHelper.GetMd5((IPersist)exsup));
+                tw.WriteLine("         " + exsup.Name + " : "+ SimpleDocumentationHelper.GetMd5(exsup));
             }
             tw.WriteLine("    Fields [" + Name + "]");
             foreach (KeyValuePair<string, IField> pair in this.FieldMapping.Fields)
             {
-                tw.WriteLine("        " + pair.Value.MapName + " : " + SimpleDocumentationHelper.GetMd5((IPersist)pair.Value));
+                tw.WriteLine("        " + pair.Value.MapName + " : " + SimpleDocumentationHelper.GetMd5(pair.Value));
             }
             tw.WriteLine("    Actions [" + Name + "]");
             foreach (IAction action in ActionList)
             {
-                tw.WriteLine("        " + action.Name + " : " + SimpleDocumentationHelper.GetMd5((IPersist)action));
+                tw.WriteLine("        " + action.Name + " : " + SimpleDocumentationHelper.GetMd5(action));
             }
             tw.WriteLine("    State Transitions [" + Name + "]");
             foreach( IStateMachine sm in this.stateMachines)
@@ -685,10 +685,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                 // status indented beneath it.
                 foreach (ITransition transition in sm.transitions)
                 {
-                    tw.WriteLine("            From: " + transition.FromStatus + " : " + SimpleDocumentationHelper.GetMd5((IPersist)transition));
+                    tw.WriteLine("            From: " + transition.FromStatus + " : " + SimpleDocumentationHelper.GetMd5(transition));
                     foreach (IToState ts in transition.ToStates)
                     {
-                        tw.WriteLine("                To: " + ts.ToStatus + " : " + SimpleDocumentationHelper.GetMd5((IPersist)ts));
+                        tw.WriteLine("                To: " + ts.ToStatus + " : " + SimpleDocumentationHelper.GetMd5(ts));
                     }
                 }
             }

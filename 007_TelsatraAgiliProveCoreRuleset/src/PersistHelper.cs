@@ -35,7 +35,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             writer.WriteStartElement("stateMachines");
             foreach (IStateMachine stateMachine in stateMachines)
             {
-                ((IPersist)stateMachine).DoSaveXML(writer, excludeUID);
+                stateMachine.DoSaveXML(writer, excludeUID);
             }
             writer.WriteEndElement();
         }
@@ -65,7 +65,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
             foreach (IAction action in actionList)
             {
-                ((IPersist)action).DoSaveXML(writer, excludeUID);
+                action.DoSaveXML(writer, excludeUID);
             }
 
             writer.WriteEndElement();
@@ -101,7 +101,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
             foreach (IRule rule in ruleList)
             {
-                ((IPersist)rule).DoSaveXML(writer, excludeUID);
+                rule.DoSaveXML(writer, excludeUID);
             }
 
             writer.WriteEndElement();
@@ -120,7 +120,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         // use it.
                         IVerification verification = rulesetEntity.RulesetContext.VerificationUtil.GetVerificationByName(el.GetAttributeString("impl"));
                         verification.RulesetEntity = rulesetEntity;
-                        ((IPersist)verification).DoLoadXML(el);
+                        verification.DoLoadXML(el);
                         verificationList.Add(verification);
                         break;
                 }
@@ -133,7 +133,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
             foreach (IVerification rule in verificaitonList)
             {
-                ((IPersist)rule).DoSaveXML(writer, excludeUID);
+                rule.DoSaveXML(writer, excludeUID);
             }
 
             writer.WriteEndElement();
@@ -150,7 +150,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         // context, and the entity is set before DoLoadXML runs.
                         IConsequence itm = rulesetEntity.RulesetContext.ConsequenceUtil.GetConsequenceByName(el.GetAttributeString("impl"));
                         itm.RulesetEntity = rulesetEntity;
-                        ((IPersist)itm).DoLoadXML(el);
+                        itm.DoLoadXML(el);
                         consequenceList.Add(itm);
                         break;
                 }
@@ -167,7 +167,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 
             foreach (IConsequence consequence in consequenceList)
             {
-                ((IPersist)consequence).DoSaveXML(writer, excludeUID);
+                consequence.DoSaveXML(writer, excludeUID);
             }
 
             writer.WriteEndElement();

@@ -687,11 +687,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                 switch (tagName)
                 {
                     case "tagLists":
-                        ((IPersist) this.TagLists).DoLoadXML(childEl);
+                        this.TagLists.DoLoadXML(childEl);
                         break;
 
                     case "projectParamList":
-                        ((IPersist)this.projectParamList).DoLoadXML(childEl);
+                        this.projectParamList.DoLoadXML(childEl);
                         break;
 
                     case "context":
@@ -708,7 +708,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         }
                         this.MaximumBadESigAttempts = num;
                         this.UID = DiffHelper.GetUIDFromXml(passEl, this);
-                        ((IPersist) this.ContextEntity).DoLoadXML(childEl);
+                        this.ContextEntity.DoLoadXML(childEl);
                         break;
 
                     case "rulesetEntity":
@@ -738,7 +738,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         }
 
                         rulesetEntity.Clear();
-                        ((IPersist)rulesetEntity).DoLoadXML(childEl);
+                        rulesetEntity.DoLoadXML(childEl);
                         break;
                     // Plug-in elements are read but deliberately ignored here. Unknown element
                     // names are skipped as well.
@@ -772,9 +772,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         public void DoSaveContext(XmlWriter writer, bool excludeUID)
         {
             _logger.Trace($@"DoSaveContext::writer({writer})  excludeUID({excludeUID})");
-            ((IPersist) this.TagLists).DoSaveXML(writer, excludeUID);
+            this.TagLists.DoSaveXML(writer, excludeUID);
 
-            ((IPersist)this.projectParamList).DoSaveXML(writer, excludeUID);
+            this.projectParamList.DoSaveXML(writer, excludeUID);
 
             writer.WriteStartElement("context");
             writer.WriteAttributeString("parallelGroupPrefix", this.ParallelGroupPrefix);
@@ -802,7 +802,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
             }
             writer.WriteAttributeString("impl", fullName);
 
-            ((IPersist)rulesetEntity).DoSaveXML(writer, excludeUID);
+            rulesetEntity.DoSaveXML(writer, excludeUID);
             writer.WriteEndElement();
         }
 

@@ -289,7 +289,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 				// The executable support is always compared, even when the hashes match. A
 				// difference there overrides the earlier IsDiff = false.
 				ToStateExecutableSupport.DoCompare(compare.ToStateExecutableSupport, recursive);
-				if(((IDiff)ToStateExecutableSupport).IsDiff)
+				if(ToStateExecutableSupport.IsDiff)
 				{
 					IsDiff = true;
 					return;
@@ -336,7 +336,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 				hashBuilder.Append(consequence.UID);
 			}
 			if (recursive)
-				((IDiff)ToStateExecutableSupport).GenerateDiffHash(recursive);
+				ToStateExecutableSupport.GenerateDiffHash(recursive);
 
 			DiffHash = DiffHelper.InitHash(hashBuilder);
 		}

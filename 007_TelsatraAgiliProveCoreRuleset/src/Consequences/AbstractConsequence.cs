@@ -549,7 +549,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                     writer.WriteStartElement(p.Name);
                     foreach (IConsequence csq in (List<IConsequence>)p.extData)
                     {
-                        ((IPersist)csq).DoSaveXML(writer, excludeUID);
+                        csq.DoSaveXML(writer, excludeUID);
                     }
                     writer.WriteEndElement();
                 }

@@ -302,7 +302,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
                 if (c != null)
                 {
                     c.RulesetEntity = rulesetEntity;
-                    ((IPersist)c).DoLoadXML(xe);
+                    c.DoLoadXML(xe);
                     consequences.Add(c);
                 }
             }
@@ -312,7 +312,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Consequences
         {
             foreach (IConsequence c in consequence)
             {
-                ((IPersist)c).DoSaveXML(writer, excludeUID);
+                c.DoSaveXML(writer, excludeUID);
             }
         }
 

@@ -681,7 +681,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                 {
                     writer.WriteStartElement(p.Name);
                     foreach (IConsequence c in (List<IConsequence>)p.extData)
-                        ((IPersist)c).DoSaveXML(writer, excludeUID);
+                        c.DoSaveXML(writer, excludeUID);
 
                     writer.WriteEndElement();
                 }
@@ -689,7 +689,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                 {
                     writer.WriteStartElement(p.Name);
                     foreach (IRule r in (List<IRule>)p.extData)
-                        ((IPersist)r).DoSaveXML(writer, excludeUID);
+                        r.DoSaveXML(writer, excludeUID);
 
                     writer.WriteEndElement();
                 }
@@ -697,7 +697,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                 {
                     writer.WriteStartElement(p.Name);
                     foreach (IVerification v in (List<IVerification>)p.extData)
-                        ((IPersist)v).DoSaveXML(writer, excludeUID);
+                        v.DoSaveXML(writer, excludeUID);
 
                     writer.WriteEndElement();
                 }
