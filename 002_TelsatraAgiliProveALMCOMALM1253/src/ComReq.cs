@@ -30,8 +30,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             // Unboxing the handler's result throws NullReferenceException if it returns null and
             // InvalidCastException if it returns anything but a bool. In either case no answer
             // reaches the caller.
-            bool result = (bool)ExecuteMethod("Req_FieldCanChange", new object[] { Req_Fields, fieldName, newValue });
-            return result;
+            return (bool)ExecuteMethod("Req_FieldCanChange", new object[] { Req_Fields, fieldName, newValue });
         }
         
         public void Req_FieldChange(dynamic Req_Fields, string fieldName)
@@ -51,8 +50,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool Req_CanPost(dynamic Req_Fields)
         {            
             _logger.Trace("Req_CanPost::Req_Fields(" + "Req_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("Req_CanPost", new object[] { Req_Fields });
-            return result;
+            return (bool)ExecuteMethod("Req_CanPost", new object[] { Req_Fields });
         }
         
         public void Req_AfterPost(dynamic Req_Fields)
@@ -65,15 +63,13 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool Req_CanAddReqTraces(dynamic Req_Fields, string reqId, string traceReqIds, string direction)
         {            
             _logger.Trace("Req_CanAddReqTraces::Req_Fields(" + "Req_Fields-dynamic" + ")" + "  reqId(" + reqId.LogParam() + ")" + "  traceReqIds(" + traceReqIds.LogParam() + ")" + "  direction(" + direction.LogParam() + ")");
-            bool result = (bool)ExecuteMethod("Req_CanAddReqTraces", new object[] { Req_Fields, reqId, traceReqIds, direction });
-            return result;
+            return (bool)ExecuteMethod("Req_CanAddReqTraces", new object[] { Req_Fields, reqId, traceReqIds, direction });
         }
         
         public bool Req_CanDeleteReqTraces(dynamic Req_Fields, string reqId, string traceReqIds, string direction)
         {            
             _logger.Trace("Req_CanDeleteReqTraces::Req_Fields(" + "Req_Fields-dynamic" + ")" + "  reqId(" + reqId.LogParam() + ")" + "  traceReqIds(" + traceReqIds.LogParam() + ")" + "  direction(" + direction.LogParam() + ")");
-            bool result = (bool)ExecuteMethod("Req_CanDeleteReqTraces", new object[] { Req_Fields, reqId, traceReqIds, direction });
-            return result;
+            return (bool)ExecuteMethod("Req_CanDeleteReqTraces", new object[] { Req_Fields, reqId, traceReqIds, direction });
         }
         
         public void EnterModule()
@@ -106,22 +102,19 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool GenericCall(string callName, dynamic parameters)
         {            
             _logger.Trace("GenericCall::callName(" + callName.LogParam() + ")" + "  parameters(" + "parameters-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("GenericCall", new object[] { callName, parameters });
-            return result;
+            return (bool)ExecuteMethod("GenericCall", new object[] { callName, parameters });
         }
         
         public bool Req_ActionCanExecute(dynamic Req_Fields, dynamic ActiveTreeSelection, string actionName)
         {            
             _logger.Trace("Req_ActionCanExecute::Req_Fields(" + "Req_Fields-dynamic" + ")" + "  ActiveTreeSelection(" + "ActiveTreeSelection-dynamic" + ")" + "  actionName(" + actionName.LogParam() + ")");
-            bool result = (bool)ExecuteMethod("Req_ActionCanExecute", new object[] { Req_Fields, ActiveTreeSelection, actionName });
-            return result;
+            return (bool)ExecuteMethod("Req_ActionCanExecute", new object[] { Req_Fields, ActiveTreeSelection, actionName });
         }
         
         public bool Req_CanDelete(dynamic Req_Fields)
         {            
             _logger.Trace("Req_CanDelete::Req_Fields(" + "Req_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("Req_CanDelete", new object[] { Req_Fields });
-            return result;
+            return (bool)ExecuteMethod("Req_CanDelete", new object[] { Req_Fields });
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             // the handler receives positionally. Changing it here without changing the script side
             // would shift every argument. A null or non-bool answer makes this cast throw instead
             // of allowing or denying the change.
-            bool result = (bool)ExecuteMethod("Resource_FieldCanChange", new object[] { ResourceFolder_Fields, Resource_Fields, fieldName, newValue });
-            return result;
+            return (bool)ExecuteMethod("Resource_FieldCanChange", new object[] { ResourceFolder_Fields, Resource_Fields, fieldName, newValue });
         }
         
         public void Resource_FieldChange(dynamic ResourceFolder_Fields, dynamic Resource_Fields, string fieldName)
@@ -50,8 +49,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool Resource_CanPost(dynamic ResourceFolder_Fields, dynamic Resource_Fields)
         {            
             _logger.Trace("Resource_CanPost::ResourceFolder_Fields(" + "ResourceFolder_Fields-dynamic" + ")" + "  Resource_Fields(" + "Resource_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("Resource_CanPost", new object[] { ResourceFolder_Fields, Resource_Fields });
-            return result;
+            return (bool)ExecuteMethod("Resource_CanPost", new object[] { ResourceFolder_Fields, Resource_Fields });
         }
         
         public void Resource_AfterPost(dynamic ResourceFolder_Fields, dynamic Resource_Fields)
@@ -64,8 +62,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool Resource_CanDelete(dynamic ResourceFolder_Fields, dynamic Resource_Fields)
         {            
             _logger.Trace("Resource_CanDelete::ResourceFolder_Fields(" + "ResourceFolder_Fields-dynamic" + ")" + "  Resource_Fields(" + "Resource_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("Resource_CanDelete", new object[] { ResourceFolder_Fields, Resource_Fields });
-            return result;
+            return (bool)ExecuteMethod("Resource_CanDelete", new object[] { ResourceFolder_Fields, Resource_Fields });
         }
         
         /// <summary>
@@ -84,8 +81,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             _logger.Trace("ResourceFolder_FieldCanChange::ResourceFolder_Fields(" + "ResourceFolder_Fields-dynamic" + ")" + "  Resource_Fields(" + "Resource_Fields-dynamic" + ")" + "  fieldName(" + fieldName.LogParam() + ")" + "  newValue(" + "newValue-dynamic" + ")");
             // This cast has the same rule as the resource check: the handler must return a real
             // bool, or this call throws.
-            bool result = (bool)ExecuteMethod("ResourceFolder_FieldCanChange", new object[] { ResourceFolder_Fields, Resource_Fields, fieldName, newValue });
-            return result;
+            return (bool)ExecuteMethod("ResourceFolder_FieldCanChange", new object[] { ResourceFolder_Fields, Resource_Fields, fieldName, newValue });
         }
         
         public void ResourceFolder_FieldChange(dynamic ResourceFolder_Fields, dynamic Resource_Fields, string fieldName)
@@ -105,8 +101,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool ResourceFolder_CanPost(dynamic ResourceFolder_Fields, dynamic Resource_Fields)
         {            
             _logger.Trace("ResourceFolder_CanPost::ResourceFolder_Fields(" + "ResourceFolder_Fields-dynamic" + ")" + "  Resource_Fields(" + "Resource_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("ResourceFolder_CanPost", new object[] { ResourceFolder_Fields, Resource_Fields });
-            return result;
+            return (bool)ExecuteMethod("ResourceFolder_CanPost", new object[] { ResourceFolder_Fields, Resource_Fields });
         }
         
         public void ResourceFolder_AfterPost(dynamic ResourceFolder_Fields, dynamic Resource_Fields)
@@ -119,8 +114,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool ResourceFolder_CanDelete(dynamic ResourceFolder_Fields, dynamic Resource_Fields)
         {            
             _logger.Trace("ResourceFolder_CanDelete::ResourceFolder_Fields(" + "ResourceFolder_Fields-dynamic" + ")" + "  Resource_Fields(" + "Resource_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("ResourceFolder_CanDelete", new object[] { ResourceFolder_Fields, Resource_Fields });
-            return result;
+            return (bool)ExecuteMethod("ResourceFolder_CanDelete", new object[] { ResourceFolder_Fields, Resource_Fields });
         }
         
         public void EnterModule()
@@ -155,8 +149,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             _logger.Trace("Resource_ActionCanExecute::ResourceFolder_Fields(" + "ResourceFolder_Fields-dynamic" + ")" + "  Resource_Fields(" + "Resource_Fields-dynamic" + ")" + "  ActiveTreeSelection(" + "ActiveTreeSelection-dynamic" + ")" + "  actionName(" + actionName.LogParam() + ")");
             // The tree selection is passed third, after both field objects and before the action
             // name. A null or non-bool result throws here.
-            bool result = (bool)ExecuteMethod("Resource_ActionCanExecute", new object[] { ResourceFolder_Fields, Resource_Fields, ActiveTreeSelection, actionName });
-            return result;
+            return (bool)ExecuteMethod("Resource_ActionCanExecute", new object[] { ResourceFolder_Fields, Resource_Fields, ActiveTreeSelection, actionName });
         }
         
         public bool GenericCall(string callName, dynamic parameters)
@@ -164,8 +157,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             _logger.Trace("GenericCall::callName(" + callName.LogParam() + ")" + "  parameters(" + "parameters-dynamic" + ")");
             // The call name is passed first, followed by the untyped parameters, with the same
             // cast rule as the other bool methods.
-            bool result = (bool)ExecuteMethod("GenericCall", new object[] { callName, parameters });
-            return result;
+            return (bool)ExecuteMethod("GenericCall", new object[] { callName, parameters });
         }
 
         /// <summary>

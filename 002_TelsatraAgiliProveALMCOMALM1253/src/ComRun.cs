@@ -25,8 +25,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             _logger.Trace("Run_FieldCanChange::Run_Fields(" + "Run_Fields-dynamic" + ")" + "  RunStep_Fields(" + "RunStep_Fields-dynamic" + ")" + "  fieldName(" + fieldName.LogParam() + ")" + "  newValue(" + "newValue-dynamic" + ")");
             // The argument order is run fields, step fields, field name, new value. A null or
             // non-bool answer from the handler makes the unboxing cast throw.
-            bool result = (bool)ExecuteMethod("Run_FieldCanChange", new object[] { Run_Fields, RunStep_Fields, fieldName, newValue });
-            return result;
+            return (bool)ExecuteMethod("Run_FieldCanChange", new object[] { Run_Fields, RunStep_Fields, fieldName, newValue });
         }
         
         public void Run_FieldChange(dynamic Run_Fields, dynamic RunStep_Fields, string fieldName)
@@ -46,8 +45,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool Run_CanPost(dynamic Run_Fields, dynamic RunStep_Fields)
         {            
             _logger.Trace("Run_CanPost::Run_Fields(" + "Run_Fields-dynamic" + ")" + "  RunStep_Fields(" + "RunStep_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("Run_CanPost", new object[] { Run_Fields, RunStep_Fields });
-            return result;
+            return (bool)ExecuteMethod("Run_CanPost", new object[] { Run_Fields, RunStep_Fields });
         }
         
         public bool Run_CanDelete(dynamic Run_Fields, dynamic RunStep_Fields)
@@ -55,8 +53,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             _logger.Trace("Run_CanDelete::Run_Fields(" + "Run_Fields-dynamic" + ")" + "  RunStep_Fields(" + "RunStep_Fields-dynamic" + ")");
             // The delete check unboxes the handler's answer, so a missing or non-bool result
             // raises an exception instead of denying the delete.
-            bool result = (bool)ExecuteMethod("Run_CanDelete", new object[] { Run_Fields, RunStep_Fields });
-            return result;
+            return (bool)ExecuteMethod("Run_CanDelete", new object[] { Run_Fields, RunStep_Fields });
         }
         
         public void Run_AfterPost(dynamic Run_Fields, dynamic RunStep_Fields)
@@ -82,8 +79,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         {            
             _logger.Trace("RunStep_FieldCanChange::Run_Fields(" + "Run_Fields-dynamic" + ")" + "  RunStep_Fields(" + "RunStep_Fields-dynamic" + ")" + "  fieldName(" + fieldName.LogParam() + ")" + "  newValue(" + "newValue-dynamic" + ")");
             // This has the same positional contract and cast rule as the run-level field check.
-            bool result = (bool)ExecuteMethod("RunStep_FieldCanChange", new object[] { Run_Fields, RunStep_Fields, fieldName, newValue });
-            return result;
+            return (bool)ExecuteMethod("RunStep_FieldCanChange", new object[] { Run_Fields, RunStep_Fields, fieldName, newValue });
         }
         
         public void RunStep_FieldChange(dynamic Run_Fields, dynamic RunStep_Fields, string fieldName)
@@ -103,15 +99,13 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
         public bool RunStep_CanPost(dynamic Run_Fields, dynamic RunStep_Fields)
         {            
             _logger.Trace("RunStep_CanPost::Run_Fields(" + "Run_Fields-dynamic" + ")" + "  RunStep_Fields(" + "RunStep_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("RunStep_CanPost", new object[] { Run_Fields, RunStep_Fields });
-            return result;
+            return (bool)ExecuteMethod("RunStep_CanPost", new object[] { Run_Fields, RunStep_Fields });
         }
         
         public bool RunStep_CanDelete(dynamic Run_Fields, dynamic RunStep_Fields)
         {            
             _logger.Trace("RunStep_CanDelete::Run_Fields(" + "Run_Fields-dynamic" + ")" + "  RunStep_Fields(" + "RunStep_Fields-dynamic" + ")");
-            bool result = (bool)ExecuteMethod("RunStep_CanDelete", new object[] { Run_Fields, RunStep_Fields });
-            return result;
+            return (bool)ExecuteMethod("RunStep_CanDelete", new object[] { Run_Fields, RunStep_Fields });
         }
         
         public void RunStep_AfterPost(dynamic Run_Fields, dynamic RunStep_Fields)
@@ -151,8 +145,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             _logger.Trace("Run_ActionCanExecute::Run_Fields(" + "Run_Fields-dynamic" + ")" + "  RunStep_Fields(" + "RunStep_Fields-dynamic" + ")" + "  ActiveTreeSelection(" + "ActiveTreeSelection-dynamic" + ")" + "  actionName(" + actionName.LogParam() + ")");
             // The tree selection is passed third, between the step fields and the action name. The
             // result must be a bool, or the cast throws.
-            bool result = (bool)ExecuteMethod("Run_ActionCanExecute", new object[] { Run_Fields, RunStep_Fields, ActiveTreeSelection, actionName });
-            return result;
+            return (bool)ExecuteMethod("Run_ActionCanExecute", new object[] { Run_Fields, RunStep_Fields, ActiveTreeSelection, actionName });
         }
         
         public bool GenericCall(string callName, dynamic parameters)
@@ -160,8 +153,7 @@ namespace Telsatra.AgiliProve.ALM.COM.ALM_12_53
             _logger.Trace("GenericCall::callName(" + callName.LogParam() + ")" + "  parameters(" + "parameters-dynamic" + ")");
             // The call name is passed first, followed by the untyped parameters, with the same
             // unboxing rule as the other checks.
-            bool result = (bool)ExecuteMethod("GenericCall", new object[] { callName, parameters });
-            return result;
+            return (bool)ExecuteMethod("GenericCall", new object[] { callName, parameters });
         }
 
         private static log4net.ILog _logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName);
