@@ -135,10 +135,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                             TypeNameHandling = TypeNameHandling.None
                         });
 
-                        var r1 = new List<ISignatureSimple>();
-                        r1.AddRange(dSigs);
-
-                        return r1;
+                        return new List<ISignatureSimple>(dSigs);
                     }
                     else
                     {
@@ -188,10 +185,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                             TypeNameHandling = TypeNameHandling.None
                         });
 
-                        var r1 = new List<ISignatureSimple>();
-                        r1.AddRange(dSigs);
-
-                        return r1;
+                        return new List<ISignatureSimple>(dSigs);
                     }
                     else
                     {
@@ -239,10 +233,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                             TypeNameHandling = TypeNameHandling.None
                         });
 
-                        var r1 = new List<ISignatureSimple>();
-                        r1.AddRange(dSigs);
-
-                        return r1;
+                        return new List<ISignatureSimple>(dSigs);
                     }
                     else
                     {
@@ -291,10 +282,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                             TypeNameHandling = TypeNameHandling.None
                         });
 
-                        var r1 = new List<ISignatureSimple>();
-                        r1.AddRange(dSigs);
-
-                        return r1;
+                        return new List<ISignatureSimple>(dSigs);
                     }
                     else
                     {
