@@ -69,16 +69,16 @@ m.Location.Equals(plugInManager.PlugInPath + tmp.DLLName)) != null)
                     ConditionTypeInfo cti = new ConditionTypeInfo();
                     cti.VERSION = "Not Implemented";
                     cti.plugIn = "Not Implemented";
-                    FieldInfo sstd = t.GetField("SHORT_DESC");
-                    if (sstd != null)
+                    FieldInfo shortDescField = t.GetField("SHORT_DESC");
+                    if (shortDescField != null)
                     {
-                        cti.SHORT_DESC = (String)sstd.GetValue(null);
+                        cti.SHORT_DESC = (String)shortDescField.GetValue(null);
                         cti.t = t;
 
-                        FieldInfo std1 = t.GetField("LONG_DESC");
-                        if (std1 != null)
+                        FieldInfo longDescField = t.GetField("LONG_DESC");
+                        if (longDescField != null)
                         {
-                            cti.LONG_DESC = (String)std1.GetValue(null);
+                            cti.LONG_DESC = (String)longDescField.GetValue(null);
                         }
 
                         // Only the presence of an OBSOLETE field counts; its value is never read.
@@ -292,16 +292,16 @@ m.Location.Equals(plugInManager.PlugInPath + tmp.DLLName)) != null)
                             ConditionTypeInfo cti = new ConditionTypeInfo();
                             cti.VERSION = v.ToString();
                             cti.plugIn = fileName;
-                            FieldInfo sstd = t.GetField("SHORT_DESC");
-                            if (sstd != null)
+                            FieldInfo shortDescField = t.GetField("SHORT_DESC");
+                            if (shortDescField != null)
                             {
-                                cti.SHORT_DESC = (String)sstd.GetValue(null);
+                                cti.SHORT_DESC = (String)shortDescField.GetValue(null);
                                 cti.t = t;
 
-                                FieldInfo std1 = t.GetField("LONG_DESC");
-                                if (std1 != null)
+                                FieldInfo longDescField = t.GetField("LONG_DESC");
+                                if (longDescField != null)
                                 {
-                                    cti.LONG_DESC = (String)std1.GetValue(null);
+                                    cti.LONG_DESC = (String)longDescField.GetValue(null);
                                 }
 
                                 FieldInfo obs = t.GetField("OBSOLETE");

@@ -72,11 +72,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         vti.SHORT_DESC = (string)fi.GetValue(null);
                         vti.t = type;
 
-                        FieldInfo fi1 = type.GetField("LONG_DESC");
+                        FieldInfo longDescField = type.GetField("LONG_DESC");
 
-                        if (fi1 != null)
+                        if (longDescField != null)
                         {
-                            vti.LONG_DESC = (string)fi1.GetValue(null);
+                            vti.LONG_DESC = (string)longDescField.GetValue(null);
                         }
 
                         // Only the presence of an OBSOLETE field matters, not its value.
@@ -316,11 +316,11 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                                 vti.SHORT_DESC = (string)fi.GetValue(null);
                                 vti.t = type;
 
-                                FieldInfo fi1 = type.GetField("LONG_DESC");
+                                FieldInfo longDescField = type.GetField("LONG_DESC");
 
-                                if (fi1 != null)
+                                if (longDescField != null)
                                 {
-                                    vti.LONG_DESC = (string)fi1.GetValue(null);
+                                    vti.LONG_DESC = (string)longDescField.GetValue(null);
                                 }
 
                                 if (type.GetField("OBSOLETE") != null)
