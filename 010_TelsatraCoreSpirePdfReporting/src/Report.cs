@@ -166,18 +166,18 @@ namespace Telsatra.CoreSpirePdfReporting
 
         public void AddFooterImage(IParagraph para, string filePath, double maxWidth = 0, bool force = false)
         {
-            DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(filePath);
-            if (maxWidth > 0 && p2.Width > maxWidth)
+            DocPicture picture = ((Paragraph)para)._spParagraph.AppendPicture(filePath);
+            if (maxWidth > 0 && picture.Width > maxWidth)
             {
                 // The width is converted from inches to points, for example 2 inches becomes 144
                 // points.
                 var newWidth = maxWidth * 72;   // convert inches --> points
-                if (p2.Width > newWidth)  // only resize if required
+                if (picture.Width > newWidth)  // only resize if required
                 {
                     // SetScale takes a percentage. For example, with a 144 point limit a 288 point
                     // wide picture gets 50, which keeps the aspect ratio.
-                    var scale = (newWidth / p2.Width) * 100;
-                    p2.SetScale((float)scale);
+                    var scale = (newWidth / picture.Width) * 100;
+                    picture.SetScale((float)scale);
                 }
             }
         }
@@ -193,10 +193,10 @@ namespace Telsatra.CoreSpirePdfReporting
                 bytes = mStream.ToArray();
             }
 
-            DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(bytes);
+            DocPicture picture = ((Paragraph)para)._spParagraph.AppendPicture(bytes);
             var newWidth = maxWidth * 72;   // convert inches --> points
-            if (maxWidth > 0 && p2.Width > newWidth)
-                p2.SetScale((float)((newWidth / p2.Width) * 100));
+            if (maxWidth > 0 && picture.Width > newWidth)
+                picture.SetScale((float)((newWidth / picture.Width) * 100));
         }
 
         public IParagraph AddFooterParagraph()
@@ -211,13 +211,13 @@ namespace Telsatra.CoreSpirePdfReporting
 
         public void AddHeaderImage(IParagraph para, string filePath, double maxWidth = 0, bool force = false)
         {
-            DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(filePath);
+            DocPicture picture = ((Paragraph)para)._spParagraph.AppendPicture(filePath);
             // Inches are converted to points here as in the other image methods.
             var newWidth = maxWidth * 72;   // convert inches --> points
-            if (maxWidth > 0 && p2.Width > newWidth) // only resize if required
+            if (maxWidth > 0 && picture.Width > newWidth) // only resize if required
             {
-                var scale = (newWidth / p2.Width) * 100;
-                p2.SetScale((float)scale);
+                var scale = (newWidth / picture.Width) * 100;
+                picture.SetScale((float)scale);
             }
         }
 
@@ -231,11 +231,11 @@ namespace Telsatra.CoreSpirePdfReporting
                 bytes = mStream.ToArray();
             }
 
-            DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(bytes);
-            if (maxWidth > 0 && p2.Width > newWidth) // only resize if required
+            DocPicture picture = ((Paragraph)para)._spParagraph.AppendPicture(bytes);
+            if (maxWidth > 0 && picture.Width > newWidth) // only resize if required
             {
-                var scale = (newWidth / p2.Width) * 100;
-                p2.SetScale((float)scale);
+                var scale = (newWidth / picture.Width) * 100;
+                picture.SetScale((float)scale);
             }
         }
 
@@ -252,13 +252,13 @@ namespace Telsatra.CoreSpirePdfReporting
         public void AddMainDocumentImage(IParagraph para, string filePath, double maxWidth = 0, bool force = false)
         {
             var newWidth = maxWidth * 72;   // convert inches --> points
-            DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(filePath);
+            DocPicture picture = ((Paragraph)para)._spParagraph.AppendPicture(filePath);
 
             // A maxWidth of zero or less means the picture is left at its natural size.
-            if (maxWidth > 0 && p2.Width > newWidth)  // only resize if required
+            if (maxWidth > 0 && picture.Width > newWidth)  // only resize if required
             {
-                var scale = (newWidth / p2.Width) * 100;
-                p2.SetScale((float)scale);
+                var scale = (newWidth / picture.Width) * 100;
+                picture.SetScale((float)scale);
             }
         }
 
@@ -272,13 +272,13 @@ namespace Telsatra.CoreSpirePdfReporting
                 bytes = mStream.ToArray();
             }
 
-            DocPicture p2 = ((Paragraph)para)._spParagraph.AppendPicture(bytes);
+            DocPicture picture = ((Paragraph)para)._spParagraph.AppendPicture(bytes);
             // A maxWidth of zero or less leaves the picture unscaled. Otherwise the scale is
             // computed the same way, for example 1.5 inches gives a 108 point limit.
-            if (maxWidth > 0 && p2.Width > newWidth)
+            if (maxWidth > 0 && picture.Width > newWidth)
             {
-                var scale = (newWidth / p2.Width) * 100;
-                p2.SetScale((float)scale);
+                var scale = (newWidth / picture.Width) * 100;
+                picture.SetScale((float)scale);
             }
         }
 
