@@ -479,7 +479,7 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Verifications
                         ((ICtlRuleListEditor)ctrl).SetRuleList((List<IRule>)p.extData, rulesetEntity);
                         return;
                     case ParamEditorType.VERIFICATIONLIST:
-                        ((ICtlVerificaitonListParamEditor)ctrl).SetVerificationList((List<IVerification>)p.extData, rulesetEntity);
+                        ((ICtlVerificationListParamEditor)ctrl).SetVerificationList((List<IVerification>)p.extData, rulesetEntity);
                         return;
                     case ParamEditorType.CONSEQUENCELIST:
                         ((ICtlConsequenceListEditor)ctrl).setConsequenceList((List<IConsequence>)p.extData, rulesetEntity);

@@ -170,7 +170,7 @@ namespace Telsatra.AgiliProve.Ruleset.Editor.UIControl
         }
     }
 
-    public class CtlVerificationListEditor : CtlListEditor<IVerification>, Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.UIControl.ICtlVerificaitonListParamEditor
+    public class CtlVerificationListEditor : CtlListEditor<IVerification>, Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.UIControl.ICtlVerificationListParamEditor
     {
         public void Setup(List<IVerification> verifications, IRulesetEntity rulesetEntity, bool diffEnabled)
         {

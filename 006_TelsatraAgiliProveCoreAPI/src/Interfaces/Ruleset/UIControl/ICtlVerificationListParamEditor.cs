@@ -6,7 +6,7 @@ namespace Telsatra.AgiliProve.Core.API.Interfaces.Ruleset.UIControl
     /// <summary>
     /// Editor bound to a verification list and its entity.
     /// </summary>
-    public interface ICtlVerificaitonListParamEditor
+    public interface ICtlVerificationListParamEditor
     {
         void SetVerificationList(List<IVerification> lst, IRulesetEntity rulesetEntity);
     }
