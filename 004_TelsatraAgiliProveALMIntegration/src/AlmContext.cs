@@ -197,15 +197,15 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 {
                     if (minimumEngineVersionSplit[i] != "*")
                     {
-                        int iMinimumEngineVerionPart = int.Parse(minimumEngineVersionSplit[i]);
+                        int iMinimumEngineVersionPart = int.Parse(minimumEngineVersionSplit[i]);
                         int iEngineVersionPart = int.Parse(engineVersionSplit[i]);
 
-                        if (iEngineVersionPart < iMinimumEngineVerionPart)
+                        if (iEngineVersionPart < iMinimumEngineVersionPart)
                         {
                             bAllow = false;
                             break;
                         }
-                        else if (iEngineVersionPart > iMinimumEngineVerionPart)
+                        else if (iEngineVersionPart > iMinimumEngineVersionPart)
                         {
                             bAllow = true;
                             break;
@@ -244,15 +244,15 @@ namespace Telsatra.AgiliProve.ALM.Integration.Service
                 {
                     if (maximumEngineVersionSplit[i] != "*")
                     {
-                        int iMaxEngineVerionPart = int.Parse(maximumEngineVersionSplit[i]);
+                        int iMaxEngineVersionPart = int.Parse(maximumEngineVersionSplit[i]);
                         int iEngineVersionPart = int.Parse(engineVersionSplit[i]);
 
-                        if (iEngineVersionPart > iMaxEngineVerionPart)
+                        if (iEngineVersionPart > iMaxEngineVersionPart)
                         {
                             bAllow = false;
                             break;
                         }
-                        else if (iEngineVersionPart < iMaxEngineVerionPart)
+                        else if (iEngineVersionPart < iMaxEngineVersionPart)
                         {
                             bAllow = true;
                             break;
