@@ -298,10 +298,10 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         // Children are matched by UID, not position; a parameter with no
                         // counterpart marks the whole list as different. Counterparts missing on
                         // this side are not detected here.
-                        IProjectParamRuleset foundProjectParan = thisCompare.projectParams.FirstOrDefault(m => m.UID.Equals(projectParam.UID));
-                        if (foundProjectParan != null)
+                        IProjectParamRuleset foundProjectParam = thisCompare.projectParams.FirstOrDefault(m => m.UID.Equals(projectParam.UID));
+                        if (foundProjectParam != null)
                         {
-                            projectParam.DoCompare(foundProjectParan, recursive);
+                            projectParam.DoCompare(foundProjectParam, recursive);
                         }
                         else
                         {
