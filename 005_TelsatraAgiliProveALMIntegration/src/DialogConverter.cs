@@ -14,7 +14,7 @@ namespace Telsatra.AgiliProve.ALM.Integration.ClientDialog
 	/// selection-group controls. Other control types are not carried over.
 	/// </summary>
 	[AnalyzeLogging]
-	public static class DialogCoverter
+	public static class DialogConverter
 	{
 		private static readonly log4net.ILog _logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName);
 		
