@@ -31,7 +31,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
         public ImportType ImportType { get; set; }
         public int FieldLabelRow { get; set; }
         public SelectionType SelectionType { get; set; }
-        public ImportData AnalzyeData { get; set; }
+        public ImportData AnalyzeData { get; set; }
         private UserControl ucCurrent;
         private enumCurrentControl ucCurrentType;
         private enum enumCurrentControl
@@ -256,7 +256,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
                                     btnCancel.Enabled = false;
                                     Refresh();
 
-                                    AnalzyeData = InfoCollector.CollectReqInfo(ExcelWindow, SelectionType, FieldLabelRow, ucImportType.FixListCase, ucImportType.SetupCollectInfo());
+                                    AnalyzeData = InfoCollector.CollectReqInfo(ExcelWindow, SelectionType, FieldLabelRow, ucImportType.FixListCase, ucImportType.SetupCollectInfo());
                                     // The collect setup is cleared only after a successful
                                     // collection; when an exception is caught, the return below
                                     // skips this call.
@@ -290,7 +290,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
                                     btnNext.Enabled = true;
                                     btnCancel.Enabled = true;
                                 }
-                                var test2 = JsonConvert.SerializeObject(AnalzyeData, Formatting.Indented, new JsonSerializerSettings
+                                var test2 = JsonConvert.SerializeObject(AnalyzeData, Formatting.Indented, new JsonSerializerSettings
                                 {
                                     TypeNameHandling = TypeNameHandling.Auto
                                 });
@@ -307,7 +307,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
                                     btnCancel.Enabled = false;
                                     Refresh();
 
-                                    AnalzyeData = InfoCollector.CollectTestInfo(ExcelWindow, SelectionType, FieldLabelRow, ucImportType.FixListCase, ucImportType.SetupCollectInfo());
+                                    AnalyzeData = InfoCollector.CollectTestInfo(ExcelWindow, SelectionType, FieldLabelRow, ucImportType.FixListCase, ucImportType.SetupCollectInfo());
                                     ucImportType.ClearCollectInfo();
 
                                     btnBack.Enabled = true;
@@ -335,7 +335,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
                                     btnNext.Enabled = true;
                                     btnCancel.Enabled = true;
                                 }
-                                var test = JsonConvert.SerializeObject(AnalzyeData, Formatting.Indented, new JsonSerializerSettings
+                                var test = JsonConvert.SerializeObject(AnalyzeData, Formatting.Indented, new JsonSerializerSettings
                                 {
                                     TypeNameHandling = TypeNameHandling.Auto
                                 });
@@ -579,8 +579,8 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
         {
             _logger.Trace($"DoAnalyzeData::sbErrorMessage({Log4NetExtensions.LogParam(sbErrorMessage)})");
 
-            ImportData analyzedData = Service.AnalyzeData(AnalzyeData, sbErrorMessage);
-            AnalzyeData = analyzedData;
+            ImportData analyzedData = Service.AnalyzeData(AnalyzeData, sbErrorMessage);
+            AnalyzeData = analyzedData;
             return analyzedData;
         }
 
@@ -594,9 +594,9 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
 
             ImportData processedData = null;
 
-            if (AnalzyeData.Attachments.Count > 0)
+            if (AnalyzeData.Attachments.Count > 0)
             {
-                processedData = Service.ProcessDataWAttachments(AnalzyeData, AnalzyeData.Attachments.Select(x =>
+                processedData = Service.ProcessDataWAttachments(AnalyzeData, AnalyzeData.Attachments.Select(x =>
                 {
                     return x.SourceFullPath;
                 }).ToList(), sbErrorMessage);
@@ -604,12 +604,12 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
             }
             else
             {
-                processedData = Service.ProcessData(AnalzyeData, sbErrorMessage);
+                processedData = Service.ProcessData(AnalyzeData, sbErrorMessage);
             }
 
             // The stored data is replaced by the processed result even when it is null, so a later
             // step sees the outcome of this import.
-            AnalzyeData = processedData;
+            AnalyzeData = processedData;
             return processedData;
         }
 

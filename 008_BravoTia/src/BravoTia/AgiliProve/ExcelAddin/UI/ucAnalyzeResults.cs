@@ -28,7 +28,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
         }
 
         /// <summary>
-        /// Rebuilds the list from AnalzyeData, at construction and on each toggle of Hide
+        /// Rebuilds the list from AnalyzeData, at construction and on each toggle of Hide
         /// Successful. A successful item gives one operation line, and its AnalyzeInfo lines stay
         /// pink and visible even when hiding. Next is enabled whatever the outcome.
         /// </summary>
@@ -40,11 +40,11 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
 			int hiddenCount = 0;
             // Enum.GetName gives null for a value ImportType does not define, and the text then
             // just omits the type.
-            string excelType = Enum.GetName(typeof(ImportType), ImportWizard.AnalzyeData.Type);
+            string excelType = Enum.GetName(typeof(ImportType), ImportWizard.AnalyzeData.Type);
             
             // Cleared first so a toggle rebuilds the list rather than appending to it.
             lvResults.Items.Clear();
-            foreach(ExcelBaseEntity item in ImportWizard.AnalzyeData.Items)
+            foreach(ExcelBaseEntity item in ImportWizard.AnalyzeData.Items)
             {
                 if(item.AnalyzeSuccess)
                 {
@@ -185,7 +185,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
         }
 
         /// <summary>
-        /// Ctrl+Shift+click copies all of AnalzyeData as indented JSON, ignoring Hide Successful;
+        /// Ctrl+Shift+click copies all of AnalyzeData as indented JSON, ignoring Hide Successful;
         /// TypeNameHandling.Auto writes $type where an object's runtime type differs from the
         /// declared one, such as a subclass held in a List&lt;ExcelBaseEntity&gt;. A plain click
         /// copies a fixed-width text report instead.
@@ -195,7 +195,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
 			_logger.Trace("btnCopy_Click::sender(" + sender.LogParam() +")  e(" + e.LogParam() +")");
 			if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift && (Control.ModifierKeys & Keys.Control) == Keys.Control)
             {
-                Clipboard.SetText(JsonConvert.SerializeObject(ImportWizard.AnalzyeData, Formatting.Indented, new JsonSerializerSettings
+                Clipboard.SetText(JsonConvert.SerializeObject(ImportWizard.AnalyzeData, Formatting.Indented, new JsonSerializerSettings
                 {
                     TypeNameHandling = TypeNameHandling.Auto
                 }));
@@ -203,7 +203,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
                 return;
             }
             int hiddenCount = 0;
-            string excelType = Enum.GetName(typeof(ImportType), ImportWizard.AnalzyeData.Type);
+            string excelType = Enum.GetName(typeof(ImportType), ImportWizard.AnalyzeData.Type);
             StringBuilder sb = new StringBuilder();
 
             // The header is always written, so the text passed to Clipboard.SetText is never
@@ -211,7 +211,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
             sb.AppendLine("Excel Row                 Description");
             sb.AppendLine("========================= ===============================================================");
 
-            foreach(ExcelBaseEntity item in ImportWizard.AnalzyeData.Items)
+            foreach(ExcelBaseEntity item in ImportWizard.AnalyzeData.Items)
             {
                 if(item.AnalyzeSuccess)
                 {

@@ -10,7 +10,7 @@ using API = Telsatra.AgiliProve.ALM.API;
 namespace BravoTia.AgiliProve.ExcelAddin.UI 
 {
     /// <summary>
-    /// Panel listing per-row import results from ImportWizard.AnalzyeData. It can hide successful
+    /// Panel listing per-row import results from ImportWizard.AnalyzeData. It can hide successful
     /// rows and copy the results to the clipboard, either as a fixed-width text report or, with
     /// Ctrl+Shift held, as the full JSON data.
     /// </summary>
@@ -37,7 +37,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
             this.ImportWizard = iw;
 
             // The constructor builds the list straight away, so ImportWizard must be assigned and
-            // AnalzyeData filled before this call.
+            // AnalyzeData filled before this call.
             UpdateUIItems();
         }
 
@@ -48,13 +48,13 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
             // The hidden count is shared with UpdateSubEntities through ref. It totals parent rows
             // and steps, so 3 hidden rows with 2 hidden steps each shows "9 Hidden".
             int hiddenCount = 0;
-            string mainItemType = Enum.GetName(typeof(API.Models.ExcelAddin.ImportType), ImportWizard.AnalzyeData.Type);
+            string mainItemType = Enum.GetName(typeof(API.Models.ExcelAddin.ImportType), ImportWizard.AnalyzeData.Type);
 
             // This method runs again on every toggle of the checkbox, so the list must be emptied
             // first. Without this, each toggle would append a second copy of every row.
             lvResults.Items.Clear();
 
-            foreach (API.Models.ExcelAddin.ExcelBaseEntity item in ImportWizard.AnalzyeData.Items)
+            foreach (API.Models.ExcelAddin.ExcelBaseEntity item in ImportWizard.AnalyzeData.Items)
             {
                 ListViewItem lvItem;
                 if (item.ImportSuccess)
@@ -213,7 +213,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
                 // TypeNameHandling.Auto writes a $type entry wherever an object's runtime type
                 // differs from its declared type. This lets derived ExcelBaseEntity instances in
                 // Items or SubEntities be told apart in the dump.
-                Clipboard.SetText(JsonConvert.SerializeObject(ImportWizard.AnalzyeData, Formatting.Indented,
+                Clipboard.SetText(JsonConvert.SerializeObject(ImportWizard.AnalyzeData, Formatting.Indented,
                                                                         new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto })
                                        );
                 MessageBox.Show("Data on clipboard");
@@ -222,7 +222,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
 
 
             int hiddenCount = 0;
-            string mainItemType = Enum.GetName(typeof(API.Models.ExcelAddin.ImportType), ImportWizard.AnalzyeData.Type);
+            string mainItemType = Enum.GetName(typeof(API.Models.ExcelAddin.ImportType), ImportWizard.AnalyzeData.Type);
             StringBuilder strBuilder = new StringBuilder();
 
             // The header's first column is 25 characters wide. Every row below pads its label to
@@ -230,7 +230,7 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
             strBuilder.AppendLine("Excel Row                 Description");
             strBuilder.AppendLine("========================= ===============================================================");
 
-            foreach (API.Models.ExcelAddin.ExcelBaseEntity item in ImportWizard.AnalzyeData.Items)
+            foreach (API.Models.ExcelAddin.ExcelBaseEntity item in ImportWizard.AnalyzeData.Items)
             {
                 if (item.ImportSuccess)
                 {
