@@ -701,12 +701,12 @@ namespace Telsatra.AgiliProve.Core.Ruleset
                         this.DTTMFormat = childEl.GetAttributeString("dttmFormat");
                         this.MinimumEngineVersion = childEl.GetAttributeString("minimumEngineVersion");
                         this.MaximumEngineVersion = childEl.GetAttributeString("maximumEngineVersion");
-                        int num = 3;
-                        if (!int.TryParse(childEl.GetAttributeString("maximumBadESigAttempts"), out num))
+                        int maxBadESigAttempts;
+                        if (!int.TryParse(childEl.GetAttributeString("maximumBadESigAttempts"), out maxBadESigAttempts))
                         {
-                            num = 3;
+                            maxBadESigAttempts = 3;
                         }
-                        this.MaximumBadESigAttempts = num;
+                        this.MaximumBadESigAttempts = maxBadESigAttempts;
                         this.UID = DiffHelper.GetUIDFromXml(passEl, this);
                         this.ContextEntity.DoLoadXML(childEl);
                         break;
