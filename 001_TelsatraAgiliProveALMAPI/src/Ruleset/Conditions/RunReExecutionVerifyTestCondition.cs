@@ -144,16 +144,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Conditions
                 idxStart += desStepInfo.RunStepCount;
             }
             // The last design step has no successor to check, so only its run-step statuses decide
-            // whether it may be skipped.
-            if (desStepInfos.Count == 0)
+            // whether it may be skipped. A test without design steps has nothing to mark.
+            if (desStepInfos.Count > 0)
             {
-                // no design steps, nothing to mark
-            }
-            else if (stepsFailed)
-                desStepInfos[desStepInfos.Count - 1].AllowSkip = false;
-            else
-            {
-                desStepInfos[desStepInfos.Count - 1].AllowSkip = CheckRunSteps(runStepInfos, idxStart, desStepInfos[desStepInfos.Count - 1].RunStepCount);
+                if (stepsFailed)
+                    desStepInfos[desStepInfos.Count - 1].AllowSkip = false;
+                else
+                {
+                    desStepInfos[desStepInfos.Count - 1].AllowSkip = CheckRunSteps(runStepInfos, idxStart, desStepInfos[desStepInfos.Count - 1].RunStepCount);
+                }
             }
 
             testSupport.RecoverStash();

@@ -53,12 +53,6 @@ namespace BravoTia.AgiliProve.ExcelAddin.UI
         {
             _logger.Trace("ucThrobber_Paint::sender(" + sender.LogParam() + ")  e(" + e.LogParam() + ")");
 
-            var end = startAngle + angleDiff;
-            if (end > 360)
-            {
-                end -= 360;
-            }
-
             e.Graphics.DrawArc(DrawPen, 10, 10, this.Width - 20, this.Height - 20, startAngle, angleDiff);
 
             // Each repaint moves the arc 10 degrees, and the timer drives the repaints, so the
