@@ -3,6 +3,7 @@ using System.Xml.Linq;
 using Newtonsoft.Json;
 using Telsatra.AgiliProve.Core.API.Converters;
 using Telsatra.AgiliProve.Core.API.Extensions;
+using Telsatra.AgiliProve.Core.API.Models.DAL;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -72,6 +73,18 @@ namespace CoreApi.Tests
             var holder = JsonConvert.DeserializeObject<Holder>("{\"Shapes\":null,\"Main\":{\"Name\":\"m\"}}");
             Assert.Null(holder.Shapes);
             Assert.Equal("m", holder.Main.Name);
+        }
+
+        [Fact]
+        public void AnExecutionBatchReadsBackWhatWasWritten()
+        {
+            var batch = new ProcExecutionBatch { TotalRecords = 3 };
+            batch.Records.Add(new ProcExecution { ID = "7", Status = "Done" });
+
+            var read = JsonConvert.DeserializeObject<ProcExecutionBatch>(JsonConvert.SerializeObject(batch));
+
+            Assert.Equal(3, read.TotalRecords);
+            Assert.Equal("Done", Assert.Single(read.Records).Status);
         }
     }
 }

@@ -20,12 +20,12 @@ namespace Telsatra.AgiliProve.Core.API.Models.DAL
         }
 
         [JsonConstructor]
-        public ProcExecutionBatch(int totalRecords, List<IProcExecution> records)
+        public ProcExecutionBatch(int totalRecords, List<ProcExecution> records)
         {
             TotalRecords = totalRecords;
             // The list is copied with ConvertAll, so later changes to the caller's list do not
             // reach this batch; a null list throws here.
-            Records = records.ConvertAll(o => o);
+            Records = records.ConvertAll<IProcExecution>(o => o);
 
         }
     }
