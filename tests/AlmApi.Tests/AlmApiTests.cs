@@ -411,6 +411,22 @@ namespace AlmApi.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        public class LowerCaseModuleVerification : Telsatra.AgiliProve.Core.Ruleset.Verifications.AbstractVerification
+        {
+            public const string SHORT_DESC = "Lower-case module check";
+            public static bool isModuleEnabled(string system, string rulesetEntityType) => true;
+            public override void Verification() { }
+        }
+
+        [Fact]
+        public void VerificationWithOnlyALowerCaseModuleCheckKeepsIt()
+        {
+            string file = typeof(Alm).Assembly.Location;
+            var plugIn = new CPlugIn(new PlugInManager { PlugInPath = Path.GetDirectoryName(file) + Path.DirectorySeparatorChar }, file);
+            plugIn.LoadPlugIn();
+            Assert.Equal("isModuleEnabled", plugIn.GetVerificationTypeInfos().Single(v => v.t == typeof(LowerCaseModuleVerification)).mi?.Name);
+        }
     }
 
     public class ErrorPathTests

@@ -212,11 +212,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                             cti.OBSOLETE = true;
 
                         var minfo = t.GetMethod("IsModuleEnabled");
-                        // Here mi is assigned before the lowercase fallback is tried, so a type
-                        // with only isModuleEnabled keeps mi null.
-                        cti.mi = minfo;
                         if (minfo == null)
                             minfo = t.GetMethod("isModuleEnabled");
+                        cti.mi = minfo;
                         verificationTypeInfos.Add(cti);
                     }
                 }
