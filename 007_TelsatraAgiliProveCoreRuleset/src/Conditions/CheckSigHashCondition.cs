@@ -33,8 +33,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset.Conditions
             // Last Sig Only defaults to true, so by default only the most recent signature is
             // checked.
             RegisterParam(PARAM_LastSigOnly, true.ToString(), "Last Sig Only", ParamEditorType.CHECKBOX, ParamBlankAction.ErrorOnBlank);
-            // Exclude Meanings is registered with a blank default but marked ERROR when blank.
-            RegisterParam(PARAM_ExcludeMeanings, "", "Exclude Meanings", ParamEditorType.TEXTBOX, ParamBlankAction.ErrorOnBlank);
+            // Exclude Meanings is optional: blank, its default, excludes no meaning.
+            RegisterParam(PARAM_ExcludeMeanings, "", "Exclude Meanings", ParamEditorType.TEXTBOX, ParamBlankAction.IgnoreBlank);
         }
 
         #endregion
