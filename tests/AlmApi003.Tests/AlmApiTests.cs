@@ -600,5 +600,18 @@ namespace AlmApi003.Tests
             Assert.True(int.Parse(alm.H.AlmRunData.GetFieldValue("RN_DURATION")) >= 0);
             Assert.Equal("", alm.Ctx.GetVariable("DLG:ExpTesting", RulesetVarType.Global));
         }
+
+        [Fact]
+        public void EditFieldsPanelPutsItsStashedVariablesBack()
+        {
+            var alm = new Alm();
+            alm.Ctx.SetVariable("Owner", "alice", RulesetVarType.Local);
+            alm.Ctx.SetVariable("Step", "2", RulesetVarType.Transaction);
+            var pnl = new Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI.PnlEditFields(alm.Ctx);
+            foreach (var name in new[] { "StashVariables", "UnstashVariables" })
+                pnl.GetType().GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(pnl, null);
+            Assert.Equal("alice", alm.Ctx.GetVariable("Owner", RulesetVarType.Local));
+            Assert.Equal("2", alm.Ctx.GetVariable("Step", RulesetVarType.Transaction));
+        }
     }
 }

@@ -668,11 +668,11 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Consequences.CustomUI
             _rulesetContext.ResetLocalVariables();
             foreach (var item in _localVars)
             {
-                _localVars.Add(item.Key, item.Value);
+                _rulesetContext.SetVariable(item.Key, item.Value, RulesetVarType.Local);
             }
             foreach (var item in _transVars)
             {
-                _transVars.Add(item.Key, item.Value);
+                _rulesetContext.SetVariable(item.Key, item.Value, RulesetVarType.Transaction);
             }
         }
 
