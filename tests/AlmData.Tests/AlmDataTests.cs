@@ -282,5 +282,17 @@ namespace AlmData.Tests
             h.AlmResourceData.AlmResourceFolderSetup(resourceFolder.ID.ToString());
             Assert.Equal("Scripts", h.AlmResourceData.GetFieldValue("RFO_NAME"));
         }
+
+        /// <summary>A configuration field is written while the design step is new.</summary>
+        [Fact]
+        public void ConfigurationFieldIsWrittenWhileTheDesignStepIsNew()
+        {
+            var h = NewHelper();
+            dynamic test = h.otaTDConn.TestFactory.AddItem("Log in");
+            dynamic config = test.TestConfigFactory.AddItem("Chrome");
+            h.AlmTestData.AlmTestSetup(test.ID.ToString(), "", config.ID.ToString(), "");
+            h.AlmTestData.SetFieldValue("TSC_NAME", "Firefox", new Telsatra.AgiliProve.ALM.API.Models.ALMSchemaField { ALMFldName = "TSC_NAME" });
+            Assert.Equal("Firefox", (string)config["TSC_NAME"]);
+        }
     }
 }

@@ -51,7 +51,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
             if (fieldName.StartsWith("TSC_"))
             {
-                if (isNewDesignStep)
+                if (isNewTestConfig)
                 {
                     throw new ArgumentException("GetFieldValue with schema field for " + fieldName + " is not valid on new item");
                 }
@@ -61,7 +61,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
             if (fieldName.StartsWith("TP_"))
             {
-                if (isNewDesignStep)
+                if (isNewTestParam)
                 {
                     throw new ArgumentException("GetFieldValue with schema field for " + fieldName + " is not valid on new item");
                 }
@@ -71,7 +71,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
             if (fieldName.StartsWith("AL_"))
             {
-                if (isNewDesignStep)
+                if (isNewTestFolder)
                 {
                     throw new ArgumentException("GetFieldValue with schema field for " + fieldName + " is not valid on new item");
                 }
