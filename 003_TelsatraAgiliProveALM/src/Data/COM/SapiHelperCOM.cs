@@ -935,7 +935,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 
 				try
 				{
-					// Version control is enabled only while deactivated; failure is ignored and
+					// Version control is enabled only while deactivated; failure is rethrown and
 					// the project is always reactivated.
 					if (versionControl)
 					{
@@ -943,7 +943,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 						sapi.EnableVersionControl(targetDomain, projectName);
 					}
 				}
-				catch {}
+				catch { throw; }
 				finally
 				{
 					sapi.ActivateProject(targetDomain, projectName);
@@ -1110,7 +1110,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 						sapi.EnableVersionControl(targetDomain, projectName);
 					}
 				}
-				catch {}
+				catch { throw; }
 				finally
 				{
 					sapi.ActivateProject(targetDomain, projectName);
@@ -1267,7 +1267,7 @@ namespace Telsatra.AgiliProve.ALM.Data.COM
 						sapi.EnableVersionControl(targetDomain, projectName);
 					}
 				}
-				catch {}
+				catch { throw; }
 				finally
 				{
 					sapi.ActivateProject(targetDomain, projectName);

@@ -268,7 +268,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 var almHelper = AlmHelperFactory.Get(projectTdConn);
                 UpdateHistoryFlags(almHelper);
 
-                // Version control needs the project deactivated first. Errors are ignored, and the
+                // Version control needs the project deactivated first. Errors are rethrown, and the
                 // finally block reactivates the project whether or not version control was
                 // enabled.
                 try
@@ -284,6 +284,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 }
                 catch(Exception e)
                 {
+                    throw;
                 }
                 finally {
                     _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
@@ -473,6 +474,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 }
                 catch(Exception e)
                 {
+                    throw;
                 } 
                 finally {
                     _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
@@ -647,6 +649,7 @@ namespace Telsatra.AgiliProve.ALM.Data.Rest
                 }
                 catch(Exception e)
                 {
+                    throw;
                 } 
                 finally {
                     _ = _restSApi.ActivateProject(targetDomain, projectName).Result;
