@@ -481,5 +481,16 @@ namespace AlmApi.Tests
             Assert.True(new RunReExecutionVerifyTestCondition { RulesetEntity = entity.Object }.CheckCondition());
             Assert.Equal("[]", alm.Ctx.GetVariable("RunReExecutionInfo", RulesetVarType.Transaction));
         }
+
+        [Fact]
+        public void ActionNameIsClearedOnceAnAlmActionEnds()
+        {
+            var alm = new Alm();
+            foreach (var name in new[] { "Run", "Test", "Req", "Component", "Resource", "TestSet", "Defect" })
+            {
+                Assert.True(((AbstractALMRulesetEntity)alm.Ctx.GetRulesetEntity(name)).ExecuteALMAction(name, "Refresh"));
+                Assert.Equal(new string[0], alm.Ctx.GetVariableNames(RulesetVarType.Local).Where(v => v == "" || v == "ActionName"));
+            }
+        }
     }
 }

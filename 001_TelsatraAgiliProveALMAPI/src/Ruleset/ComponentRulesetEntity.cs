@@ -166,7 +166,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     {
                         RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
                         QcActions.ExecuteAction(qcActionName);
-                        RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
+                        RulesetContext.RemoveVariable("ActionName", RulesetVarType.Local);
 
                         // True tells the caller to run the ALM default behavior. Any action that
                         // set DontRunALMDefaultBehavior during execution turns this into false.

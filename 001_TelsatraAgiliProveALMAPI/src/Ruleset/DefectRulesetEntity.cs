@@ -149,7 +149,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     this.QcActions.ExecuteAction(qcActionName);
 
                     // Remove ALM Action context variables
-                    RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
+                    RulesetContext.RemoveVariable("ActionName", RulesetVarType.Local);
 
                     // The action's consequences may set DontRunALMDefaultBehavior; returning false
                     // then tells the caller to skip its own default handling.

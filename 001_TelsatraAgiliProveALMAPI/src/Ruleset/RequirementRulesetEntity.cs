@@ -172,7 +172,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
                     this.QcActions.ExecuteAction(qcActionName);
 
-                    base.RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
+                    base.RulesetContext.RemoveVariable("ActionName", RulesetVarType.Local);
 
                     // Consequences can set DontRunALMDefaultBehavior; the result is its inverse.
                     ret = !((IRequirementSystemEntitySupport) systemEntitySupport).DontRunALMDefaultBehavior;

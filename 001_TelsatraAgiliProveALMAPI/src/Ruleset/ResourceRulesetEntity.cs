@@ -204,9 +204,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     RulesetContext.SetVariable("ActionName", qcActionName, Core.API.Enums.RulesetVarType.Local);
                     this.QcActions.ExecuteAction(qcActionName);
-                    // This second call passes an empty name with the action name as value, which
-                    // is not the reverse of the call above it.
-                    RulesetContext.SetVariable("", qcActionName, Core.API.Enums.RulesetVarType.Local);
+                    RulesetContext.RemoveVariable("ActionName", Core.API.Enums.RulesetVarType.Local);
                     result = !ALMSystemEntitySupport.DontRunALMDefaultBehavior;
                     break;
                 }

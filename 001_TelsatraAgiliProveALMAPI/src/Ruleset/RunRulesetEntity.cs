@@ -160,9 +160,9 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
                     QcActions.ExecuteAction(qcActionName);
 
-                    // The action-name variable is set again with an empty name once the action
-                    // finishes; on an exception this step is skipped.
-                    RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
+                    // The action-name variable is removed once the action finishes; on an exception
+                    // this step is skipped.
+                    RulesetContext.RemoveVariable("ActionName", RulesetVarType.Local);
 
                     // The return value is true unless a rule asked to suppress the default
                     // behaviour of the host tool.

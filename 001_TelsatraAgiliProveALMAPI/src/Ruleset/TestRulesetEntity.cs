@@ -296,7 +296,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                     // while the action runs.
                     this.RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
                     QcActions.ExecuteAction(qcActionName);
-                    this.RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
+                    this.RulesetContext.RemoveVariable("ActionName", RulesetVarType.Local);
                     // True lets the ALM default behaviour go ahead; an action that set
                     // DontRunALMDefaultBehavior makes this false.
                     return !((ITestSystemEntitySupport)systemEntitySupport).DontRunALMDefaultBehavior;

@@ -233,7 +233,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     this.RulesetContext.SetVariable("ActionName", qcActionName, RulesetVarType.Local);
                     QcActions.ExecuteAction(qcActionName);
-                    this.RulesetContext.SetVariable("", qcActionName, RulesetVarType.Local);
+                    this.RulesetContext.RemoveVariable("ActionName", RulesetVarType.Local);
                     return !((ITestSetSystemEntitySupport)systemEntitySupport).DontRunALMDefaultBehavior;
                 }
                 catch (UIActionResponseException uiExc)
