@@ -492,5 +492,18 @@ namespace AlmApi.Tests
                 Assert.Equal(new string[0], alm.Ctx.GetVariableNames(RulesetVarType.Local).Where(v => v == "" || v == "ActionName"));
             }
         }
+
+        [Fact]
+        public void FailedSaveBeforeAnActionStopsIt()
+        {
+            var support = new Mock<ISystemEntitySupport>();
+            support.Setup(s => s.IsEntitySelected()).Returns(true);
+            support.Setup(s => s.Post(It.IsAny<string>(), false)).Throws(new InvalidOperationException("Required field missing"));
+            var entity = new Mock<IRulesetEntity>();
+            entity.SetupGet(e => e.SystemEntitySupport).Returns(support.Object);
+
+            Assert.Throws<InvalidOperationException>(() => new QcActionList(entity.Object).Execute());
+            support.Verify(s => s.Refresh(), Times.Never());
+        }
     }
 }

@@ -251,11 +251,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 case PreExecuteActionType.Refresh:
                     try
                     {
-                        // A failed save is ignored on purpose so the action still runs; the
-                        // refresh afterwards reloads the entity state.
+                        // A failed save is ignored only when no entity is selected, so the action
+                        // still runs; a selected entity's failed save stops the action before the
+                        // refresh could discard its changes.
                         rulesetEntity.SystemEntitySupport.Post(rulesetEntity.RulesetEntityType, false);
                     }
-                    catch
+                    catch when (!rulesetEntity.SystemEntitySupport.IsEntitySelected())
                     {
                     }
                     rulesetEntity.SystemEntitySupport.Refresh();
