@@ -505,5 +505,17 @@ namespace AlmApi.Tests
             Assert.Throws<InvalidOperationException>(() => new QcActionList(entity.Object).Execute());
             support.Verify(s => s.Refresh(), Times.Never());
         }
+
+        [Fact]
+        public void ScriptSetOfAnotherRequirementThatFailsKeepsTheScriptsOwn()
+        {
+            var alm = new Alm();
+            alm.Conn.AlmProject.VersionControl = true;
+            string own = alm.NewReq("Log-in"), other = alm.NewReq("Password", null, ("RQ_VC_STATUS", "Checked_Out"), ("RQ_VC_CHECKOUT_USER_NAME", "kim"));
+            alm.Req.AlmOtaSetup(own);
+
+            Assert.Throws<InvalidOperationException>(() => new AP_Global(alm.Sys.Object).AP_Requirement.SetFieldValue(other, "RQ_REQ_NAME", "Secret", true));
+            Assert.Equal(own, alm.Req.Id);
+        }
     }
 }

@@ -52,16 +52,21 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
         {
             var req = _AP_Global._ALMSystemSupport.RequirementSystemEntitySupport;
             req.StashState();
-            req.AlmOtaSetup(reqId, false);
+            try
+            {
+                req.AlmOtaSetup(reqId, false);
 
-            // Check-in is attempted only when the record is checked out, so calling this on a
-            // record that is not checked out only logs.
-            if (req.IsCheckedOut()) req.CheckIn(comment, true);
+                // Check-in is attempted only when the record is checked out, so calling this on a
+                // record that is not checked out only logs.
+                if (req.IsCheckedOut()) req.CheckIn(comment, true);
 
-            if (_AP_Global._autoLog)
-                _AP_Global.AP_Helper.LogData("AL:  Requirement.CheckIn()");
-
-            req.RecoverStash();
+                if (_AP_Global._autoLog)
+                    _AP_Global.AP_Helper.LogData("AL:  Requirement.CheckIn()");
+            }
+            finally
+            {
+                req.RecoverStash();
+            }
         }
 
         public bool CheckOut(string comment)
@@ -420,42 +425,44 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
                 stashed = true;
             }
 
-            // Points the shared support object at reqId. From here until RecoverStash, every call
-            // on req acts on that record and not on the script's own requirement.
-            req.AlmOtaSetup(reqId, false);
-
-            // With force, FieldCanChange is skipped entirely, so any field rules it enforces are
-            // bypassed.
-            if (force || req.FieldCanChange(fieldName, newValue))
+            try
             {
-                if (versionControl)
+                // Points the shared support object at reqId. From here until RecoverStash, every
+                // call on req acts on that record and not on the script's own requirement.
+                req.AlmOtaSetup(reqId, false);
+
+                // With force, FieldCanChange is skipped entirely, so any field rules it enforces
+                // are bypassed.
+                if (force || req.FieldCanChange(fieldName, newValue))
                 {
-                    req.CheckOut(comment, true, out req_checkedOut);
+                    if (versionControl)
+                    {
+                        req.CheckOut(comment, true, out req_checkedOut);
+                    }
+
+                    req.SetFieldValue(fieldName, newValue);
+                    // Post writes the change before any check-in, so the checked-in version
+                    // includes the new value.
+                    req.Post(null, false);
+
+                    // Check in only when this call did the checkout. A record that was already
+                    // checked out, or whose checkout failed, is left as it was.
+                    if (versionControl & req_checkedOut)
+                        req.CheckIn(comment, true);
+
+                    return true;
                 }
-
-                req.SetFieldValue(fieldName, newValue);
-                // Post writes the change before any check-in, so the checked-in version includes
-                // the new value.
-                req.Post(null, false);
-
-                // Check in only when this call did the checkout. A record that was already checked
-                // out, or whose checkout failed, is left as it was.
-                if (versionControl & req_checkedOut)
-                    req.CheckIn(comment, true);
-
-                // Both branches must restore the stashed target before returning. Otherwise later
+                else
+                {
+                    return false;
+                }
+            }
+            finally
+            {
+                // Every way out, a throw included, must restore the stashed target. Otherwise later
                 // script calls would act on reqId and not on the script's requirement.
                 if (stashed)
                     req.RecoverStash();
-
-                return true;
-            }
-            else
-            {
-                if (stashed)
-                    req.RecoverStash();
-
-                return false;
             }
         }
 
