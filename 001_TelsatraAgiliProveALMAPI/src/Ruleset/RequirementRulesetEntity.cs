@@ -182,8 +182,8 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
                 {
                     switch (((IRequirementSystemEntitySupport) systemEntitySupport).ALMSystemSupport.HandleUIActionResponse(e, this.Name))
                     {
-                        // The response asks to skip the default behaviour: any lock taken here is
-                        // kept by posting the changes, and true is returned.
+                        // The response completed without asking to skip the default behaviour: any
+                        // lock taken here is kept by posting the changes, and true is returned.
                         case HandleUIActionResult.TRUE:
                             if (!systemEntityLocked)
                             {
