@@ -517,5 +517,20 @@ namespace AlmApi.Tests
             Assert.Throws<InvalidOperationException>(() => new AP_Global(alm.Sys.Object).AP_Requirement.SetFieldValue(other, "RQ_REQ_NAME", "Secret", true));
             Assert.Equal(own, alm.Req.Id);
         }
+
+        [Fact]
+        public void ChangedFallbackOfQcActionsIsADifference()
+        {
+            QcActions Load(string label)
+            {
+                var qc = new QcActions((IRulesetEntity)null);
+                qc.DoLoadXML(XElement.Parse($"<qcActions uid=\"Q1\"><executableSupport uid=\"Q1E\" userLabel=\"{label}\" /></qcActions>"));
+                qc.GenerateDiffHash(true);
+                return qc;
+            }
+            var before = Load("Run");
+            before.DoCompare(Load("Skip"), true);
+            Assert.Equal(DiffType.CHILD_DIFF, before.GetDiffType());
+        }
     }
 }

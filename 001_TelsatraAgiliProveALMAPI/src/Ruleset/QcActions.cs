@@ -229,11 +229,12 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
         /// <summary>
         /// DIFFERENT when the group set differs or no comparison has been made; CHILD_DIFF when only
-        /// a group's content differs.
+        /// the fallback executable or a group's content differs.
         /// </summary>
         public DiffType GetDiffType()
         {
             if (IsDiff || !HasCompareObject()) return DiffType.DIFFERENT;
+            if (ExecutableSupport.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
             foreach (IQcActionList qcActionList in ActionList)
             {
                 if (qcActionList.GetDiffType() != DiffType.SAME) return DiffType.CHILD_DIFF;
