@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -14,6 +15,7 @@ using Telsatra.AgiliProve.ALM.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Interfaces.UI.Service;
 using Telsatra.AgiliProve.ALM.API.Ruleset;
 using Telsatra.AgiliProve.ALM.API.Ruleset.Conditions;
+using Telsatra.AgiliProve.ALM.API.Ruleset.UI;
 using Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI;
 using Telsatra.AgiliProve.ALM.API.ScriptParams;
 using Telsatra.AgiliProve.ALM.Data;
@@ -25,6 +27,7 @@ using Telsatra.AgiliProve.Core.API.Interfaces;
 using Telsatra.AgiliProve.Core.API.Interfaces.Ruleset;
 using Telsatra.AgiliProve.Core.API.Interfaces.System;
 using Telsatra.AgiliProve.Core.API.Interfaces.UI;
+using Telsatra.AgiliProve.Ruleset.Editor;
 using Telerik.WinControls.UI;
 using Telerik.WinForms.SyntaxEditor.Core.Text;
 using Xunit;
@@ -531,6 +534,27 @@ namespace AlmApi.Tests
             var before = Load("Run");
             before.DoCompare(Load("Skip"), true);
             Assert.Equal(DiffType.CHILD_DIFF, before.GetDiffType());
+        }
+
+        [Fact]
+        public void ChangedOverrideDisplayIsMarkedInTheApproverViewEditor()
+        {
+            var alm = new Alm();
+            ApproverView View(string overrideDisplay)
+            {
+                var view = new ApproverView(alm.ReqEntity);
+                view.DoLoadXML(XElement.Parse($"<approverView actionName=\"Review\" parallelGroups=\"\" approvalSelection=\"Reviewed\" overrideDisplay=\"{overrideDisplay}\" stateMachine=\"Master\" currentStatus=\"Draft\" currentPending=\"\" addlFieldFilter=\"\" uid=\"V1\"><visibleSupport uid=\"V1S\" /></approverView>"));
+                view.GenerateDiffHash(true);
+                return view;
+            }
+            var after = View("Review it");
+            after.DoCompare(View(""), true);
+            using (var editor = new CtlApproverViewEditor())
+            {
+                editor.setup(alm.ReqEntity, after, true);
+                var marker = (Bitmap)Ui<Form>.Field<PictureBox>(editor, "picOverrideDisplay").Image;
+                Assert.Equal(((Bitmap)UIHelper.GetDiffImage(DiffType.DIFFERENT)).GetPixel(8, 8), marker?.GetPixel(8, 8));
+            }
         }
     }
 }

@@ -160,6 +160,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                     // "approve" is marked DIFFERENT.
                     this.picActionName.Image = UIHelper.GetDiffImage(this.approverView.ActionName.Equals(compareView.ActionName) ? DiffType.SAME : DiffType.DIFFERENT);
                     this.picApprovalSelection.Image = UIHelper.GetDiffImage(this.approverView.ApprovalSelection.Equals(compareView.ApprovalSelection) ? DiffType.SAME : DiffType.DIFFERENT);
+                    this.picOverrideDisplay.Image = UIHelper.GetDiffImage(this.approverView.OverrideDisplay.Equals(compareView.OverrideDisplay) ? DiffType.SAME : DiffType.DIFFERENT);
                     this.picParallelGroups.Image = UIHelper.GetDiffImage(this.approverView.ParallelGroups.Equals(compareView.ParallelGroups) ? DiffType.SAME : DiffType.DIFFERENT);
                     this.picCurrentApprovalStatus.Image = UIHelper.GetDiffImage(this.approverView.CurrentStatus.Equals(compareView.CurrentStatus) ? DiffType.SAME : DiffType.DIFFERENT);
                     this.picCurrentPendingGroup.Image = UIHelper.GetDiffImage(this.approverView.CurrentPending.Equals(compareView.CurrentPending) ? DiffType.SAME : DiffType.DIFFERENT);
@@ -170,6 +171,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.UI
                 {
                     this.picActionName.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
                     this.picApprovalSelection.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
+                    this.picOverrideDisplay.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
                     this.picParallelGroups.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
                     this.picCurrentApprovalStatus.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
                     this.picCurrentPendingGroup.Image = UIHelper.GetDiffImage(DiffType.DIFFERENT);
