@@ -400,8 +400,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset
 		public virtual Telsatra.AgiliProve.Core.API.Enums.DiffType GetDiffType()
 		{
 			_logger.Trace($"GetDiffType::");
-			// Without a compare object the mapping is always reported as New, even if nothing
-			// changed.
+			// Without a compare object the mapping is always reported as DIFFERENT, even if
+			// nothing changed.
 			if (IsDiff || !HasCompareObject())
 			{
 				return API.Enums.DiffType.DIFFERENT;
