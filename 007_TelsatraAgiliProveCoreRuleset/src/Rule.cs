@@ -341,8 +341,8 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         public virtual DiffType GetDiffType()
         {
             _logger.Trace("GetDiffType::");
-            // A rule that was never compared, or whose own details differ, reports Missing rather
-            // than Diff.
+            // A rule that was never compared, or whose own details differ, reports DIFFERENT
+            // rather than CHILD_DIFF.
             if (this.IsDiff || this.compareObject == null)
                 return DiffType.DIFFERENT;
             
