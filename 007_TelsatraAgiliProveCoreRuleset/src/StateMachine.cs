@@ -451,9 +451,9 @@ namespace Telsatra.AgiliProve.Core.Ruleset
         }
 
         /// <summary>
-        /// Returns DIFFERENT if there is no CompareObject
-        /// Returns CHILD_DIFF if this hash and the CompareObject hash differ
-        /// Returns NONE if the hashes are the same
+        /// Returns DIFFERENT if there is no CompareObject or this hash and the CompareObject hash differ
+        /// Returns CHILD_DIFF if only a child differs
+        /// Returns SAME otherwise
         /// </summary>
         /// <returns></returns>
         public virtual DiffType GetDiffType()
