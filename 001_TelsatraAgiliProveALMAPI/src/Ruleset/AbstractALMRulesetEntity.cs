@@ -242,7 +242,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
         public override DiffType GetDiffType()
         {
-            // A difference on the entity itself, or no compared entity, is reported as Deleted
+            // A difference on the entity itself, or no compared entity, is reported as DIFFERENT
             // before the views are checked.
             if (this.IsDiff || !this.HasCompareObject())
             {
@@ -251,7 +251,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset
 
             foreach (IApproverView av in this.approverViews)
             {
-                // Any view that differs makes the whole entity Diff.
+                // Any view that differs makes the whole entity CHILD_DIFF.
                 if (av.GetDiffType() != DiffType.SAME)
                     return DiffType.CHILD_DIFF;
             }
