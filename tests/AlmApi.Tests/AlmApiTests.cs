@@ -510,7 +510,7 @@ namespace AlmApi.Tests
         }
 
         [Fact]
-        public void ScriptSetOfAnotherRequirementThatFailsKeepsTheScriptsOwn()
+        public void ScriptSetOrCheckOutOfAnotherRequirementThatFailsKeepsTheScriptsOwn()
         {
             var alm = new Alm();
             alm.Conn.AlmProject.VersionControl = true;
@@ -518,6 +518,8 @@ namespace AlmApi.Tests
             alm.Req.AlmOtaSetup(own);
 
             Assert.Throws<InvalidOperationException>(() => new AP_Global(alm.Sys.Object).AP_Requirement.SetFieldValue(other, "RQ_REQ_NAME", "Secret", true));
+            Assert.Equal(own, alm.Req.Id);
+            Assert.Throws<InvalidOperationException>(() => new AP_Global(alm.Sys.Object).AP_Requirement.CheckOut(other, "Secret"));
             Assert.Equal(own, alm.Req.Id);
         }
 

@@ -89,19 +89,23 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
         {
             var req = _AP_Global._ALMSystemSupport.RequirementSystemEntitySupport;
             req.StashState();
-            req.AlmOtaSetup(reqId, false);
-
             bool checkedOut = false;
+            try
+            {
+                req.AlmOtaSetup(reqId, false);
 
-            req.CheckOut(comment, true, out checkedOut);
+                req.CheckOut(comment, true, out checkedOut);
 
-            // The log line does not include reqId, so entries from this overload look the same as
-            // those from the current-requirement overload.
-            if (_AP_Global._autoLog)
-                _AP_Global.AP_Helper.LogData(
-                    string.Format("AL:  Requirement.CheckOut(comment) = {0}", checkedOut));
-
-            req.RecoverStash();
+                // The log line does not include reqId, so entries from this overload look the same
+                // as those from the current-requirement overload.
+                if (_AP_Global._autoLog)
+                    _AP_Global.AP_Helper.LogData(
+                        string.Format("AL:  Requirement.CheckOut(comment) = {0}", checkedOut));
+            }
+            finally
+            {
+                req.RecoverStash();
+            }
 
             return checkedOut;
         }
@@ -483,14 +487,19 @@ namespace Telsatra.AgiliProve.ALM.API.ScriptParams
         {
             var req = _AP_Global._ALMSystemSupport.RequirementSystemEntitySupport;
             req.StashState();
-            req.AlmOtaSetup(reqId, false);
+            try
+            {
+                req.AlmOtaSetup(reqId, false);
 
-            req.UndoCheckOut(true);
+                req.UndoCheckOut(true);
 
-            if (_AP_Global._autoLog)
-                _AP_Global.AP_Helper.LogData("AL:  Requirement.UndoCheckOut()");
-
-            req.RecoverStash();
+                if (_AP_Global._autoLog)
+                    _AP_Global.AP_Helper.LogData("AL:  Requirement.UndoCheckOut()");
+            }
+            finally
+            {
+                req.RecoverStash();
+            }
         }
 
         /// <summary>
