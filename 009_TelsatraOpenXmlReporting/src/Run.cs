@@ -112,11 +112,10 @@ namespace Telsatra.OpenXmlReporting
 
         public void SetStyle(string styleName)
         {
-            RunProperties WPRunProperties = new RunProperties();
+            // The style joins the run's one properties element, which stays ahead of the text.
+            RunProperties WPRunProperties = WPRun.RunProperties ?? (WPRun.RunProperties = new RunProperties());
 
-            WPRunProperties.Append(new RunStyle() { Val = styleName });
-
-            WPRun.Append(WPRunProperties);
+            WPRunProperties.RunStyle = new RunStyle() { Val = styleName };
         }
     }
 }

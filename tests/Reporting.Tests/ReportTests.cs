@@ -86,6 +86,26 @@ namespace Reporting.Tests
         }
 
         [Fact]
+        public void AStyleSetOnARunWithTextJoinsItsPropertiesAheadOfTheText()
+        {
+            string file = Path.Combine(_dir, "styled.docx");
+            Directory.CreateDirectory(_dir);
+            IReport report = Telsatra.OpenXmlReporting.WordReportFactory.CreateWordReport();
+            report.InitNewFile(file, true);
+            report.AddParagraph().AddRun("Owner").SetBold().SetStyle("Strong");
+            report.Close();
+
+            using (WordprocessingDocument doc = WordprocessingDocument.Open(file, false))
+            {
+                W.Run run = doc.MainDocumentPart.Document.Body.Descendants<W.Run>().Single(r => r.InnerText == "Owner");
+                W.RunProperties props = Assert.IsType<W.RunProperties>(run.FirstChild);   // the schema puts rPr first, once
+                Assert.Single(run.Elements<W.RunProperties>());
+                Assert.Equal("Strong", props.RunStyle.Val.Value);
+                Assert.NotNull(props.Bold);
+            }
+        }
+
+        [Fact]
         public void EveryReportEnumMemberNamesAnOpenXmlValue()
         {
             // The Word writer converts the report enums to the OpenXml ones by member name.
