@@ -398,7 +398,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 			var fields = new List<string>();
 			fields.AddRange(_tableFields.Select(o => o.FldName).ToList());
 
-			var appViewItems = approverView.GetApproverViewEntityList(cboAppViewType.Text, fields, _filter, maxRecs, 1);
+			var appViewItems = approverView.GetApproverViewEntityList(AppViewNames.FirstOrDefault(x => x.Name.Equals(cboAppViewType.Text) || x.DisplayName.Equals(cboAppViewType.Text)).Name, fields, _filter, maxRecs, 1);
 			foreach (var avi in appViewItems)
 			{
 				var lvitem = lvItems.Items.Add(avi.Elements[0]);
@@ -433,7 +433,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 			// The state machine name and the target state are published as ruleset variables so
 			// rules run during the transition can read them.
 			_rulesetContext.SetVariable("@StateMachineName@", sm, RulesetVarType.Global);
-			_rulesetContext.SetVariable("NewState", cboAppViewType.Text, RulesetVarType.Transaction);
+			_rulesetContext.SetVariable("NewState", AppViewNames.FirstOrDefault(x => x.Name.Equals(cboAppViewType.Text) || x.DisplayName.Equals(cboAppViewType.Text)).Name, RulesetVarType.Transaction);
 
 			var approverView = ((IAlmRulesetEntity)_rulesetEntity).GetApproverView(cboAppViewType.Text);
 
