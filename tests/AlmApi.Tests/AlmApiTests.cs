@@ -239,6 +239,29 @@ namespace AlmApi.Tests
         }
 
         [Fact]
+        public void ApproverViewWithADisplayNamePublishesTheTargetState()
+        {
+            var alm = new Alm();
+            string folder = alm.NewReq("Log-in");
+            alm.NewReq("Password", folder, ("RQ_USER_05", "Draft"));
+            alm.Req.AlmOtaSetup(folder);
+            ((ApproverView)alm.ReqEntity.GetApproverView("Reviewed")).OverrideDisplay = "Send to review";
+            string newState = null;
+
+            using (new Ui<Form>(f =>
+            {
+                Ui<Form>.Field<ComboBox>(f, "cboAppViewType").SelectedIndex = 0;
+                foreach (ListViewItem i in Ui<Form>.Field<ListView>(f, "lvItems").Items) i.Checked = true;
+                Ui<Form>.Field<Button>(f, "btnApply").PerformClick();
+                newState = alm.Ctx.GetVariable("NewState", RulesetVarType.Transaction);
+                f.Close();
+            }))
+                Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "Review"));
+
+            Assert.Equal("Reviewed", newState);
+        }
+
+        [Fact]
         public void ScriptParameterRunsWithApGlobal()
         {
             var alm = new Alm();
