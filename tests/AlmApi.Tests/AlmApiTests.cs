@@ -262,6 +262,31 @@ namespace AlmApi.Tests
         }
 
         [Fact]
+        public void GroupApproverViewWithADisplayNameListsOnlyThatGroupsPending()
+        {
+            var alm = new Alm();
+            string folder = alm.NewReq("Log-in");
+            string qa = alm.NewReq("Password", folder, ("RQ_USER_05", "Draft"), ("RQ_USER_04", "QA"));
+            alm.NewReq("Token", folder, ("RQ_USER_05", "Draft"), ("RQ_USER_04", "Dev"));
+            alm.Req.AlmOtaSetup(folder);
+            alm.Conn.AlmProject.AddUser(alm.Conn.UserName, "QA");
+            alm.ReqEntity.GetStateMachine("Master").ParallelPendingField = "Residual Risk";
+            var view = (ApproverView)alm.ReqEntity.GetApproverView("Reviewed");
+            (view.ApprovalSelection, view.ParallelGroups, view.OverrideDisplay) = ("Reviewed (#@#)", "QA", "#@# review");
+            List<string> listed = null;
+
+            using (new Ui<Form>(f =>
+            {
+                Ui<Form>.Field<ComboBox>(f, "cboAppViewType").SelectedIndex = 0;
+                listed = Ui<Form>.Field<ListView>(f, "lvItems").Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
+                f.Close();
+            }))
+                Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "Review"));
+
+            Assert.Equal(new[] { qa }, listed);
+        }
+
+        [Fact]
         public void ScriptParameterRunsWithApGlobal()
         {
             var alm = new Alm();
