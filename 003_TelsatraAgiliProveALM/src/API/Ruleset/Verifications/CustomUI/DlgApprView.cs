@@ -89,15 +89,15 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 					}
 					else
 					{
-						// A saved preference replaces the defaults completely. Every saved field
-						// must still exist in _schema, or UpdateUI's First call throws.
+						// A saved preference replaces the defaults completely. Saved fields no
+						// longer in _schema are dropped by UpdateUI.
 						_tableFields = JsonConvert.DeserializeObject<List<TableField>>(reqFldList);
 					}
 					_schema = almSystemSupport.AlmHelper.GetSortedSchema("REQ", _schemaFieldFactory, null);
 					var showRQBM = almSystemSupport.RulesetContext.GetVariable("REQ_SHOW_RQBM");
 					var reqBMStyle = true;
 					// With REQ_SHOW_RQBM set to "N", RQ_RBT_ fields are dropped from the schema. A
-					// saved column list that still names one will then make UpdateUI throw.
+					// saved column list that still names one loses that column in UpdateUI.
 					if (showRQBM.ToUpper().Equals("N")) reqBMStyle = false;
 					if (!reqBMStyle)
 					{
@@ -317,6 +317,7 @@ namespace Telsatra.AgiliProve.ALM.API.Ruleset.Verifications.CustomUI
 		private void UpdateUI()
 		{
 			lvItems.Columns.Clear();
+			_tableFields.RemoveAll(tf => !_schema.Any(o => o.ALMFldName.Equals(tf.FldName)));
 
 			foreach (var tf in _tableFields)
 			{
