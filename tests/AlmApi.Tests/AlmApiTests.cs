@@ -287,6 +287,27 @@ namespace AlmApi.Tests
         }
 
         [Fact]
+        public void ApproverViewOpensWithASavedColumnThatIsNoLongerInTheSchema()
+        {
+            var alm = new Alm();
+            string folder = alm.NewReq("Log-in");
+            string draft = alm.NewReq("Password", folder, ("RQ_USER_05", "Draft"));
+            alm.Req.AlmOtaSetup(folder);
+            alm.Sys.Setup(s => s.GetUserProjectPreference("AV-REQ-FIELDS")).Returns("[{\"FldName\":\"RQ_REQ_ID\",\"ColWidth\":100},{\"FldName\":\"RQ_REQ_NAME\",\"ColWidth\":300},{\"FldName\":\"RQ_USER_99\",\"ColWidth\":300}]");
+            List<string> listed = null;
+
+            using (new Ui<Form>(f =>
+            {
+                Ui<Form>.Field<ComboBox>(f, "cboAppViewType").SelectedIndex = 0;
+                listed = Ui<Form>.Field<ListView>(f, "lvItems").Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
+                f.Close();
+            }))
+                Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "Review"));
+
+            Assert.Equal(new[] { draft }, listed);
+        }
+
+        [Fact]
         public void ScriptParameterRunsWithApGlobal()
         {
             var alm = new Alm();
