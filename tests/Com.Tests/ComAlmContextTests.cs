@@ -50,7 +50,7 @@ namespace Com.Tests
         public void EngineZipOfTheRootRequirement_IsUnpackedIntoItsVersionFolder_WithThePlugIns()
         {
             // In an application domain of its own: an engine already loaded in this one would be taken instead.
-            AppDomain.CreateDomain("EngineZip", null, AppDomain.CurrentDomain.SetupInformation).DoCallBack(EngineZip);
+            AppDomain.CreateDomain("EngineZip", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(ComAlmContextTests).Assembly.Location) }).DoCallBack(EngineZip);
         }
 
         static void EngineZip()
