@@ -273,17 +273,7 @@ namespace AlmApi.Tests
             alm.ReqEntity.GetStateMachine("Master").ParallelPendingField = "Residual Risk";
             var view = (ApproverView)alm.ReqEntity.GetApproverView("Reviewed");
             (view.ApprovalSelection, view.ParallelGroups, view.OverrideDisplay) = ("Reviewed (#@#)", "QA", "#@# review");
-            List<string> listed = null;
-
-            using (new Ui<Form>(f =>
-            {
-                Ui<Form>.Field<ComboBox>(f, "cboAppViewType").SelectedIndex = 0;
-                listed = Ui<Form>.Field<ListView>(f, "lvItems").Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
-                f.Close();
-            }))
-                Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "Review"));
-
-            Assert.Equal(new[] { qa }, listed);
+            Assert.Equal(new[] { qa }, ListedByTheReviewAction(alm));
         }
 
         [Fact]
@@ -294,8 +284,13 @@ namespace AlmApi.Tests
             string draft = alm.NewReq("Password", folder, ("RQ_USER_05", "Draft"));
             alm.Req.AlmOtaSetup(folder);
             alm.Sys.Setup(s => s.GetUserProjectPreference("AV-REQ-FIELDS")).Returns("[{\"FldName\":\"RQ_REQ_ID\",\"ColWidth\":100},{\"FldName\":\"RQ_REQ_NAME\",\"ColWidth\":300},{\"FldName\":\"RQ_USER_99\",\"ColWidth\":300}]");
-            List<string> listed = null;
+            Assert.Equal(new[] { draft }, ListedByTheReviewAction(alm));
+        }
 
+        /// <summary>Runs the Review action and gives back the records its approver view dialog lists for the first view.</summary>
+        static List<string> ListedByTheReviewAction(Alm alm)
+        {
+            List<string> listed = null;
             using (new Ui<Form>(f =>
             {
                 Ui<Form>.Field<ComboBox>(f, "cboAppViewType").SelectedIndex = 0;
@@ -303,8 +298,7 @@ namespace AlmApi.Tests
                 f.Close();
             }))
                 Assert.True(alm.ReqEntity.ExecuteALMAction("Req", "Review"));
-
-            Assert.Equal(new[] { draft }, listed);
+            return listed;
         }
 
         [Fact]
